@@ -1,0 +1,44 @@
+using Newtonsoft.Json.Linq;
+using System;
+
+// basic
+using MIVENIXWebClient = pk.MIVENIXWebClient;
+
+namespace solnevo
+{
+	public class MIVENIXWebLogger: WebLogger<MIVENIXWebClient>
+	{
+		// constructor / destructor
+		public MIVENIXWebLogger(string url = null, Action onDone = null) : base(url, onDone){}
+
+
+		// operations
+		// set machine number
+		public override WebLogger setSerialNumber(string serial)
+		{
+			var client = this._client as MIVENIXWebClient;
+			if(client != null)
+				client.Serial = serial;
+
+			return base.setSerialNumber(serial);
+		}
+
+		public override bool fetchPublicKey()
+		{
+			return (this._client as MIVENIXWebClient)?.getPubKey() ?? false;
+		}
+		public override bool fetchAppVersion(string version = null)
+		{
+			return (this._client as MIVENIXWebClient)?.getAppVersion() ?? false;
+		}
+		public override bool send(Json log)
+		{
+			var client = this._client as MIVENIXWebClient;
+			bool handled = client?.sendHistory(log) ?? false;
+			if(!handled)
+				sdk.Invoker.invoke(this._fnOnSendFailure);
+
+			return handled;
+		}
+	}
+}

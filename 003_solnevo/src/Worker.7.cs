@@ -1,0 +1,43 @@
+using sdk;
+using System;
+
+namespace solnevo
+{
+    /// <summary>
+    /// Calls doFunc with five stored arguments. All parameters default to default(T) when they are
+    /// not given.
+    /// </summary>
+    public class Worker<P1, P2, P3, P4, P5, R> : Worker<R>
+	{
+		protected Func<P1, P2, P3, P4, P5, R> _doFunc;
+		protected P1 _p1;
+		protected P2 _p2;
+		protected P3 _p3;
+		protected P4 _p4;
+		protected P5 _p5;
+
+		public Worker(Func<P1, P2, P3, P4, P5, R> doFunc = null, P1 p1 = default, P2 p2 = default, P3 p3 = default, P4 p4 = default, P5 p5 = default, Action onDone = null, bool manualStart = false) : base(null, onDone, manualStart)
+		{
+			_doFunc = doFunc;
+			_p1 = p1;
+			_p2 = p2;
+			_p3 = p3;
+			_p4 = p4;
+			_p5 = p5;
+		}
+		/// <summary>
+		/// The parameters are read when the run begins. Setting Param1 to Param5 before start or
+		/// restart changes what the next run receives.
+		/// </summary>
+		public override R doWorkImpl()
+		{
+			return Invoker.invoke(_doFunc, _p1, _p2, _p3, _p4, _p5);
+		}
+
+		public P1 Param1 { get => _p1; set => _p1 = value; }
+		public P2 Param2 { get => _p2; set => _p2 = value; }
+		public P3 Param3 { get => _p3; set => _p3 = value; }
+		public P4 Param4 { get => _p4; set => _p4 = value; }
+		public P5 Param5 { get => _p5; set => _p5 = value; }
+	}
+}

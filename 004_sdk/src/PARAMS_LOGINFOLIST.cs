@@ -1,0 +1,18 @@
+using System.Runtime.InteropServices;
+
+namespace sdk
+{
+    /// <summary>
+    /// _count gives how many entries _logInfo holds.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential,Pack = 1)]
+    public struct PARAMS_LOGINFOLIST
+    {
+        /// int
+        public uint _count;
+
+        /// PARAM_LOG_INFO*
+        [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)]
+        public PARAMS_LOGINFO[] _logInfo; 
+    }
+}
