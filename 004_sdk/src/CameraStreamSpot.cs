@@ -1,6 +1,4 @@
 using System;
-using sdk.impl;
-using Hash = sdk.impl.HashCode;
 
 namespace sdk
 {

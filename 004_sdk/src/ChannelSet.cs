@@ -168,7 +168,7 @@ namespace sdk
 
 	    public static implicit operator ChannelSet(int[] integers)
 	    {
-		    return new ChannelSet(integers);
+		    return new ChannelSet((IEnumerable<int>)integers);
 	    }
 
 	    public static implicit operator int[](ChannelSet chs)

@@ -67,7 +67,7 @@ namespace sdk {
             }
 
             IntPtr ptr = IntPtr.Zero;
-            AllocationRecord.PinnedAllocationRecord info = new AllocationRecord.PinnedAllocationRecord();
+            PinnedAllocationRecord info = new PinnedAllocationRecord();
             handle = new GCHandle();
 
             try {
@@ -79,7 +79,7 @@ namespace sdk {
 
                     if (handle.IsAllocated) {
                         info._handle = handle;
-                        info._type = AllocationRecord.ALLOC_TYPE.TYPE_PINNED;
+                        info._type = AllocationRecord.AllocationType.Pinned;
                         // Objects of 85,000 bytes or more go on the large object heap, and only
                         // those are reported to the GC as memory pressure.
                         info._LOH = (size >= 85000L);

@@ -57,7 +57,7 @@ namespace sdk
         {
             obj_ = obj;
             lock_ = new L();
-            // A null factory is accepted here. Every call with lockThis true then skips its
+            // A null factory is accepted here. Every call with locked true then skips its
             // delegate, as the access methods show.
             guardFactory_ = factory;
         }
@@ -79,21 +79,21 @@ namespace sdk
         /// This overload passes write false, so it always asks the factory for a read (shared)
         /// guard. Use the overload with a write flag when func mutates shared state.
         /// </summary>
-        public void access(Action func, bool lockThis)
+        public void access(Action func, bool locked)
         {
-            access(false, func, lockThis);
+            access(false, func, locked);
         }
 
         /// <summary>
         /// write is passed through to the factory function unchanged. Whether true means exclusive
         /// depends on the guard type G; a plain mutex guard may ignore it.
         /// </summary>
-        public void access(bool write, Action func, bool lockThis)
+        public void access(bool write, Action func, bool locked)
         {
-            // With lockThis false, func runs directly with no synchronisation. The caller must
+            // With locked false, func runs directly with no synchronisation. The caller must
             // already hold the lock or need none, for example on a nested call from inside another
             // access.
-            if (lockThis)
+            if (locked)
             {
                 // When guardFactory_ is null, a locked call skips func entirely and returns
                 // without error, so a caller cannot tell the action did not run.
@@ -114,14 +114,14 @@ namespace sdk
         /// the arguments separately so func can be a cached delegate instead of a closure that
         /// captures them.
         /// </summary>
-        public void access<A>(Action<A> func, A arg, bool lockThis)
+        public void access<A>(Action<A> func, A arg, bool locked)
         {
-            access(false, func, arg, lockThis);
+            access(false, func, arg, locked);
         }
 
-        public void access<A>(bool write, Action<A> func, A arg, bool lockThis)
+        public void access<A>(bool write, Action<A> func, A arg, bool locked)
         {
-            if (lockThis)
+            if (locked)
             {
                 if (guardFactory_ != null)
                 {
@@ -136,14 +136,14 @@ namespace sdk
 
         }
 
-        public void access<A1, A2>(Action<A1, A2> func, A1 arg1, A2 arg2, bool lockThis)
+        public void access<A1, A2>(Action<A1, A2> func, A1 arg1, A2 arg2, bool locked)
         {
-            access(false, func, arg1, arg2, lockThis);
+            access(false, func, arg1, arg2, locked);
         }
 
-        public void access<A1, A2>(bool write, Action<A1, A2> func, A1 arg1, A2 arg2, bool lockThis)
+        public void access<A1, A2>(bool write, Action<A1, A2> func, A1 arg1, A2 arg2, bool locked)
         {
-            if (lockThis)
+            if (locked)
             {
                 if (guardFactory_ != null)
                 {
@@ -155,14 +155,14 @@ namespace sdk
                 func(arg1, arg2);
         }
 
-        public void access<A1, A2, A3>(Action<A1, A2, A3> func, A1 arg1, A2 arg2, A3 arg3, bool lockThis)
+        public void access<A1, A2, A3>(Action<A1, A2, A3> func, A1 arg1, A2 arg2, A3 arg3, bool locked)
         {
-            access(false, func, arg1, arg2, arg3, lockThis);
+            access(false, func, arg1, arg2, arg3, locked);
         }
 
-        public void access<A1, A2, A3>(bool write, Action<A1, A2, A3> func, A1 arg1, A2 arg2, A3 arg3, bool lockThis)
+        public void access<A1, A2, A3>(bool write, Action<A1, A2, A3> func, A1 arg1, A2 arg2, A3 arg3, bool locked)
         {
-            if (lockThis)
+            if (locked)
             {
                 if (guardFactory_ != null)
                 {
@@ -174,14 +174,14 @@ namespace sdk
                 func(arg1, arg2, arg3);
         }
 
-        public void access<A1, A2, A3, A4>(Action<A1, A2, A3, A4> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, bool lockThis)
+        public void access<A1, A2, A3, A4>(Action<A1, A2, A3, A4> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, bool locked)
         {
-            access(false, func, arg1, arg2, arg3, arg4, lockThis);
+            access(false, func, arg1, arg2, arg3, arg4, locked);
         }
 
-        public void access<A1, A2, A3, A4>(bool write, Action<A1, A2, A3, A4> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, bool lockThis)
+        public void access<A1, A2, A3, A4>(bool write, Action<A1, A2, A3, A4> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, bool locked)
         {
-            if (lockThis)
+            if (locked)
             {
                 if (guardFactory_ != null)
                 {
@@ -193,14 +193,14 @@ namespace sdk
                 func(arg1, arg2, arg3, arg4);
         }
 
-        public void access<A1, A2, A3, A4, A5>(Action<A1, A2, A3, A4, A5> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, bool lockThis)
+        public void access<A1, A2, A3, A4, A5>(Action<A1, A2, A3, A4, A5> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, bool locked)
         {
-            access(false, func, arg1, arg2, arg3, arg4, arg5, lockThis);
+            access(false, func, arg1, arg2, arg3, arg4, arg5, locked);
         }
 
-        public void access<A1, A2, A3, A4, A5>(bool write, Action<A1, A2, A3, A4, A5> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, bool lockThis)
+        public void access<A1, A2, A3, A4, A5>(bool write, Action<A1, A2, A3, A4, A5> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, bool locked)
         {
-            if (lockThis)
+            if (locked)
             {
                 if (guardFactory_ != null)
                 {
@@ -212,14 +212,14 @@ namespace sdk
                 func(arg1, arg2, arg3, arg4, arg5);
         }
 
-        public void access<A1, A2, A3, A4, A5, A6>(Action<A1, A2, A3, A4, A5, A6> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, bool lockThis)
+        public void access<A1, A2, A3, A4, A5, A6>(Action<A1, A2, A3, A4, A5, A6> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, bool locked)
         {
-            access(false, func, arg1, arg2, arg3, arg4, arg5, arg6, lockThis);
+            access(false, func, arg1, arg2, arg3, arg4, arg5, arg6, locked);
         }
 
-        public void access<A1, A2, A3, A4, A5, A6>(bool write, Action<A1, A2, A3, A4, A5, A6> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, bool lockThis)
+        public void access<A1, A2, A3, A4, A5, A6>(bool write, Action<A1, A2, A3, A4, A5, A6> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, bool locked)
         {
-            if (lockThis)
+            if (locked)
             {
                 if (guardFactory_ != null)
                 {
@@ -231,14 +231,14 @@ namespace sdk
                 func(arg1, arg2, arg3, arg4, arg5, arg6);
         }
 
-        public void access<A1, A2, A3, A4, A5, A6, A7>(Action<A1, A2, A3, A4, A5, A6, A7> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, bool lockThis)
+        public void access<A1, A2, A3, A4, A5, A6, A7>(Action<A1, A2, A3, A4, A5, A6, A7> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, bool locked)
         {
-            access(false, func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, lockThis);
+            access(false, func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, locked);
         }
 
-        public void access<A1, A2, A3, A4, A5, A6, A7>(bool write, Action<A1, A2, A3, A4, A5, A6, A7> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, bool lockThis)
+        public void access<A1, A2, A3, A4, A5, A6, A7>(bool write, Action<A1, A2, A3, A4, A5, A6, A7> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, bool locked)
         {
-            if (lockThis)
+            if (locked)
             {
                 if (guardFactory_ != null)
                 {
@@ -250,14 +250,14 @@ namespace sdk
                 func(arg1, arg2, arg3, arg4, arg5, arg6, arg7);
         }
 
-        public void access<A1, A2, A3, A4, A5, A6, A7, A8>(Action<A1, A2, A3, A4, A5, A6, A7, A8> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, bool lockThis)
+        public void access<A1, A2, A3, A4, A5, A6, A7, A8>(Action<A1, A2, A3, A4, A5, A6, A7, A8> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, bool locked)
         {
-            access(false, func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, arg8, lockThis);
+            access(false, func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, arg8, locked);
         }
 
-        public void access<A1, A2, A3, A4, A5, A6, A7, A8>(bool write, Action<A1, A2, A3, A4, A5, A6, A7, A8> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, bool lockThis)
+        public void access<A1, A2, A3, A4, A5, A6, A7, A8>(bool write, Action<A1, A2, A3, A4, A5, A6, A7, A8> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, bool locked)
         {
-            if (lockThis)
+            if (locked)
             {
                 if (guardFactory_ != null)
                 {
@@ -269,14 +269,14 @@ namespace sdk
                 func(arg1, arg2, arg3, arg4, arg5, arg6, arg7, arg8);
         }
 
-        public void access<A1, A2, A3, A4, A5, A6, A7, A8, A9>(Action<A1, A2, A3, A4, A5, A6, A7, A8, A9> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, A9 arg9, bool lockThis)
+        public void access<A1, A2, A3, A4, A5, A6, A7, A8, A9>(Action<A1, A2, A3, A4, A5, A6, A7, A8, A9> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, A9 arg9, bool locked)
         {
-            access(false, func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, arg8, arg9, lockThis);
+            access(false, func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, arg8, arg9, locked);
         }
 
-        public void access<A1, A2, A3, A4, A5, A6, A7, A8, A9>(bool write, Action<A1, A2, A3, A4, A5, A6, A7, A8, A9> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, A9 arg9, bool lockThis)
+        public void access<A1, A2, A3, A4, A5, A6, A7, A8, A9>(bool write, Action<A1, A2, A3, A4, A5, A6, A7, A8, A9> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, A9 arg9, bool locked)
         {
-            if (lockThis)
+            if (locked)
             {
                 if (guardFactory_ != null)
                 {
@@ -290,35 +290,35 @@ namespace sdk
 
         // Functions below here
 
-        public R access<R>(Func<R> func, bool lockThis)
+        public R access<R>(Func<R> func, bool locked)
         {
             // With no default given, the fallback is default(R): null for reference types and zero
             // or false for value types.
-            return access(false, default(R), func, lockThis);
+            return access(false, default(R), func, locked);
         }
 
-        public R access<R>(bool write, Func<R> func, bool lockThis)
+        public R access<R>(bool write, Func<R> func, bool locked)
         {
-            return access(write, default(R), func, lockThis);
+            return access(write, default(R), func, locked);
         }
 
         /// <summary>
         /// def is returned only when func is skipped; once func runs, its return value replaces def
         /// even if it equals default(R).
         /// </summary>
-        public R access<R>(R def, Func<R> func, bool lockThis)
+        public R access<R>(R def, Func<R> func, bool locked)
         {
-            return access(false, def, func, lockThis);
+            return access(false, def, func, locked);
         }
 
-        public R access<R>(bool write, R def, Func<R> func, bool lockThis)
+        public R access<R>(bool write, R def, Func<R> func, bool locked)
         {
             // result starts as def so that every path ends in a return. On the locked path with no
             // factory, def is the value that comes back.
             R result = def;
-            if (lockThis)
+            if (locked)
             {
-                // If lockThis is true but there is no factory, func is never called and the caller
+                // If locked is true but there is no factory, func is never called and the caller
                 // gets def back unchanged. A returned def can therefore mean "not run" as well as
                 // a real result.
                 if (guardFactory_ != null)
@@ -335,29 +335,29 @@ namespace sdk
             return result;
         }
 
-        public R access<A, R>(Func<A, R> func, A arg, bool lockThis)
+        public R access<A, R>(Func<A, R> func, A arg, bool locked)
         {
-            return access(false, default(R), func, arg, lockThis);
+            return access(false, default(R), func, arg, locked);
         }
 
-        public R access<A, R>(bool write, Func<A, R> func, A arg, bool lockThis)
+        public R access<A, R>(bool write, Func<A, R> func, A arg, bool locked)
         {
-            return access(write, default(R), func, arg, lockThis);
+            return access(write, default(R), func, arg, locked);
         }
 
-        public R access<A, R>(R def, Func<A, R> func, A arg, bool lockThis)
+        public R access<A, R>(R def, Func<A, R> func, A arg, bool locked)
         {
-            return access(false, def, func, arg, lockThis);
+            return access(false, def, func, arg, locked);
         }
 
         /// <summary>
         /// The returned value is read after the guard is disposed. If R is a reference into shared
         /// state, using it afterwards is outside the lock.
         /// </summary>
-        public R access<A, R>(bool write, R def, Func<A, R> func, A arg, bool lockThis)
+        public R access<A, R>(bool write, R def, Func<A, R> func, A arg, bool locked)
         {
             R result = def;
-            if (lockThis)
+            if (locked)
             {
                 if (guardFactory_ != null)
                 {
@@ -371,28 +371,28 @@ namespace sdk
             return result;
         }
 
-        public R access<A1, A2, R>(Func<A1, A2, R> func, A1 arg1, A2 arg2, bool lockThis)
+        public R access<A1, A2, R>(Func<A1, A2, R> func, A1 arg1, A2 arg2, bool locked)
         {
-            return access(false, default(R), func, arg1, arg2, lockThis);
+            return access(false, default(R), func, arg1, arg2, locked);
         }
 
-        public R access<A1, A2, R>(bool write, Func<A1, A2, R> func, A1 arg1, A2 arg2, bool lockThis)
+        public R access<A1, A2, R>(bool write, Func<A1, A2, R> func, A1 arg1, A2 arg2, bool locked)
         {
             // The explicit type arguments choose the overload that takes write and def. Any of
             // these forwarding calls could otherwise bind to another access overload with a
             // compatible signature, such as one where R is bool.
-            return access<A1, A2, R>(write, default(R), func, arg1, arg2, lockThis);
+            return access<A1, A2, R>(write, default(R), func, arg1, arg2, locked);
         }
 
-        public R access<A1, A2, R>(R def, Func<A1, A2, R> func, A1 arg1, A2 arg2, bool lockThis)
+        public R access<A1, A2, R>(R def, Func<A1, A2, R> func, A1 arg1, A2 arg2, bool locked)
         {
-            return access(false, def, func, arg1, arg2, lockThis);
+            return access(false, def, func, arg1, arg2, locked);
         }
 
-        public R access<A1, A2, R>(bool write, R def, Func<A1, A2, R> func, A1 arg1, A2 arg2, bool lockThis)
+        public R access<A1, A2, R>(bool write, R def, Func<A1, A2, R> func, A1 arg1, A2 arg2, bool locked)
         {
             R result = def;
-            if (lockThis)
+            if (locked)
             {
                 if (guardFactory_ != null)
                 {
@@ -406,25 +406,25 @@ namespace sdk
             return result;
         }
 
-        public R access<A1, A2, A3, R>(Func<A1, A2, A3, R> func, A1 arg1, A2 arg2, A3 arg3, bool lockThis)
+        public R access<A1, A2, A3, R>(Func<A1, A2, A3, R> func, A1 arg1, A2 arg2, A3 arg3, bool locked)
         {
-            return access(false, default(R), func, arg1, arg2, arg3, lockThis);
+            return access(false, default(R), func, arg1, arg2, arg3, locked);
         }
 
-        public R access<A1, A2, A3, R>(bool write, Func<A1, A2, A3, R> func, A1 arg1, A2 arg2, A3 arg3, bool lockThis)
+        public R access<A1, A2, A3, R>(bool write, Func<A1, A2, A3, R> func, A1 arg1, A2 arg2, A3 arg3, bool locked)
         {
-            return access(write, default(R), func, arg1, arg2, arg3, lockThis);
+            return access(write, default(R), func, arg1, arg2, arg3, locked);
         }
 
-        public R access<A1, A2, A3, R>(R def, Func<A1, A2, A3, R> func, A1 arg1, A2 arg2, A3 arg3, bool lockThis)
+        public R access<A1, A2, A3, R>(R def, Func<A1, A2, A3, R> func, A1 arg1, A2 arg2, A3 arg3, bool locked)
         {
-            return access(false, def, func, arg1, arg2, arg3, lockThis);
+            return access(false, def, func, arg1, arg2, arg3, locked);
         }
 
-        public R access<A1, A2, A3, R>(bool write, R def, Func<A1, A2, A3, R> func, A1 arg1, A2 arg2, A3 arg3, bool lockThis)
+        public R access<A1, A2, A3, R>(bool write, R def, Func<A1, A2, A3, R> func, A1 arg1, A2 arg2, A3 arg3, bool locked)
         {
             R result = def;
-            if (lockThis)
+            if (locked)
             {
                 if (guardFactory_ != null)
                 {
@@ -438,25 +438,25 @@ namespace sdk
             return result;
         }
 
-        public R access<A1, A2, A3, A4, R>(Func<A1, A2, A3, A4, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, bool lockThis)
+        public R access<A1, A2, A3, A4, R>(Func<A1, A2, A3, A4, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, bool locked)
         {
-            return access(false, default(R), func, arg1, arg2, arg3, arg4, lockThis);
+            return access(false, default(R), func, arg1, arg2, arg3, arg4, locked);
         }
 
-        public R access<A1, A2, A3, A4, R>(bool write, Func<A1, A2, A3, A4, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, bool lockThis)
+        public R access<A1, A2, A3, A4, R>(bool write, Func<A1, A2, A3, A4, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, bool locked)
         {
-            return access(write, default(R), func, arg1, arg2, arg3, arg4, lockThis);
+            return access(write, default(R), func, arg1, arg2, arg3, arg4, locked);
         }
 
-        public R access<A1, A2, A3, A4, R>(R def, Func<A1, A2, A3, A4, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, bool lockThis)
+        public R access<A1, A2, A3, A4, R>(R def, Func<A1, A2, A3, A4, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, bool locked)
         {
-            return access(false, def, func, arg1, arg2, arg3, arg4, lockThis);
+            return access(false, def, func, arg1, arg2, arg3, arg4, locked);
         }
 
-        public R access<A1, A2, A3, A4, R>(bool write, R def, Func<A1, A2, A3, A4, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, bool lockThis)
+        public R access<A1, A2, A3, A4, R>(bool write, R def, Func<A1, A2, A3, A4, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, bool locked)
         {
             R result = def;
-            if (lockThis)
+            if (locked)
             {
                 if (guardFactory_ != null)
                 {
@@ -470,25 +470,25 @@ namespace sdk
             return result;
         }
 
-        public R access<A1, A2, A3, A4, A5, R>(Func<A1, A2, A3, A4, A5, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, bool lockThis)
+        public R access<A1, A2, A3, A4, A5, R>(Func<A1, A2, A3, A4, A5, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, bool locked)
         {
-            return access(false, default(R), func, arg1, arg2, arg3, arg4, arg5, lockThis);
+            return access(false, default(R), func, arg1, arg2, arg3, arg4, arg5, locked);
         }
 
-        public R access<A1, A2, A3, A4, A5, R>(bool write, Func<A1, A2, A3, A4, A5, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, bool lockThis)
+        public R access<A1, A2, A3, A4, A5, R>(bool write, Func<A1, A2, A3, A4, A5, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, bool locked)
         {
-            return access(write, default(R), func, arg1, arg2, arg3, arg4, arg5, lockThis);
+            return access(write, default(R), func, arg1, arg2, arg3, arg4, arg5, locked);
         }
 
-        public R access<A1, A2, A3, A4, A5, R>(R def, Func<A1, A2, A3, A4, A5, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, bool lockThis)
+        public R access<A1, A2, A3, A4, A5, R>(R def, Func<A1, A2, A3, A4, A5, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, bool locked)
         {
-            return access(false, def, func, arg1, arg2, arg3, arg4, arg5, lockThis);
+            return access(false, def, func, arg1, arg2, arg3, arg4, arg5, locked);
         }
 
-        public R access<A1, A2, A3, A4, A5, R>(bool write, R def, Func<A1, A2, A3, A4, A5, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, bool lockThis)
+        public R access<A1, A2, A3, A4, A5, R>(bool write, R def, Func<A1, A2, A3, A4, A5, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, bool locked)
         {
             R result = def;
-            if (lockThis)
+            if (locked)
             {
                 if (guardFactory_ != null)
                 {
@@ -502,25 +502,25 @@ namespace sdk
             return result;
         }
 
-        public R access<A1, A2, A3, A4, A5, A6, R>(Func<A1, A2, A3, A4, A5, A6, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, bool lockThis)
+        public R access<A1, A2, A3, A4, A5, A6, R>(Func<A1, A2, A3, A4, A5, A6, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, bool locked)
         {
-            return access(false, default(R), func, arg1, arg2, arg3, arg4, arg5, arg6, lockThis);
+            return access(false, default(R), func, arg1, arg2, arg3, arg4, arg5, arg6, locked);
         }
 
-        public R access<A1, A2, A3, A4, A5, A6, R>(bool write, Func<A1, A2, A3, A4, A5, A6, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, bool lockThis)
+        public R access<A1, A2, A3, A4, A5, A6, R>(bool write, Func<A1, A2, A3, A4, A5, A6, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, bool locked)
         {
-            return access(write, default(R), func, arg1, arg2, arg3, arg4, arg5, arg6, lockThis);
+            return access(write, default(R), func, arg1, arg2, arg3, arg4, arg5, arg6, locked);
         }
 
-        public R access<A1, A2, A3, A4, A5, A6, R>(R def, Func<A1, A2, A3, A4, A5, A6, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, bool lockThis)
+        public R access<A1, A2, A3, A4, A5, A6, R>(R def, Func<A1, A2, A3, A4, A5, A6, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, bool locked)
         {
-            return access(false, def, func, arg1, arg2, arg3, arg4, arg5, arg6, lockThis);
+            return access(false, def, func, arg1, arg2, arg3, arg4, arg5, arg6, locked);
         }
 
-        public R access<A1, A2, A3, A4, A5, A6, R>(bool write, R def, Func<A1, A2, A3, A4, A5, A6, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, bool lockThis)
+        public R access<A1, A2, A3, A4, A5, A6, R>(bool write, R def, Func<A1, A2, A3, A4, A5, A6, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, bool locked)
         {
             R result = def;
-            if (lockThis)
+            if (locked)
             {
                 if (guardFactory_ != null)
                 {
@@ -534,25 +534,25 @@ namespace sdk
             return result;
         }
 
-        public R access<A1, A2, A3, A4, A5, A6, A7, R>(Func<A1, A2, A3, A4, A5, A6, A7, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, bool lockThis)
+        public R access<A1, A2, A3, A4, A5, A6, A7, R>(Func<A1, A2, A3, A4, A5, A6, A7, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, bool locked)
         {
-            return access(false, default(R), func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, lockThis);
+            return access(false, default(R), func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, locked);
         }
 
-        public R access<A1, A2, A3, A4, A5, A6, A7, R>(bool write, Func<A1, A2, A3, A4, A5, A6, A7, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, bool lockThis)
+        public R access<A1, A2, A3, A4, A5, A6, A7, R>(bool write, Func<A1, A2, A3, A4, A5, A6, A7, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, bool locked)
         {
-            return access(write, default(R), func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, lockThis);
+            return access(write, default(R), func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, locked);
         }
 
-        public R access<A1, A2, A3, A4, A5, A6, A7, R>(R def, Func<A1, A2, A3, A4, A5, A6, A7, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, bool lockThis)
+        public R access<A1, A2, A3, A4, A5, A6, A7, R>(R def, Func<A1, A2, A3, A4, A5, A6, A7, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, bool locked)
         {
-            return access(false, def, func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, lockThis);
+            return access(false, def, func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, locked);
         }
 
-        public R access<A1, A2, A3, A4, A5, A6, A7, R>(bool write, R def, Func<A1, A2, A3, A4, A5, A6, A7, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, bool lockThis)
+        public R access<A1, A2, A3, A4, A5, A6, A7, R>(bool write, R def, Func<A1, A2, A3, A4, A5, A6, A7, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, bool locked)
         {
             R result = def;
-            if (lockThis)
+            if (locked)
             {
                 if (guardFactory_ != null)
                 {
@@ -566,25 +566,25 @@ namespace sdk
             return result;
         }
 
-        public R access<A1, A2, A3, A4, A5, A6, A7, A8, R>(Func<A1, A2, A3, A4, A5, A6, A7, A8, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, bool lockThis)
+        public R access<A1, A2, A3, A4, A5, A6, A7, A8, R>(Func<A1, A2, A3, A4, A5, A6, A7, A8, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, bool locked)
         {
-            return access(false, default(R), func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, arg8, lockThis);
+            return access(false, default(R), func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, arg8, locked);
         }
 
-        public R access<A1, A2, A3, A4, A5, A6, A7, A8, R>(bool write, Func<A1, A2, A3, A4, A5, A6, A7, A8, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, bool lockThis)
+        public R access<A1, A2, A3, A4, A5, A6, A7, A8, R>(bool write, Func<A1, A2, A3, A4, A5, A6, A7, A8, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, bool locked)
         {
-            return access(write, default(R), func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, arg8, lockThis);
+            return access(write, default(R), func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, arg8, locked);
         }
 
-        public R access<A1, A2, A3, A4, A5, A6, A7, A8, R>(R def, Func<A1, A2, A3, A4, A5, A6, A7, A8, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, bool lockThis)
+        public R access<A1, A2, A3, A4, A5, A6, A7, A8, R>(R def, Func<A1, A2, A3, A4, A5, A6, A7, A8, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, bool locked)
         {
-            return access(false, def, func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, arg8, lockThis);
+            return access(false, def, func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, arg8, locked);
         }
 
-        public R access<A1, A2, A3, A4, A5, A6, A7, A8, R>(bool write, R def, Func<A1, A2, A3, A4, A5, A6, A7, A8, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, bool lockThis)
+        public R access<A1, A2, A3, A4, A5, A6, A7, A8, R>(bool write, R def, Func<A1, A2, A3, A4, A5, A6, A7, A8, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, bool locked)
         {
             R result = def;
-            if (lockThis)
+            if (locked)
             {
                 if (guardFactory_ != null)
                 {
@@ -598,25 +598,25 @@ namespace sdk
             return result;
         }
 
-        public R access<A1, A2, A3, A4, A5, A6, A7, A8, A9, R>(Func<A1, A2, A3, A4, A5, A6, A7, A8, A9, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, A9 arg9, bool lockThis)
+        public R access<A1, A2, A3, A4, A5, A6, A7, A8, A9, R>(Func<A1, A2, A3, A4, A5, A6, A7, A8, A9, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, A9 arg9, bool locked)
         {
-            return access(false, default(R), func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, arg8, arg9, lockThis);
+            return access(false, default(R), func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, arg8, arg9, locked);
         }
 
-        public R access<A1, A2, A3, A4, A5, A6, A7, A8, A9, R>(bool write, Func<A1, A2, A3, A4, A5, A6, A7, A8, A9, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, A9 arg9, bool lockThis)
+        public R access<A1, A2, A3, A4, A5, A6, A7, A8, A9, R>(bool write, Func<A1, A2, A3, A4, A5, A6, A7, A8, A9, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, A9 arg9, bool locked)
         {
-            return access(write, default(R), func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, arg8, arg9, lockThis);
+            return access(write, default(R), func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, arg8, arg9, locked);
         }
 
-        public R access<A1, A2, A3, A4, A5, A6, A7, A8, A9, R>(R def, Func<A1, A2, A3, A4, A5, A6, A7, A8, A9, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, A9 arg9, bool lockThis)
+        public R access<A1, A2, A3, A4, A5, A6, A7, A8, A9, R>(R def, Func<A1, A2, A3, A4, A5, A6, A7, A8, A9, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, A9 arg9, bool locked)
         {
-            return access(false, def, func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, arg8, arg9, lockThis);
+            return access(false, def, func, arg1, arg2, arg3, arg4, arg5, arg6, arg7, arg8, arg9, locked);
         }
 
-        public R access<A1, A2, A3, A4, A5, A6, A7, A8, A9, R>(bool write, R def, Func<A1, A2, A3, A4, A5, A6, A7, A8, A9, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, A9 arg9, bool lockThis)
+        public R access<A1, A2, A3, A4, A5, A6, A7, A8, A9, R>(bool write, R def, Func<A1, A2, A3, A4, A5, A6, A7, A8, A9, R> func, A1 arg1, A2 arg2, A3 arg3, A4 arg4, A5 arg5, A6 arg6, A7 arg7, A8 arg8, A9 arg9, bool locked)
         {
             R result = def;
-            if (lockThis)
+            if (locked)
             {
                 if (guardFactory_ != null)
                 {
@@ -662,7 +662,7 @@ namespace sdk
         }
 
         /// <summary>
-        /// Exposing the raw lock lets callers take it across several dj.access calls with lockThis
+        /// Exposing the raw lock lets callers take it across several dj.access calls with locked
         /// false, making a sequence atomic.
         /// </summary>
         public L Lock

@@ -43,7 +43,7 @@ where T : struct
     {
         // Combines _x then _y, starting from seed 0. Keep this order so that equal sizes keep
         // hashing alike.
-        return (int)Hash.combine((uint)0, _x)
+        return (int)Hash.combine(0, _x)
             .combine(_y);
     }
     public bool Equals(SIZE_<T> other)

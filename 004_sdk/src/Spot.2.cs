@@ -138,7 +138,7 @@ public class Spot
             throw new ArgumentNullException();
         }
         // rhs converts implicitly to SPOT, so SPOT's own ordering decides.
-        return (lhs._spot < rhs);
+        return (lhs._spot < (SPOT)rhs);
     }
 
     public static bool operator>(Spot lhs, Spot rhs)
@@ -146,17 +146,17 @@ public class Spot
         if ((object)lhs == null || (object)rhs == null) {
             throw new ArgumentNullException();
         }
-        return (lhs._spot > rhs);
+        return (lhs._spot > (SPOT)rhs);
     }
 
     public static bool operator >=(Spot lhs, Spot rhs)
     {
-        return !(lhs._spot < rhs);
+        return !(lhs._spot < (SPOT)rhs);
     }
 
     public static bool operator <=(Spot lhs, Spot rhs)
     {
-        return !(lhs._spot > rhs);
+        return !(lhs._spot > (SPOT)rhs);
     }
 
     public static bool operator ==(Spot lhs, Spot rhs)

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 
-using taldetec.control;
 #endregion
 
 namespace sdk {

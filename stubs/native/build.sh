@@ -1,0 +1,13 @@
+#!/usr/bin/env bash
+# Builds the native stand-ins (stubs/native/*.c) into stubs/native/out/, each named exactly as
+# the C# [DllImport] names it. Not for Windows, where the real libraries are used.
+set -euo pipefail
+cd "$(dirname "$0")"
+mkdir -p out
+while read -r src lib; do
+	[ -f "$src" ] || continue
+	gcc -shared -fPIC -O2 -Wall -o "out/$lib" "$src" -lm
+done <<'LIST'
+foundation.c taldetecFoundationWin64.dll
+common.c taldetecCommonWin64.dll
+LIST
