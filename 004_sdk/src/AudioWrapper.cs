@@ -146,9 +146,9 @@ namespace sdk {
       
       if(isReady) {
         int responseResult = (int)(uint)wParam;
-        // The upper 16 bits of wParam hold the result flag, for example 0x00010000 gives 1; the
-        // returned value is not used.
-        BOOL.IsTrue((int)(((uint)responseResult & 0xFFFF0000) >> 16));
+        // The upper 16 bits of wParam hold the result flag, for example 0x00010000 gives 1; it
+        // enables the transmit that enableMic disabled.
+        bool opened = BOOL.IsTrue((int)(((uint)responseResult & 0xFFFF0000) >> 16));
 
         // lParam is read without a null check, so the native side must always supply a
         // PARAMW_AUDIOINFO here.
@@ -156,6 +156,7 @@ namespace sdk {
 
         lock (Lock) {
           // Codec info is stored only while a transmit is enabled.
+          _transmitCtx._enabled = opened;
           if(_transmitCtx._enabled) {
             _transmitCtx._audioCodecInfo = (PARAMWS_AUDIOCODECINFO)paramAudioInfo;
           }

@@ -630,7 +630,8 @@ setAudioList (ChannelSet chs)
 
     int bytes_len = bytes != null ? bytes.Length : 0;
 
-    setAudioListImpl(bytes, bytes_len);
+    // A ChannelSet gives camera numbers: the _v2 list form, as in setCameraList.
+    if (IsReady) watch_setAudioList_v2(_handle, _channel, bytes, bytes_len);
   }
 }
 
@@ -647,7 +648,8 @@ public void
 setAudioListImpl (byte [] audios, int length)
 {
   if (IsReady) {
-    watch_setAudioList_v2(_handle, _channel, audios, length);
+    // One on/off byte per camera (AudioWrapper's lists): the plain form, as in setCameraListBools.
+    watch_setAudioList(_handle, _channel, audios, length);
   }
 }
 

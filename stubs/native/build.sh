@@ -10,4 +10,8 @@ while read -r src lib; do
 done <<'LIST'
 foundation.c taldetecFoundationWin64.dll
 common.c taldetecCommonWin64.dll
+watch.c taldetecWatchWin64.dll
+admin.c taldetecAdminWin64.dll
+audio.c taldetecAudioWin64.dll
+idle.c PKIdleCsSampler.dll
 LIST
