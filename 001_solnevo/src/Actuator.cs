@@ -6,6 +6,8 @@ using System.Diagnostics;
 using System.Windows;
 using System.Runtime.InteropServices;
 using sdk;
+using Rect = System.Windows.Rect;
+using TimeSpan = System.TimeSpan;
 
 namespace solnevo
 {
@@ -194,7 +196,7 @@ namespace solnevo
                     //
                     if (!_frameBuffer.available(fe.HostCamera))
                     {
-                        _frameBuffer.discardGoP(fe.HostCamera);
+                        _frameBuffer.discardGoP((int)fe.HostCamera, true);
                         Profile.printScreen(-1, "GoP Discarded for Ch.{0:D02} Buffer", fe.HostCamera);
                     }
                 }
@@ -260,7 +262,7 @@ namespace solnevo
         /// </summary>
         public void discard(ChannelStreamSet css)
         {
-            _frameBuffer?.discard(css);
+            _frameBuffer?.discard(css, true);
             //
             _decodingFrames.reset(css);
         }
@@ -271,7 +273,7 @@ namespace solnevo
         /// </summary>
         public void discardGoP(ChannelStreamSet css)
         {
-            _frameBuffer?.discardGoP(css);
+            _frameBuffer?.discardGoP(css, true);
 
             _decodingFrames?.reset(css);
         }
@@ -342,7 +344,7 @@ namespace solnevo
                             FrameElement fr = _dummyFrameBuffer.last(fe.HostCamera);
                             if (fr != null && fr.CameraSpot == fe.CameraSpot)
                             {
-                                FrameQueueMap fqmDecodingFrameMap = _decodingFrames.findFrameMap(fe.HostCamera);
+                                sdk.FrameMap fqmDecodingFrameMap = _decodingFrames.findFrameMap(fe.HostCamera);
                                 if (fqmDecodingFrameMap?.count() > 0)
                                 {
                                     FrameElement fs = _frameBuffer.peek();

@@ -37,12 +37,12 @@ namespace solnevo
         }
 
         /// <summary>
-        /// The locked overloads route through sdk._la.access; the bool argument passed first is
+        /// The locked overloads route through _la.access; the bool argument passed first is
         /// true for calls that modify state and false for read-only calls.
         /// </summary>
         public void reset(sdk.ChannelSet chs, bool locked = false)
         {
-            sdk._la.access<sdk.ChannelSet>(true, reset, chs, locked);
+            _la.access<sdk.ChannelSet>(true, reset, chs, locked);
         }
         public void reset()
         {
@@ -86,7 +86,7 @@ namespace solnevo
 
         public sdk.FrameMap findFrameMap(int channel, bool locked = false)
         {
-            return sdk._la.access<int, sdk.FrameMap>(findFrameMap, channel, locked);
+            return _la.access<int, sdk.FrameMap>(findFrameMap, channel, locked);
         }
         public sdk.FrameMap findFrameMap(int channel)
         {
@@ -104,7 +104,7 @@ namespace solnevo
         /// </summary>
         public FrameElement popFrame(int channel, long dts, bool locked = false)
         {
-            return sdk._la.access<int, long, FrameElement>(true, popFrame, channel, dts, locked);
+            return _la.access<int, long, FrameElement>(true, popFrame, channel, dts, locked);
         }
         // atomic
         public FrameElement popFrame(int channel, long dts)
@@ -119,7 +119,7 @@ namespace solnevo
 
         public FrameElement peekFrame(int channel, long dts, bool locked = false)
         {
-            return sdk._la.access<int, long, sdk.FrameElement>(false, peekFrame, channel, dts, locked);
+            return _la.access<int, long, sdk.FrameElement>(false, peekFrame, channel, dts, locked);
         }
 
         // atomic
@@ -135,7 +135,7 @@ namespace solnevo
 
         public bool pushFrame(sdk.FrameElement fe, bool locked = false)
         {
-            return sdk._la.access<sdk.FrameElement, bool>(true, pushFrame, fe, locked);
+            return _la.access<sdk.FrameElement, bool>(true, pushFrame, fe, locked);
         }
         // atomic
         public bool pushFrame(sdk.FrameElement fe)
@@ -156,7 +156,7 @@ namespace solnevo
 
         public int count(bool locked = false)
         {
-            return sdk._la.access<int>(-1, count, locked);
+            return _la.access<int>(-1, count, locked);
         }
         public int count()
         {

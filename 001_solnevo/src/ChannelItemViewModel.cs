@@ -14,7 +14,7 @@ namespace solnevo
 
         private readonly ChannelItemDataObject _dataObject;
 
-        public ChannelItemViewModel(ChannelItemDataObject dataObject, ChannelItemViewModel parent)
+        public ChannelItemViewModel(ChannelItemDataObject dataObject, ChannelItemViewModel parent = null)
           : base(parent, true)
         {
             _dataObject = dataObject;

@@ -251,6 +251,14 @@ namespace solnevo
 			return playback(STORAGE_PLAYBACK_CMD.PLAY, null, locked);
 		}
 
+		/// <summary>
+		/// Pauses playback, handing the storage the rollback info kept by setRollbackInfo.
+		/// </summary>
+		public bool pause(bool locked = false)
+		{
+			return pause(_rollback, locked);
+		}
+
 		public bool next(bool locked = false)
 		{
 			return playback(STORAGE_PLAYBACK_CMD.NEXT_FRM, null, locked);
@@ -472,6 +480,24 @@ namespace solnevo
 			_hasPrivacyZone.set(availability);
 
 			return STORAGE_ERROR.IS_NO_ERROR(getLastError());
+		}
+
+		/// <summary>
+		/// The clip's privacy zones by camera, from the storage; a camera listed twice gets the
+		/// zones of both entries.
+		/// </summary>
+		private Dictionary<int, List<RectF>> buildPrivacyZones()
+		{
+			var zones = new Dictionary<int, List<RectF>>();
+			foreach (var info in getPrivacyZoneInfo())
+			{
+				if (!zones.TryGetValue(info.Channel, out var rects))
+				{
+					zones[info.Channel] = rects = new List<RectF>();
+				}
+				rects.AddRange(info.Zones ?? new List<RectF>());
+			}
+			return zones;
 		}
 
 		public void clearPrivacyZones(bool locked = false) => _la.access(true, this.clearPrivacyZones, locked);

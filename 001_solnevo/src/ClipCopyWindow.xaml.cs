@@ -8,6 +8,7 @@ using System.Windows.Threading;
 using Xceed.Wpf.Toolkit;
 
 using sdk;
+using Range = sdk.Range;
 
 namespace solnevo
 {
@@ -843,11 +844,11 @@ namespace solnevo
                 // choices go back to their defaults.
                 initializeSaveVideoElements();
 
-                progressTopMsgId = PhaseMessage.toStringCode(VideoSaver.PHASE.INITIALIZE);
+                progressTopMsgId = PhaseMessage.toStringCode((VideoSaver.PHASE)VideoSaver.PHASE.INITIALIZE);
             }
             else
             {
-                progressTopMsgId = PhaseMessage.toStringCode(ClipCopier.PHASE.INITIALIZE);
+                progressTopMsgId = PhaseMessage.toStringCode((ClipCopier.PHASE)ClipCopier.PHASE.INITIALIZE);
             }
 
             toggleChannelTreeViewItemsLimitation(isAsVideo);
@@ -871,11 +872,11 @@ namespace solnevo
 
             if (SaveAsVideoRdo.IsChecked.GetValueOrDefault())
             {
-                progressTopMsgId = PhaseMessage.toStringCode(VideoSaver.PHASE.INITIALIZE);
+                progressTopMsgId = PhaseMessage.toStringCode((VideoSaver.PHASE)VideoSaver.PHASE.INITIALIZE);
             }
             else
             {
-                progressTopMsgId = PhaseMessage.toStringCode(ClipCopier.PHASE.INITIALIZE);
+                progressTopMsgId = PhaseMessage.toStringCode((ClipCopier.PHASE)ClipCopier.PHASE.INITIALIZE);
             }
 
             ProgDurationDesc.Content = "";

@@ -2,6 +2,7 @@ using sdk;
 using System;
 using System.Windows;
 using System.Windows.Threading;
+using TimeSpan = System.TimeSpan;
 
 namespace solnevo
 {
@@ -128,7 +129,7 @@ namespace solnevo
                 {
                     // The AlertBox is created only once; later shows reuse it until its Closed
                     // handler clears the field.
-                    _timerBox = new AlertBox(_owner, 336, (UInt32)EXPIRE_MSG_COL.INFORM_OVER_TIMELIMIT, timeout);
+                    _timerBox = new AlertBox(_owner, 336, (Int32)EXPIRE_MSG_COL.INFORM_OVER_TIMELIMIT, timeout);
                     _timerBox.IsVisibleChanged += this.onTimerBoxVisibilityChanged;
                 }
 
@@ -222,7 +223,7 @@ namespace solnevo
             {
                 if( _timerBox == null)
                 {
-                    _timerBox = new AlertBox(_owner, 336, (UInt32)EXPIRE_MSG_COL.INFORM_OVER_TIMELIMIT, timeout);
+                    _timerBox = new AlertBox(_owner, 336, (Int32)EXPIRE_MSG_COL.INFORM_OVER_TIMELIMIT, timeout);
                 }
                 _timerBox.TimeOut = timeout;
             }

@@ -1,8 +1,6 @@
 using System;
 using sdk;
 
-using static sdk.CONSTANTS;
-
 namespace solnevo
 {
     public class ClipPlayer : DisposableBase, IClipPlayerListener
@@ -172,7 +170,7 @@ namespace solnevo
                     // already playing and no PLAY begin will arrive.
                     _fnOnPlayBegin = Reference.nullify(ref fnOnBegin);                    
 
-                    if (!(ret = _clip.play(isStepCommand: false)))
+                    if (!(ret = _clip.play()))
                     {
                         fnOnFailed.invoke();
                         break;
@@ -258,7 +256,7 @@ namespace solnevo
                             // the loader is being paused here.
                             _blockProceed.set(true);
 
-                            if(_clip.pause())
+                            if(_clip.pause(null))
                             {
                                 // Waits until the speed reported through onPlayerSpeedChanged
                                 // drops to 0 before the after-pause step runs.
@@ -592,7 +590,7 @@ namespace solnevo
                             }
                             else
                             {
-                                _clip.pause();
+                                _clip.pause(null);
                             }
                         }
                     };
@@ -601,7 +599,7 @@ namespace solnevo
                     _screen.proceed(null).setActionOnEndOfPlay(() =>
                     {
                         _screen.Actuator.resetDecoder();
-                        _screen.pause(fnOnScreenPaused: fnOnScreenPaused, blocked: true);
+                        _screen.pause(fnOnScreenPaused: fnOnScreenPaused);
                     }).push(FrameElement.End);                                         
                 }
             }

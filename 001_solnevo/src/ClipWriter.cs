@@ -1,6 +1,5 @@
 using System;
 using sdk;
-using sdk.api;
 using System.IO;
 
 namespace solnevo

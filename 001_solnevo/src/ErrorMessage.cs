@@ -16,18 +16,18 @@ namespace solnevo
             var errorCode = -1;
             switch (error) {
 
-                case VideoSaver.ERROR.VIDEO_SAVE_ERR_SOURCE_RELEASED: errorCode = 177; break;
-                case VideoSaver.ERROR.VIDEO_SAVE_ERR_NO_SPACE: errorCode = 258; break;
-                case VideoSaver.ERROR.VIDEO_SAVE_ERR_HEADER: errorCode = StringTable.ERRMSG_SAVE_ERROR_HEADER; break;
-                case VideoSaver.ERROR.VIDEO_SAVE_ERR_VIDEO: errorCode = StringTable.ERRMSG_SAVE_ERROR_VIDEO; break;
-                case VideoSaver.ERROR.VIDEO_SAVE_ERR_AUDIO: errorCode = StringTable.ERRMSG_SAVE_ERROR_AUDIO; break;
-                case VideoSaver.ERROR.VIDEO_SAVE_ERR_BODY: errorCode = StringTable.ERRMSG_SAVE_ERROR_BODY; break;
-                case VideoSaver.ERROR.VIDEO_SAVE_ERR_FOOTER: errorCode = StringTable.ERRMSG_SAVE_ERROR_FOOTER; break;
+                case VideoSaver.ERROR.CANCELED: errorCode = 177; break;
+                case VideoSaver.ERROR.CANCELATION_FAILED: errorCode = 258; break;
+                case VideoSaver.ERROR.NOT_ENOUGH_MEMORY: errorCode = StringTable.ERRMSG_SAVE_ERROR_HEADER; break;
+                case VideoSaver.ERROR.FAILED_OPEN_FILE: errorCode = StringTable.ERRMSG_SAVE_ERROR_VIDEO; break;
+                case VideoSaver.ERROR.FAILED_CREATE_FILE: errorCode = StringTable.ERRMSG_SAVE_ERROR_AUDIO; break;
+                case VideoSaver.ERROR.FAILED_CREATE_STREAM: errorCode = StringTable.ERRMSG_SAVE_ERROR_BODY; break;
+                case VideoSaver.ERROR.UNSUPPORTED_CODEC: errorCode = StringTable.ERRMSG_SAVE_ERROR_FOOTER; break;
                 // A source-file error reuses the "failed to get images" stop-reason text.
-                case VideoSaver.ERROR.VIDEO_SAVE_ERR_SRC_FILE: errorCode = StringTable.RQMSG_CLIP_SAVE_STOP_REASON_FAILED_TO_GET_IMAGES; break;
-                case VideoSaver.ERROR.VIDEO_SAVE_ERR_ETC: errorCode = StringTable.ERRMSG_SAVE_ERROR_ETC; break;
+                case VideoSaver.ERROR.NO_FRAME: errorCode = StringTable.RQMSG_CLIP_SAVE_STOP_REASON_FAILED_TO_GET_IMAGES; break;
+                case VideoSaver.ERROR.UNKNOWN: errorCode = StringTable.ERRMSG_SAVE_ERROR_ETC; break;
 
-                case VideoSaver.ERROR.VIDEO_SAVE_ERR_UNDEFINED: errorCode = 303; break;
+                case VideoSaver.ERROR.START_FAILED: errorCode = 303; break;
             }
             return errorCode;
         }
@@ -113,11 +113,11 @@ namespace solnevo
             {
                 // An invalid state uses id 177, the same as a released saver source and an invalid
                 // reader state.
-                case ClipFrameLoader.ERROR.CLIP_FRAME_LOAD_ERROR_INVALID_STATE: resultCode = 177; break;
-                case ClipFrameLoader.ERROR.CLIP_FRAME_LOAD_ERROR_NO_SEGMENT: resultCode = StringTable.ERRMSG_CLIP_FRAME_LOAD_ERROR_NO_SEGMENT; break;
+                case ClipFrameLoader.ERROR.CANCELED: resultCode = STR.CANCELED; break;
+                case ClipFrameLoader.ERROR.CLIP_NOT_OPENED: resultCode = STR.CLIP_NOT_OPENED; break;
                 // Invalid segment info and an invalid range show the same message.
-                case ClipFrameLoader.ERROR.CLIP_FRAME_LOAD_ERROR_INVAILD_SEGMENT_INFO: resultCode = StringTable.ERRMSG_CLIP_FRAME_LOAD_ERROR_INVAILD_RANGE; break;
-                case ClipFrameLoader.ERROR.CLIP_FRAME_LOAD_ERROR_INVALID_RANGE: resultCode = StringTable.ERRMSG_CLIP_FRAME_LOAD_ERROR_INVAILD_RANGE; break;
+                case ClipFrameLoader.ERROR.FRAME_INDEXING_FAILED: resultCode = STR.FRAME_INDEXING_FAILED; break;
+                case ClipFrameLoader.ERROR.FRAME_COLLECTING_FAILED: resultCode = STR.FRAME_LOADING_FAILURE; break;
             }
             return resultCode;
         }
@@ -131,18 +131,18 @@ namespace solnevo
             var resultCode = StringTable.ERRMSG_SAVE_ERROR_ETC;
             switch (error)
             {
-                case ClipReader.ERROR.CLIP_READ_ERROR_INVALID_STATE: resultCode = 177; break;
-                case ClipReader.ERROR.CLIP_READ_ERROR_INVAILD_INFO: resultCode = 240; break;
-                case ClipReader.ERROR.CLIP_READ_ERROR_META_MISSING: resultCode = 91; break;
-                case ClipReader.ERROR.CLIP_READ_ERROR_TIMEOUT: resultCode = 44; break;
-                case ClipReader.ERROR.CLIP_READ_ERROR_META_SIZE: resultCode = 125; break;
-                case ClipReader.ERROR.CLIP_READ_ERROR_EVENT_MISSING: resultCode = 124; break;
-                case ClipReader.ERROR.CLIP_READ_ERROR_NO_SEGMENT: resultCode = 161; break;
-                case ClipReader.ERROR.CLIP_READ_ERROR_ETC: resultCode = 105; break;
-                case ClipReader.ERROR.CLIP_READ_ERROR_CANCELED: resultCode = 249; break;
-                case ClipReader.ERROR.CLIP_READ_ERROR_IMAGE_LOAD_MISSING: resultCode = 338; break;
-                case ClipReader.ERROR.CLIP_READ_ERROR_VIDEO_SOURCE_LOAD_MISSING: resultCode = 339; break;
-                case ClipReader.ERROR.CLIP_READ_ERROR_AUDIO_SOURCE_LOAD_MISSING: resultCode = 335; break;
+                case ClipReader.ERROR.CANCELED: resultCode = 177; break;
+                case ClipReader.ERROR.CLIP_NOT_INITIALIZED: resultCode = 240; break;
+                case ClipReader.ERROR.UNSUPPORTED_STORAGE: resultCode = 91; break;
+                case ClipReader.ERROR.INVALID_PASSWORD: resultCode = 44; break;
+                case ClipReader.ERROR.FILE_NOT_EXIST: resultCode = 125; break;
+                case ClipReader.ERROR.BROKEN_SYSTEM_LOCALE: resultCode = 124; break;
+                case ClipReader.ERROR.REQUIRES_UNSUPPORTED_META_FEATURE: resultCode = 161; break;
+                case ClipReader.ERROR.INVALID_META_HEADER: resultCode = 105; break;
+                case ClipReader.ERROR.FILE_IO_FAILURE: resultCode = 249; break;
+                case ClipReader.ERROR.TIME_EXPIRATION_INFO_INVALID: resultCode = 338; break;
+                case ClipReader.ERROR.TIME_SERVER_CONNECTION_FAILURE: resultCode = 339; break;
+                case ClipReader.ERROR.TIME_EXPIRED: resultCode = 335; break;
             }
             return resultCode;
         }
@@ -161,11 +161,11 @@ namespace solnevo
             switch (exp)
             {
                 case TIME_EXPIRATION_ERROR.CHECK_TIME:
-                    errorCode = (Int32)ClipReader.ERROR.CLIP_READ_ERROR_IMAGE_LOAD_MISSING; break;
+                    errorCode = (Int32)ClipReader.ERROR.TIME_SERVER_CONNECTION_FAILURE; break;
                 case TIME_EXPIRATION_ERROR.OVER_THE_EXPIRING_TIME:
-                    errorCode = (Int32)ClipReader.ERROR.CLIP_READ_ERROR_VIDEO_SOURCE_LOAD_MISSING; break;
+                    errorCode = (Int32)ClipReader.ERROR.TIME_EXPIRED; break;
                 case TIME_EXPIRATION_ERROR.INIT_FAILED:
-                    errorCode = (Int32)ClipReader.ERROR.CLIP_READ_ERROR_AUDIO_SOURCE_LOAD_MISSING; break;
+                    errorCode = (Int32)ClipReader.ERROR.TIME_EXPIRATION_INFO_INVALID; break;
             }
             return (ClipReader.ERROR)errorCode;
         }
@@ -175,17 +175,17 @@ namespace solnevo
             var resultCode = StringTable.ERRMSG_SAVE_ERROR_ETC;
             switch (error)
             {
-                case MetaDataReader.ERROR.CLIP_META_ERR_LIST: resultCode = 211; break;
-                case MetaDataReader.ERROR.CLIP_META_ERR_PARSE: resultCode = 212; break;
-                case MetaDataReader.ERROR.CLIP_META_ERR_SEG_TIME: resultCode = 213; break;
-                case MetaDataReader.ERROR.CLIP_META_ERR_OPEN_FILE: resultCode = 214; break;
-                case MetaDataReader.ERROR.CLIP_META_ERR_INVALID_FILE: resultCode = 216; break;
-                case MetaDataReader.ERROR.CLIP_META_ERR_INVALID_FILE_SIZE: resultCode = 217; break;
-                case MetaDataReader.ERROR.CLIP_META_ERR_INVALID_LIST: resultCode = 177; break;
-                case MetaDataReader.ERROR.CLIP_META_ERR_ETC: resultCode = 105; break;
+                case MetaDataReader.ERROR.NO_ELEMENT: resultCode = 211; break;
+                case MetaDataReader.ERROR.FAILED_BEGIN: resultCode = 212; break;
+                case MetaDataReader.ERROR.FAILED_READ_ELEMENT: resultCode = 213; break;
+                case MetaDataReader.ERROR.FAILED_END: resultCode = 214; break;
+                case MetaDataReader.ERROR.INVALID_JSON_VERSION: resultCode = 216; break;
+                case MetaDataReader.ERROR.DATA_CONTEXT_UPDATE_FAILED: resultCode = 217; break;
+                case MetaDataReader.ERROR.CANCELED: resultCode = 177; break;
+                case MetaDataReader.ERROR.INVALID_META_DATA: resultCode = 105; break;
                 // The undefined error and ETC share id 105.
-                case MetaDataReader.ERROR.CLIP_META_ERR_UNDEFINED: resultCode = 105; break;
-                case MetaDataReader.ERROR.CLIP_META_ERR_PARSE_OUT_OF_MEMORY: resultCode = 125; break;
+                case MetaDataReader.ERROR.INVALID_JSON_MAGIC: resultCode = 105; break;
+                case MetaDataReader.ERROR.FILE_NOT_EXIST: resultCode = 125; break;
             }
             return resultCode;
         }
@@ -200,20 +200,20 @@ namespace solnevo
             var resultCode = -1;
             switch (error)
             {
-                case MetaDataWriter.ERROR.CLIP_META_ERR_FAILED_TO_OPEN: resultCode = 76; break;
-                case MetaDataWriter.ERROR.CLIP_META_ERR_FILE_WRITE: resultCode = 211; break;
-                case MetaDataWriter.ERROR.CLIP_META_ERR_FILE_SIZE: resultCode = 297; break;
-                case MetaDataWriter.ERROR.CLIP_META_ERR_HEADER_CREATE: resultCode = 87; break;
-                case MetaDataWriter.ERROR.CLIP_META_ERR_HEADER_START: resultCode = 298; break;
-                case MetaDataWriter.ERROR.CLIP_META_ERR_HEADER_END: resultCode = 299; break;
-                case MetaDataWriter.ERROR.CLIP_META_ERR_SEG_TIME: resultCode = 300; break;
-                case MetaDataWriter.ERROR.CLIP_META_ERR_MEM_ALLOC: resultCode = 296; break;
+                case MetaDataWriter.ERROR.CANCELED: resultCode = 76; break;
+                case MetaDataWriter.ERROR.NO_ELEMENT: resultCode = 211; break;
+                case MetaDataWriter.ERROR.FAILED_GEN: resultCode = 297; break;
+                case MetaDataWriter.ERROR.FAILED_WRITING: resultCode = 87; break;
+                case MetaDataWriter.ERROR.FAILED_FINALIZING: resultCode = 298; break;
+                case MetaDataWriter.ERROR.FAILED_INDEX_CALC: resultCode = 299; break;
+                case MetaDataWriter.ERROR.INVALID_INDEX_RANGE: resultCode = 300; break;
+                case MetaDataWriter.ERROR.FAILED_MEASURE_BEGIN: resultCode = 296; break;
                 // Memory-allocation, list and segment-list errors share id 296.
-                case MetaDataWriter.ERROR.CLIP_META_ERR_LIST: resultCode = 296; break;
-                case MetaDataWriter.ERROR.CLIP_META_ERR_SEG_LIST: resultCode = 296; break;
-                case MetaDataWriter.ERROR.CLIP_META_ERR_ETC: resultCode = 87; break;
-                case MetaDataWriter.ERROR.CLIP_META_ERR_UNDEFINED: resultCode = 87; break;
-                case MetaDataWriter.ERROR.CLIP_META_ERR_INVALID_STATE: resultCode = 87; break;
+                case MetaDataWriter.ERROR.FAILED_MEASURE: resultCode = 296; break;
+                case MetaDataWriter.ERROR.FAILED_END: resultCode = 296; break;
+                case MetaDataWriter.ERROR.FILE_IO_FAILED: resultCode = 87; break;
+                case MetaDataWriter.ERROR.UNKNOWN: resultCode = 87; break;
+                case MetaDataWriter.ERROR.INVALID_PARAM: resultCode = 87; break;
             }
             return resultCode;
         }

@@ -64,7 +64,7 @@ namespace solnevo
         }
         public bool push(sdk.FrameElement e, bool locked)
         {
-            return sdk._la.access<sdk.FrameElement, bool>(true, push, e, locked);
+            return _la.access<sdk.FrameElement, bool>(true, push, e, locked);
         }
 
         public sdk.FrameElement peek()
@@ -82,7 +82,7 @@ namespace solnevo
         }
         public sdk.FrameElement peek(bool locked)
         {
-            return sdk._la.access<sdk.FrameElement>(peek, locked);
+            return _la.access<sdk.FrameElement>(peek, locked);
         }
 
         public sdk.FrameElement pop()
@@ -103,7 +103,7 @@ namespace solnevo
         }
         public sdk.FrameElement pop(bool locked)
         {
-            return sdk._la.access<sdk.FrameElement>(true, pop, locked);
+            return _la.access<sdk.FrameElement>(true, pop, locked);
         }
 
         public void clear(bool dispose)
@@ -160,12 +160,12 @@ namespace solnevo
         }
         public void clear(sdk.ChannelSet chs, bool dispose, bool locked)
         {
-            sdk._la.access<ChannelSet, bool>(true, clear, chs, dispose, locked);
+            _la.access<ChannelSet, bool>(true, clear, chs, dispose, locked);
         }
 
         public void clear(bool dispose, bool locked)
         {
-            sdk._la.access<bool>(true, clear, dispose, locked);
+            _la.access<bool>(true, clear, dispose, locked);
         }
 
         public int count()
@@ -180,7 +180,7 @@ namespace solnevo
         }
         public int count(bool locked)
         {
-            return sdk._la.access<int>(-1, count, locked);
+            return _la.access<int>(-1, count, locked);
         }
 
         public void cleanup()
@@ -272,7 +272,7 @@ namespace solnevo
         }
         public void setChannelStreamSet(sdk.ChannelStreamSet chss, bool locked)
         {
-            sdk._la.access<ChannelStreamSet>(true, setChannelStreamSet, chss, locked);
+            _la.access<ChannelStreamSet>(true, setChannelStreamSet, chss, locked);
         }
         public void setChannelStream(sdk.ChannelStream cs)
         {
@@ -280,7 +280,7 @@ namespace solnevo
         }
         public void setChannelStream(sdk.ChannelStream cs, bool locked)
         {
-            sdk._la.access<ChannelStream>(true, setChannelStream, cs, locked);
+            _la.access<ChannelStream>(true, setChannelStream, cs, locked);
         }
 
         public void clear(bool locked)
@@ -289,7 +289,7 @@ namespace solnevo
         }
         public void clear(sdk.ChannelSet chs, bool locked)
         {
-            sdk._la.access<ChannelSet>(true, clear, chs, locked);
+            _la.access<ChannelSet>(true, clear, chs, locked);
         }
         public void clear(sdk.ChannelSet chs)
         {
@@ -353,7 +353,7 @@ namespace solnevo
         */
         public sdk.FrameElement pop(bool locked)
         {
-            return sdk._la.access<sdk.FrameElement>( /* update */ true, pop, locked);
+            return _la.access<sdk.FrameElement>( /* update */ true, pop, locked);
         }
         public sdk.FrameElement pop()
         {
@@ -398,7 +398,7 @@ namespace solnevo
         }
         public sdk.FrameElement peek(bool locked)
         {
-            return sdk._la.access<sdk.FrameElement>(peek, locked);
+            return _la.access<sdk.FrameElement>(peek, locked);
         }
         // Get the frame at the top(the front of the queue) without poping
         // @pre No pre/post condtions.
@@ -448,7 +448,7 @@ namespace solnevo
         */
         public bool push(sdk.FrameElement e, bool locked)
         {
-            return sdk._la.access<sdk.FrameElement, bool>(/* update */ true, push, e, locked);
+            return _la.access<sdk.FrameElement, bool>(/* update */ true, push, e, locked);
         }
         public bool push(sdk.FrameElement e)
         {
@@ -530,7 +530,7 @@ namespace solnevo
         // @return Count of frame element in the queue
         public int count(bool locked)
         {
-            return sdk._la.access<int>(-1, count, locked);
+            return _la.access<int>(-1, count, locked);
         }
         public int count()
         {
@@ -540,7 +540,7 @@ namespace solnevo
 
         public int count(int channel, bool locked)
         {
-            return sdk._la.access<int, int>(-1, count, channel, locked);
+            return _la.access<int, int>(-1, count, channel, locked);
         }
         // Get count of channel queue
         // @pre No pre/post condtions.
@@ -583,7 +583,7 @@ namespace solnevo
         // @return percentage value of capacity
         public float used(int channel, bool locked)
         {
-            return sdk._la.access<int, float>(-1, used, channel, locked);
+            return _la.access<int, float>(-1, used, channel, locked);
         }
         // Check capacity in use in percentage
         // @pre No pre/post condtions.
@@ -612,7 +612,7 @@ namespace solnevo
         // @return percentage value of capacity
         public float used(sdk.ChannelSet chs, bool locked)
         {
-            return sdk._la.access<sdk.ChannelSet, float>(-1f, used, chs, locked);
+            return _la.access<sdk.ChannelSet, float>(-1f, used, chs, locked);
         }
         // Check capacity in use in percentage
         // @pre No pre/post condtions.
@@ -640,7 +640,7 @@ namespace solnevo
 
         public bool available(bool locked)
         {
-            return sdk._la.access<bool>(available, locked);
+            return _la.access<bool>(available, locked);
         }
         public bool available()
         {
@@ -668,7 +668,7 @@ namespace solnevo
         }
         public bool available(int channel, bool locked)
         {
-            return sdk._la.access<int, bool>(available, channel, locked);
+            return _la.access<int, bool>(available, channel, locked);
         }
 
         // Get capacity
@@ -678,7 +678,7 @@ namespace solnevo
         // @return Capacity
         public long capacity(bool locked)
         {
-            return sdk._la.access<long>(-1, capacity, locked);
+            return _la.access<long>(-1, capacity, locked);
         }
         public long capacity()
         {
@@ -692,7 +692,7 @@ namespace solnevo
         // @return No return value
         public void discard(bool dispose, bool locked)
         {
-            sdk._la.access<bool>(true, discard, dispose, locked);
+            _la.access<bool>(true, discard, dispose, locked);
         }
         public void discard(bool dispose)
         {
@@ -711,7 +711,7 @@ namespace solnevo
 
         public void discard(int channel, bool dispose, bool locked)
         {
-            sdk._la.access<int, bool>(true, discard, channel, dispose, locked);
+            _la.access<int, bool>(true, discard, channel, dispose, locked);
         }
         public void discard(int channel, bool dispose)
         {
@@ -738,7 +738,7 @@ namespace solnevo
 
         public void discard(sdk.ChannelSet chs, bool dispose, bool locked)
         {
-            sdk._la.access<ChannelSet, bool>(true, discard, chs, dispose, locked);
+            _la.access<ChannelSet, bool>(true, discard, chs, dispose, locked);
         }
         // Clear out all queues clean for given channel set
         // @pre No pre/post condtions.
@@ -821,7 +821,7 @@ namespace solnevo
 
         public void discardGoP(int channel, bool dispose, bool locked)
         {
-            sdk._la.access<int, bool>(true, discardGoP, channel, dispose, locked);
+            _la.access<int, bool>(true, discardGoP, channel, dispose, locked);
         }
         // Clear out only GoP queues for given channel set
         // @pre No pre/post condtions.
@@ -885,7 +885,7 @@ namespace solnevo
         }
         public void discardGoP(sdk.ChannelSet chs, bool dispose, bool locked)
         {
-            sdk._la.access<ChannelSet, bool>(true, discardGoP, chs, dispose, locked);
+            _la.access<ChannelSet, bool>(true, discardGoP, chs, dispose, locked);
         }
 
         public sdk.FrameElement last()
@@ -896,7 +896,7 @@ namespace solnevo
         }
         public sdk.FrameElement last(bool locked=false)
         {
-            return sdk._la.access<sdk.FrameElement>(last, locked);
+            return _la.access<sdk.FrameElement>(last, locked);
         }
         public sdk.FrameElement last(int channel)
         {
@@ -910,7 +910,7 @@ namespace solnevo
         }
         public sdk.FrameElement last(int channel, bool locked)
         {
-            return sdk._la.access<int, sdk.FrameElement>(last, channel, locked);
+            return _la.access<int, sdk.FrameElement>(last, channel, locked);
         }
 
         public void print(int channel)
@@ -940,7 +940,7 @@ namespace solnevo
         }
         public void print(int channel, bool locked)
         {
-            sdk._la.access<int>(true, print, channel, locked);
+            _la.access<int>(true, print, channel, locked);
         }
 
         protected override void onDisposingManaged(bool disposing)

@@ -4,7 +4,6 @@ using System.Windows.Threading;
 using System.Windows.Interop;
 using System.Runtime.CompilerServices;
 using System.Windows.Controls;
-using Application;
 using System.Management;
 
 namespace solnevo

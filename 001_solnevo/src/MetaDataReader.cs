@@ -5,9 +5,7 @@ using System.Threading;
 using FontAwesome.WPF;
 using Newtonsoft.Json;
 using solnevo;
-using pk.ViewModels;
 using sdk;
-using Schema;
 using static sdk.STORAGE_ERROR;
 namespace solnevo
 {
@@ -165,6 +163,7 @@ namespace solnevo
                 public const int IN_PROGRESS = 1;
                 public const int DONE = 2;
             }
+            LockableAccess<SRWLockable, ReaderWriterLockSlim, ScopedSRWLock, SRWGuardFactory> _la => dj; // d4: the SRWLockable's access
             Dictionary<int, TaskResult> _indexResultMap;//object index to task result map
             int _camera = CAMERA.INVALID;
             int _status = STATUS.INVALID;
@@ -196,7 +195,7 @@ namespace solnevo
             public Dictionary<int, TaskResult> IndexResultMap { get { return indexResultMap(true); } set { setIndexResultMap(value, true); } }
         }
         public MetaDataReader(Clip clip, Action onDone = null, Action<int> onUpdate = null, bool manualStart = false)
-            : base(null, null, onDone)
+            : base(null, null, onDone, true)
         {
             _mode = MODE.PARALLEL;
             _taskIndex = -1;
@@ -224,7 +223,7 @@ namespace solnevo
                 int count = _workerCount - 1;
                 // Each parser passes itself as Param1 so that parse can poll it for cancellation
                 // through respond().
-                _workers.Add(count, () => { Worker<Worker, bool> parserWorker = new Worker<Worker, bool>(parse, null, null) { Name = "MetaDataReader_Parser" }; parserWorker.Param1 = parserWorker; if (!_manualStart) parserWorker.start(); return parserWorker; });
+                _workers.Add(count, () => { Worker<Worker, bool> parserWorker = new Worker<Worker, bool>(parse, null, null, true) { Name = "MetaDataReader_Parser" }; parserWorker.Param1 = parserWorker; if (!_manualStart) parserWorker.start(); return parserWorker; });
             }
             // With manualStart the caller must start this reader and every parser worker itself.
             if (!_manualStart)
@@ -555,7 +554,7 @@ namespace solnevo
             }
             else
             {
-                Profile.printGeneral(-1, "MetaDataReader : Parsing Item Failed {0}", ErrorMessage.toString(error));
+                Profile.printGeneral(-1, "MetaDataReader : Parsing Item Failed {0}", ErrorMessage.toString((ERROR)error));
             }
             return error;
         }
@@ -938,7 +937,7 @@ namespace solnevo
                                 if (Failed)
                                     break;
                                 if (Singleton<Preference>.get().PretendHeavyWorkload)
-                                    System.Threading.Thread.Sleep(TimeSpan.FromSeconds(5));
+                                    System.Threading.Thread.Sleep(System.TimeSpan.FromSeconds(5));
                                 TaskResult result = indexToResultMap[key];
                                 if (null == result)
                                 {

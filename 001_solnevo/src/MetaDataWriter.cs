@@ -60,7 +60,7 @@ namespace solnevo
         private JsonSerializerSettings      _setting = new JsonSerializerSettings { Formatting = Newtonsoft.Json.Formatting.None };
 
         public MetaDataWriter(Clip clip, PrivacyContext context, MetaDataWriterOption opt, int mode = (int)MODE.WRITE, bool manualStart = true) 
-                : base()
+                : base(null, null, null, manualStart)
         {
             _name = "MetaDataWriter";
             _clip = clip;

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 
 using sdk;
+using Point = System.Windows.Point;
 
 namespace solnevo
 {

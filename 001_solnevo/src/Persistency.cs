@@ -128,6 +128,8 @@ namespace solnevo
     {
         public const int P = 0, T = 1, Z = 2;
         public const int ABS = 0, REL = 1;
+        public struct TYPE { public const int PAN = P, TILT = T, ZOOM = Z; }
+        public struct COORD { public const int ABSOLUTE = ABS, RELATIVE = REL; }
 
         /// <summary>
         /// PTZ is a struct that shares its arrays by reference. A copy has its own Selected and

@@ -5,7 +5,6 @@ using System.Windows;
 namespace solnevo
 {
     using sdk;
-    using MediaPoint.Native;
 
     public partial class Preference
     {

@@ -1,6 +1,5 @@
 namespace solnevo
 {
-    using pk.sdk;
 
     public partial class Preference
     {

@@ -1,11 +1,9 @@
 using System;
 
 using sdk;
-using pk.sdk;
 
 using System.IO;
 
-using MediaPoint.Native;
 
 namespace solnevo
 {

@@ -687,7 +687,7 @@ namespace solnevo
     }
 
     public Spot keyFrameSpot(int ch, int fidx, bool xAsKey = true, bool locked = false) => _la.access(keyFrameSpot, ch, fidx, xAsKey, locked);
-    public Spot keyFrameSpot(int ch, int fidx, bool xAsKey = true)
+    public Spot keyFrameSpot(int ch, int fidx, bool xAsKey)
     {
       return spotByIndex(ch, keyFrameIndex(ch, fidx, xAsKey));
     }
@@ -960,7 +960,7 @@ namespace solnevo
     }
 
     public Scope timeRangeToScope(ChannelSet chs, Time bt, Time et, bool keyConsiderence = true, bool locked = false) => _la.access(timeRangeToScope, chs, bt, et, keyConsiderence, locked);
-    public Scope timeRangeToScope(ChannelSet chs, Time bt, Time et, bool keyConsiderence = true)
+    public Scope timeRangeToScope(ChannelSet chs, Time bt, Time et, bool keyConsiderence)
     {
       return Core.dataContextTimeRangeToScope(chs, bt, et, keyConsiderence);
     }

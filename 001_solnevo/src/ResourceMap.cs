@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using sdk;
+using Color = System.Windows.Media.Color;
 
 namespace solnevo
 {
@@ -106,6 +107,10 @@ namespace solnevo
                 addUri(RES_URI.USB3_2);
                 addUri(RES_URI.USB3_2_LIGHTGREY);
                 addUri(RES_URI.USB3_2_2x2);
+                // Images the code looks up besides the list above: ScreenPane's no-signal texture
+                // and ClipCopyWindow's password-rule button.
+                addUri(RES_URI.NO_SIGNAL);
+                addUri(RES_URI.QUESTION_PNG);
             }
         }
 

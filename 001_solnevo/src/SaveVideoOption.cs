@@ -2,6 +2,7 @@ using sdk;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Range = sdk.Range;
 
 namespace solnevo
 {
@@ -99,7 +100,7 @@ namespace solnevo
                         Tuple<int, int> range = Core.saveVideoOptionRange(nType, type);
                         // The first codec with no range ends the lookup for the remaining ones.
                         if (range == null) break;
-                        _codecFileSizes.setAt(type, new MinMax<int>(range));
+                        _codecFileSizes.setAt(type, new MinMax<int>(range.Item1, range.Item2));
                     }
                     continue;
 
@@ -110,7 +111,7 @@ namespace solnevo
                 if (tmReturn == null) break;
                 // Only the first range per type is kept.
                 if (!_ranges.contains((int)nType))
-                    _ranges[nType] = new MinMax<int>(tmReturn);
+                    _ranges[nType] = new MinMax<int>(tmReturn.Item1, tmReturn.Item2);
             }
         }
         #endregion

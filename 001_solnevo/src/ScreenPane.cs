@@ -15,6 +15,7 @@ using Size = System.Windows.Size;
 using Rect = System.Windows.Rect;
 using Point = System.Windows.Point;
 using Image = System.Windows.Controls.Image;
+using TimeSpan = System.TimeSpan;
 
 namespace solnevo {
     public class ScreenPane : sdk.DisposableBase {
@@ -151,7 +152,7 @@ namespace solnevo {
         public bool Paused => _actuator?.Paused ?? false;
 
         public sdk.FrameElement LastFrameDrawn => _actuator?.LastFrameDrawn;
-        public sdk.FrameElement LastFrame => _actuator?.FrameBuffer.last(realtime:true);
+        public sdk.FrameElement LastFrame => _actuator?.FrameBuffer.last(locked: true);
 
 
         protected bool initializeBufferController() {
@@ -181,7 +182,7 @@ namespace solnevo {
                 _layout = layout;
                 // Always builds 64 panes keyed 0..63, whatever the layout's pane count; layouts
                 // only toggle Visible on them, so pane(idx) never misses for a valid index.
-                _panes = new List<int>().addRange(64, null).transform(e => createCameraPane(e), new Dictionary<int, CameraPane>());
+                _panes = new List<int>().addRange(0, 63).transform(e => createCameraPane(e), new Dictionary<int, CameraPane>());
                 _channels = chs;
                 _selectedIndex = 0;
                 if (setChannelPaneMap(_channels)) {
@@ -235,7 +236,7 @@ namespace solnevo {
                 ret = _hostCameraMap[hostcamera];
             return ret;
         }
-        public bool setLayout(int lid, bool resetPanes, bool render) {
+        public bool setLayout(int lid, bool resetPanes = false, bool render = true) {
             bool ret = lid != -1;
             if (ret) {
                 int oid = _layout.ID;
@@ -303,7 +304,7 @@ namespace solnevo {
                                 // painter lock. setPanesByLayout takes the pane lock and then the
                                 // painter lock in the same order, so keep this order to avoid
                                 // deadlock.
-                                using (((sdk.Lockable<sdk.SRWLockable, ReaderWriterLockSlim, sdk.ScopedSRWLock, sdk.SRWGuardFactory>)_painter).Lock.guard(true, null)) {
+                                using (_painter.Lock.guard(true, null)) {
                                     pane.LastFrame = null;
                                     if (indices.Contains(pidx)) {
                                         int ch = _hostCameraMap.First(kv => kv.Value == pidx).Key;
@@ -468,7 +469,7 @@ namespace solnevo {
                                 }
                                 CameraPane pane = panes[i];
                                 using (pane.Lock.guard(true, null)) {
-                                    using (((sdk.Lockable<sdk.SRWLockable, ReaderWriterLockSlim, sdk.ScopedSRWLock, sdk.SRWGuardFactory>)_painter).Lock.guard(true, null)) {
+                                    using (_painter.Lock.guard(true, null)) {
                                         pane.Visible = true;
                                         pane.PaneRect = rc;
                                         pane.HarborRect = CameraPane.calcHarborRect(rc);
@@ -499,7 +500,7 @@ namespace solnevo {
                             else {
                                 CameraPane pane = panes[i];
                                 using (pane.Lock.guard(true, null)) {
-                                    using (((sdk.Lockable<sdk.SRWLockable, ReaderWriterLockSlim, sdk.ScopedSRWLock, sdk.SRWGuardFactory>)_painter).Lock.guard(true, null)) {
+                                    using (_painter.Lock.guard(true, null)) {
                                         pane.Visible = false;
                                     }
                                 }
@@ -511,7 +512,7 @@ namespace solnevo {
                         CameraPane pane = panes[0];
                         if (pane != null) {
                             using (pane.Lock.guard(true, null)) {
-                                using (((sdk.Lockable<sdk.SRWLockable, ReaderWriterLockSlim, sdk.ScopedSRWLock, sdk.SRWGuardFactory>)_painter).Lock.guard(true, null)) {
+                                using (_painter.Lock.guard(true, null)) {
                                     pane.Visible = true;
                                     pane.PaneRect = box;
                                     pane.HarborRect = CameraPane.calcHarborRect(box);
@@ -541,7 +542,7 @@ namespace solnevo {
                                 CameraPane pane2 = panes[i];
                                 if (pane2 != null) {
                                     using (pane2.Lock.guard(true, null)) {
-                                        using (((sdk.Lockable<sdk.SRWLockable, ReaderWriterLockSlim, sdk.ScopedSRWLock, sdk.SRWGuardFactory>)_painter).Lock.guard(true, null)) {
+                                        using (_painter.Lock.guard(true, null)) {
                                             pane2.Visible = false;
                                         }
                                     }
@@ -662,6 +663,9 @@ namespace solnevo {
         public void pause(bool wait = false) {
             _actuator.reservePause(wait, null);
         }
+        public void pause(Action fnOnScreenPaused) {
+            _actuator?.reservePause(false, fnOnScreenPaused);
+        }
 
         public void pause(bool wait, sdk.ChannelSet channels, sdk.ChannelSet clearChs, Action actionOnPaused, bool resetLastFrame=true, bool clearOut=false, bool clearBuf=true) {
             // The callback runs once the actuator has actually paused. Frames are cleared first,
@@ -669,7 +673,7 @@ namespace solnevo {
             // layout.
             _actuator?.reservePause(wait, () => {
                 if (clearBuf) {
-                    _actuator.clearBuffer(channels:clearChs, resetLastFrame:resetLastFrame);
+                    _actuator.clearBuffer(clearChs, resetLastFrame);
                 }
                 if (channels != null && channels.Count > 0) {
                     setChannelPaneMap(channels);
@@ -704,8 +708,8 @@ namespace solnevo {
         }
         public void clearRenderContexts() {
         }
-        public ScreenPane setActionOnEndOfPlay(Action a) {
-            _actuator?.setActionOnEndOfPlay(a);
+        public ScreenPane setActionOnEndOfPlay(Action fnEOP) {
+            _actuator?.setActionOnEndOfPlay(fnEOP);
             return this;
         }
         public ScreenPane setActionOnFrameDrawn(Action a) {
@@ -1621,7 +1625,7 @@ namespace solnevo {
             // this time.
             Func<bool> reserved = Reference.nullify(ref _fnReservedRendering);
             if (reserved == null || Invoker.invoke<bool>(reserved)) {
-                ret = _painter?.stageBackBuffer(complete: true) ?? false;
+                ret = _painter?.stageBackBuffer(invalidate: true) ?? false;
             }
             return ret;
         }
@@ -1646,7 +1650,7 @@ namespace solnevo {
             if (imgMap?.ContainsKey((int)rid) == true) {
                 System.Windows.Media.Imaging.BitmapImage bmp = imgMap[(int)rid];
                 if (bmp != null) {
-                    int texId = _painter.createTexture(bmp.pixelRect().toSDKRect().Size, realtime: false);
+                    int texId = _painter.createTexture(bmp.pixelRect().toSDKRect().Size);
                     if (ret = PainterD3D9.ID.valid(texId)) {
                         _resTexMap[rid] = texId;
                         if (ret) {

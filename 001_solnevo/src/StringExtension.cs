@@ -95,5 +95,20 @@ namespace solnevo
                 && digiRGB >= 0 && digiRGB <= 255
                 ;
         }
+
+        /// <summary>
+        /// Deletes the file at this path, e.g. a partly written section file; an empty path or a
+        /// missing file is left alone. True when a file was deleted.
+        /// </summary>
+        public static bool remove(this string path)
+        {
+            bool removed = false;
+            if (!path.isNullOrEmpty() && File.Exists(path))
+            {
+                File.Delete(path);
+                removed = true;
+            }
+            return removed;
+        }
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using sdk;
-using PainterD3D9;
+using static solnevo.PainterD3D9;
 
 namespace solnevo
 {

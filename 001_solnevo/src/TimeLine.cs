@@ -1,4 +1,4 @@
-using solnevo.sdk;
+using sdk;
 using System;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using Point = System.Windows.Point;
 
 namespace solnevo
 {

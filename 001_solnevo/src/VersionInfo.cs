@@ -253,7 +253,7 @@ namespace solnevo
 
         public            Version                        Ver                             { get { return (_ver); } private set { _ver = value; } }
 
-        public            Oem.Info                       Oem                             { get { return (_oem); } private set { _oem = value; } }
+        public            Oem                            Oem                             { get { return (_oem); } private set { _oem = (Oem.Info)value; } }
         public            SI.Info                        SI                              { get { return (_si) ; } private set { _si  = value; } }
 
         public            bool                           Beta                            { get { return (_beta);} private set { _beta = value;} }

@@ -1,5 +1,6 @@
 using FontAwesome.WPF;
 using sdk;
+using Point = System.Windows.Point;
 using System;
 using System.Collections.Concurrent;
 using System.Threading;

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 
 using sdk;
+using TimeSpan = System.TimeSpan;
 using solnevo;
 
 namespace solnevo

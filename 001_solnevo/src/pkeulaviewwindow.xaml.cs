@@ -1,6 +1,6 @@
 #region ---- Using ----
 
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 using sdk;
 
 using System;

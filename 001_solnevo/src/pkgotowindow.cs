@@ -1,5 +1,5 @@
 using FontAwesome.WPF;
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using sdk;

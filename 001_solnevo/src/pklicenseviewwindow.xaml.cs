@@ -1,6 +1,6 @@
 #region ---- Using ----
 
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 using sdk;
 using sdk.helper;
 
@@ -91,8 +91,8 @@ namespace solnevo
 
             _worker = new (
                 (param) => loadItem(param),
-                oncompleted: null,
-                dowait: true
+                onDone: null,
+                manualStart: true
                 );
 
             // Runs before the window loads. If any licence file is missing, Prepared is false and
@@ -177,7 +177,7 @@ namespace solnevo
                     {
                         return _worker.Done;
                     },
-                    forLooping: true
+                    waitUntilYield: true
                     );
             }
 
@@ -512,7 +512,7 @@ namespace solnevo
             if (_worker != null)
             {
                 _worker.Param1 = obj;
-                _ = _worker.restart();
+                _worker.restart();
             }
         }
 
@@ -529,7 +529,7 @@ namespace solnevo
                         {
                             return _worker.Done;
                         },
-                        forLooping: true
+                        waitUntilYield: true
                         );
                 }
             }

@@ -1,4 +1,4 @@
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 using sdk;
 using System;
 using System.CodeDom.Compiler;

@@ -57,6 +57,17 @@ namespace solnevo
         }
     }
 
+    /// <summary>
+    /// The play mode as ObjectView's FnGetPlayMode and FnSetPlayMode pass it: PLAY is the
+    /// tracking play (PLAY_MODE.TRACKING), ANALYZE the normal mode (PLAY_MODE.NORMAL) that leaving
+    /// tracking play returns to.
+    /// </summary>
+    public static class PlayMode
+    {
+        public const int PLAY = PLAY_MODE.TRACKING;
+        public const int ANALYZE = PLAY_MODE.NORMAL;
+    }
+
     public struct VIEW_ELEMENT
     {
         public struct MARGIN

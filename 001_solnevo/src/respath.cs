@@ -119,6 +119,38 @@ namespace solnevo
         public const Int32 CAPTION_BGRND_PRESSED_PNG = 28;
         public const Int32 QUESTION_PNG = 29;
         public const Int32 GOTO_PNG = 30;
+        public const Int32 NO_SIGNAL = 31;
+        public const Int32 ROBOT = 32;
+        public const Int32 BODY = 33;
+        public const Int32 RIGHT_HAND = 34;
+        public const Int32 LEFT_HAND = 35;
+        public const Int32 CLOSE_BLK = 36;
+        public const Int32 MINIMIZE_BLK = 37;
+        public const Int32 SYSLOG_HEADER_CLOSE = 38;
+        public const Int32 SYSLOG_HEADER_MINIMIZE = 39;
+        public const Int32 SYSLOG_ICON = 40;
+        public const Int32 LOGO = 41;
+        public const Int32 ONCLOSE = 42;
+        public const Int32 ONSELECT = 43;
+        public const Int32 NETWORK = 44;
+        public const Int32 NETWORK_LIGHTGREY = 45;
+        public const Int32 CARRIER = 46;
+        public const Int32 CARRIER_LIGHTGREY = 47;
+        public const Int32 DHMB_2 = 48;
+        public const Int32 DHMB_2_LIGHTGREY = 49;
+        public const Int32 DHMB_3 = 50;
+        public const Int32 DHMB_3_LIGHTGREY = 51;
+        public const Int32 WIFI_OFF = 52;
+        public const Int32 WIFI_OFF_LIGHTGREY = 53;
+        public const Int32 WIFI_5 = 54;
+        public const Int32 WIFI_5_LIGHTGREY = 55;
+        public const Int32 WIFI_6 = 56;
+        public const Int32 WIFI_6_LIGHTGREY = 57;
+        public const Int32 USB3_1 = 58;
+        public const Int32 USB3_1_LIGHTGREY = 59;
+        public const Int32 USB3_2 = 60;
+        public const Int32 USB3_2_LIGHTGREY = 61;
+        public const Int32 USB3_2_2x2 = 62;
 
         private Int32 _value;
 
@@ -195,6 +227,38 @@ namespace solnevo
                 case CAPTION_BGRND_PRESSED_PNG : str = "caption_background_pressed"; break;
                 case QUESTION_PNG : str = "question"; break;
                 case GOTO_PNG : str = "goto"; break;
+                case NO_SIGNAL               : str = "no_signal"; break;
+                case ROBOT                   : str = "robot"; break;
+                case BODY                    : str = "body"; break;
+                case RIGHT_HAND              : str = "right_hand"; break;
+                case LEFT_HAND               : str = "left_hand"; break;
+                case CLOSE_BLK               : str = "close_blk"; break;
+                case MINIMIZE_BLK            : str = "minimize_blk"; break;
+                case SYSLOG_HEADER_CLOSE     : str = "syslog_header_close"; break;
+                case SYSLOG_HEADER_MINIMIZE  : str = "syslog_header_minimize"; break;
+                case SYSLOG_ICON             : str = "syslog_icon"; break;
+                case LOGO                    : str = "logo"; break;
+                case ONCLOSE                 : str = "onclose"; break;
+                case ONSELECT                : str = "onselect"; break;
+                case NETWORK                 : str = "network"; break;
+                case NETWORK_LIGHTGREY       : str = "network_lightgrey"; break;
+                case CARRIER                 : str = "carrier"; break;
+                case CARRIER_LIGHTGREY       : str = "carrier_lightgrey"; break;
+                case DHMB_2                  : str = "dhmb_2"; break;
+                case DHMB_2_LIGHTGREY        : str = "dhmb_2_lightgrey"; break;
+                case DHMB_3                  : str = "dhmb_3"; break;
+                case DHMB_3_LIGHTGREY        : str = "dhmb_3_lightgrey"; break;
+                case WIFI_OFF                : str = "wifi_off"; break;
+                case WIFI_OFF_LIGHTGREY      : str = "wifi_off_lightgrey"; break;
+                case WIFI_5                  : str = "wifi_5"; break;
+                case WIFI_5_LIGHTGREY        : str = "wifi_5_lightgrey"; break;
+                case WIFI_6                  : str = "wifi_6"; break;
+                case WIFI_6_LIGHTGREY        : str = "wifi_6_lightgrey"; break;
+                case USB3_1                  : str = "usb3_1"; break;
+                case USB3_1_LIGHTGREY        : str = "usb3_1_lightgrey"; break;
+                case USB3_2                  : str = "usb3_2"; break;
+                case USB3_2_LIGHTGREY        : str = "usb3_2_lightgrey"; break;
+                case USB3_2_2x2              : str = "usb3_2_2x2"; break;
                 default : break;
 			}
             // An unknown index gives an empty string rather than a bare ".png".
@@ -236,6 +300,38 @@ namespace solnevo
         public const Int32 CAPTION_BGRND_PRESSED_PNG = 28;
         public const Int32 QUESTION_PNG = 29;
         public const Int32 GOTO_PNG = 30;
+        public const Int32 NO_SIGNAL = 31;
+        public const Int32 ROBOT = 32;
+        public const Int32 BODY = 33;
+        public const Int32 RIGHT_HAND = 34;
+        public const Int32 LEFT_HAND = 35;
+        public const Int32 CLOSE_BLK = 36;
+        public const Int32 MINIMIZE_BLK = 37;
+        public const Int32 SYSLOG_HEADER_CLOSE = 38;
+        public const Int32 SYSLOG_HEADER_MINIMIZE = 39;
+        public const Int32 SYSLOG_ICON = 40;
+        public const Int32 LOGO = 41;
+        public const Int32 ONCLOSE = 42;
+        public const Int32 ONSELECT = 43;
+        public const Int32 NETWORK = 44;
+        public const Int32 NETWORK_LIGHTGREY = 45;
+        public const Int32 CARRIER = 46;
+        public const Int32 CARRIER_LIGHTGREY = 47;
+        public const Int32 DHMB_2 = 48;
+        public const Int32 DHMB_2_LIGHTGREY = 49;
+        public const Int32 DHMB_3 = 50;
+        public const Int32 DHMB_3_LIGHTGREY = 51;
+        public const Int32 WIFI_OFF = 52;
+        public const Int32 WIFI_OFF_LIGHTGREY = 53;
+        public const Int32 WIFI_5 = 54;
+        public const Int32 WIFI_5_LIGHTGREY = 55;
+        public const Int32 WIFI_6 = 56;
+        public const Int32 WIFI_6_LIGHTGREY = 57;
+        public const Int32 USB3_1 = 58;
+        public const Int32 USB3_1_LIGHTGREY = 59;
+        public const Int32 USB3_2 = 60;
+        public const Int32 USB3_2_LIGHTGREY = 61;
+        public const Int32 USB3_2_2x2 = 62;
 
         private Int32 _value;
 
@@ -294,6 +390,12 @@ namespace solnevo
         public const Int32 PROFILE = 3;
         public const Int32 FRAME_NUM = 4;
         public const Int32 WATERMARK = 5;
+        /// <summary>
+        /// The names ScreenPane gives the title, time and frame-number fonts.
+        /// </summary>
+        public const Int32 CHANNEL = TITLE;
+        public const Int32 TIMESTAMP = TIME;
+        public const Int32 FRAME_NUMBER = FRAME_NUM;
         /// <summary>
         /// COUNT is one past the last font and serves as the exclusive bound for valid.
         /// </summary>

@@ -144,7 +144,7 @@ namespace solnevo
 				List<IV_OBJECT> objects = mdi.objects();
 
 				var transformed = objects.empty() ?
-					objects.transform(obj => new IdleVideoDetectedObject(obj)) : new List<IVideoDetectedObject>();
+					objects.transform(obj => (IVideoDetectedObject)new IdleVideoDetectedObject(obj)) : new List<IVideoDetectedObject>();
 
 				bool useWhole = true;
 

@@ -275,6 +275,9 @@ namespace solnevo
         [JsonIgnore] public string serial = "";
         [JsonIgnore] public int index = -1;
 
+        // operations logged by the windows: a clip copy logs its masked section files
+        public enum OPERATION { COPY = MASK }
+
         public string proc = "append";
         public MIVENIXLogDataJson data;
 

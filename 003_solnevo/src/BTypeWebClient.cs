@@ -9,15 +9,15 @@ using System.Net;
 using sdk;
 
 // enum
-using Api = pk.BTYPE;
-using EF = pk.OCSAPI.ERROR;
+using Api = solnevo.BTYPE;
+using EF = solnevo.OCSAPI.ERROR;
 // json
-using BTypeAppVersionInfoJson			= pk.BTypeAppVersionInfoJson;
-using BTypeAppVersionRequestResultJson	= pk.BTypeAppVersionRequestResultJson;
-using BTypePublicKeyRequestResultJson	= pk.BTypePublicKeyRequestResultJson;
-using BTypeLogSendRequestResultJson		= pk.BTypeLogSendRequestResultJson;
-using BTypeWebRequetHeadersJson			= pk.BTypeWebRequetHeadersJson;
-using EncryptedRequestArgumentJson		= pk.EncryptedRequestArgumentJson;
+using BTypeAppVersionInfoJson			= solnevo.BTypeAppVersionInfoJson;
+using BTypeAppVersionRequestResultJson	= solnevo.BTypeAppVersionRequestResultJson;
+using BTypePublicKeyRequestResultJson	= solnevo.BTypePublicKeyRequestResultJson;
+using BTypeLogSendRequestResultJson		= solnevo.BTypeLogSendRequestResultJson;
+using BTypeWebRequetHeadersJson			= solnevo.BTypeWebRequetHeadersJson;
+using EncryptedRequestArgumentJson		= solnevo.EncryptedRequestArgumentJson;
 // basic
 using CollectionExtension	= sdk.CollectionExtension;
 using GeneralExtension		= sdk.GeneralExtension;

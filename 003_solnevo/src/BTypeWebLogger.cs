@@ -2,7 +2,7 @@ using Newtonsoft.Json.Linq;
 using System;
 
 // basic
-using BTypeWebClient = pk.BTypeWebClient;
+using BTypeWebClient = solnevo.BTypeWebClient;
 
 namespace solnevo
 {

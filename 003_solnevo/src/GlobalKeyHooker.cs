@@ -8,7 +8,7 @@ using Profile = sdk.Profile;
 
 namespace solnevo
 {
-	public class GlobalKeyHooker: sdk.SharedSection<pk.GlobalKeyHooker>
+	public class GlobalKeyHooker: sdk.SharedSection<solnevo.GlobalKeyHooker>
 	{
 		// virtual keys
 		const uint VK_PRINT		= 0x2A;

@@ -3,6 +3,38 @@ using sdk;
 
 namespace solnevo
 {
+	/// <summary>
+	/// Base of the JSON bodies: serialized as they are by Newtonsoft.Json, with the key/value form the
+	/// headers use.
+	/// </summary>
+	public class Json
+	{
+		public static Newtonsoft.Json.JsonSerializerSettings SerializeSetting { get; } = new Newtonsoft.Json.JsonSerializerSettings();
+
+		public Json()
+		{
+		}
+
+		public string toJsonString(bool indented = false)
+		{
+			return Newtonsoft.Json.JsonConvert.SerializeObject(this, indented ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None, SerializeSetting);
+		}
+
+		public virtual Dictionary<string, string> toStringKeyValues()
+		{
+			return new Dictionary<string, string>();
+		}
+	}
+
+	public class Json<T> : Json where T : Json<T>
+	{
+		// null for empty content
+		public static T fromJsonString(string content)
+		{
+			return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(content ?? "", SerializeSetting);
+		}
+	}
+
 	// general request headers
 	public class BTypeWebRequetHeadersJson: HttpRequetHeadersJson
 	{

@@ -7,14 +7,14 @@ using System.Net;
 using sdk;
 
 // enum
-using Api = pk.OCSAPI;
-using EF = pk.OCSAPI.ERROR;
+using Api = solnevo.OCSAPI;
+using EF = solnevo.OCSAPI.ERROR;
 // json
-using MIVENIXHistoryRequestResultJson		= pk.MIVENIXHistoryRequestResultJson;
-using MIVENIXWebRequetHeadersJson			= pk.MIVENIXWebRequetHeadersJson;
-using EncryptedRequestArgumentJson		= pk.EncryptedRequestArgumentJson;
-using MIVENIXAppVersionRequestResultJson	= pk.MIVENIXAppVersionRequestResultJson;
-using MIVENIXPublicKeyRequestResultJson		= pk.MIVENIXPublicKeyRequestResultJson;
+using MIVENIXHistoryRequestResultJson		= solnevo.MIVENIXHistoryRequestResultJson;
+using MIVENIXWebRequetHeadersJson			= solnevo.MIVENIXWebRequetHeadersJson;
+using EncryptedRequestArgumentJson		= solnevo.EncryptedRequestArgumentJson;
+using MIVENIXAppVersionRequestResultJson	= solnevo.MIVENIXAppVersionRequestResultJson;
+using MIVENIXPublicKeyRequestResultJson		= solnevo.MIVENIXPublicKeyRequestResultJson;
 // basic
 using CollectionExtension	= sdk.CollectionExtension;
 using GeneralExtension		= sdk.GeneralExtension;

@@ -1,8 +1,9 @@
 using Newtonsoft.Json.Linq;
 using System;
+using sdk;
 
 // basic
-using MIVENIXWebClient = pk.MIVENIXWebClient;
+using MIVENIXWebClient = solnevo.MIVENIXWebClient;
 
 namespace solnevo
 {
@@ -23,9 +24,10 @@ namespace solnevo
 			return base.setSerialNumber(serial);
 		}
 
+		// the key counts only when the service handed out a non-empty one
 		public override bool fetchPublicKey()
 		{
-			return (this._client as MIVENIXWebClient)?.getPubKey() ?? false;
+			return ((this._client as MIVENIXWebClient)?.getPubKey() ?? false) && !sdk.Singleton<WebClientSharedSection>.get().PublicKeyRSA.empty();
 		}
 		public override bool fetchAppVersion(string version = null)
 		{
@@ -34,7 +36,7 @@ namespace solnevo
 		public override bool send(Json log)
 		{
 			var client = this._client as MIVENIXWebClient;
-			bool handled = client?.sendHistory(log) ?? false;
+			bool handled = client?.sendHistory(log, true) ?? false;
 			if(!handled)
 				sdk.Invoker.invoke(this._fnOnSendFailure);
 

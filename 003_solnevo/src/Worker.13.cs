@@ -54,7 +54,7 @@ namespace solnevo
       base.doWork();
 
       // Waits until every child reports done before this worker's own work is treated as finished.
-      YieldK.create(() => workersDone(locked: true), locked: true);
+      YieldK.create(() => workersDone(locked: true), waitUntilYield: true);
     }
 
     public bool workersDone(bool locked = false) => statusOfWorkers(w => w.Done, locked);
@@ -112,7 +112,7 @@ namespace solnevo
       if (status(status: (int)_Status.STARTING, locked))
       {
         // The wait only ends once this worker is running and every child reports running too.
-        YieldK.create(() => status((int)_Status.RUNNING, locked) && workersRunning(locked: locked), locked: true);
+        YieldK.create(() => status((int)_Status.RUNNING, locked) && workersRunning(locked: locked), waitUntilYield: true);
       }
     }
 
@@ -135,7 +135,7 @@ namespace solnevo
       if (status(status: (int)_Status.CANCELING, locked))
       {
         // The wait only ends once this worker is canceled and every child reports canceled too.
-        YieldK.create(() => status((int)_Status.CANCELED, locked) && workersCanceled(locked: locked), locked: true);
+        YieldK.create(() => status((int)_Status.CANCELED, locked) && workersCanceled(locked: locked), waitUntilYield: true);
       }
     }
 
@@ -159,7 +159,7 @@ namespace solnevo
       // begins from that state.
       if (status(status: (int)_Status.STARTING, locked))
       {
-        YieldK.create(() => status((int)_Status.PAUSED, locked) && workersPaused(locked: locked), locked: true);
+        YieldK.create(() => status((int)_Status.PAUSED, locked) && workersPaused(locked: locked), waitUntilYield: true);
       }
     }
 
@@ -183,7 +183,7 @@ namespace solnevo
       {
         // The wait only ends once this worker is running again and every child reports running
         // too.
-        YieldK.create(() => status((int)_Status.RUNNING, locked) && workersRunning(locked: locked), locked: true);
+        YieldK.create(() => status((int)_Status.RUNNING, locked) && workersRunning(locked: locked), waitUntilYield: true);
       }
     }
   }

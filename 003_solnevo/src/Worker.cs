@@ -35,7 +35,14 @@ namespace solnevo
 			public const int RESUME_REQUESTED = 8;
 			public const int EXCEPTION_THROWN = 9;
 		}
+		// the same codes under the names the subclasses use: bare (VideoSaver), Status (ClipFrameLoader), _Status (ParallelWorker)
+		protected const int START_REQUESTED = STATUS.START_REQUESTED, STARTED = STATUS.RUNNING, PAUSED = STATUS.PAUSED, RESUME_REQUESTED = STATUS.RESUME_REQUESTED;
+		public struct Status { public const int ACTIVE = STATUS.RUNNING, PAUSED = STATUS.PAUSED, CANCEL_REQUESTED = STATUS.CANCEL_REQUESTED; }
+		protected enum _Status { STARTING = STATUS.START_REQUESTED, RUNNING = STATUS.RUNNING, CANCELING = STATUS.CANCEL_REQUESTED, PAUSED = STATUS.PAUSED, RESUMING = STATUS.RESUME_REQUESTED, CANCELED = STATUS.CANCELED }
 		protected BackgroundWorker _worker;
+		// the lock and the access through it under the names used here (SRWLockable's dh and dj)
+		protected ReaderWriterLockSlim _lock { get => dh; set { dh = value; dj = new LockableAccess<SRWLockable, ReaderWriterLockSlim, ScopedSRWLock, SRWGuardFactory>(this, value); } }
+		protected LockableAccess<SRWLockable, ReaderWriterLockSlim, ScopedSRWLock, SRWGuardFactory> _la => dj;
 
 		public Worker(Action doFunc = null, Action onDone = null, bool manualStart = false)
 		{
@@ -299,7 +306,7 @@ namespace solnevo
 		}
 		public void setOnDone(Action onDone, bool locked = false) => _la.access(true, setOnDone, onDone, locked);
 		public void setOnDone(Action onDone) => _onDone = onDone;
-		public bool status(int comparand, bool locked = false) => _la.access(status, comparand, locked);
+		public bool status(int status, bool locked = false) => _la.access(this.status, status, locked);
 		public bool status(int comparand) => _status == comparand;
 		public bool Ready => status(STATUS.READY, true);
 		public bool StartRequested => status(STATUS.START_REQUESTED, true);

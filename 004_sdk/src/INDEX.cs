@@ -7,7 +7,7 @@ namespace sdk
     {
         public const int INVALID = -1;
 
-        public static bool valid(int idx)
+        public static bool valid(this int idx)
         {
             return idx >= 0;
         }
@@ -15,7 +15,7 @@ namespace sdk
         /// <summary>
         /// True for 0 &lt;= idx &lt; count.
         /// </summary>
-        public static bool valid(int idx, int count)
+        public static bool valid(this int idx, int count)
         {
             return idx >= 0 && idx < count;
         }

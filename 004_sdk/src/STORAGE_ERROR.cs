@@ -5,14 +5,16 @@ namespace sdk
     /// named values: it converts to and from int both ways, so it works in a switch over int and
     /// over STORAGE_ERROR alike, and `using static sdk.STORAGE_ERROR` brings the names in.
     /// Native stand-ins use these values; NONE, NO_ERROR and STORAGE_NO_ERROR are all 0.
+    /// NOT_INITIALIZED (11), FILE_NOT_EXIST (37) and CANCELED (200) are the numbers 001 reads as
+    /// such (ClipFrameLoader: 11 not opened, 200 canceled; MetaDataReader: 37 no file).
     /// </summary>
     public struct STORAGE_ERROR
     {
         public const int NONE = 0;
         public const int NO_ERROR = 0;
         public const int STORAGE_NO_ERROR = 0;
-        public const int NOT_INITIALIZED = 1;
-        public const int FILE_NOT_EXIST = 2;
+        public const int NOT_INITIALIZED = 11;
+        public const int FILE_NOT_EXIST = 37;
         public const int INVALID_PASSWORD = 3;
         public const int UNSUPPORTED_STORAGE = 4;
         public const int INVALID_FILE_in_READ = 5;
@@ -21,7 +23,7 @@ namespace sdk
         public const int READ_FAILED = 8;
         public const int WRITE_FAILED = 9;
         public const int NOT_ENOUGH_SPACE = 10;
-        public const int CANCELED = 11;
+        public const int CANCELED = 200;
         public const int META_DATA_SEND_FAILED = 12;
         public const int DST_CREATE_FAILED = 13;
         public const int DST_INITIALIZE_FAILED = 14;

@@ -370,6 +370,72 @@ namespace sdk
         [DllImport("taldetecStorageWin64.dll", CharSet=CharSet.Unicode)]
         [return: MarshalAs(UnmanagedType.U1)]
         protected static extern bool storage_readPrivacyMetaData(int hStorage, int num, [In, Out]char[] buf, ref uint bufLen);
+
+        // privacy meta data elements, header look-ups by path, meta context (Storage.4.cs)
+        [DllImport("taldetecStorageWin64.dll")]
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected static extern bool storage_beginWritePrivacyMetaElements(int hStorage, uint unitSize, ulong maxFileSize);
+        [DllImport("taldetecStorageWin64.dll")]
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected static extern bool storage_cancelWritingPrivacyMetaElements(int hStorage, ref int error);
+        [DllImport("taldetecStorageWin64.dll", CharSet=CharSet.Unicode)]
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected static extern bool storage_setPrivacyMetaContextTargetFilePath(int hStorage, [MarshalAs(UnmanagedType.LPWStr)]string path);
+        // Length in UTF-16 chars of the next element, without a terminator; 0 with last error 103
+        // after the last one.
+        [DllImport("taldetecStorageWin64.dll")]
+        protected static extern ulong storage_getPrivacyMetaElementLength(int hStorage);
+        [DllImport("taldetecStorageWin64.dll", CharSet=CharSet.Unicode)]
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected static extern bool storage_readPrivacyMetaElement(int hStorage, [In, Out]char[] buf, uint bufLen);
+        [DllImport("taldetecStorageWin64.dll")]
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected static extern bool storage_endReadPrivacyMetaData(int hStorage);
+        [DllImport("taldetecStorageWin64.dll", CharSet=CharSet.Unicode)]
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected static extern bool storage_checkMetaDataContainingStatus(int hStorage, [MarshalAs(UnmanagedType.LPWStr)]string path, [MarshalAs(UnmanagedType.LPWStr)]string password, ref int error);
+        [DllImport("taldetecStorageWin64.dll", CharSet=CharSet.Unicode)]
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected static extern bool storage_fetchSaltForPasswordRevision(int hStorage, [In, Out]char[] salt, uint length, ref int error);
+        [DllImport("taldetecStorageWin64.dll", CharSet=CharSet.Unicode)]
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected static extern bool storage_hasPrivacyMetaInfo([MarshalAs(UnmanagedType.LPWStr)]string path);
+        [DllImport("taldetecStorageWin64.dll", CharSet=CharSet.Unicode)]
+        protected static extern int storage_checkMetaDataHeaderVersion([MarshalAs(UnmanagedType.LPWStr)]string path, [MarshalAs(UnmanagedType.LPWStr)]string password);
+        // The feature lists fill a caller-sized buffer; count goes in as its length and comes back as
+        // the number of features (false when they did not fit).
+        [DllImport("taldetecStorageWin64.dll", CharSet=CharSet.Unicode)]
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected static extern bool storage_checkMetaDataHeaderFeatures([MarshalAs(UnmanagedType.LPWStr)]string path, [MarshalAs(UnmanagedType.LPWStr)]string password, [In, Out]int[] features, ref int count);
+        [DllImport("taldetecStorageWin64.dll")]
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected static extern bool storage_getPrivacyMetaInfoHeaderFeatureCaps([In, Out]int[] features, ref int count);
+
+        // frame loader (synchronous: the frames arrive through CB_LOADED_FRAME_* before it returns)
+        [DllImport("taldetecStorageWin64.dll")]
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected static extern bool storage_loadFrames(int hStorage,
+            [In, MarshalAs(UnmanagedType.LPArray, ArraySubType=UnmanagedType.U1)]bool[] cameras, int length, ref SCOPE scope,
+            [MarshalAs(UnmanagedType.U1)]bool includeData, [MarshalAs(UnmanagedType.U1)]bool spotsOnly);
+        [DllImport("taldetecStorageWin64.dll")]
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected static extern bool storage_pauseLoadingFrames(int hStorage);
+        [DllImport("taldetecStorageWin64.dll")]
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected static extern bool storage_resumeLoadingFrames(int hStorage);
+        [DllImport("taldetecStorageWin64.dll")]
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected static extern bool storage_stopLoadingFrames(int hStorage, [MarshalAs(UnmanagedType.U1)]bool wait);
+        [DllImport("taldetecStorageWin64.dll")]
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected static extern bool storage_frameLoadingPaused(int hStorage);
+        [DllImport("taldetecStorageWin64.dll")]
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected static extern bool storage_setFrameLoaderIncludeData(int hStorage, [MarshalAs(UnmanagedType.U1)]bool include);
+        [DllImport("taldetecStorageWin64.dll")]
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected static extern bool storage_supportsEncryptionClipCopy(int hStorage,
+            [In, MarshalAs(UnmanagedType.LPArray, ArraySubType=UnmanagedType.U1)]bool[] cameras, int length);
         #endregion
 
         /// <summary>

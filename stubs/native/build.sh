@@ -10,8 +10,12 @@ while read -r src lib; do
 done <<'LIST'
 foundation.c taldetecFoundationWin64.dll
 common.c taldetecCommonWin64.dll
+storage.c taldetecStorageWin64.dll
 watch.c taldetecWatchWin64.dll
 admin.c taldetecAdminWin64.dll
 audio.c taldetecAudioWin64.dll
 idle.c PKIdleCsSampler.dll
+core.c PKCore.dll
+decoder.c PKDecoder.dll
+fisheye.c G2FishEye.dll
 LIST

@@ -1,0 +1,128 @@
+using System;
+using System.IO;
+using System.Text;
+using sdk;
+
+namespace tests
+{
+	/// <summary>
+	/// Test-only writer of clip files in the storage stand-in's format (top of stubs/native/storage.c).
+	/// Calls chain; Save writes the file. Frames hold raw 32-bit BGRA pixels (Pattern by default),
+	/// with spot (segment, time, tick); unless given, the tick counts the camera's frames written
+	/// before (0, 1, ...), so frames written in step on several cameras share their spots.
+	/// </summary>
+	public sealed class ClipFileWriter
+	{
+		private readonly MemoryStream _records = new MemoryStream();
+		private readonly uint[] _ticks = new uint[256];
+
+		private ClipFileWriter Rec(string tag, Action<BinaryWriter> payload)
+		{
+			var body = new MemoryStream();
+			using (var w = new BinaryWriter(body, Encoding.UTF8, true)) payload(w);
+			using (var w = new BinaryWriter(_records, Encoding.UTF8, true))
+			{
+				w.Write(Encoding.ASCII.GetBytes(tag));
+				w.Write((uint)body.Length);
+				w.Write(body.ToArray());
+			}
+			return this;
+		}
+		private static byte[] Utf8(string s) => Encoding.UTF8.GetBytes(s ?? "");
+		private static void Spot(BinaryWriter w, Spot s) { w.Write((ulong)s.Time); w.Write(s.SegmentId); w.Write(s.Tick); }
+
+		public ClipFileWriter Site(string name) => Rec("SITE", w => w.Write(Utf8(name)));
+		public ClipFileWriter Password(string password) => Rec("PASS", w => w.Write(Utf8(password)));
+		public ClipFileWriter Camera(int camera, string title) => Rec("CAM ", w => { w.Write((uint)camera); w.Write(Utf8(title)); });
+
+		/// <summary>One frame; bgra defaults to Pattern(camera, tick, width, height).</summary>
+		public ClipFileWriter Frame(int camera, Time time, bool key, int width = 8, int height = 6, byte[] bgra = null, uint segment = 0, uint? tick = null)
+		{
+			uint t = tick ?? _ticks[camera]++;
+			var pixels = bgra ?? Pattern(camera, (int)t, width, height);
+			return Rec("FRM ", w =>
+			{
+				w.Write((ulong)time); w.Write(segment); w.Write(t);
+				w.Write((byte)camera); w.Write((byte)(key ? 1 : 0)); w.Write((ushort)width); w.Write((ushort)height);
+				w.Write((ushort)0); w.Write((uint)pixels.Length); w.Write(pixels);
+			});
+		}
+
+		/// <summary>count frames of a camera from start, intervalMs apart, every keyEvery-th a key frame (the first is one).</summary>
+		public ClipFileWriter Frames(int camera, DateTime start, int count, int intervalMs = 100, int keyEvery = 5, int width = 8, int height = 6, uint segment = 0)
+		{
+			for (int i = 0; i < count; i++)
+				Frame(camera, new Time(start.AddMilliseconds(i * intervalMs)), i % keyEvery == 0, width, height, null, segment);
+			return this;
+		}
+
+		/// <summary>B = x*16+index, G = y*16+camera*40, R = index*8, A = 255 (bytes mod 256), top row first.</summary>
+		public static byte[] Pattern(int camera, int index, int width, int height)
+		{
+			var p = new byte[width * height * 4];
+			for (int y = 0; y < height; y++)
+				for (int x = 0; x < width; x++)
+				{
+					int o = (y * width + x) * 4;
+					p[o] = (byte)(x * 16 + index); p[o + 1] = (byte)(y * 16 + camera * 40); p[o + 2] = (byte)(index * 8); p[o + 3] = 255;
+				}
+			return p;
+		}
+
+		public ClipFileWriter Zone(int camera, params RectF[] zones) => Rec("ZONE", w =>
+		{
+			w.Write((uint)camera); w.Write((uint)zones.Length);
+			foreach (var z in zones) { w.Write(z.Left); w.Write(z.Top); w.Write(z.Right); w.Write(z.Bottom); }
+		});
+
+		/// <summary>The OSD watermark, or with service the service OSD watermark; colours are ARGB.</summary>
+		public ClipFileWriter WaterMark(string text, int position = OSD_WATER_MARK.POS.CENTER, uint color = 0xFFFFFFFF, uint outline = 0xFF000000, bool service = false)
+			=> Rec("WMRK", w => { w.Write(service ? 1u : 0u); w.Write(position); w.Write(color); w.Write(outline); w.Write(Utf8(text)); });
+
+		public ClipFileWriter UserData(string key, string value) => Rec("UDAT", w => { var k = Utf8(key); w.Write((uint)k.Length); w.Write(k); w.Write(Utf8(value)); });
+		public ClipFileWriter UserData(uint number, string value) => Rec("UNUM", w => { w.Write(number); w.Write(Utf8(value)); });
+
+		public ClipFileWriter Expiry(Time time, params (string address, ushort port, bool external)[] servers) => Rec("EXPI", w =>
+		{
+			w.Write((ulong)time); w.Write((uint)servers.Length);
+			foreach (var s in servers)
+			{
+				var a = Utf8(s.address);
+				w.Write((byte)(s.external ? 1 : 0)); w.Write((byte)0); w.Write(s.port); w.Write((uint)a.Length); w.Write(a);
+			}
+		});
+
+		public ClipFileWriter Flags(bool mobile, bool gps) => Rec("FLAG", w => w.Write((mobile ? 1u : 0u) | (gps ? 2u : 0u)));
+		public ClipFileWriter OriginalBegin(Spot spot) => Rec("OBEG", w => Spot(w, spot));
+		public ClipFileWriter ExportSpot(Spot spot) => Rec("EXPS", w => Spot(w, spot));
+
+		/// <summary>type: EVENT_QUERY_CONDITION_EX.EVT_KEY.</summary>
+		public ClipFileWriter Event(Time time, EVENT_QUERY_CONDITION_EX.EVT_KEY type, int camera, string label, int id = 0)
+			=> Rec("EVNT", w => { w.Write((ulong)time); w.Write((byte)type); w.Write((byte)camera); w.Write((byte)id); w.Write((byte)0); w.Write(Utf8(label)); });
+		public ClipFileWriter TextIn(Time time, int channel, uint recordCameras, string text)
+			=> Rec("TXIN", w => { w.Write((ulong)time); w.Write((byte)channel); w.Write(new byte[3]); w.Write(recordCameras); w.Write(Utf8(text)); });
+		public ClipFileWriter Gps(Time time, string text) => Rec("GPS ", w => { w.Write((ulong)time); w.Write(Utf8(text)); });
+
+		/// <summary>32 ASCII chars written as the metadata header's salt.</summary>
+		public string Salt = "0123456789abcdef0123456789abcdef";
+
+		/// <summary>Privacy metadata: header version 0 takes elements as items of type 0, 1 and up as elements.</summary>
+		public ClipFileWriter Meta(int version, int[] features, params string[] elements)
+		{
+			Rec("MHDR", w => { w.Write((uint)version); w.Write((uint)features.Length); foreach (var f in features) w.Write(f); w.Write(Encoding.ASCII.GetBytes(Salt.PadRight(32).Substring(0, 32))); });
+			foreach (var e in elements)
+				Rec(version == 0 ? "MREC" : "MELM", w => { if (version == 0) w.Write(0); w.Write(Utf8(e)); });
+			return this;
+		}
+
+		public string Save(string path)
+		{
+			using (var f = File.Create(path))
+			{
+				f.Write(Encoding.ASCII.GetBytes("TDSCLIP1"));
+				_records.WriteTo(f);
+			}
+			return path;
+		}
+	}
+}

@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+using sdk;
+using solnevo;
+using Xunit;
+
+namespace tests
+{
+	/// <summary>
+	/// Issue 5: objects and masks in PrivacyContext, their range operations, and their metadata
+	/// written by MetaDataWriter and parsed back by MetaDataReader (jobs 4, 11, 13).
+	/// </summary>
+	[Collection("DataContext")]
+	public class PrivacyTests
+	{
+		static PrivacyMask Mask(PrivacyContext ctx, int ch, int fidx, float l, float t, float r, float b)
+			=> new PrivacyMask(new RectF(l, t, r, b), ctx.spotByIndex(ch, fidx, true), false);
+
+		static void Near(RectF e, RectF a) => Assert.True(new[] { e.Left - a.Left, e.Top - a.Top, e.Right - a.Right, e.Bottom - a.Bottom }.All(d => System.Math.Abs(d) < 1e-5), $"{e} != {a}");
+
+		static (Clip, PrivacyContext) Loaded(string path, string password)
+		{
+			var (clip, _, opened) = Clips.Open(path, password);
+			Assert.True(opened);
+			Clips.LoadFrames(clip);
+			return (clip, clip.PrivacyContext);
+		}
+
+		/// <summary>
+		/// The elements of the opened clip's metadata read as MetaDataReader.load reads them, and
+		/// each parsed by its parseObject (load, parse and reflect read Preference).
+		/// </summary>
+		public static List<MetaDataReader.TaskResult> ReadBack(Clip clip)
+		{
+			var reader = new MetaDataReader(clip, manualStart: true);
+			var results = new List<MetaDataReader.TaskResult>();
+			Assert.True(clip.beginReadPrivacyMetaElements(true).Item1);
+			for (ulong length; (length = clip.getPrivacyMetaElementLength(true)) > 0;)
+			{
+				var buf = new char[length + 1];
+				Assert.True(clip.readPrivacyMetaElement(buf, true));
+				var json = JsonConvert.DeserializeObject<JsonPrivacyClipInfo>(new string(buf));
+				var (result, error) = reader.parseObject(results.Count, json);
+				Assert.Equal(MetaDataReader.ERROR.NONE, error);
+				results.Add(result);
+			}
+			Assert.True(clip.endReadPrivacyMetaElements(true).Item1);
+			return results;
+		}
+
+		[Fact]
+		public void ObjectsAndMasksWrittenIntoAClipAreReadBackIntoAFreshContext()
+		{
+			var dir = Clips.Dir();
+			var path = Clips.ThreeCameras().Save(Path.Combine(dir, "a.clp"));
+			var target = Path.Combine(dir, "b.clp");
+			File.Copy(path, target);
+			var (clip, ctx) = Loaded(path, "pw");
+			var door = new PrivacyObject("#1-1", new Color(255, 200, 10, 10), 0, false);
+			var face = new PrivacyObject("face", new Color(128, 0, 0, 255), 2, false);
+			Assert.True(ctx.addObject(door, true) && ctx.addObject(face, true));
+			Assert.True(ctx.setMask(door, 3, Mask(ctx, 0, 3, 0.1f, 0.2f, 0.3f, 0.4f), true));
+			Assert.True(ctx.setMask(door, 4, Mask(ctx, 0, 4, 0.2f, 0.2f, 0.4f, 0.4f), true));
+			Assert.True(ctx.setMask(face, 9, Mask(ctx, 2, 9, 0.5f, 0.5f, 0.9f, 0.9f), true));
+			Assert.True(ctx.setReversed(1, true, true));
+
+			var writer = new MetaDataWriter(clip, ctx, new MetaDataWriterOption(target, new Scope(ctx.firstSpot(0, true), ctx.lastSpot(2, true)), null, clip.Cameras));
+			writer.start();
+			sdk.YieldK.create(() => writer.Done, true, 10000);
+			Assert.True(writer.Result);
+			Assert.True(writer.PhaseDone);
+			clip.close();
+
+			Assert.True(Storage.hasPrivacyMetaInfo(target));
+			var (copy, fresh) = Loaded(target, "pw");
+			Assert.Empty(fresh.objects(0, true));
+			var results = ReadBack(copy);
+
+			Assert.Equal(new[] { 0, 1, 2 }, results.Select(r => r.Camera).OrderBy(c => c));
+			Assert.True(results.Single(r => r.Camera == 1).ChannelReversed);
+			var door2 = fresh.objects(0, true).Single();
+			var face2 = fresh.objects(2, true).Single();
+			Assert.Equal(("#1-1", door.Color), (door2.Name, door2.Color));
+			Assert.Equal(("face", face.Color), (face2.Name, face2.Color));
+			Assert.Equal(new RectF(0.1f, 0.2f, 0.3f, 0.4f), fresh.mask(door2, 3, true));
+			Assert.Equal(new RectF(0.2f, 0.2f, 0.4f, 0.4f), fresh.mask(door2, 4, true));
+			Assert.True(fresh.mask(door2, 5, true).empty());
+			Assert.Equal(new RectF(0.5f, 0.5f, 0.9f, 0.9f), fresh.mask(face2, 9, true));
+			copy.close();
+		}
+
+		[Fact]
+		public void MasksAreInterpolatedAndRemovedOverARange()
+		{
+			var (clip, ctx) = Loaded(Clips.ThreeCameras().Save(Path.Combine(Clips.Dir(), "a.clp")), "pw");
+			var obj = new PrivacyObject("car", new Color(255, 0, 255, 0), 0, false);
+			Assert.True(ctx.addObject(obj, true));
+			Assert.True(ctx.setMask(obj, 2, Mask(ctx, 0, 2, 0.0f, 0.0f, 0.2f, 0.2f), true));
+			Assert.True(ctx.setMask(obj, 6, Mask(ctx, 0, 6, 0.4f, 0.4f, 0.6f, 1.0f), true));
+
+			Assert.True(ctx.interpolateMasks(obj, new IndexRange(2, 6)));
+			Near(new RectF(0.1f, 0.1f, 0.3f, 0.4f), ctx.mask(obj, 3, true));
+			Near(new RectF(0.2f, 0.2f, 0.4f, 0.6f), ctx.mask(obj, 4, true));
+			Assert.True(ctx.mask(obj, 7, true).empty());
+			Assert.False(ctx.interpolateMasks(obj, new IndexRange(6, 8)));	// no mask at frame 8
+
+			Assert.True(ctx.removeMasks(obj, new IndexRange(3, 6)));
+			Assert.True(new[] { 3, 4, 5, 6 }.All(i => ctx.mask(obj, i, true).empty()));
+			Assert.Equal(new RectF(0.0f, 0.0f, 0.2f, 0.2f), ctx.mask(obj, 2, true));
+			clip.close();
+		}
+
+		[Fact]
+		public void DuplicateObjectNameIsRefusedOnItsChannel()
+		{
+			var (clip, ctx) = Loaded(Clips.ThreeCameras().Save(Path.Combine(Clips.Dir(), "a.clp")), "pw");
+			Assert.True(ctx.addObject(new PrivacyObject("a", new Color(255, 1, 2, 3), 0, false), true));
+			Assert.False(ctx.addObject(new PrivacyObject("a", new Color(255, 4, 5, 6), 0, false), true));
+			Assert.True(ctx.addObject(new PrivacyObject("a", new Color(255, 4, 5, 6), 1, false), true));
+			Assert.Single(ctx.objects(0, true));
+			Assert.Equal(new Color(255, 1, 2, 3), ctx.objects(0, true)[0].Color);
+			clip.close();
+		}
+	}
+}

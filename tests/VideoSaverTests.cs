@@ -1,0 +1,239 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using sdk;
+using solnevo;
+using Xunit;
+
+namespace tests
+{
+	/// <summary>
+	/// Issue 7: a clip saved as a video file by VideoSaver (jobs 18, 19), with the storage stand-in
+	/// playing the clip and the core stand-in writing its container (top of stubs/native/core.c).
+	/// </summary>
+	[Collection("DataContext")]
+	public class VideoSaverTests
+	{
+		const int W = 32, H = 24;
+		// StringTable's (internal) message ids: ERRMSG_SAVE_ERROR_HEADER/_BODY/_ETC, RQMSG_CLIP_SAVE_STOP_REASON_COMPLETED/
+		// _CANCELED/_ERROR, RQMSG_CLIP_SAVE_STOP_REQ_TIMEOUT
+		const int MSG_HEADER = 195, MSG_BODY = 270, MSG_ETC = 198, MSG_COMPLETED = 190, MSG_CANCELED = 192, MSG_ERROR = 189, MSG_TIMEOUT = 183;
+
+		/// <summary>One frame of the output container.</summary>
+		public record Frame(int Camera, Time Time, byte[] Pixels);
+
+		/// <summary>The frames of one output file.</summary>
+		public static List<Frame> ReadVideo(string path)
+		{
+			var frames = new List<Frame>();
+			using var r = new BinaryReader(File.OpenRead(path));
+			Assert.Equal("PKVIDEO1", Encoding.ASCII.GetString(r.ReadBytes(8)));
+			r.ReadBytes(16);
+			r.ReadBytes(r.ReadInt32());
+			r.ReadBytes(r.ReadInt32());
+			for (string tag; (tag = Encoding.ASCII.GetString(r.ReadBytes(4))) == "FRAM";)
+			{
+				int camera = r.ReadByte();
+				r.ReadBytes(7);
+				var time = new Time(r.ReadUInt64());
+				r.ReadBytes(8);
+				int size = r.ReadInt32();
+				frames.Add(new Frame(camera, time, r.ReadBytes(size)));
+			}
+			Assert.Equal(frames.Count, r.ReadInt32());
+			return frames;
+		}
+
+		/// <summary>The clip written, opened and indexed.</summary>
+		static (Clip, PrivacyContext) Open(ClipFileWriter writer, string dir)
+		{
+			var (clip, _, opened) = Clips.Open(writer.OriginalBegin(new Spot(0, new Time(Clips.Day), 0)).Save(Path.Combine(dir, "a.clp")), "pw");
+			Assert.True(opened);
+			Clips.LoadFrames(clip);
+			return (clip, clip.PrivacyContext);
+		}
+
+		/// <summary>Cameras 0 and 1, frames 100 ms apart, indexed; on camera 0 the object "Face" masked over the top left quarter of frames 2..5.</summary>
+		static (Clip, PrivacyContext, string dir) Clip(int frames = 30)
+		{
+			var dir = Clips.Dir();
+			var (clip, ctx) = Open(new ClipFileWriter().Site("Store").Password("pw").Camera(0, "Door").Camera(1, "Till")
+				.Frames(0, Clips.Day, frames, width: W, height: H).Frames(1, Clips.Day, frames, width: W, height: H), dir);
+			Assert.True(ctx.addObject(new PrivacyObject("Face", new sdk.Color(255, 0, 0), 0, false), true));
+			for (int i = 2; i <= 5; i++)
+				Assert.True(ctx.setMask(0, 0, i, new PrivacyMask(new RectF(0f, 0f, 0.5f, 0.5f), ctx.spotByIndex(0, i, true)), true));
+			return (clip, ctx, dir);
+		}
+
+		static VideoSaver Saver(Clip clip, PrivacyContext ctx, string path, int first, int last, SaveVideoOption spec = null)
+		{
+			var scope = new Scope(ctx.spotByIndex(0, first, true), ctx.spotByIndex(0, last, true));
+			var option = new VideoSaverOption(new ChannelSet(0), scope, path, 0, scope.Begin, spec ?? new SaveVideoOption { Codec = 1 });
+			return new VideoSaver(clip, ctx, option) { Name = "VideoSaver" };
+		}
+
+		static void Wait(Func<bool> done, int seconds = 30)
+		{
+			var until = DateTime.Now.AddSeconds(seconds);
+			while (!done()) { Assert.True(DateTime.Now < until, "timed out"); Thread.Sleep(20); }
+		}
+
+		[Fact]
+		public void SavesOneCameraOverAScopeWithItsMasksBurntIn()
+		{
+			var (clip, ctx, dir) = Clip();
+			var path = Path.Combine(dir, "v.avi");
+			var saver = Saver(clip, ctx, path, 2, 7);
+			saver.start();
+			Wait(() => saver.Done);
+
+			Assert.True(saver.Result);
+			Assert.Equal(SAVE_VIDEO_STOP_REASON.VIDEO_SAVE_STOP_REASON_COMPLETED, saver.Reason);
+			Assert.Equal(VideoSaver.PHASE.DONE, saver.Phase);
+			var frames = ReadVideo(path);
+			Assert.Equal(Enumerable.Range(2, 6).Select(i => ctx.spotByIndex(0, i, true).Time), frames.Select(f => f.Time));
+			Assert.All(frames, f => Assert.Equal(0, f.Camera));
+			for (int k = 0; k < frames.Count; k++)
+			{
+				int tick = k + 2;	// camera 0's frames are written first, so its tick is its index
+				var expected = ClipFileWriter.Pattern(0, tick, W, H);
+				if (tick <= 5)
+					for (int y = 0; y < H / 2; y++)
+						for (int x = 0; x < W / 2; x++)
+							Array.Copy(new byte[] { 0, 0, 0, 255 }, 0, expected, (y * W + x) * 4, 4);
+				Assert.Equal(expected, frames[k].Pixels);
+			}
+			saver.reset();
+			clip.close();
+		}
+
+		[Fact]
+		public void ASizeLimitSplitsTheOutputOrEndsIt()
+		{
+			// 320x400 frames: two (2 * 512 032 bytes with the header and footer) fit in 1 MiB, three do not
+			var dir = Clips.Dir();
+			var (clip, ctx) = Open(new ClipFileWriter().Site("Store").Password("pw").Camera(0, "Door").Frames(0, Clips.Day, 5, width: 320, height: 400), dir);
+			var path = Path.Combine(dir, "v.mp4");
+			var saver = Saver(clip, ctx, path, 0, 4, new SaveVideoOption { Codec = 3, MaxFileSize = 1, FileLimit = true, FileSplit = true });
+			saver.start();
+			Wait(() => saver.Done);
+			Assert.True(saver.Result);
+			var parts = new[] { path, Path.Combine(dir, "v_1.mp4"), Path.Combine(dir, "v_2.mp4") };
+			Assert.Equal(new[] { 2, 2, 1 }, parts.Select(p => ReadVideo(p).Count));
+			Assert.All(parts, p => Assert.True(new FileInfo(p).Length <= 1024 * 1024));
+			saver.reset();
+
+			// without splitting the save ends at the limit: a success the user is told about
+			var spec = new SaveVideoOption { Codec = 3, MaxFileSize = 1, FileLimit = true };
+			saver = Saver(clip, ctx, Path.Combine(dir, "w.mp4"), 0, 4, spec);
+			saver.start();
+			Wait(() => saver.Done);
+			Assert.True(saver.Result);
+			Assert.Equal(SAVE_VIDEO_STOP_REASON.STORAGE_LIMIT, saver.Reason);
+			Assert.Equal(2, ReadVideo(Path.Combine(dir, "w.mp4")).Count);
+			Assert.False(File.Exists(Path.Combine(dir, "w_1.mp4")));
+			saver.reset();
+			clip.close();
+		}
+
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void PausedThenCanceledKeepsThePartialFileOnlyWhenAsked(bool partial)
+		{
+			var (clip, ctx, dir) = Clip(300);
+			var path = Path.Combine(dir, "v.avi");
+			var saver = Saver(clip, ctx, path, 0, 299);
+			saver.start();
+			Wait(() => File.Exists(path) && new FileInfo(path).Length > 20000);
+
+			// as ClipCopyWindow cancels: pause and wait, then the choice, cancel and resume
+			saver.pause(true);
+			Wait(() => saver.Paused);
+			Assert.True(Core.saveVideoPaused());
+			saver.Partial = partial;
+			saver.cancel(false, true);
+			saver.resume(true);
+			Wait(() => saver.Done);
+
+			Assert.False(saver.Result);
+			Assert.Equal(VideoSaver.ERROR.CANCELED, saver.Error);
+			Assert.Equal(SAVE_VIDEO_STOP_REASON.VIDEO_SAVE_STOP_REASON_CANCELED, saver.Reason);
+			Assert.Equal(partial, File.Exists(path));
+			if (partial)
+				Assert.InRange(ReadVideo(path).Count, 1, 299);
+			saver.reset();
+			clip.close();
+		}
+
+		[Fact]
+		public void PauseHoldsTheSaveAndResumeFinishesIt()
+		{
+			var (clip, ctx, dir) = Clip(60);
+			var path = Path.Combine(dir, "v.avi");
+			var saver = Saver(clip, ctx, path, 0, 59);
+			saver.start();
+			Wait(() => File.Exists(path) && new FileInfo(path).Length > 10000);
+			saver.pause(true);
+			Wait(() => saver.Paused);
+			Thread.Sleep(300);
+			long held = new FileInfo(path).Length;
+			Thread.Sleep(500);
+			Assert.Equal(held, new FileInfo(path).Length);
+			Assert.False(saver.Done);
+
+			saver.resume(true);
+			Wait(() => saver.Done);
+			Assert.True(saver.Result);
+			var times = ReadVideo(path).Select(f => f.Time).ToList();
+			Assert.Equal(Enumerable.Range(0, 60).Select(i => ctx.spotByIndex(0, i, true).Time), times);
+			saver.reset();
+			clip.close();
+		}
+
+		[Fact]
+		public void AnOutputThatCannotBeCreatedFailsWithTheHeaderError()
+		{
+			var (clip, ctx, dir) = Clip();
+			var saver = Saver(clip, ctx, Path.Combine(dir, "missing", "v.avi"), 0, 5);
+			saver.start();
+			Wait(() => saver.Done);
+
+			Assert.False(saver.Result);
+			Assert.Equal(SAVE_VIDEO_STOP_REASON.VIDEO_SAVE_STOP_REASON_ERROR, saver.Reason);
+			Assert.Equal(VideoSaver.ERROR.NOT_ENOUGH_MEMORY, saver.Error);	// the header error's code (-3)
+			Assert.Equal(MSG_HEADER, ErrorMessage.toStringCode((VideoSaver.ERROR)saver.Error));
+			saver.reset();
+			clip.close();
+		}
+
+		[Fact]
+		public void StopReasonsErrorsAndRequestsMapToTheirMessages()
+		{
+			(int reason, int stopError, int error, int reasonMessage, int errorMessage)[] cases =
+			{
+				(SAVE_VIDEO_STOP_REASON.VIDEO_SAVE_STOP_REASON_COMPLETED, 0, VideoSaver.ERROR.NONE, MSG_COMPLETED, -1),
+				(SAVE_VIDEO_STOP_REASON.VIDEO_SAVE_STOP_REASON_CANCELED, 0, VideoSaver.ERROR.NONE, MSG_CANCELED, -1),
+				(SAVE_VIDEO_STOP_REASON.STORAGE_LIMIT, 0, VideoSaver.ERROR.NONE, -1, -1),
+				(SAVE_VIDEO_STOP_REASON.VIDEO_SAVE_STOP_REASON_SOURCE_RELEASED, 0, VideoSaver.ERROR.CANCELED, 191, 177),
+				(SAVE_VIDEO_STOP_REASON.VIDEO_SAVE_STOP_REASON_ERROR, SAVE_VIDEO_STOP_ERROR.VIDEO_SAVE_STOP_ERROR_BODY, VideoSaver.ERROR.FAILED_CREATE_STREAM, MSG_ERROR, MSG_BODY),
+				(SAVE_VIDEO_STOP_REASON.VIDEO_SAVE_STOP_REASON_ERROR, SAVE_VIDEO_STOP_ERROR.VIDEO_SAVE_STOP_ERROR_ETC, VideoSaver.ERROR.UNKNOWN, MSG_ERROR, MSG_ETC),
+			};
+			foreach (var (reason, stopError, error, reasonMessage, errorMessage) in cases)
+			{
+				Assert.Equal(error, (int)((SAVE_VIDEO_STOP_REASON)reason).toError(stopError));
+				Assert.Equal(reasonMessage, ((SAVE_VIDEO_STOP_REASON)reason).toStringCode());
+				Assert.Equal(errorMessage, ErrorMessage.toStringCode((VideoSaver.ERROR)error));
+			}
+
+			// the agent's stop request (the user's cancel) is the error that keeps or drops the partial file
+			var saver = new VideoSaver(null, null, new VideoSaverOption(new ChannelSet(0), new Scope(), "v.avi", 0, new Spot(), new SaveVideoOption()));
+			saver.onStopRequested(SAVE_VIDEO_STOP_REQ.AGENT_QUERY);
+			Assert.Equal(VideoSaver.ERROR.CANCELED, saver.Error);
+			Assert.Equal(MSG_TIMEOUT, ((SAVE_VIDEO_STOP_REQ)SAVE_VIDEO_STOP_REQ.VIDEO_SAVE_STOP_REQ_TIME_OUT).toStringCode());
+		}
+	}
+}
