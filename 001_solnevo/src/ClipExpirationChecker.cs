@@ -129,7 +129,7 @@ namespace solnevo
                 {
                     // The AlertBox is created only once; later shows reuse it until its Closed
                     // handler clears the field.
-                    _timerBox = new AlertBox(_owner, 336, (Int32)EXPIRE_MSG_COL.INFORM_OVER_TIMELIMIT, timeout);
+                    _timerBox = new AlertBox(_owner, 336, (Int32)EXPIRE_MSG_COL.INFORM_OVER_TIMELIMIT, timeout, AlertBox.SHOW.EXPLICIT);
                     _timerBox.IsVisibleChanged += this.onTimerBoxVisibilityChanged;
                 }
 

@@ -30,7 +30,7 @@ namespace solnevo
         public static extern void SwitchToThisWindow(System.IntPtr hWnd, bool fAltTab);
 
         /// <summary>
-        /// Only the first matching process is used. The window is looked up by its title alone, so
+        /// The first matching process other than this one is used. The window is looked up by its title alone, so
         /// another window with the same title can be chosen. An empty title or a missing window
         /// gives a zero handle, and the call then fails.
         /// </summary>
@@ -41,7 +41,7 @@ namespace solnevo
             Profile.printGeneral(-1, "MoveToForeground.DoOnProcess : process count : {0}", allProcesses.count());
             if (allProcesses.Length > 0)
             {
-                var proc = allProcesses[0];
+                var proc = System.Linq.Enumerable.FirstOrDefault(allProcesses, p => p.Id != System.Environment.ProcessId) ?? allProcesses[0];
                 System.IntPtr hWnd = FindWindow(null, proc.MainWindowTitle.ToString());
                 int rc = 0;
                 rc = SetForegroundWindow(hWnd);
