@@ -75,26 +75,10 @@ namespace tests
 			foreach (var z in zones) { w.Write(z.Left); w.Write(z.Top); w.Write(z.Right); w.Write(z.Bottom); }
 		});
 
-		/// <summary>The OSD watermark, or with service the service OSD watermark; colours are ARGB.</summary>
-		public ClipFileWriter WaterMark(string text, int position = OSD_WATER_MARK.POS.CENTER, uint color = 0xFFFFFFFF, uint outline = 0xFF000000, bool service = false)
-			=> Rec("WMRK", w => { w.Write(service ? 1u : 0u); w.Write(position); w.Write(color); w.Write(outline); w.Write(Utf8(text)); });
+		/// <summary>The expiry info: the expiring time, no time servers.</summary>
+		public ClipFileWriter Expiry(Time time) => Rec("EXPI", w => { w.Write((ulong)time); w.Write(0u); });
 
-		public ClipFileWriter UserData(string key, string value) => Rec("UDAT", w => { var k = Utf8(key); w.Write((uint)k.Length); w.Write(k); w.Write(Utf8(value)); });
-		public ClipFileWriter UserData(uint number, string value) => Rec("UNUM", w => { w.Write(number); w.Write(Utf8(value)); });
-
-		public ClipFileWriter Expiry(Time time, params (string address, ushort port, bool external)[] servers) => Rec("EXPI", w =>
-		{
-			w.Write((ulong)time); w.Write((uint)servers.Length);
-			foreach (var s in servers)
-			{
-				var a = Utf8(s.address);
-				w.Write((byte)(s.external ? 1 : 0)); w.Write((byte)0); w.Write(s.port); w.Write((uint)a.Length); w.Write(a);
-			}
-		});
-
-		public ClipFileWriter Flags(bool mobile, bool gps) => Rec("FLAG", w => w.Write((mobile ? 1u : 0u) | (gps ? 2u : 0u)));
 		public ClipFileWriter OriginalBegin(Spot spot) => Rec("OBEG", w => Spot(w, spot));
-		public ClipFileWriter ExportSpot(Spot spot) => Rec("EXPS", w => Spot(w, spot));
 
 		/// <summary>type: EVENT_QUERY_CONDITION_EX.EVT_KEY.</summary>
 		public ClipFileWriter Event(Time time, EVENT_QUERY_CONDITION_EX.EVT_KEY type, int camera, string label, int id = 0)
@@ -102,18 +86,6 @@ namespace tests
 		public ClipFileWriter TextIn(Time time, int channel, uint recordCameras, string text)
 			=> Rec("TXIN", w => { w.Write((ulong)time); w.Write((byte)channel); w.Write(new byte[3]); w.Write(recordCameras); w.Write(Utf8(text)); });
 		public ClipFileWriter Gps(Time time, string text) => Rec("GPS ", w => { w.Write((ulong)time); w.Write(Utf8(text)); });
-
-		/// <summary>32 ASCII chars written as the metadata header's salt.</summary>
-		public string Salt = "0123456789abcdef0123456789abcdef";
-
-		/// <summary>Privacy metadata: header version 0 takes elements as items of type 0, 1 and up as elements.</summary>
-		public ClipFileWriter Meta(int version, int[] features, params string[] elements)
-		{
-			Rec("MHDR", w => { w.Write((uint)version); w.Write((uint)features.Length); foreach (var f in features) w.Write(f); w.Write(Encoding.ASCII.GetBytes(Salt.PadRight(32).Substring(0, 32))); });
-			foreach (var e in elements)
-				Rec(version == 0 ? "MREC" : "MELM", w => { if (version == 0) w.Write(0); w.Write(Utf8(e)); });
-			return this;
-		}
 
 		public string Save(string path)
 		{

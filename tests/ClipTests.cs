@@ -59,7 +59,7 @@ namespace tests
 		}
 	}
 
-	/// <summary>Issue 4: open, index and close a clip through the storage stand-in (jobs 2, 3, 5, 22).</summary>
+	/// <summary>Open, index and close a clip through the storage stand-in, and an expired clip refused (jobs 2, 3, 5, 22).</summary>
 	[Collection("DataContext")]
 	public class ClipTests
 	{

@@ -27,7 +27,7 @@ namespace tests
 			try
 			{
 				var result = PARAMD_DECODERS_RESULT.create();
-				var dr = new DecodedResult(ref result, new Picture(new[] { hy.AddrOfPinnedObject(), hc.AddrOfPinnedObject(), hc.AddrOfPinnedObject() }, new[] { 64, 32, 32 }), 64, 64);
+				var dr = new DecodedResult(ref result) { Picture = new Picture(new[] { hy.AddrOfPinnedObject(), hc.AddrOfPinnedObject(), hc.AddrOfPinnedObject() }, new[] { 64, 32, 32 }), Width = 64, Height = 64 };
 				return det.detect(dr, new Spot(1, new Time(2024, 1, 1, 12, 0, 0), 0));
 			}
 			finally

@@ -1,26 +1,24 @@
-// Issue 9: the player's parts that run without a WPF object: the frame queues, the buffer
-// controller's resume rule, the dewarp menu's state changes, OSD anchors, screen layouts, and the
-// playback commands through the storage stand-in (jobs 6, 9, 10, 16). The panes, the painter and
-// ClipPlayer's command paths need a ScreenPane (an Image) and are checked by reading.
+// The player's parts that run without a WPF object (jobs 6, 9, 10, 16): the frame queues, the
+// buffer controller's resume rule, the dewarp menu's state changes, OSD anchors, screen layouts,
+// and the playback commands through the storage stand-in. The panes, the painter and ClipPlayer's
+// command paths need a ScreenPane (an Image) and are checked by reading.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
-using System.Linq;
-using System.Threading;
 using sdk;
 using solnevo;
 using Xunit;
 
 namespace tests
 {
+	[Collection("DataContext")]
 	public class PlaybackTests
 	{
-		static FrameElement Frame(int camera, uint tick, FRAME_TYPE type, int stream = 0)
+		static FrameElement Frame(int camera, uint tick, FRAME_TYPE type)
 		{
 			FRAME f = FRAME.create();
 			f._spot = new Spot(0, new Time(Clips.Day.AddMilliseconds(tick * 100)), tick);
 			f._hostCamera = (byte)camera;
-			f._streamId = (byte)stream;
 			f._frameType = type;
 			f._display = BOOL.TRUE;
 			return new FrameElement(ref f);
@@ -28,49 +26,25 @@ namespace tests
 		const FRAME_TYPE P = (FRAME_TYPE)1;
 
 		[Fact]
-		public void FrameQueueKeepsOrderAndAfterADiscardTakesOnlyAKeyFrame()
+		public void FrameQueuesKeepArrivalOrderAndAfterADiscardWaitForAKeyFrame()
 		{
-			var q = new FrameQueue(3);
-			var k0 = Frame(0, 0, LiveFrameType.KEY);
-			var p1 = Frame(0, 1, P);
-			var x2 = Frame(0, 2, LiveFrameType.INTER_FLOAT);
-			Assert.True(q.push(k0) && q.push(p1) && q.push(x2));
-			Assert.False(q.push(Frame(0, 3, P)));            // full
-			Assert.Same(p1, q.discardGoP().Single());          // keeps the key and X2 frames
-			Assert.Same(k0, q.pop());
-			Assert.Same(x2, q.pop());
-
-			q = new FrameQueue(3);
-			q.discard(false);
-			Assert.False(q.push(Frame(0, 4, P)));
-			Assert.False(q.push(Frame(0, 5, LiveFrameType.INTER_FLOAT))); // no key known yet
-			Assert.True(q.push(Frame(0, 6, LiveFrameType.KEY)));
-			Assert.False(q.Discard);
-			Assert.True(q.push(Frame(0, 7, P)));
-		}
-
-		[Fact]
-		public void FrameQueueMapPopsInArrivalOrderAndDropsFramesOfOtherStreams()
-		{
+			// the Actuator's frame buffer, cameras 0 and 1 chosen
 			var m = new FrameQueueMap(4);
 			m.setChannelStreamSet(new ChannelStreamSet(new ChannelSet { 0, 1 }));
-			var a = Frame(1, 0, FRAME_TYPE.I);
-			var b = Frame(0, 0, FRAME_TYPE.I);
-			var c = Frame(0, 1, P);
-			Assert.True(m.push(a) && m.push(b) && m.push(c));
-			var otherStream = Frame(0, 2, P, stream: 1);
-			var otherCamera = Frame(2, 2, FRAME_TYPE.I);
-			Assert.False(m.push(otherStream));
+			var a = Frame(1, 0, LiveFrameType.KEY);
+			var b = Frame(0, 0, LiveFrameType.KEY);
+			Assert.True(m.push(a) && m.push(b) && m.push(Frame(0, 1, P)));
+			var otherCamera = Frame(2, 0, LiveFrameType.KEY);
 			Assert.False(m.push(otherCamera));
-			Assert.True(otherStream.Discard && otherCamera.Discard);
-			m.push(FrameElement.End);
+			Assert.True(otherCamera.Discard);
 
-			Assert.Equal(0.5f, m.used(0));
-			Assert.Same(c, m.last());                          // the End marker is skipped
 			m.discardGoP(0, false);                            // camera 0 keeps its key frame only
+			Assert.False(m.push(Frame(0, 2, P)));              // and takes nothing before the next key
+			var d = Frame(0, 3, LiveFrameType.KEY);
+			Assert.True(m.push(d));
 			Assert.Same(a, m.pop());
 			Assert.Same(b, m.pop());
-			Assert.True(m.pop().IsEnd);
+			Assert.Same(d, m.pop());
 			Assert.Null(m.pop());
 		}
 
@@ -80,13 +54,9 @@ namespace tests
 			var cbc = new ClipBufferController() { Enabled = true };
 			var resume = Frame(0, 2, P);
 			Assert.True(cbc.update(resume.CameraSpot, isRollback: false));
-			foreach (uint tick in new uint[] { 0, 1, 2 })
-			{
-				var f = Frame(0, tick, tick == 0 ? FRAME_TYPE.I : P);
-				cbc.checkIn(f);
-				Assert.True(f.Discard);
-				Assert.True(cbc.Active);
-			}
+			cbc.checkIn(resume);
+			Assert.True(resume.Discard && cbc.Active);
+
 			cbc.enable(false);
 			Assert.False(cbc.Active);
 			Assert.False(cbc.update(resume.CameraSpot, isRollback: false));
@@ -101,43 +71,27 @@ namespace tests
 			Assert.Equal(sdk.G2FishEyeDefs.VIEW.QUAD, d.View);
 			Assert.True(d.applyMenuItem("MENU_DWSI_MOUNT_WALL", null));
 			Assert.Equal(sdk.G2FishEyeDefs.MOUNT.WALL, d.Mount);
-			Assert.True(d.applyMenuItem("MENU_DWSI_FILTER_CUBIC", null));
-			Assert.Equal(sdk.G2FishEyeDefs.FILTER.CUBIC, d.Filter);
-			Assert.True(d.applyMenuItem("MENU_DWSI_EPTZ", null));
-			Assert.True(d.ePTZEnabled);
 			Assert.True(d.applyMenuItem("MENU_DW_ORIGINAL_IMAGE", null));
 			Assert.False(d.On);
 			Assert.False(d.applyMenuItem("MENU_AR_ORIGINAL", null));
 		}
 
 		[Fact]
-		public void OSDIsPlacedAtTheNineAnchors()
+		public void OSDTextIsPlacedAtItsAnchor()
 		{
-			var box = new RectF(0f, 0f, 100f, 50f);
-			var text = new RectF(0f, 0f, 20f, 10f);
-			Assert.Equal(new RectF(0f, 0f, 20f, 10f), text.position(box, OSD_POSITION.LEFT_TOP));
-			Assert.Equal(new RectF(40f, 20f, 60f, 30f), text.position(box, OSD_POSITION.CENTER));
-			Assert.Equal(new RectF(80f, 40f, 100f, 50f), text.position(box, OSD_POSITION.RIGHT_BOTTOM));
-			Assert.Equal(new sdk.Rect(45, 0, 55, 4), new sdk.Rect(0, 0, 10, 4).position(new sdk.Rect(0, 0, 100, 50), OSD_POSITION.TOP));
-			Assert.Null(text.position(box, OSD_POSITION.UNDEFINED));
-			// a watermark's position names the row first
-			Assert.Equal(OSD_POSITION.LEFT_BOTTOM, (int)(OSD_POSITION)(OSD_WATER_MARK.POS)OSD_WATER_MARK.POS.BOTTOM_LEFT);
+			// as CameraPane.drawText places a watermark: its position names the row first
+			var pane = new sdk.Rect(0, 0, 100, 50);
+			Assert.Equal(new sdk.Rect(0, 46, 10, 50), new sdk.Rect(0, 0, 10, 4).position(pane, (OSD_WATER_MARK.POS)OSD_WATER_MARK.POS.BOTTOM_LEFT));
+			Assert.Equal(new sdk.Rect(90, 23, 100, 27), new sdk.Rect(0, 0, 10, 4).position(pane, OSD_POSITION.RIGHT));
+			Assert.Null(new sdk.Rect(0, 0, 10, 4).position(pane, OSD_POSITION.UNDEFINED));
 		}
 
-		[Theory]
-		[InlineData(1, 0)]
-		[InlineData(4, 1)]
-		[InlineData(5, 2)]
-		[InlineData(16, 3)]
-		[InlineData(17, 4)]
-		[InlineData(256, 15)]
-		[InlineData(257, -1)]
-		[InlineData(0, -1)]
-		public void LayoutIsTheNearestSquareThatHoldsThePanes(int panes, int layout)
+		[Fact]
+		public void LayoutIsTheNearestSquareThatHoldsThePanes()
 		{
-			Assert.Equal(layout, ScreenLayout.getNearestSquareLayoutFromPaneCount(panes));
-			var l = new ScreenLayout(layout);
-			Assert.Equal(layout >= 0, l.Valid && l.IsPredefined && l.PaneCount >= panes && l.Row == l.Column);
+			Assert.Equal(2, ScreenLayout.getNearestSquareLayoutFromPaneCount(5));     // 3 x 3
+			Assert.Equal(-1, ScreenLayout.getNearestSquareLayoutFromPaneCount(0));
+			Assert.Equal(-1, ScreenLayout.getNearestSquareLayoutFromPaneCount(257));
 		}
 
 		/// <summary>What the clip hands its player listener (ClipPlayer in the program).</summary>

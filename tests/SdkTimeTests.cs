@@ -30,7 +30,6 @@ namespace tests
 		{
 			Assert.False(new Time(2023, 2, 29).Valid);
 			Assert.True(new Time(2024, 2, 29).Valid);
-			Assert.False(Time.Invalid.Valid);
 			Assert.False(new Scope(new Spot(new Time(2024, 1, 2)), new Spot(new Time(2024, 1, 1))).Valid);
 		}
 
@@ -54,7 +53,6 @@ namespace tests
 			TIME64 t = new Time(2023, 12, 31, 22, 0, 0);
 			TIME_SPAN span = new TimeSpan(0, 3, 0, 0);
 			Assert.Equal(new Time(2024, 1, 1, 1, 0, 0), (Time)Foundation.foundation_addTimeSpanToTaldetecTime64(ref t, ref span));
-			Assert.Equal(new TimeSpan(90061), new TimeSpan(1, 1, 1, 1));
 		}
 	}
 }

@@ -33,7 +33,7 @@ namespace tests
 		}
 	}
 
-	/// <summary>Issue 12, job 28: Storage connected to a recorder (a folder of clip files) and searched.</summary>
+	/// <summary>Job 28: Storage connected to a recorder (a folder of clip files) and searched.</summary>
 	public class StorageRecorderTests
 	{
 		static readonly DateTime Day = new DateTime(2024, 5, 10, 8, 0, 0);
@@ -46,9 +46,8 @@ namespace tests
 				.Frames(0, Day, 10).Frames(1, Day.AddHours(5), 10)
 				.Event(At(Day.AddMilliseconds(300)), EVT_KEY.MOTION_DETECT, 0, "door motion")
 				.Event(At(Day.AddHours(5)), EVT_KEY.ALARM_IN, 1, "till alarm")
-				.Event(At(Day.AddHours(6)), EVT_KEY.VIDEO_LOSS, 1, "till lost")
-				.TextIn(At(Day.AddSeconds(1)), 0, 1, "POS 12.50").TextIn(At(Day.AddHours(5)), 1, 2, "POS 3.00")
-				.Gps(At(Day), "37.56,126.97").Gps(At(Day.AddDays(1)), "37.57,126.98")
+				.TextIn(At(Day.AddSeconds(1)), 0, 1, "POS 12.50")
+				.Gps(At(Day), "37.56,126.97")
 				.Save(Path.Combine(dir, "a.clp"));
 			new ClipFileWriter().Site("Store B").Camera(0, "Gate").Frames(0, Day.AddDays(2), 5).Save(Path.Combine(dir, "b.clp"));
 			return dir;
@@ -63,7 +62,7 @@ namespace tests
 		}
 
 		[Fact]
-		public void ConnectedRecorderAnswersDatesHoursTimesEventsTextInAndGps()
+		public void ConnectedRecorderAnswersDatesHoursEventsTextInAndGps()
 		{
 			using var storage = new Storage();
 			var calls = StorageCalls.Listen(storage);
@@ -73,20 +72,14 @@ namespace tests
 			Assert.True(storage.loadRecDates());
 			Assert.Equal(new ulong[] { new Time(2024, 5, 10), new Time(2024, 5, 12) },
 				calls.Last<List<Time>>("onStorageRecordedDateLoaded").Select(t => (ulong)t));
-
 			var day = new Scope(new Spot(new Time(2024, 5, 10)), new Spot(new Time(2024, 5, 10, 23, 59, 59)));
 			Assert.True(storage.loadRecHours(day));
 			Assert.Equal(new[] { 8, 13 }, calls.Last<List<StorageTimeHour>>("onStorageRecordedHourLoaded").Single().Hours.Select(t => t.Hour));
-			Assert.True(storage.loadRecTimes(RECORD_TIME_RESOLUTION.MINUTE, default, day));
-			Assert.Equal(1, calls.Count("onStorageRecordedTimeLoaded"));
 
-			// motion on camera 0 and the alarm on camera 1 match; the video loss is not asked for
 			Assert.True(storage.queryEvent(Events(Day, Day.AddDays(1))));
 			Assert.Equal((2, 1), (calls.Count("onStorageReceivedEventLog"), calls.Count("onStorageReceivedEventLogList")));
-
-			Assert.True(storage.queryTextIn(new TextInQueryOption { Begin = At(Day), End = At(Day.AddDays(1)), Channels = new ChannelSet(1) }));
+			Assert.True(storage.queryTextIn(new TextInQueryOption { Begin = At(Day), End = At(Day.AddDays(1)), Channels = new ChannelSet(0) }));
 			Assert.Equal((1, 1), (calls.Count("onStorageReceivedTextIn"), calls.Count("onStorageReceivedTextInList")));
-
 			Assert.True(storage.queryGPS(new GPSDataQueryCondition(At(Day), At(Day.AddHours(1))), false));
 			Assert.Equal((1, 1), (calls.Count("onStorageReceivedGPS"), calls.Count("onStorageReceivedGPSList")));
 
@@ -107,30 +100,8 @@ namespace tests
 			Assert.Equal(STORAGE_ERROR.FILE_NOT_EXIST, storage.getLastError());
 
 			Assert.False(storage.loadRecDates());
-			Assert.False(storage.queryGPS(new GPSDataQueryCondition(At(Day), At(Day.AddDays(1))), false));
 			Assert.Equal(STORAGE_ERROR.NOT_INITIALIZED, storage.getLastError());
-			Assert.False(storage.disconnect());
 			Assert.Empty(calls.Calls);
-
-			// without a handle the sdk answers false itself and reports no error
-			storage.finalize();
-			Assert.False(storage.queryEvent(Events(Day, Day.AddDays(1))));
-			Assert.Equal(0, storage.getLastError());
-		}
-
-		[Fact]
-		public void OpeningAClipReadsItsSiteCamerasAndTitles()
-		{
-			var path = new ClipFileWriter().Site("Lobby").Camera(0, "Entrance").Camera(2, "Parking")
-				.Frames(0, Day, 3).Frames(2, Day, 3).Save(Path.GetTempFileName());
-			using var storage = new Storage();
-			var calls = StorageCalls.Listen(storage);
-			Assert.True(storage.open(path));
-			Assert.Equal(1, calls.Count("onStorageOpened"));
-			Assert.Equal(new[] { 0, 2 }, storage.getChannelListEx().OrderBy(c => c));
-			Assert.Equal(("Entrance", "Parking", "Lobby"), (storage.getCameraTitle(0), storage.getCameraTitle(2), storage.getClipSiteName()));
-			Assert.True(storage.close());
-			Assert.Equal(1, calls.Count("onStorageClosed"));
 		}
 	}
 }

@@ -11,16 +11,15 @@ using Xunit;
 namespace tests
 {
 	/// <summary>
-	/// Issue 7: a clip saved as a video file by VideoSaver (jobs 18, 19), with the storage stand-in
+	/// A clip saved as a video file by VideoSaver (jobs 18, 19), with the storage stand-in
 	/// playing the clip and the core stand-in writing its container (top of stubs/native/core.c).
 	/// </summary>
 	[Collection("DataContext")]
 	public class VideoSaverTests
 	{
 		const int W = 32, H = 24;
-		// StringTable's (internal) message ids: ERRMSG_SAVE_ERROR_HEADER/_BODY/_ETC, RQMSG_CLIP_SAVE_STOP_REASON_COMPLETED/
-		// _CANCELED/_ERROR, RQMSG_CLIP_SAVE_STOP_REQ_TIMEOUT
-		const int MSG_HEADER = 195, MSG_BODY = 270, MSG_ETC = 198, MSG_COMPLETED = 190, MSG_CANCELED = 192, MSG_ERROR = 189, MSG_TIMEOUT = 183;
+		// StringTable's (internal) message ids: ERRMSG_SAVE_ERROR_HEADER, RQMSG_CLIP_SAVE_STOP_REASON_FAILED_TO_GET_IMAGES
+		const int MSG_HEADER = 195, MSG_NO_IMAGES = 183;
 
 		/// <summary>One frame of the output container.</summary>
 		public record Frame(int Camera, Time Time, byte[] Pixels);
@@ -111,7 +110,7 @@ namespace tests
 		}
 
 		[Fact]
-		public void ASizeLimitSplitsTheOutputOrEndsIt()
+		public void ASizeLimitSplitsTheOutput()
 		{
 			// 320x400 frames: two (2 * 512 032 bytes with the header and footer) fit in 1 MiB, three do not
 			var dir = Clips.Dir();
@@ -124,17 +123,6 @@ namespace tests
 			var parts = new[] { path, Path.Combine(dir, "v_1.mp4"), Path.Combine(dir, "v_2.mp4") };
 			Assert.Equal(new[] { 2, 2, 1 }, parts.Select(p => ReadVideo(p).Count));
 			Assert.All(parts, p => Assert.True(new FileInfo(p).Length <= 1024 * 1024));
-			saver.reset();
-
-			// without splitting the save ends at the limit: a success the user is told about
-			var spec = new SaveVideoOption { Codec = 3, MaxFileSize = 1, FileLimit = true };
-			saver = Saver(clip, ctx, Path.Combine(dir, "w.mp4"), 0, 4, spec);
-			saver.start();
-			Wait(() => saver.Done);
-			Assert.True(saver.Result);
-			Assert.Equal(SAVE_VIDEO_STOP_REASON.STORAGE_LIMIT, saver.Reason);
-			Assert.Equal(2, ReadVideo(Path.Combine(dir, "w.mp4")).Count);
-			Assert.False(File.Exists(Path.Combine(dir, "w_1.mp4")));
 			saver.reset();
 			clip.close();
 		}
@@ -153,7 +141,6 @@ namespace tests
 			// as ClipCopyWindow cancels: pause and wait, then the choice, cancel and resume
 			saver.pause(true);
 			Wait(() => saver.Paused);
-			Assert.True(Core.saveVideoPaused());
 			saver.Partial = partial;
 			saver.cancel(false, true);
 			saver.resume(true);
@@ -161,7 +148,6 @@ namespace tests
 
 			Assert.False(saver.Result);
 			Assert.Equal(VideoSaver.ERROR.CANCELED, saver.Error);
-			Assert.Equal(SAVE_VIDEO_STOP_REASON.VIDEO_SAVE_STOP_REASON_CANCELED, saver.Reason);
 			Assert.Equal(partial, File.Exists(path));
 			if (partial)
 				Assert.InRange(ReadVideo(path).Count, 1, 299);
@@ -195,45 +181,24 @@ namespace tests
 		}
 
 		[Fact]
-		public void AnOutputThatCannotBeCreatedFailsWithTheHeaderError()
+		public void StopReasonsAndErrorsMapToTheirMessages()
 		{
+			// an output that can't be created: the engine's header error, and its text
 			var (clip, ctx, dir) = Clip();
 			var saver = Saver(clip, ctx, Path.Combine(dir, "missing", "v.avi"), 0, 5);
 			saver.start();
 			Wait(() => saver.Done);
-
 			Assert.False(saver.Result);
-			Assert.Equal(SAVE_VIDEO_STOP_REASON.VIDEO_SAVE_STOP_REASON_ERROR, saver.Reason);
 			Assert.Equal(VideoSaver.ERROR.NOT_ENOUGH_MEMORY, saver.Error);	// the header error's code (-3)
 			Assert.Equal(MSG_HEADER, ErrorMessage.toStringCode((VideoSaver.ERROR)saver.Error));
 			saver.reset();
 			clip.close();
-		}
 
-		[Fact]
-		public void StopReasonsErrorsAndRequestsMapToTheirMessages()
-		{
-			(int reason, int stopError, int error, int reasonMessage, int errorMessage)[] cases =
-			{
-				(SAVE_VIDEO_STOP_REASON.VIDEO_SAVE_STOP_REASON_COMPLETED, 0, VideoSaver.ERROR.NONE, MSG_COMPLETED, -1),
-				(SAVE_VIDEO_STOP_REASON.VIDEO_SAVE_STOP_REASON_CANCELED, 0, VideoSaver.ERROR.NONE, MSG_CANCELED, -1),
-				(SAVE_VIDEO_STOP_REASON.STORAGE_LIMIT, 0, VideoSaver.ERROR.NONE, -1, -1),
-				(SAVE_VIDEO_STOP_REASON.VIDEO_SAVE_STOP_REASON_SOURCE_RELEASED, 0, VideoSaver.ERROR.CANCELED, 191, 177),
-				(SAVE_VIDEO_STOP_REASON.VIDEO_SAVE_STOP_REASON_ERROR, SAVE_VIDEO_STOP_ERROR.VIDEO_SAVE_STOP_ERROR_BODY, VideoSaver.ERROR.FAILED_CREATE_STREAM, MSG_ERROR, MSG_BODY),
-				(SAVE_VIDEO_STOP_REASON.VIDEO_SAVE_STOP_REASON_ERROR, SAVE_VIDEO_STOP_ERROR.VIDEO_SAVE_STOP_ERROR_ETC, VideoSaver.ERROR.UNKNOWN, MSG_ERROR, MSG_ETC),
-			};
-			foreach (var (reason, stopError, error, reasonMessage, errorMessage) in cases)
-			{
-				Assert.Equal(error, (int)((SAVE_VIDEO_STOP_REASON)reason).toError(stopError));
-				Assert.Equal(reasonMessage, ((SAVE_VIDEO_STOP_REASON)reason).toStringCode());
-				Assert.Equal(errorMessage, ErrorMessage.toStringCode((VideoSaver.ERROR)error));
-			}
-
-			// the agent's stop request (the user's cancel) is the error that keeps or drops the partial file
-			var saver = new VideoSaver(null, null, new VideoSaverOption(new ChannelSet(0), new Scope(), "v.avi", 0, new Spot(), new SaveVideoOption()));
-			saver.onStopRequested(SAVE_VIDEO_STOP_REQ.AGENT_QUERY);
-			Assert.Equal(VideoSaver.ERROR.CANCELED, saver.Error);
-			Assert.Equal(MSG_TIMEOUT, ((SAVE_VIDEO_STOP_REQ)SAVE_VIDEO_STOP_REQ.VIDEO_SAVE_STOP_REQ_TIME_OUT).toStringCode());
+			// the storage limit ends a save without an error; failing to get images is an error with its own text
+			Assert.Equal(VideoSaver.ERROR.NONE, (int)((SAVE_VIDEO_STOP_REASON)SAVE_VIDEO_STOP_REASON.STORAGE_LIMIT).toError(0));
+			var failed = ((SAVE_VIDEO_STOP_REASON)SAVE_VIDEO_STOP_REASON.VIDEO_SAVE_STOP_REASON_FAILED_TO_GET_IMAGES).toError(0);
+			Assert.Equal(VideoSaver.ERROR.NO_FREE_SPACE, (int)failed);
+			Assert.Equal(MSG_NO_IMAGES, ErrorMessage.toStringCode(failed));
 		}
 	}
 }

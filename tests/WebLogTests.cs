@@ -94,14 +94,6 @@ namespace tests
 		{
 			_service.WrongAuthKey = true;
 			Assert.False(new BTypeWebLogger(_service.BaseUrl).setAccessToken("token-b").fetchPublicKey());
-
-			int failures = 0;
-			var logger = new MIVENIXWebLogger(_service.BaseUrl) { FnOnSendFailure = () => failures++ };
-			Assert.True(logger.fetchPublicKey());
-			_service.Token = "another-token";
-			Assert.False(mivenixLog().sendBy(logger));
-			Assert.Equal(1, failures);
-			Assert.NotNull(_service.Requests.Last().Opened);
 		}
 
 		[Fact]

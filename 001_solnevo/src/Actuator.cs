@@ -120,7 +120,7 @@ namespace solnevo
                 // reserved, the earlier caller is the one that waits.
                 if (!_pauseReserved.@set(true))
                 {
-                    if (wait) { YieldK.create(() => this.checkPaused(), true); }
+                    if (wait && Thread.CurrentThread != _thread) { YieldK.create(() => this.checkPaused(), true); }
                 }
             }
             else

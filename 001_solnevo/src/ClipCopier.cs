@@ -114,7 +114,6 @@ namespace solnevo
             public ERROR(int v) { _value = v; }
             public static implicit operator int(ERROR e) { return e._value; }
             public static implicit operator ERROR(int v) { return new ERROR(v); }
-            public static bool IS_NOT_ERROR(int v) { return v == NONE; }
             public override string ToString() { return _value.ToString(); }
         }
 
@@ -166,11 +165,13 @@ namespace solnevo
         public string CurrentSectionPath => Volatile.Read(ref _currentSectionPath);
 
         /// <summary>
-        /// Paused, or asked to pause while the storage's copy already stands still (the worker
-        /// thread may be inside the copy request and reach its pause point only later).
+        /// Paused (while copying, the storage's copy stands still then too: doPause), or asked to
+        /// pause while the storage's copy already stands still (the worker thread may be inside
+        /// the copy request and reach its pause point only later). The request is read before the
+        /// state it turns into, so that a change between the two reads is not missed.
         /// </summary>
-        public bool checkPaused() => Paused || (PauseRequested && Volatile.Read(ref _copying) != 0 && _clip.clipCopyPaused());
-        public bool checkRunning() => Running || (ResumeRequested && !_clip.clipCopyPaused());
+        public bool checkPaused() => (PauseRequested && Volatile.Read(ref _copying) != 0 && _clip.clipCopyPaused()) || Paused;
+        public bool checkRunning() => (ResumeRequested && !_clip.clipCopyPaused()) || Running;
 
         /// <summary>
         /// The file of a section, as the storage names it: the path itself for a single section,
@@ -415,6 +416,19 @@ namespace solnevo
             base.resume();
             if (Volatile.Read(ref _copying) != 0)
                 _clip.resumeClipCopy();
+        }
+
+        /// <summary>
+        /// The worker's own pause point (Worker.doPause), except that while the storage copies,
+        /// PAUSE_REQUESTED turns PAUSED only once the storage's copy stands still; until then
+        /// respond() comes here again. (pause() sets PAUSE_REQUESTED before it asks the storage.)
+        /// </summary>
+        protected override void doPause()
+        {
+            if (PauseRequested && (Volatile.Read(ref _copying) == 0 || _clip.clipCopyPaused()))
+                setStatus(STATUS.PAUSED, STATUS.PAUSE_REQUESTED, true);
+            YieldK.create(() => !Paused, true);
+            setStatus(STATUS.RUNNING, STATUS.RESUME_REQUESTED, true);
         }
 
         protected override void pauseSync(bool locked = false)

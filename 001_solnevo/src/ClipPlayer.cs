@@ -256,7 +256,7 @@ namespace solnevo
                             // the loader is being paused here.
                             _blockProceed.set(true);
 
-                            if(_clip.pause(null))
+                            if(_clip.pause())
                             {
                                 // Waits until the speed reported through onPlayerSpeedChanged
                                 // drops to 0 before the after-pause step runs.
@@ -590,7 +590,7 @@ namespace solnevo
                             }
                             else
                             {
-                                _clip.pause(null);
+                                _clip.pause();
                             }
                         }
                     };
@@ -599,7 +599,7 @@ namespace solnevo
                     _screen.proceed(null).setActionOnEndOfPlay(() =>
                     {
                         _screen.Actuator.resetDecoder();
-                        _screen.pause(fnOnScreenPaused: fnOnScreenPaused);
+                        _screen.pause(fnOnScreenPaused: fnOnScreenPaused, blocked: true);
                     }).push(FrameElement.End);                                         
                 }
             }

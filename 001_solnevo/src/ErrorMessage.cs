@@ -24,7 +24,7 @@ namespace solnevo
                 case VideoSaver.ERROR.FAILED_CREATE_STREAM: errorCode = StringTable.ERRMSG_SAVE_ERROR_BODY; break;
                 case VideoSaver.ERROR.UNSUPPORTED_CODEC: errorCode = StringTable.ERRMSG_SAVE_ERROR_FOOTER; break;
                 // A source-file error reuses the "failed to get images" stop-reason text.
-                case VideoSaver.ERROR.NO_FRAME: errorCode = StringTable.RQMSG_CLIP_SAVE_STOP_REASON_FAILED_TO_GET_IMAGES; break;
+                case VideoSaver.ERROR.NO_FREE_SPACE: errorCode = StringTable.RQMSG_CLIP_SAVE_STOP_REASON_FAILED_TO_GET_IMAGES; break;
                 case VideoSaver.ERROR.UNKNOWN: errorCode = StringTable.ERRMSG_SAVE_ERROR_ETC; break;
 
                 case VideoSaver.ERROR.START_FAILED: errorCode = 303; break;
@@ -113,11 +113,11 @@ namespace solnevo
             {
                 // An invalid state uses id 177, the same as a released saver source and an invalid
                 // reader state.
-                case ClipFrameLoader.ERROR.CANCELED: resultCode = STR.CANCELED; break;
-                case ClipFrameLoader.ERROR.CLIP_NOT_OPENED: resultCode = STR.CLIP_NOT_OPENED; break;
+                case ClipFrameLoader.ERROR.CANCELED: resultCode = 177; break;
+                case ClipFrameLoader.ERROR.CLIP_NOT_OPENED: resultCode = StringTable.ERRMSG_CLIP_FRAME_LOAD_ERROR_NO_SEGMENT; break;
                 // Invalid segment info and an invalid range show the same message.
-                case ClipFrameLoader.ERROR.FRAME_INDEXING_FAILED: resultCode = STR.FRAME_INDEXING_FAILED; break;
-                case ClipFrameLoader.ERROR.FRAME_COLLECTING_FAILED: resultCode = STR.FRAME_LOADING_FAILURE; break;
+                case ClipFrameLoader.ERROR.FRAME_INDEXING_FAILED: resultCode = StringTable.ERRMSG_CLIP_FRAME_LOAD_ERROR_INVAILD_RANGE; break;
+                case ClipFrameLoader.ERROR.FRAME_COLLECTING_FAILED: resultCode = StringTable.ERRMSG_CLIP_FRAME_LOAD_ERROR_INVAILD_RANGE; break;
             }
             return resultCode;
         }

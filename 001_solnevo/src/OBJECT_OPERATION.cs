@@ -5,7 +5,6 @@ namespace solnevo
     /// </summary>
     public struct OBJECT_OPERATION
     {
-        public const int INVALID = -1;
         public const int INSERT = 0;
         public const int UPDATE = 1;
 

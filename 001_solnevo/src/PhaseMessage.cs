@@ -30,14 +30,14 @@ namespace solnevo
             var resultCode = -1;
             switch (phase)
             {
-                case ClipCopier.PHASE.CLIP_COPY_UNDEFINED: resultCode = STR.CLIPCOPY_FAILED; break;
-                case ClipCopier.PHASE.CLIP_COPY_INTIALIZE: resultCode = STR.CLIPCOPY_READY; break;
-                case ClipCopier.PHASE.CLIP_COPY_VIDEO_MERGE: resultCode = STR.CLIPCOPY_OPEN_STORAGE; break;
-                case ClipCopier.PHASE.CLIP_COPY_VIDEO_LOAD: resultCode = STR.CLIPCOPY_MEASURESIZE; break;
-                case ClipCopier.PHASE.CLIP_COPY_VIDEO_STORE: resultCode = STR.CLIPCOPY_COPYDATA; break;
-                case ClipCopier.PHASE.CLIP_COPY_META_LOAD: resultCode = STR.CLIPCOPY_GEN_METADATA; break;
-                case ClipCopier.PHASE.CLIP_COPY_META_STORE: resultCode = STR.CLIPCOPY_WRITE_METADATA; break;
-                case ClipCopier.PHASE.CLIP_COPY_FINALIZE: resultCode = STR.CLIPCOPY_FINALIZE; break;
+                case ClipCopier.PHASE.CLIP_COPY_UNDEFINED: resultCode = StringTable.MESSAGE_CLIP_COPY_PHASE_UNDEFINED; break;
+                case ClipCopier.PHASE.CLIP_COPY_INTIALIZE: resultCode = StringTable.MESSAGE_CLIP_COPY_PHASE_INITIALIZE; break;
+                case ClipCopier.PHASE.CLIP_COPY_VIDEO_MERGE: resultCode = StringTable.MESSAGE_CLIP_COPY_PHASE_VIDEO_MERGE; break;
+                case ClipCopier.PHASE.CLIP_COPY_VIDEO_LOAD: resultCode = StringTable.MESSAGE_CLIP_COPY_PHASE_VIDEO_LOAD; break;
+                case ClipCopier.PHASE.CLIP_COPY_VIDEO_STORE: resultCode = StringTable.MESSAGE_CLIP_COPY_PHASE_VIDEO_STORE; break;
+                case ClipCopier.PHASE.CLIP_COPY_META_LOAD: resultCode = StringTable.MESSAGE_CLIP_COPY_PHASE_META_LOAD_PARSE; break;
+                case ClipCopier.PHASE.CLIP_COPY_META_STORE: resultCode = StringTable.MESSAGE_CLIP_COPY_PHASE_META_WRITE; break;
+                case ClipCopier.PHASE.CLIP_COPY_FINALIZE: resultCode = StringTable.MESSAGE_CLIP_COPY_PHASE_FINALIZE; break;
             }
             return resultCode;
         }
@@ -54,7 +54,7 @@ namespace solnevo
             var resultCode = 0;
             switch (phase)
             {
-                case ClipFrameLoader.PHASE.IN_PROGRESS: resultCode = STR.LOADING_FRAMES; break;
+                case ClipFrameLoader.PHASE.IN_PROGRESS: resultCode = StringTable.MESSAGE_CLIP_LOADING_FRAMES; break;
             }
             return resultCode;
         }
@@ -69,13 +69,13 @@ namespace solnevo
             var resultCode = 0;
             switch (phase)
             {
-                case ClipReader.PHASE.OPENING_CLIP: resultCode = STR.OPENING_CLIP; break;
-                case ClipReader.PHASE.LOADING_CLIP_CAMERAS: resultCode = STR.LOADING_CAMERA_INFO; break;
-                case ClipReader.PHASE.LOADING_CLIP_PRIVACY_ZONES: resultCode = STR.LOADING_PRIVACY_ZONES; break;
-                case ClipReader.PHASE.LOADING_CLIP_OSD_WATER_MARK: resultCode = STR.LOADING_OSD_WATER_MARK; break;
-                case ClipReader.PHASE.LOADING_CLIP_BEGIN_SPOT_INFO: resultCode = STR.LOADING_BEGIN_SPOT_INFO; break;
-                case ClipReader.PHASE.LOADING_CLIP_USER_DATA: resultCode = STR.LOADING_USER_DATA; break;
-                case ClipReader.PHASE.CLOSING_CLIP: resultCode = STR.CLOSING_CLIP; break;
+                case ClipReader.PHASE.OPENING_CLIP: resultCode = StringTable.MESSAGE_CLIP_LOADING_INITIALIZE; break;
+                case ClipReader.PHASE.LOADING_CLIP_CAMERAS: resultCode = StringTable.MESSAGE_CLIP_LOADING_CLEAR; break;
+                case ClipReader.PHASE.LOADING_CLIP_PRIVACY_ZONES: resultCode = StringTable.MESSAGE_CLIP_LOADING_META_LOAD; break;
+                case ClipReader.PHASE.LOADING_CLIP_OSD_WATER_MARK: resultCode = StringTable.MESSAGE_CLIP_LOADING_META_STORE; break;
+                case ClipReader.PHASE.LOADING_CLIP_BEGIN_SPOT_INFO: resultCode = StringTable.MESSAGE_CLIP_LOADING_EVENT_LOAD; break;
+                case ClipReader.PHASE.LOADING_CLIP_USER_DATA: resultCode = StringTable.MESSAGE_CLIP_LOADING_EVENT_STORE; break;
+                case ClipReader.PHASE.CLOSING_CLIP: resultCode = StringTable.MESSAGE_CLIP_LOADING_FINALIZE; break;
             }
             return resultCode;
         }
@@ -95,18 +95,18 @@ namespace solnevo
             {
                 switch (phase)
                 {
-                    case MetaDataReader.PHASE.LOADING: resultCode = STR.LOADING_META_DATA_ELEMENTS; break;
-                    case MetaDataReader.PHASE.REFLECTING: resultCode = STR.REFLECTING_META_DATA_ELEMENTS; break;
-                    case MetaDataReader.PHASE.PARSING: resultCode = STR.PARSING_META_DATA_ELEMENTS; break;
+                    case MetaDataReader.PHASE.LOADING: resultCode = StringTable.MESSAGE_CLIP_LOAD_PHASE_BEGIN; break;
+                    case MetaDataReader.PHASE.REFLECTING: resultCode = StringTable.MESSAGE_CLIP_LOAD_PHASE_END; break;
+                    case MetaDataReader.PHASE.PARSING: resultCode = StringTable.MESSAGE_CLIP_LOAD_PHASE_CONTENTS; break;
                 }
             }
             else
             {
                 switch (phase)
                 {
-                    case MetaDataReader.PHASE.LOADING: resultCode = STR.NOW_LOADING; break;
-                    case MetaDataReader.PHASE.REFLECTING: resultCode = STR.NOW_LOADING; break;
-                    case MetaDataReader.PHASE.PARSING: resultCode = STR.NOW_LOADING; break;
+                    case MetaDataReader.PHASE.LOADING: resultCode = StringTable.MESSAGE_CLIP_LOADING; break;
+                    case MetaDataReader.PHASE.REFLECTING: resultCode = StringTable.MESSAGE_CLIP_LOADING; break;
+                    case MetaDataReader.PHASE.PARSING: resultCode = StringTable.MESSAGE_CLIP_LOADING; break;
                 }
             }
             return resultCode;
@@ -124,9 +124,9 @@ namespace solnevo
             {
                 // The BEGIN phase reuses the video-save header message.
                 case MetaDataWriter.PHASE.IDLE: resultCode = StringTable.MESSAGE_SAVE_PHASE_HEADER; break;
-                case MetaDataWriter.PHASE.DONE: resultCode = STR.CLIPCOPY_WRITE_METADATA; break;
-                case MetaDataWriter.PHASE.WRITING: resultCode = STR.META_DATA_WRITING; break;
-                case MetaDataWriter.PHASE.MEASURING: resultCode = STR.META_DATA_MEASURING; break;
+                case MetaDataWriter.PHASE.DONE: resultCode = StringTable.MESSAGE_CLIP_META_STORE_PHASE_END; break;
+                case MetaDataWriter.PHASE.WRITING: resultCode = StringTable.MESSAGE_CLIP_META_STORE_PHASE_CONTENTS; break;
+                case MetaDataWriter.PHASE.MEASURING: resultCode = StringTable.MESSAGE_CLIP_META_STORE_PHASE_PREPROCESS; break;
             }
             return resultCode;
         }

@@ -100,19 +100,15 @@ namespace solnevo
         public void reset(int paneIndex, int hostCamera, string title, Spot spot, int status, int action,
             Rect paneRect, Rect imageRect, Rect scaleRect, int rotation, Picture picture, RenderOption option, bool selected)
         {
-            PaneIndex = paneIndex;
             HostCamera = hostCamera;
             Title = title;
             Spot = spot;
             Status = status;
             Action = action;
-            PaneRect = paneRect;
             ImageRect = imageRect;
             ScaleRect = scaleRect;
-            Rotation = rotation;
             Picture = picture;
             Option = option;
-            Selected = selected;
         }
 
         /// <summary>
@@ -153,19 +149,15 @@ namespace solnevo
             DetectedMasks = fnLookUp?.Invoke() ?? new List<RectF>();
         }
 
-        public int PaneIndex { get; set; }
         public int HostCamera { get; set; }
         public string Title { get; set; }
         public Spot Spot { get; set; }
         public int Status { get; set; }
         public int Action { get; set; }
-        public Rect PaneRect { get; set; }
         public Rect ImageRect { get; set; }
         public Rect ScaleRect { get; set; }
-        public int Rotation { get; set; }
         public Picture Picture { get; set; }
         public RenderOption Option { get; set; }
-        public bool Selected { get; set; }
 
         public List<MASK> Masks { get; } = new List<MASK>();
         public bool Mosaic { get; set; }

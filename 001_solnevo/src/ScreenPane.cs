@@ -663,8 +663,12 @@ namespace solnevo {
         public void pause(bool wait = false) {
             _actuator.reservePause(wait, null);
         }
-        public void pause(Action fnOnScreenPaused) {
-            _actuator?.reservePause(false, fnOnScreenPaused);
+        /// <summary>
+        /// blocked waits until the actuator has paused; on the actuator's own thread (an end-of-play
+        /// action) it does not wait, since only that thread's loop can pause it.
+        /// </summary>
+        public void pause(Action fnOnScreenPaused, bool blocked = false) {
+            _actuator?.reservePause(blocked, fnOnScreenPaused);
         }
 
         public void pause(bool wait, sdk.ChannelSet channels, sdk.ChannelSet clearChs, Action actionOnPaused, bool resetLastFrame=true, bool clearOut=false, bool clearBuf=true) {

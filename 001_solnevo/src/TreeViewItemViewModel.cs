@@ -25,8 +25,6 @@ namespace solnevo
             _isCheckable = true;
         }
 
-        public TreeViewItemViewModel Parent => _parent;
-
         public ObservableCollection<TreeViewItemViewModel> Children => _children;
 
         public int CheckedChildrenCount => _children.Count(c => c.IsChecked);

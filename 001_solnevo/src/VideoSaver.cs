@@ -16,7 +16,7 @@ namespace solnevo
             public const int IDLE = 0;
             public const int SAVING = 1;
             public const int DONE = 2;
-            // the engine's steps, in order (C1 names PhaseMessage and ClipCopyWindow use)
+            // the engine's steps, in order (the names PhaseMessage and ClipCopyWindow use)
             public const int INITIALIZE = 3;
             public const int START = 4;
             public const int VIDEO_SAVE_PHASE_HEADER = 5;
@@ -1252,7 +1252,7 @@ namespace solnevo
         private Func<List<Scope>, Scope> _fnSelectScope;
 
         // The worker states under the names this class uses: running, and a pause asked of the engine.
-        protected new const int START_REQUESTED = STATUS.RUNNING, STARTED = STATUS.PAUSE_REQUESTED;
+        protected const int START_REQUESTED = STATUS.RUNNING, STARTED = STATUS.PAUSE_REQUESTED;
 
         /// <summary>
         /// Each native function and callback delegate is held in a field so it is not garbage

@@ -301,37 +301,6 @@ namespace solnevo
         public const Int32 QUESTION_PNG = 29;
         public const Int32 GOTO_PNG = 30;
         public const Int32 NO_SIGNAL = 31;
-        public const Int32 ROBOT = 32;
-        public const Int32 BODY = 33;
-        public const Int32 RIGHT_HAND = 34;
-        public const Int32 LEFT_HAND = 35;
-        public const Int32 CLOSE_BLK = 36;
-        public const Int32 MINIMIZE_BLK = 37;
-        public const Int32 SYSLOG_HEADER_CLOSE = 38;
-        public const Int32 SYSLOG_HEADER_MINIMIZE = 39;
-        public const Int32 SYSLOG_ICON = 40;
-        public const Int32 LOGO = 41;
-        public const Int32 ONCLOSE = 42;
-        public const Int32 ONSELECT = 43;
-        public const Int32 NETWORK = 44;
-        public const Int32 NETWORK_LIGHTGREY = 45;
-        public const Int32 CARRIER = 46;
-        public const Int32 CARRIER_LIGHTGREY = 47;
-        public const Int32 DHMB_2 = 48;
-        public const Int32 DHMB_2_LIGHTGREY = 49;
-        public const Int32 DHMB_3 = 50;
-        public const Int32 DHMB_3_LIGHTGREY = 51;
-        public const Int32 WIFI_OFF = 52;
-        public const Int32 WIFI_OFF_LIGHTGREY = 53;
-        public const Int32 WIFI_5 = 54;
-        public const Int32 WIFI_5_LIGHTGREY = 55;
-        public const Int32 WIFI_6 = 56;
-        public const Int32 WIFI_6_LIGHTGREY = 57;
-        public const Int32 USB3_1 = 58;
-        public const Int32 USB3_1_LIGHTGREY = 59;
-        public const Int32 USB3_2 = 60;
-        public const Int32 USB3_2_LIGHTGREY = 61;
-        public const Int32 USB3_2_2x2 = 62;
 
         private Int32 _value;
 

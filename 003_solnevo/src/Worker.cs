@@ -36,7 +36,7 @@ namespace solnevo
 			public const int EXCEPTION_THROWN = 9;
 		}
 		// the same codes under the names the subclasses use: bare (VideoSaver), Status (ClipFrameLoader), _Status (ParallelWorker)
-		protected const int START_REQUESTED = STATUS.START_REQUESTED, STARTED = STATUS.RUNNING, PAUSED = STATUS.PAUSED, RESUME_REQUESTED = STATUS.RESUME_REQUESTED;
+		protected const int PAUSED = STATUS.PAUSED, RESUME_REQUESTED = STATUS.RESUME_REQUESTED;
 		public struct Status { public const int ACTIVE = STATUS.RUNNING, PAUSED = STATUS.PAUSED, CANCEL_REQUESTED = STATUS.CANCEL_REQUESTED; }
 		protected enum _Status { STARTING = STATUS.START_REQUESTED, RUNNING = STATUS.RUNNING, CANCELING = STATUS.CANCEL_REQUESTED, PAUSED = STATUS.PAUSED, RESUMING = STATUS.RESUME_REQUESTED, CANCELED = STATUS.CANCELED }
 		protected BackgroundWorker _worker;

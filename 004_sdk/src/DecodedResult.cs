@@ -4,8 +4,8 @@ namespace sdk
     /// What one decompress_v2 call gave back (PARAMD_DECODERS_RESULT): DTS is the tick of the
     /// frame now in the output buffer, INVALID_DTS when none came out. ColorSpace and ColorRange
     /// describe that picture for scaling: the decoder writes I420 pictures in BT.601 colours with
-    /// limited (video) range. Picture, Width and Height are that picture, given with the result or
-    /// set once the player takes it for drawing (CameraPane.scale); else an empty picture of 0 x 0.
+    /// limited (video) range. Picture, Width and Height are that picture, set once the player takes it
+    /// for drawing (CameraPane.scale); else an empty picture of 0 x 0.
     /// </summary>
     public class DecodedResult
     {
@@ -18,14 +18,6 @@ namespace sdk
         {
             _result = result;
             Picture = PARAMD_PICTURE.create();
-        }
-
-        public DecodedResult(ref PARAMD_DECODERS_RESULT result, Picture picture, int width, int height)
-        {
-            _result = result;
-            Picture = picture;
-            Width = width;
-            Height = height;
         }
 
         public long DTS { get { return _result._dts; } }

@@ -28,7 +28,6 @@ public static class MathExtension {
     public static long round(this double v) { return (long)Math.Round(v, MidpointRounding.AwayFromZero); }
     public static int floor(this float v) { return (int)Math.Floor(v); }
     public static long floor(this double v) { return (long)Math.Floor(v); }
-    public static int ceil(this float v) { return (int)Math.Ceiling(v); }
     public static long ceil(this double v) { return (long)Math.Ceiling(v); }
 }
 }

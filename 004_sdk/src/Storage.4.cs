@@ -40,9 +40,6 @@ namespace sdk
             return res;
         }
 
-        public bool readPrivacyMetaElement(char[] buf, bool locked = false)
-        { return dj.access(readPrivacyMetaElement, buf, locked: locked); }
-
         /// <summary>
         /// Reads the next element into buf, 0-terminated, and moves on to the one after; buf must hold
         /// the length getPrivacyMetaElementLength gave plus one.
@@ -75,9 +72,6 @@ namespace sdk
             return res;
         }
 
-        public bool setPrivacyMetaContextTargetFilePath(string path, bool locked = false)
-        { return dj.access(setPrivacyMetaContextTargetFilePath, path, locked: locked); }
-
         /// <summary>
         /// The clip file the next written elements belong to: a clip copy to that path takes them,
         /// and clip files already there are rewritten with them. Fails when its folder is missing.
@@ -90,9 +84,6 @@ namespace sdk
             return res;
         }
 
-        public bool beginWritePrivacyMetaElements(uint unitSize, ulong maxFileSize, bool locked = false)
-        { return dj.access(beginWritePrivacyMetaElements, unitSize, maxFileSize, locked: locked); }
-
         /// <summary>
         /// Starts a write of elements; maxFileSize bounds their total size (0: no bound).
         /// </summary>
@@ -104,9 +95,6 @@ namespace sdk
             return res;
         }
 
-        public bool writePrivacyMetaElement(string element, bool locked = false)
-        { return dj.access(writePrivacyMetaElement, element, locked: locked); }
-
         /// <summary>
         /// Appends one element; the text is taken up to its first '\0'.
         /// </summary>
@@ -115,9 +103,6 @@ namespace sdk
             return appendWritePrivacyMetaData(element, 0);
         }
 
-        public Tuple endWritePrivacyMetaElements(bool locked = false)
-        { return dj.access(endWritePrivacyMetaElements, locked: locked); }
-
         /// <summary>
         /// Returns (success, error) of committing the elements written since the begin.
         /// </summary>
@@ -125,9 +110,6 @@ namespace sdk
         {
             return endWritePrivacyMetaData();
         }
-
-        public Tuple cancelWritingPrivacyMetaElements(bool locked = false)
-        { return dj.access(cancelWritingPrivacyMetaElements, locked: locked); }
 
         /// <summary>
         /// Drops the elements written since the begin; returns (success, error).
@@ -141,9 +123,6 @@ namespace sdk
             return new Tuple(res, err);
         }
 
-        public Tuple checkMetaDataContainingStatus(string path, string password, bool locked = false)
-        { return dj.access(checkMetaDataContainingStatus, path, password, locked: locked); }
-
         /// <summary>
         /// Returns (true, 0) when the clip at path has privacy metadata that the revised password
         /// (reviseClipPassword) opens, else (false, error); on success path becomes the meta context.
@@ -156,9 +135,6 @@ namespace sdk
                 res = storage_checkMetaDataContainingStatus(_handle, path, password, ref err);
             return new Tuple(res, err);
         }
-
-        public Tuple fetchSaltForPasswordRevision(char[] salt, bool locked = false)
-        { return dj.access(fetchSaltForPasswordRevision, salt, locked: locked); }
 
         /// <summary>
         /// Fills salt with the 32 salt chars of the metadata header of the clip being opened (or of
@@ -243,9 +219,6 @@ namespace sdk
             return res;
         }
 
-        public bool pauseLoadingFrames(bool locked = false)
-        { return dj.access(pauseLoadingFrames, locked: locked); }
-
         public bool pauseLoadingFrames()
         {
             bool res = false;
@@ -253,9 +226,6 @@ namespace sdk
                 res = storage_pauseLoadingFrames(_handle);
             return res;
         }
-
-        public bool resumeLoadingFrames(bool locked = false)
-        { return dj.access(resumeLoadingFrames, locked: locked); }
 
         public bool resumeLoadingFrames()
         {
@@ -279,9 +249,6 @@ namespace sdk
             return res;
         }
 
-        public bool frameLoadingPaused(bool locked = false)
-        { return dj.access(frameLoadingPaused, locked: locked); }
-
         public bool frameLoadingPaused()
         {
             bool res = false;
@@ -289,9 +256,6 @@ namespace sdk
                 res = storage_frameLoadingPaused(_handle);
             return res;
         }
-
-        public bool setFrameLoaderIncludeData(bool include, bool locked = false)
-        { return dj.access(setFrameLoaderIncludeData, include, locked: locked); }
 
         public bool setFrameLoaderIncludeData(bool include)
         {

@@ -2,15 +2,14 @@ using System;
 
 namespace sdk {
 	/// <summary>
-	/// A text-in query: the scope, the text-in channels and (queryTextInEx only) the recording
-	/// cameras, plus whether to fetch the next page of results.
+	/// A text-in query: the scope and the text-in channels, plus whether to fetch the next page of
+	/// results.
 	/// </summary>
 	public class TextInQueryOption {
 
 		private Time _begin = new Time();
 		private Time _end = new Time();
 		private ChannelSet _channels = new ChannelSet();
-		private ChannelSet _recordCameras = new ChannelSet();
 		private System.Int32 _next = 0;
 
 		public TextInQueryOption() {
@@ -42,7 +41,6 @@ namespace sdk {
 				o._begin = self._begin;
 				o._end = self._end;
 				copyTo(self._channels, o._channels);
-				copyTo(self._recordCameras, o._recordCameras);
 			}
 			return o;
 		}
@@ -61,13 +59,6 @@ namespace sdk {
 		public ChannelSet Channels {
 			get { return _channels; }
 			set { _channels = new ChannelSet(value); }
-		}
-		/// <summary>
-		/// The recording cameras to query (queryTextInEx).
-		/// </summary>
-		public ChannelSet RecordCameras {
-			get { return _recordCameras; }
-			set { _recordCameras = new ChannelSet(value); }
 		}
 		public Boolean Next {
 			get { return _next.toBool(); }

@@ -10,8 +10,6 @@ namespace sdk
     {
         #region Constructor and Deconstructor
 
-        public Point() { }
-
         public Point(POINT_<int> pt) : base(pt) { }
 
         public Point(int x, int y) : base(x, y) { }
@@ -31,8 +29,6 @@ namespace sdk
     public class PointF : Point_<float>
     {
         #region Constructor and Deconstructor
-
-        public PointF() { }
 
         public PointF(POINT_<float> pt) : base(pt) { }
 
@@ -56,8 +52,6 @@ namespace sdk
     public class PointHF : Point_<ushort>
     {
         #region Constructor and Deconstructor
-
-        public PointHF() { }
 
         public PointHF(POINT_<ushort> pt) : base(pt) { }
 

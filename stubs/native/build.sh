@@ -6,7 +6,7 @@ cd "$(dirname "$0")"
 mkdir -p out
 while read -r src lib; do
 	[ -f "$src" ] || continue
-	gcc -shared -fPIC -O2 -Wall -o "out/$lib" "$src" -lm
+	gcc -shared -fPIC -O2 -Wall -Wextra -o "out/$lib" "$src" -lm
 done <<'LIST'
 foundation.c taldetecFoundationWin64.dll
 common.c taldetecCommonWin64.dll

@@ -91,16 +91,15 @@
 #include <time.h>
 #include <unistd.h>
 
+#include "standin_text.h"
+#include "standin_time.h"
+
 #define EXPORT __attribute__((visibility("default")))
 
-#define T_INVALID 0xFFFFFFFFFFFFFFFFULL
-#define ID_INVALID 0xFFFFFFFFU
 #define FT_I 0
 #define FT_X2 3
 #define FT_INVALID 255
 
-typedef struct { uint32_t seg; uint64_t time; uint32_t tick; } SPOT;
-typedef struct { SPOT b, e; } SCOPE;
 typedef struct { float l, t, r, b; } RECT_F;
 typedef struct { int32_t l, t, r, b; } RECT;
 typedef struct { int32_t cx, cy; } SIZE;
@@ -120,57 +119,12 @@ typedef struct {
 } PARAM_SAVE_VIDEO;
 
 /* ---- shared helpers ---- */
-static int sp_cmp(const SPOT *a, const SPOT *b)
-{
-	if (a->seg != ID_INVALID && b->seg != ID_INVALID && a->seg != b->seg) return a->seg < b->seg ? -1 : 1;
-	if (a->time != b->time) return a->time < b->time ? -1 : 1;
-	if (a->tick != ID_INVALID && b->tick != ID_INVALID && a->tick != b->tick) return a->tick < b->tick ? -1 : 1;
-	return 0;
-}
-static int64_t days_from_civil(int64_t y, int m, int d)
-{
-	y -= m <= 2;
-	int64_t era = (y >= 0 ? y : y - 399) / 400, yoe = y - era * 400;
-	int64_t doy = (153 * (m + (m > 2 ? -3 : 9)) + 2) / 5 + d - 1;
-	return era * 146097 + yoe * 365 + yoe / 4 - yoe / 100 + doy - 719468;
-}
-static int64_t t_ms(uint64_t v)
-{
-	return days_from_civil((int)((v >> 36) & 0x3FFF), (int)((v >> 32) & 0xF), (int)((v >> 27) & 0x1F)) * 86400000LL
-		+ (((int64_t)((v >> 22) & 0x1F) * 60 + ((v >> 16) & 0x3F)) * 60 + ((v >> 10) & 0x3F)) * 1000 + (v & 0x3FF);
-}
-static bool u16eq(const uint16_t *a, const uint16_t *b)
-{
-	if (!a || !b) return a == b;
-	while (*a && *a == *b) { a++; b++; }
-	return *a == *b;
-}
 static uint16_t *u16dup(const uint16_t *s)
 {
-	size_t n = 0;
 	if (!s) s = (const uint16_t *)u"";
-	while (s[n]) n++;
+	size_t n = u16len(s);
 	uint16_t *d = malloc((n + 1) * 2);
 	memcpy(d, s, (n + 1) * 2);
-	return d;
-}
-/* UTF-16 to UTF-8 (malloc'ed) */
-static char *u16to8(const uint16_t *s)
-{
-	size_t n = 0, o = 0;
-	if (!s) return strdup("");
-	while (s[n]) n++;
-	char *d = malloc(n * 3 + 1);
-	for (size_t i = 0; i < n; i++) {
-		uint32_t c = s[i];
-		if (c >= 0xD800 && c < 0xDC00 && i + 1 < n && s[i + 1] >= 0xDC00 && s[i + 1] < 0xE000)
-			c = 0x10000 + ((c - 0xD800) << 10) + (s[++i] - 0xDC00);
-		if (c < 0x80) d[o++] = (char)c;
-		else if (c < 0x800) { d[o++] = (char)(0xC0 | c >> 6); d[o++] = (char)(0x80 | (c & 0x3F)); }
-		else if (c < 0x10000) { d[o++] = (char)(0xE0 | c >> 12); d[o++] = (char)(0x80 | ((c >> 6) & 0x3F)); d[o++] = (char)(0x80 | (c & 0x3F)); }
-		else { d = realloc(d, n * 3 + o + 5); d[o++] = (char)(0xF0 | c >> 18); d[o++] = (char)(0x80 | ((c >> 12) & 0x3F)); d[o++] = (char)(0x80 | ((c >> 6) & 0x3F)); d[o++] = (char)(0x80 | (c & 0x3F)); }
-	}
-	d[o] = 0;
 	return d;
 }
 static bool rect_valid(const RECT_F *r) { return r->r > r->l && r->b > r->t; }
@@ -722,7 +676,7 @@ static struct {
 	SPOT lastSpot[256]; bool haveLast[256];
 	int64_t firstMs; bool haveFirst; int percent;
 	struct timespec lastActivity;
-} S = { PTHREAD_MUTEX_INITIALIZER, PTHREAD_COND_INITIALIZER };
+} S = { .mu = PTHREAD_MUTEX_INITIALIZER, .cv = PTHREAD_COND_INITIALIZER };
 
 static void status(int s) { CB_INT f = F.onStatus; if (f) f(s); }
 
@@ -1265,7 +1219,7 @@ EXPORT uint32_t privacyKeeperDirectoryFreeSpace(const uint16_t *dir)
 {
 	char *p = u16to8(dir);
 	struct statvfs v;
-	uint64_t n = statvfs(p, &v) == 0 ? (uint64_t)v.f_bavail * v.f_frsize : 0;
+	uint64_t n = p && statvfs(p, &v) == 0 ? (uint64_t)v.f_bavail * v.f_frsize : 0;
 	free(p);
 	return n > 0xFFFFFFFFULL ? 0xFFFFFFFFU : (uint32_t)n;
 }
@@ -1294,14 +1248,11 @@ EXPORT bool privacyKeeperCheckLicenseWibuKey(int type)
 
 EXPORT uint64_t privacyKeeperCheckCurrentTime(uint64_t expiringTime, int *result)
 {
-	struct timespec ts;
-	struct tm tm;
-	if (clock_gettime(CLOCK_REALTIME, &ts) != 0 || !localtime_r(&ts.tv_sec, &tm)) {
+	uint64_t now = t_now();
+	if (now == T_INVALID) {
 		if (result) *result = 1;	/* CHECK_TIME */
 		return T_INVALID;
 	}
-	uint64_t now = ((uint64_t)(tm.tm_year + 1900) << 36) | ((uint64_t)(tm.tm_mon + 1) << 32) | ((uint64_t)tm.tm_mday << 27)
-		| ((uint64_t)tm.tm_hour << 22) | ((uint64_t)tm.tm_min << 16) | ((uint64_t)tm.tm_sec << 10) | (uint64_t)(ts.tv_nsec / 1000000);
 	if (result) *result = expiringTime != T_INVALID && expiringTime != 0 && expiringTime <= now ? 3 : 0;
 	return now;
 }

@@ -33,17 +33,17 @@
 #include <stdbool.h>
 #include <stdint.h>
 
+#include "standin_time.h"
+
 #define EXPORT __attribute__((visibility("default")))
 
 typedef struct { uint32_t _time; } TIME;
 typedef struct { uint64_t _time; } TIME64;
 typedef struct { int32_t _days, _hours, _minutes, _seconds; } TIME_SPAN;
 
-#define T64_INVALID 0xFFFFFFFFFFFFFFFFULL
 #define T32_INVALID 0xFFFFFFFFU
 #define LT_INVALID INT64_MIN
 
-#define MS_PER_DAY 86400000LL
 /* days from 0001-01-01 to 1970-01-01 */
 #define DAYS_0001_TO_1970 719162LL
 
@@ -55,17 +55,6 @@ static int days_in_month(int y, int m)
 {
 	static const int dim[12] = { 31, 28, 31, 30, 31, 30, 31, 31, 30, 31, 30, 31 };
 	return (m == 2 && is_leap(y)) ? 29 : dim[m - 1];
-}
-
-/* days since 1970-01-01 of a civil date (H. Hinnant's algorithm) */
-static int64_t days_from_civil(int64_t y, int m, int d)
-{
-	y -= m <= 2;
-	int64_t era = (y >= 0 ? y : y - 399) / 400;
-	int64_t yoe = y - era * 400;
-	int64_t doy = (153 * (m + (m > 2 ? -3 : 9)) + 2) / 5 + d - 1;
-	int64_t doe = yoe * 365 + yoe / 4 - yoe / 100 + doy;
-	return era * 146097 + doe - 719468;
 }
 
 static void civil_from_days(int64_t z, int *y, int *m, int *d)
@@ -86,12 +75,6 @@ static bool valid_parts(int y, int mo, int d, int h, int mi, int s, int ms)
 {
 	return y >= 1 && y <= 9999 && mo >= 1 && mo <= 12 && d >= 1 && d <= days_in_month(y, mo)
 		&& h >= 0 && h < 24 && mi >= 0 && mi < 60 && s >= 0 && s < 60 && ms >= 0 && ms < 1000;
-}
-
-/* milliseconds since 1970-01-01 of valid parts */
-static int64_t ms_from_parts(int y, int mo, int d, int h, int mi, int s, int ms)
-{
-	return days_from_civil(y, mo, d) * MS_PER_DAY + ((h * 60LL + mi) * 60 + s) * 1000 + ms;
 }
 
 static void parts_from_ms(int64_t t, int *y, int *mo, int *d, int *h, int *mi, int *s, int *ms)
@@ -132,24 +115,10 @@ static const TIME_SPAN ZERO_SPAN = { 0, 0, 0, 0 };
 
 /* ---- TIME64 packing ---- */
 
-#define F_YEAR(v)   ((int)(((v) >> 36) & 0x3FFF))
-#define F_MONTH(v)  ((int)(((v) >> 32) & 0xF))
-#define F_DAY(v)    ((int)(((v) >> 27) & 0x1F))
-#define F_HOUR(v)   ((int)(((v) >> 22) & 0x1F))
-#define F_MINUTE(v) ((int)(((v) >> 16) & 0x3F))
-#define F_SECOND(v) ((int)(((v) >> 10) & 0x3F))
-#define F_MSEC(v)   ((int)((v) & 0x3FF))
-
 static bool packable(int y, int mo, int d, int h, int mi, int s, int ms)
 {
 	return y >= 0 && y <= 0x3FFF && mo >= 0 && mo <= 0xF && d >= 0 && d <= 0x1F && h >= 0 && h <= 0x1F
 		&& mi >= 0 && mi <= 0x3F && s >= 0 && s <= 0x3F && ms >= 0 && ms <= 0x3FF;
-}
-
-static uint64_t pack(int y, int mo, int d, int h, int mi, int s, int ms)
-{
-	return ((uint64_t)y << 36) | ((uint64_t)mo << 32) | ((uint64_t)d << 27) | ((uint64_t)h << 22)
-		| ((uint64_t)mi << 16) | ((uint64_t)s << 10) | (uint64_t)ms;
 }
 
 static bool t64_packed(uint64_t v) { return (v >> 50) == 0; }
@@ -159,18 +128,13 @@ static bool t64_valid(uint64_t v)
 	return t64_packed(v) && valid_parts(F_YEAR(v), F_MONTH(v), F_DAY(v), F_HOUR(v), F_MINUTE(v), F_SECOND(v), F_MSEC(v));
 }
 
-static int64_t t64_to_ms(uint64_t v)
-{
-	return ms_from_parts(F_YEAR(v), F_MONTH(v), F_DAY(v), F_HOUR(v), F_MINUTE(v), F_SECOND(v), F_MSEC(v));
-}
-
 static TIME64 t64_from_ms(int64_t t)
 {
-	TIME64 r = { T64_INVALID };
+	TIME64 r = { T_INVALID };
 	int y, mo, d, h, mi, s, ms;
 	if (t >= MS_MIN && t < MS_END) {
 		parts_from_ms(t, &y, &mo, &d, &h, &mi, &s, &ms);
-		r._time = pack(y, mo, d, h, mi, s, ms);
+		r._time = t_pack(y, mo, d, h, mi, s, ms);
 	}
 	return r;
 }
@@ -336,7 +300,7 @@ EXPORT uint32_t foundation_diffTick(uint32_t priorTick, uint32_t tick)
 
 EXPORT bool foundation_taldetecTime64FromUInt64(uint64_t value, TIME64 *param)
 {
-	TIME64 r = { T64_INVALID };
+	TIME64 r = { T_INVALID };
 	if (value < (uint64_t)(MS_END - MS_MIN))
 		r = t64_from_ms((int64_t)value + MS_MIN);
 	*param = r;
@@ -353,17 +317,17 @@ EXPORT uint64_t foundation_taldetecTime64ToOrderedUInt64(TIME64 *param) { return
 
 EXPORT TIME64 foundation_getInvalidTaldetecTime64(void)
 {
-	TIME64 r = { T64_INVALID };
+	TIME64 r = { T_INVALID };
 	return r;
 }
 
 EXPORT bool foundation_timeToTaldetecTime64(int year, int month, int day, int hour, int minute, int second, int milliSecond, TIME64 *it)
 {
 	if (!packable(year, month, day, hour, minute, second, milliSecond)) {
-		it->_time = T64_INVALID;
+		it->_time = T_INVALID;
 		return false;
 	}
-	it->_time = pack(year, month, day, hour, minute, second, milliSecond);
+	it->_time = t_pack(year, month, day, hour, minute, second, milliSecond);
 	return t64_valid(it->_time);
 }
 
@@ -396,26 +360,26 @@ EXPORT TIME_SPAN foundation_subTaldetecTime64(TIME64 *lhs, TIME64 *rhs)
 {
 	if (!t64_valid(lhs->_time) || !t64_valid(rhs->_time))
 		return ZERO_SPAN;
-	return span_from_seconds((t64_to_ms(lhs->_time) - t64_to_ms(rhs->_time)) / 1000);
+	return span_from_seconds((t_ms(lhs->_time) - t_ms(rhs->_time)) / 1000);
 }
 
 EXPORT TIME64 foundation_addTimeSpanToTaldetecTime64(TIME64 *lhs, TIME_SPAN *rhs)
 {
 	if (!t64_valid(lhs->_time))
 		return foundation_getInvalidTaldetecTime64();
-	return t64_from_ms(t64_to_ms(lhs->_time) + seconds_from_span(rhs) * 1000);
+	return t64_from_ms(t_ms(lhs->_time) + seconds_from_span(rhs) * 1000);
 }
 
 EXPORT TIME64 foundation_subTimeSpanToTaldetecTime64(TIME64 *lhs, TIME_SPAN *rhs)
 {
 	if (!t64_valid(lhs->_time))
 		return foundation_getInvalidTaldetecTime64();
-	return t64_from_ms(t64_to_ms(lhs->_time) - seconds_from_span(rhs) * 1000);
+	return t64_from_ms(t_ms(lhs->_time) - seconds_from_span(rhs) * 1000);
 }
 
 EXPORT uint64_t foundation_taldetecTime64ToUInt64(TIME64 *it)
 {
-	return t64_valid(it->_time) ? (uint64_t)(t64_to_ms(it->_time) - MS_MIN) : T64_INVALID;
+	return t64_valid(it->_time) ? (uint64_t)(t_ms(it->_time) - MS_MIN) : T_INVALID;
 }
 
 EXPORT int foundation_compareTaldetecTime64(TIME64 *lhs, TIME64 *rhs)

@@ -3,7 +3,8 @@
  * 002_solnevo/src/Idle.cs. Nothing is learned or tracked: the one "object" of a frame is the box
  * of its non-black pixels.
  *
- * idle_initialize gives handle 1 (one sampler per process); the other calls ignore the handle.
+ * idle_initialize gives handles 1, 2, ... (0 past the 16th); each handle is a sampler of its own
+ *   (its callbacks and matrix), and a call with another handle does nothing (0).
  * idle_registerCallbacks keeps the seven callbacks (StdCall on Windows, plain C calls here); only
  *   on_iv_live_info is ever called.
  * idle_convertToCvMatrices(h, pic, width, height, out, max): pic is a decoded YUV 4:2:0 picture
@@ -37,12 +38,20 @@ typedef struct { IV_METADATA_INFO _metaDataInfo; } IV_LIVE_INFO;
 typedef void (*FN)(void);
 typedef void (*FN_ON_IV_LIVE_INFO)(int32_t id, IV_LIVE_INFO *info);
 
-static FN_ON_IV_LIVE_INFO s_onIVLiveInfo;
-static uint8_t *s_matrix;
+enum { MAX_SAMPLERS = 16 };
+typedef struct { FN_ON_IV_LIVE_INFO onIVLiveInfo; uint8_t *matrix; } SAMPLER;
+static SAMPLER s_samplers[MAX_SAMPLERS];
+static int32_t s_given;
+
+static SAMPLER *sampler(int32_t h)
+{
+	return h >= 1 && h <= MAX_SAMPLERS ? &s_samplers[h - 1] : NULL;
+}
 
 EXPORT int32_t idle_initialize(void)
 {
-	return 1;
+	int32_t h = __atomic_add_fetch(&s_given, 1, __ATOMIC_SEQ_CST);
+	return h <= MAX_SAMPLERS ? h : 0;
 }
 
 EXPORT const char *idle_getVersion(int32_t h)
@@ -54,15 +63,19 @@ EXPORT const char *idle_getVersion(int32_t h)
 EXPORT void idle_registerCallbacks(int32_t h, FN onIVInfo, FN onVAEvent, FN onIVResult,
 	FN_ON_IV_LIVE_INFO onIVLiveInfo, FN onIVException, FN onAREvent, FN onARLog)
 {
-	(void)h; (void)onIVInfo; (void)onVAEvent; (void)onIVResult; (void)onIVException; (void)onAREvent; (void)onARLog;
-	s_onIVLiveInfo = onIVLiveInfo;
+	(void)onIVInfo; (void)onVAEvent; (void)onIVResult; (void)onIVException; (void)onAREvent; (void)onARLog;
+	SAMPLER *s = sampler(h);
+	if (s)
+		s->onIVLiveInfo = onIVLiveInfo;
 }
 
 EXPORT void idle_clearCvMatrices(int32_t h)
 {
-	(void)h;
-	free(s_matrix);
-	s_matrix = NULL;
+	SAMPLER *s = sampler(h);
+	if (s) {
+		free(s->matrix);
+		s->matrix = NULL;
+	}
 }
 
 static uint8_t clamp(int v)
@@ -72,16 +85,17 @@ static uint8_t clamp(int v)
 
 EXPORT int32_t idle_convertToCvMatrices(int32_t h, const PARAMD_PICTURE *pic, int32_t width, int32_t height, CV_MATRIX *out, int32_t max)
 {
-	if (max < 1 || !pic->_data[0] || width <= 0 || height <= 0)
+	SAMPLER *s = sampler(h);
+	if (!s || max < 1 || !pic->_data[0] || width <= 0 || height <= 0)
 		return 0;
 	idle_clearCvMatrices(h);
-	s_matrix = malloc((size_t)width * height * 3);
+	s->matrix = malloc((size_t)width * height * 3);
 	for (int y = 0; y < height; y++) {
 		for (int x = 0; x < width; x++) {
 			int c = pic->_data[0][y * pic->_linesize[0] + x] - 16;
 			int d = pic->_data[1] ? pic->_data[1][y / 2 * pic->_linesize[1] + x / 2] - 128 : 0;
 			int e = pic->_data[2] ? pic->_data[2][y / 2 * pic->_linesize[2] + x / 2] - 128 : 0;
-			uint8_t *bgr = s_matrix + ((size_t)y * width + x) * 3;
+			uint8_t *bgr = s->matrix + ((size_t)y * width + x) * 3;
 			bgr[0] = clamp((298 * c + 516 * d + 128) >> 8);
 			bgr[1] = clamp((298 * c - 100 * d - 208 * e + 128) >> 8);
 			bgr[2] = clamp((298 * c + 409 * e + 128) >> 8);
@@ -89,14 +103,15 @@ EXPORT int32_t idle_convertToCvMatrices(int32_t h, const PARAMD_PICTURE *pic, in
 	}
 	out[0]._row = height;
 	out[0]._col = width;
-	out[0]._data = s_matrix;
+	out[0]._data = s->matrix;
 	return 1;
 }
 
 EXPORT int32_t idle_requestDetect(int32_t h, int32_t id, const uint8_t *data, uint32_t tick, int32_t col, int32_t row)
 {
-	(void)h; (void)tick;
-	if (!data || col <= 0 || row <= 0)
+	(void)tick;
+	SAMPLER *s = sampler(h);
+	if (!s || !data || col <= 0 || row <= 0)
 		return 0;
 	int l = col, t = row, r = -1, b = -1;
 	for (int y = 0; y < row; y++) {
@@ -112,8 +127,8 @@ EXPORT int32_t idle_requestDetect(int32_t h, int32_t id, const uint8_t *data, ui
 	}
 	IV_OBJECT obj = { OBJECT_TYPE, (float)l / col, (float)t / row, (float)(r + 1) / col, (float)(b + 1) / row };
 	IV_LIVE_INFO info = { { r < 0 ? 0 : 1, &obj } };
-	if (s_onIVLiveInfo)
-		s_onIVLiveInfo(id, &info);
+	if (s->onIVLiveInfo)
+		s->onIVLiveInfo(id, &info);
 	return 1;
 }
 

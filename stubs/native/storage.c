@@ -73,6 +73,10 @@
  *   clip files already at that path and its sections, and a later copy to that path ends every
  *   section with it. Elements get header version 3, items of the older calls version 0.
  *   Scopes of a scope list break where the chosen cameras have no frame for more than 5 seconds.
+ * FILES WRITTEN: only at the paths given, their sections, and a clip player set with
+ *   setClipPlayerSource (copied into the copy's folder); a metadata rewrite is made as
+ *   "<clip>.meta~" beside the clip and renamed over it (removed on failure), so a clip that is
+ *   open keeps reading the file it opened.
  */
 #define _GNU_SOURCE
 #include <dirent.h>
@@ -87,14 +91,15 @@
 #include <time.h>
 #include <unistd.h>
 
+#include "standin_text.h"
+#include "standin_time.h"
+
 #define EXPORT __attribute__((visibility("default")))
 
 typedef void (*LISTENER)(int32_t h, uintptr_t w, intptr_t l);
 typedef void *(*FN_ALLOC)(uint32_t size);
 
 /* ---- structs shared with the C# side (see the C# structs of the same names) ---- */
-typedef struct { uint32_t seg; uint64_t time; uint32_t tick; } SPOT;
-typedef struct { SPOT b, e; } SCOPE;
 typedef struct { int32_t has; uint8_t mount, lens; int16_t fov; uint32_t cx, cy, rx, ry; int32_t rois; } FISHEYE;
 typedef struct {
 	SPOT spot; void *data; uint32_t length; int32_t display; uint16_t width, height;
@@ -148,8 +153,6 @@ enum {
 enum { C_PLAY, C_PAUSE, C_NEXT, C_PREV, C_FIRST, C_LAST, C_NEXT_FRM, C_PREV_FRM, C_FIRST_FRM, C_LAST_FRM, C_MOVE_TO, C_ROLLBACK };
 enum { S_READY, S_RUNNING, S_STOPPING, S_POST, S_COMPLETED, S_CANCELED, S_TERMINATED };	/* CLIP_COPY_STATUS */
 
-#define T_INVALID 0xFFFFFFFFFFFFFFFFULL
-#define ID_INVALID 0xFFFFFFFFU
 #define NCAM 256
 #define FRM_HEAD 28
 #define GAP_MS 5000
@@ -160,26 +163,6 @@ enum { S_READY, S_RUNNING, S_STOPPING, S_POST, S_COMPLETED, S_CANCELED, S_TERMIN
 #define PUSH(a, n) ((((n) & ((n) - 1)) == 0 ? (void)((a) = realloc((a), sizeof *(a) * ((n) ? 2 * (n) : 1))) : (void)0), memset(&(a)[(n)], 0, sizeof *(a)), &(a)[(n)++])
 
 /* ---- time (TIME64 ordered encoding) ---- */
-static int64_t days_from_civil(int64_t y, int m, int d)
-{
-	y -= m <= 2;
-	int64_t era = (y >= 0 ? y : y - 399) / 400, yoe = y - era * 400;
-	int64_t doy = (153 * (m + (m > 2 ? -3 : 9)) + 2) / 5 + d - 1;
-	return era * 146097 + yoe * 365 + yoe / 4 - yoe / 100 + doy - 719468;
-}
-static int64_t t_ms(uint64_t v)
-{
-	return days_from_civil((int)((v >> 36) & 0x3FFF), (int)((v >> 32) & 0xF), (int)((v >> 27) & 0x1F)) * 86400000LL
-		+ (((int64_t)((v >> 22) & 0x1F) * 60 + ((v >> 16) & 0x3F)) * 60 + ((v >> 10) & 0x3F)) * 1000 + (v & 0x3FF);
-}
-static uint64_t t_now(void)
-{
-	struct timespec ts; struct tm tm;
-	clock_gettime(CLOCK_REALTIME, &ts);
-	localtime_r(&ts.tv_sec, &tm);
-	return ((uint64_t)(tm.tm_year + 1900) << 36) | ((uint64_t)(tm.tm_mon + 1) << 32) | ((uint64_t)tm.tm_mday << 27)
-		| ((uint64_t)tm.tm_hour << 22) | ((uint64_t)tm.tm_min << 16) | ((uint64_t)tm.tm_sec << 10) | (uint64_t)(ts.tv_nsec / 1000000);
-}
 /* time cut to a resolution: 0 second, 1 minute, 2 hour, 3 day */
 static uint64_t t_cut(uint64_t v, int res)
 {
@@ -188,14 +171,6 @@ static uint64_t t_cut(uint64_t v, int res)
 }
 static bool t_in(uint64_t t, uint64_t b, uint64_t e) { return (b == T_INVALID || t >= b) && (e == T_INVALID || t <= e); }
 
-/* spot order as common_compareSpots: <0 lhs before rhs; unknown segment or tick take no part */
-static int sp_cmp(const SPOT *a, const SPOT *b)
-{
-	if (a->seg != ID_INVALID && b->seg != ID_INVALID && a->seg != b->seg) return a->seg < b->seg ? -1 : 1;
-	if (a->time != b->time) return a->time < b->time ? -1 : 1;
-	if (a->tick != ID_INVALID && b->tick != ID_INVALID && a->tick != b->tick) return a->tick < b->tick ? -1 : 1;
-	return 0;
-}
 /* an end of a scope with no valid time is open */
 static bool in_scope(const SPOT *s, const SCOPE *sc)
 {
@@ -204,23 +179,6 @@ static bool in_scope(const SPOT *s, const SCOPE *sc)
 
 /* ---- strings ---- */
 static char *dupn(const void *p, size_t n) { char *s = malloc(n + 1); memcpy(s, p, n); s[n] = 0; return s; }
-static char *u16to8(const uint16_t *s)
-{
-	if (!s) return NULL;
-	size_t n = 0; while (s[n]) n++;
-	char *o = malloc(n * 3 + 1), *q = o;
-	for (size_t i = 0; i < n; i++) {
-		uint32_t c = s[i];
-		if (c >= 0xD800 && c < 0xDC00 && i + 1 < n && s[i + 1] >= 0xDC00 && s[i + 1] < 0xE000)
-			c = 0x10000 + ((c - 0xD800) << 10) + (s[++i] - 0xDC00);
-		if (c < 0x80) *q++ = (char)c;
-		else if (c < 0x800) { *q++ = (char)(0xC0 | c >> 6); *q++ = (char)(0x80 | (c & 0x3F)); }
-		else if (c < 0x10000) { *q++ = (char)(0xE0 | c >> 12); *q++ = (char)(0x80 | ((c >> 6) & 0x3F)); *q++ = (char)(0x80 | (c & 0x3F)); }
-		else { *q++ = (char)(0xF0 | c >> 18); *q++ = (char)(0x80 | ((c >> 12) & 0x3F)); *q++ = (char)(0x80 | ((c >> 6) & 0x3F)); *q++ = (char)(0x80 | (c & 0x3F)); }
-	}
-	*q = 0;
-	return o;
-}
 /* UTF-8 -> UTF-16 into out (cap units, 0-terminated when it fits); returns the units needed without the 0 */
 static uint32_t u8to16(const char *s, uint16_t *out, uint32_t cap)
 {

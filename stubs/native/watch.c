@@ -8,7 +8,8 @@
  *   1 audio output, 2 streams (stream 0 64x48 at 30 fps, stream 1 32x24 at 15 fps). Cameras 0 and 1
  *   have PTZ (and need presets). Product id 0x5354, build "standin", version "1.0.0", MAC
  *   "02:00:00:00:00:01", unified port (every service port is the port of the connect call),
- *   audio through watch. Every user has every authority; there is no IDR device.
+ *   audio through watch; there is no IDR device. Authorities follow the user of the connect call:
+ *   "admin" has every one (watch_checkAuthority 0x0F, remote audio, covert view), others none.
  * Handles: watch_initialize gives 0..15; watch_startup sets how many channels (connections) the
  *   handle has (at most 16); watch_connect takes the first free one and returns it, or -1.
  * Callbacks (WATCH_CALLBACK values) run on the stand-in's one dispatch thread, in call order;
@@ -40,8 +41,8 @@
  * Alarm outputs belong to the recorder, not the connection: their states are kept in the file
  *   ${TMPDIR:-/tmp}/taldetec-standin-<host>.alarmout (one byte 0/1 per output; missing = off),
  *   which the admin stand-in (admin.c) reads for the same host.
+ * Handles, channels and callbacks: standin_dispatch.h; the recorder: standin_recorder.h.
  */
-#include <pthread.h>
 #include <stdbool.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -51,19 +52,12 @@
 
 #define EXPORT __attribute__((visibility("default")))
 
-enum { MAX_HANDLES = 16, MAX_CHANNELS = 16, CAMERAS = 4, ALARM_INS = 4, ALARM_OUTS = 2,
-       AUDIO_INS = 4, AUDIO_OUTS = 1, STREAMS = 2, MAX_LISTENER = 21, HOST_LEN = 128 };
+enum { KINDS = 21 };
 enum { ON_CONNECTED_WATCH = 0, ON_DISCONNECTED_WATCH = 1, ON_FRAME_LOADED = 2, ON_STATUS_LOADED = 4,
        ON_AUDIO_OUT_OPEN_RESULT = 15, ON_AUDIO_STREAM_CLOSED = 17 };
 enum { FRAME_I = 0, FRAME_WIS_AUDIO = 8 };
-enum { IDLE = 0, CONNECTING = 1, CONNECTED = 2 };
-
-typedef void (*LISTENER)(int32_t hModule, uintptr_t wParam, intptr_t lParam);
 
 typedef struct { uint16_t _camcount, _alarmcnt, _audiocnt, _dummy; } PARAMW_ONCONNECTED;
-#pragma pack(push, 1)
-typedef struct { uint32_t _reason; void *_attachment; } PARAM_DISCONNECT;
-#pragma pack(pop)
 typedef struct {
 	uint8_t _hostcamera; int64_t _tmTick; uint8_t _frameType, _byField, _fvolHeader;
 	uint16_t _cxImage, _cyImage; uint8_t _decoder; void *_lpBuffer; uint32_t _szBuffer;
@@ -77,106 +71,19 @@ typedef struct {
 	uint8_t _camStatus[32], _ptzAvailable[32], _audioAvailable[32], _covertLevel[32];
 } WATCH_NETSTATUS;
 
+#include "standin_recorder.h"
+
 typedef struct {
-	int state; bool closing;
-	char host[HOST_LEN]; uint16_t site[32]; uint16_t port; void *attachment;
+	int state; bool closing; void *attachment;
+	char host[HOST_LEN]; uint16_t site[32]; uint16_t port; int authority;
 	uint8_t live[CAMERAS], streams[CAMERAS], audio[CAMERAS], audioOut[CAMERAS], mic[CAMERAS];
 	int pan[CAMERAS], tilt[CAMERAS], zoom[CAMERAS];
 } CONN;
 
-typedef struct { bool used; int maxChannels; LISTENER cb[MAX_LISTENER]; CONN ch[MAX_CHANNELS]; } HWATCH;
+#include "standin_dispatch.h"
 
-typedef struct EVENT {
-	struct EVENT *next; int h, type, ch, newState; uintptr_t w; void *payload;
-} EVENT;
-
-static HWATCH handles[MAX_HANDLES];
-static pthread_mutex_t mx = PTHREAD_MUTEX_INITIALIZER;
-static pthread_cond_t queued = PTHREAD_COND_INITIALIZER, done = PTHREAD_COND_INITIALIZER;
-static EVENT *head, *tail;
-static pthread_t dispatcher;
-static bool dispatcherRunning, audioStarted;
-static int busyHandle = -1;
-
+static bool audioStarted;
 static const int streamW[STREAMS] = { 64, 32 }, streamH[STREAMS] = { 48, 24 }, streamFps[STREAMS] = { 30, 15 };
-
-static void *dispatch (void *arg)
-{
-	(void) arg;
-	pthread_mutex_lock(&mx);
-	for (;;) {
-		while (!head) pthread_cond_wait(&queued, &mx);
-		EVENT *e = head;
-		if (!(head = e->next)) tail = NULL;
-		if (e->newState >= 0) {
-			handles[e->h].ch[e->ch].state = e->newState;
-			if (e->newState == IDLE) handles[e->h].ch[e->ch].closing = false;
-		}
-		LISTENER fn = handles[e->h].used ? handles[e->h].cb[e->type] : NULL;
-		busyHandle = e->h;
-		pthread_mutex_unlock(&mx);
-		if (fn) fn(e->h, e->w, (intptr_t) e->payload);
-		free(e->payload);
-		free(e);
-		pthread_mutex_lock(&mx);
-		busyHandle = -1;
-		pthread_cond_broadcast(&done);
-	}
-	return NULL;
-}
-
-/* Queues one callback (mx held). payload is malloc'd or NULL; it is freed after the call. */
-static void post (int h, int type, int ch, uintptr_t w, void *payload, int newState)
-{
-	EVENT *e = calloc(1, sizeof *e);
-	e->h = h; e->type = type; e->ch = ch; e->w = w; e->payload = payload; e->newState = newState;
-	if (tail) tail->next = e; else head = e;
-	tail = e;
-	if (!dispatcherRunning) {
-		dispatcherRunning = true;
-		pthread_create(&dispatcher, NULL, dispatch, NULL);
-		pthread_detach(dispatcher);
-	}
-	pthread_cond_signal(&queued);
-}
-
-/* Drops the queued callbacks of h and waits for one running (unless called from inside it). */
-static void drop (int h)
-{
-	for (EVENT **p = &head; *p; ) {
-		EVENT *e = *p;
-		if (e->h == h) { *p = e->next; free(e->payload); free(e); } else p = &e->next;
-	}
-	tail = NULL;
-	for (EVENT *e = head; e; e = e->next) tail = e;
-	if (!(dispatcherRunning && pthread_equal(pthread_self(), dispatcher)))
-		while (busyHandle == h) pthread_cond_wait(&done, &mx);
-}
-
-static bool validHandle (int h) { return h >= 0 && h < MAX_HANDLES && handles[h].used; }
-
-/* The connected channel (mx held), or NULL. */
-static CONN *conn (int h, int ch)
-{
-	if (!validHandle(h) || ch < 0 || ch >= handles[h].maxChannels) return NULL;
-	CONN *c = &handles[h].ch[ch];
-	return c->state == CONNECTED && !c->closing ? c : NULL;
-}
-
-static size_t wlen (const uint16_t *s) { size_t n = 0; while (s && s[n]) n++; return n; }
-
-static void alarmPath (const char *host, char *path, size_t size)
-{
-	const char *dir = getenv("TMPDIR");
-	char name[HOST_LEN];
-	size_t i;
-	for (i = 0; host[i] && i < HOST_LEN - 1; i++) {
-		char c = host[i];
-		name[i] = (c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z') || (c >= '0' && c <= '9') || c == '.' || c == '-' ? c : '_';
-	}
-	name[i] = 0;
-	snprintf(path, size, "%s/taldetec-standin-%s.alarmout", dir && *dir ? dir : "/tmp", name);
-}
 
 static void frameHeader (PARAMWS_FRAMEINFO *f, int camera, int type, int cx, int cy, uint32_t size)
 {
@@ -236,27 +143,6 @@ static void fillStatus (CONN *c, WATCH_NETSTATUS *s)
 	}
 }
 
-/* Sets the audio on/off flags; a camera switched on sends an audio frame (mx held). */
-static void setAudio (int h, int ch, const uint8_t *on)
-{
-	CONN *c = &handles[h].ch[ch];
-	for (int i = 0; i < CAMERAS; i++) {
-		bool was = c->audio[i];
-		c->audio[i] = on[i] ? 1 : 0;
-		if (c->audio[i] && !was) postAudio(h, ch, i);
-	}
-}
-
-static void setLive (int h, int ch, const uint8_t *on)
-{
-	CONN *c = &handles[h].ch[ch];
-	for (int i = 0; i < CAMERAS; i++) {
-		bool was = c->live[i];
-		c->live[i] = on[i] ? 1 : 0;
-		if (c->live[i] && !was) postVideo(h, ch, i);
-	}
-}
-
 /* A list of camera numbers as on/off flags. */
 static bool listToFlags (const uint8_t *list, int length, uint8_t *on)
 {
@@ -276,137 +162,71 @@ static bool flagsToFlags (const uint8_t *flags, int length, uint8_t *on)
 	return true;
 }
 
-/////////////////////////////////////////////////////////////////////////////
-
-EXPORT int32_t watch_initialize (void)
+/* Sets the live (or audio) on/off flags from one byte per camera or (numbered) the camera numbers
+ * that are on; a camera switched on sends its key frames (or an audio frame). */
+static bool setCameras (int h, int ch, const uint8_t *list, int length, bool numbered, bool audio)
 {
-	int h = -1;
+	uint8_t on[CAMERAS];
+	bool rc = false;
 	pthread_mutex_lock(&mx);
-	for (int i = 0; i < MAX_HANDLES && h < 0; i++)
-		if (!handles[i].used) {
-			memset(&handles[i], 0, sizeof handles[i]);
-			handles[i].used = true;
-			h = i;
+	CONN *c = conn(h, ch);
+	if (c && (rc = numbered ? listToFlags(list, length, on) : flagsToFlags(list, length, on)))
+		for (int i = 0; i < CAMERAS; i++) {
+			uint8_t *flag = audio ? &c->audio[i] : &c->live[i];
+			bool was = *flag;
+			*flag = on[i];
+			if (*flag && !was) { if (audio) postAudio(h, ch, i); else postVideo(h, ch, i); }
 		}
 	pthread_mutex_unlock(&mx);
-	return h;
+	return rc;
 }
 
-EXPORT void watch_finalize (int32_t h)
-{
-	pthread_mutex_lock(&mx);
-	if (validHandle(h)) {
-		drop(h);
-		memset(&handles[h], 0, sizeof handles[h]);
-	}
-	pthread_mutex_unlock(&mx);
-}
+/////////////////////////////////////////////////////////////////////////////
 
-EXPORT void watch_startup (int32_t h, int32_t maxChannels)
-{
-	pthread_mutex_lock(&mx);
-	if (validHandle(h))
-		handles[h].maxChannels = maxChannels < 0 ? 0 : maxChannels > MAX_CHANNELS ? MAX_CHANNELS : maxChannels;
-	pthread_mutex_unlock(&mx);
-}
-
+EXPORT int32_t watch_initialize (void) { return moduleNew(); }
+EXPORT void watch_finalize (int32_t h) { moduleFree(h); }
+EXPORT void watch_startup (int32_t h, int32_t maxChannels) { moduleStartup(h, maxChannels); }
 /* Closes every connection without callbacks. */
-EXPORT void watch_cleanup (int32_t h)
-{
-	pthread_mutex_lock(&mx);
-	if (validHandle(h)) {
-		drop(h);
-		memset(handles[h].ch, 0, sizeof handles[h].ch);
-		handles[h].maxChannels = 0;
-	}
-	pthread_mutex_unlock(&mx);
-}
-
-EXPORT void watch_registerCallback (int32_t h, int32_t type, LISTENER fn)
-{
-	pthread_mutex_lock(&mx);
-	if (validHandle(h) && type >= 0 && type < MAX_LISTENER) handles[h].cb[type] = fn;
-	pthread_mutex_unlock(&mx);
-}
+EXPORT void watch_cleanup (int32_t h) { moduleCleanup(h); }
+EXPORT void watch_registerCallback (int32_t h, int32_t type, LISTENER fn) { moduleRegister(h, type, fn); }
 
 EXPORT int32_t watch_connect (int32_t h, const uint16_t *siteName, const uint16_t *siteAddress,
 	const uint16_t *userName, const uint16_t *userPassword, int32_t port, int32_t isPasswordEncrypted,
 	void *attachment)
 {
-	(void) userName; (void) userPassword; (void) isPasswordEncrypted;
-	const uint16_t *host = wlen(siteAddress) ? siteAddress : siteName;
-	size_t n = wlen(host);
+	(void) userPassword; (void) isPasswordEncrypted;
+	char host[HOST_LEN];
 	int ch = -1;
 	pthread_mutex_lock(&mx);
-	if (validHandle(h) && n > 0 && n < HOST_LEN) {
-		for (int i = 0; i < handles[h].maxChannels && ch < 0; i++)
-			if (handles[h].ch[i].state == IDLE && !handles[h].ch[i].closing) ch = i;
-		if (ch >= 0) {
-			CONN *c = &handles[h].ch[ch];
-			memset(c, 0, sizeof *c);
-			for (size_t k = 0; k < n; k++) c->host[k] = host[k] < 0x80 ? (char) host[k] : '_';
-			const uint16_t *site = wlen(siteName) ? siteName : host;
-			for (size_t k = 0; k < 31 && site[k]; k++) c->site[k] = site[k];
-			c->port = (uint16_t) port;
-			c->attachment = attachment;
-			for (int i = 0; i < CAMERAS; i++) { c->streams[i] = 1; c->zoom[i] = 1; }
-			c->state = CONNECTING;
-			PARAMW_ONCONNECTED *p = calloc(1, sizeof *p);
-			p->_camcount = CAMERAS; p->_alarmcnt = ALARM_INS; p->_audiocnt = AUDIO_INS;
-			post(h, ON_CONNECTED_WATCH, ch, (uintptr_t) ch, p, CONNECTED);
-		}
+	if (hostOf(siteName, siteAddress, host) && (ch = channelOpen(h, attachment)) >= 0) {
+		CONN *c = &handles[h].ch[ch];
+		memcpy(c->host, host, sizeof host);
+		const uint16_t *site = u16len(siteName) ? siteName : siteAddress;
+		for (size_t k = 0; k < 31 && site[k]; k++) c->site[k] = site[k];
+		c->port = (uint16_t) port;
+		c->authority = u16eq(userName, (const uint16_t *) u"admin") ? 0x0F : 0;
+		for (int i = 0; i < CAMERAS; i++) { c->streams[i] = 1; c->zoom[i] = 1; }
+		PARAMW_ONCONNECTED *p = calloc(1, sizeof *p);
+		p->_camcount = CAMERAS; p->_alarmcnt = ALARM_INS; p->_audiocnt = AUDIO_INS;
+		post(h, ON_CONNECTED_WATCH, ch, (uintptr_t) ch, p, CONNECTED);
 	}
 	pthread_mutex_unlock(&mx);
 	return ch;
 }
 
-EXPORT void watch_disconnect (int32_t h, int32_t ch)
-{
-	pthread_mutex_lock(&mx);
-	if (validHandle(h) && ch >= 0 && ch < handles[h].maxChannels) {
-		CONN *c = &handles[h].ch[ch];
-		if (c->state != IDLE && !c->closing) {
-			c->closing = true;
-			PARAM_DISCONNECT *p = calloc(1, sizeof *p);
-			p->_reason = 0;
-			p->_attachment = c->attachment;
-			post(h, ON_DISCONNECTED_WATCH, ch, (uintptr_t) ch, p, IDLE);
-		}
-	}
-	pthread_mutex_unlock(&mx);
-}
-
-static int stateOf (int h, int ch)
-{
-	int s = IDLE;
-	pthread_mutex_lock(&mx);
-	if (validHandle(h) && ch >= 0 && ch < handles[h].maxChannels) s = handles[h].ch[ch].state;
-	pthread_mutex_unlock(&mx);
-	return s;
-}
-
+EXPORT void watch_disconnect (int32_t h, int32_t ch) { channelClose(h, ch, ON_DISCONNECTED_WATCH); }
 EXPORT bool watch_isConnecting (int32_t h, int32_t ch) { return stateOf(h, ch) == CONNECTING; }
 EXPORT bool watch_isConnected (int32_t h, int32_t ch) { return stateOf(h, ch) == CONNECTED; }
 EXPORT bool watch_isConnectedIDR (int32_t h, int32_t ch) { (void) h; (void) ch; return false; }
 
 EXPORT bool watch_setCameraList (int32_t h, int32_t ch, const uint8_t *cameras, int32_t length)
 {
-	uint8_t on[CAMERAS];
-	bool rc = false;
-	pthread_mutex_lock(&mx);
-	if (conn(h, ch) && (rc = flagsToFlags(cameras, length, on))) setLive(h, ch, on);
-	pthread_mutex_unlock(&mx);
-	return rc;
+	return setCameras(h, ch, cameras, length, false, false);
 }
 
 EXPORT bool watch_setCameraList_v2 (int32_t h, int32_t ch, const uint8_t *cameras, int32_t length)
 {
-	uint8_t on[CAMERAS];
-	bool rc = false;
-	pthread_mutex_lock(&mx);
-	if (conn(h, ch) && (rc = listToFlags(cameras, length, on))) setLive(h, ch, on);
-	pthread_mutex_unlock(&mx);
-	return rc;
+	return setCameras(h, ch, cameras, length, true, false);
 }
 
 /* One stream mask per camera; a live camera whose mask changes sends its new key frames. */
@@ -490,22 +310,12 @@ EXPORT void watch_cleanupAudio (void)
 
 EXPORT bool watch_setAudioList (int32_t h, int32_t ch, const uint8_t *audios, int32_t length)
 {
-	uint8_t on[CAMERAS];
-	bool rc = false;
-	pthread_mutex_lock(&mx);
-	if (conn(h, ch) && (rc = flagsToFlags(audios, length, on))) setAudio(h, ch, on);
-	pthread_mutex_unlock(&mx);
-	return rc;
+	return setCameras(h, ch, audios, length, false, true);
 }
 
 EXPORT bool watch_setAudioList_v2 (int32_t h, int32_t ch, const uint8_t *audios, int32_t length)
 {
-	uint8_t on[CAMERAS];
-	bool rc = false;
-	pthread_mutex_lock(&mx);
-	if (conn(h, ch) && (rc = listToFlags(audios, length, on))) setAudio(h, ch, on);
-	pthread_mutex_unlock(&mx);
-	return rc;
+	return setCameras(h, ch, audios, length, true, true);
 }
 
 /* Opens the audio output (the speaker of camera `deviceId`) for sending; the result comes back as
@@ -635,12 +445,12 @@ EXPORT bool watch_setAlarmOut (int32_t h, int32_t ch, int32_t alarmId, int32_t o
 	CONN *c = conn(h, ch);
 	if (c && alarmId >= 0 && alarmId < ALARM_OUTS) {
 		char path[512];
-		uint8_t states[ALARM_OUTS] = { 0 };
-		alarmPath(c->host, path, sizeof path);
-		FILE *f = fopen(path, "rb");
-		if (f) { if (fread(states, 1, ALARM_OUTS, f) != ALARM_OUTS) memset(states, 0, sizeof states); fclose(f); }
+		uint8_t states[ALARM_OUTS];
+		readAlarmOuts(c->host, states);
 		states[alarmId] = on != 0;
-		if ((f = fopen(path, "wb"))) { rc = fwrite(states, 1, ALARM_OUTS, f) == ALARM_OUTS; fclose(f); }
+		alarmPath(c->host, path, sizeof path);
+		FILE *f = fopen(path, "wb");
+		if (f) { rc = fwrite(states, 1, ALARM_OUTS, f) == ALARM_OUTS; fclose(f); }
 	}
 	pthread_mutex_unlock(&mx);
 	return rc;
@@ -649,7 +459,8 @@ EXPORT bool watch_setAlarmOut (int32_t h, int32_t ch, int32_t alarmId, int32_t o
 EXPORT int32_t watch_checkAuthority (int32_t h, int32_t ch)
 {
 	pthread_mutex_lock(&mx);
-	int32_t rc = conn(h, ch) ? 0x0F : 0;
+	CONN *c = conn(h, ch);
+	int32_t rc = c ? c->authority : 0;
 	pthread_mutex_unlock(&mx);
 	return rc;
 }
@@ -664,20 +475,6 @@ EXPORT bool watch_isAuthorityCovertView (int32_t h, int32_t ch) { return watch_c
 
 /////////////////////////////////////////////////////////////////////////////
 
-static bool putValue (void *target, uint32_t size, const void *value, uint32_t valueSize)
-{
-	if (!target || size < valueSize) return false;
-	memcpy(target, value, valueSize);
-	return true;
-}
-
-static bool putText (void *target, uint32_t size, const char *text)
-{
-	if (!target || size <= strlen(text)) return false;
-	memcpy(target, text, strlen(text) + 1);
-	return true;
-}
-
 /* Query ids: PRODUCT_INFO.QUERY_* (WPROD_QUERY). */
 EXPORT bool watch_getProductInfo (int32_t h, int32_t ch, int32_t query, void *target, uint32_t size)
 {
@@ -685,25 +482,7 @@ EXPORT bool watch_getProductInfo (int32_t h, int32_t ch, int32_t query, void *ta
 	CONN *c = conn(h, ch);
 	uint16_t port = c ? c->port : 0;
 	pthread_mutex_unlock(&mx);
-	if (!c) return false;
-	uint8_t b;
-	uint32_t id = 0x5354;
-	switch (query) {
-	case 1: b = CAMERAS; break;
-	case 2: b = ALARM_INS; break;
-	case 3: b = ALARM_OUTS; break;
-	case 5: b = AUDIO_INS; break;
-	case 6: b = AUDIO_OUTS; break;
-	case 40: b = STREAMS; break;
-	case 24: case 25: case 26: case 27: case 36: case 38: case 41: b = 1; break;
-	case 28: case 29: case 30: case 31: return putValue(target, size, &port, sizeof port);
-	case 32: return putValue(target, size, &id, sizeof id);
-	case 21: return putText(target, size, "02:00:00:00:00:01");
-	case 22: return putText(target, size, "standin");
-	case 23: return putText(target, size, "1.0.0");
-	default: return false;
-	}
-	return putValue(target, size, &b, 1);
+	return c && productInfo(query, port, true, target, size);
 }
 
 EXPORT bool watch_getMultiStreamInfo (int32_t h, int32_t ch, int32_t camera, int32_t streamId, PARAMW_MULTISTREAMINFO *msi)

@@ -43,8 +43,8 @@ namespace WebServiceStandIn
 		public string PublicKeyPem => _rsa.ExportSubjectPublicKeyInfoPem();
 
 		// answers
-		public string AppVersion { get; set; } = "1.0.0.0";
-		public string BundleVersion { get; set; } = "1.0.0.0";
+		public string AppVersion { get; } = "1.0.0.0";
+		public string BundleVersion { get; } = "1.0.0.0";
 		/// <summary>When set, the only x-access-token (BType) or Bearer token (MIVENIX) accepted; history answers it as the new auth.</summary>
 		public string Token { get; set; }
 		/// <summary>Every request is answered 500.</summary>

@@ -18,9 +18,6 @@ namespace Xceed.Wpf.Toolkit
 	/// <summary>Raised by a spin button or arrow key, before the value changes.</summary>
 	public class SpinEventArgs : RoutedEventArgs
 	{
-		public SpinEventArgs(bool increase) { Increase = increase; }
-
-		public bool Increase { get; }
 	}
 
 	/// <summary>The part of a date and time that spinning changes.</summary>
@@ -264,7 +261,7 @@ namespace Xceed.Wpf.Toolkit.Primitives
 
 		void doSpin(bool increase)
 		{
-			Spinned?.Invoke(this, new SpinEventArgs(increase));
+			Spinned?.Invoke(this, new SpinEventArgs());
 			spin(increase);
 		}
 
