@@ -22,11 +22,8 @@ namespace sdk
         public static explicit operator List<StorageTimeHour>(PARAMS_TIMEHOURLIST p)
         {
             var list = new List<StorageTimeHour>();
-            int size = Marshal.SizeOf<TIMEHOUR>();
-            for (int i = 0; p._timeHours != IntPtr.Zero && i < (int)p._count; i++)
-            {
-                list.Add((StorageTimeHour)Marshal.PtrToStructure<TIMEHOUR>(p._timeHours + i * size));
-            }
+            if (PointerExtension.valid(p._timeHours))
+                PointerExtension.from<TIMEHOUR, StorageTimeHour>(list, p._timeHours, (int)p._count, (TIMEHOUR t) => (StorageTimeHour)t);
             return list;
         }
     }

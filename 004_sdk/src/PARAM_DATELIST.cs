@@ -21,10 +21,8 @@ namespace sdk
         public static explicit operator List<Time>(PARAM_DATELIST p)
         {
             var list = new List<Time>();
-            for (int i = 0; p._dates != IntPtr.Zero && i < (int)p._count; i++)
-            {
-                list.Add(new Time((ulong)Marshal.ReadInt64(p._dates, i * sizeof(ulong))));
-            }
+            if (PointerExtension.valid(p._dates))
+                PointerExtension.from<TIME64, Time>(list, p._dates, (int)p._count, (TIME64 t) => t);
             return list;
         }
     }

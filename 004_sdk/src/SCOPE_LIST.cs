@@ -38,11 +38,8 @@ namespace sdk
         public static explicit operator List<Scope>(SCOPE_LIST p)
         {
             var list = new List<Scope>();
-            int size = Marshal.SizeOf<SCOPE>();
-            for (int i = 0; p._scopes != IntPtr.Zero && i < (int)p._count; i++)
-            {
-                list.Add((Scope)Marshal.PtrToStructure<SCOPE>(p._scopes + i * size));
-            }
+            if (PointerExtension.valid(p._scopes))
+                PointerExtension.from<SCOPE, Scope>(list, p._scopes, (int)p._count, (SCOPE s) => (Scope)s);
             return list;
         }
 

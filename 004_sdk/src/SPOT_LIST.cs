@@ -21,11 +21,8 @@ namespace sdk
         public static explicit operator List<Spot>(SPOT_LIST p)
         {
             var list = new List<Spot>();
-            int size = Marshal.SizeOf<SPOT>();
-            for (int i = 0; p._spots != IntPtr.Zero && i < (int)p._count; i++)
-            {
-                list.Add((Spot)Marshal.PtrToStructure<SPOT>(p._spots + i * size));
-            }
+            if (PointerExtension.valid(p._spots))
+                PointerExtension.from<SPOT, Spot>(list, p._spots, (int)p._count, (SPOT s) => (Spot)s);
             return list;
         }
     }
