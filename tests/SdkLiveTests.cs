@@ -149,6 +149,7 @@ namespace tests
 			using var own = new AudioWrapper(IntPtr.Zero, null);
 			Assert.True(own.connect(Host, "admin", "1234", 8016, 2));
 			Assert.True(SpinWait.SpinUntil(own.isConnected, 5000));
+			Assert.True(own.changeIndex(4));
 			Assert.True(own.enableSpeaker());
 			own.disconnect();
 			Assert.True(SpinWait.SpinUntil(() => own.Channel == Const.INVALID_CHANNEL, 5000));

@@ -335,8 +335,8 @@ namespace sdk {
           }
         }
       } else {
-        // In standalone mode the 1-based number itself is passed, not the 0-based index.
-        ret = setAudioChannel(audio);
+        // In standalone mode the 0-based index is passed, as the selection callback does.
+        ret = setAudioChannel(_audioIndexToListen);
       }
       return ret;
     }
