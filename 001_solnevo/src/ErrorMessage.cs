@@ -16,18 +16,18 @@ namespace solnevo
             var errorCode = -1;
             switch (error) {
 
-                case VideoSaver.ERROR.CANCELED: errorCode = 177; break;
-                case VideoSaver.ERROR.CANCELATION_FAILED: errorCode = 258; break;
-                case VideoSaver.ERROR.NOT_ENOUGH_MEMORY: errorCode = StringTable.ERRMSG_SAVE_ERROR_HEADER; break;
-                case VideoSaver.ERROR.FAILED_OPEN_FILE: errorCode = StringTable.ERRMSG_SAVE_ERROR_VIDEO; break;
-                case VideoSaver.ERROR.FAILED_CREATE_FILE: errorCode = StringTable.ERRMSG_SAVE_ERROR_AUDIO; break;
-                case VideoSaver.ERROR.FAILED_CREATE_STREAM: errorCode = StringTable.ERRMSG_SAVE_ERROR_BODY; break;
-                case VideoSaver.ERROR.UNSUPPORTED_CODEC: errorCode = StringTable.ERRMSG_SAVE_ERROR_FOOTER; break;
+                case VideoSaver.ERROR.VIDEO_SAVE_ERR_SOURCE_RELEASED: errorCode = 177; break;
+                case VideoSaver.ERROR.VIDEO_SAVE_ERR_NO_SPACE: errorCode = 258; break;
+                case VideoSaver.ERROR.VIDEO_SAVE_ERR_HEADER: errorCode = StringTable.ERRMSG_SAVE_ERROR_HEADER; break;
+                case VideoSaver.ERROR.VIDEO_SAVE_ERR_VIDEO: errorCode = StringTable.ERRMSG_SAVE_ERROR_VIDEO; break;
+                case VideoSaver.ERROR.VIDEO_SAVE_ERR_AUDIO: errorCode = StringTable.ERRMSG_SAVE_ERROR_AUDIO; break;
+                case VideoSaver.ERROR.VIDEO_SAVE_ERR_BODY: errorCode = StringTable.ERRMSG_SAVE_ERROR_BODY; break;
+                case VideoSaver.ERROR.VIDEO_SAVE_ERR_FOOTER: errorCode = StringTable.ERRMSG_SAVE_ERROR_FOOTER; break;
                 // A source-file error reuses the "failed to get images" stop-reason text.
-                case VideoSaver.ERROR.NO_FREE_SPACE: errorCode = StringTable.RQMSG_CLIP_SAVE_STOP_REASON_FAILED_TO_GET_IMAGES; break;
-                case VideoSaver.ERROR.UNKNOWN: errorCode = StringTable.ERRMSG_SAVE_ERROR_ETC; break;
+                case VideoSaver.ERROR.VIDEO_SAVE_ERR_SRC_FILE: errorCode = StringTable.RQMSG_CLIP_SAVE_STOP_REASON_FAILED_TO_GET_IMAGES; break;
+                case VideoSaver.ERROR.VIDEO_SAVE_ERR_ETC: errorCode = StringTable.ERRMSG_SAVE_ERROR_ETC; break;
 
-                case VideoSaver.ERROR.START_FAILED: errorCode = 303; break;
+                case VideoSaver.ERROR.VIDEO_SAVE_ERR_UNDEFINED: errorCode = 303; break;
             }
             return errorCode;
         }

@@ -17,37 +17,14 @@ namespace solnevo
     public partial class MessageWindow : Window
     {
         /// <summary>
-        /// 메세지창의 형태
+        /// 메세지창의 형태, under the name its callers use: MESSAGE_WINDOW_USAGE's values.
         /// </summary>
         public struct DIALOG_USAGE
         {
-            public const int INVALID = -1;
-            public const int ALERT = 0;
-            public const int NOTIFICATION = 1;
-            public const int INQUIRY = 2;
-
-            private int _value;
-            public DIALOG_USAGE(int v) { _value = v; }
-            /// <summary>
-            /// Together with the conversion below, this lets the struct and a plain int be used
-            /// interchangeably, as in the int constants above.
-            /// </summary>
-            public static implicit operator int(DIALOG_USAGE p) { return p._value; }
-            public static implicit operator DIALOG_USAGE(int v) { return new DIALOG_USAGE(v); }
-
-            public override string ToString()
-            {
-                string s = "Invalid";
-                switch (_value)
-                {
-                    case ALERT: s = "Alert"; break;
-                    case NOTIFICATION: s = "Notification"; break;
-                    case INQUIRY: s = "Inquiry"; break;
-                }
-                // base.ToString() gives the type's full name, e.g.
-                // "solnevo.MessageWindow+DIALOG_USAGE_Alert". Values not listed give "..._Invalid".
-                return $"{base.ToString()}_{s}";
-            }
+            public const int INVALID = MESSAGE_WINDOW_USAGE.INVALID;
+            public const int ALERT = MESSAGE_WINDOW_USAGE.ALERT;
+            public const int NOTIFICATION = MESSAGE_WINDOW_USAGE.NOTIFICATION;
+            public const int INQUIRY = MESSAGE_WINDOW_USAGE.INQUIRY;
         }
 
         private MESSAGE_WINDOW_MODE _mode;

@@ -160,6 +160,40 @@ namespace solnevo
     }
 
     /// <summary>
+    /// 메세지창의 형태
+    /// </summary>
+    public struct MESSAGE_WINDOW_USAGE
+    {
+        public const int INVALID = -1;
+        public const int ALERT = 0;
+        public const int NOTIFICATION = 1;
+        public const int INQUIRY = 2;
+
+        private int _value;
+        public MESSAGE_WINDOW_USAGE(int v) { _value = v; }
+        /// <summary>
+        /// Together with the conversion below, this lets the struct and a plain int be used
+        /// interchangeably, as in the int constants above.
+        /// </summary>
+        public static implicit operator int(MESSAGE_WINDOW_USAGE p) { return p._value; }
+        public static implicit operator MESSAGE_WINDOW_USAGE(int v) { return new MESSAGE_WINDOW_USAGE(v); }
+
+        public override string ToString()
+        {
+            string s = "Invalid";
+            switch (_value)
+            {
+                case ALERT: s = "Alert"; break;
+                case NOTIFICATION: s = "Notification"; break;
+                case INQUIRY: s = "Inquiry"; break;
+            }
+            // base.ToString() gives the type's full name, e.g.
+            // "solnevo.MESSAGE_WINDOW_USAGE_Alert". Values not listed give "..._Invalid".
+            return $"{base.ToString()}_{s}";
+        }
+    }
+
+    /// <summary>
     /// 메세지창의 실행모드
     /// </summary>
     public struct MESSAGE_WINDOW_MODE
@@ -183,7 +217,7 @@ namespace solnevo
                 case MODAL: s = "modal"; break;
                 case MODALLESS: s = "modalless"; break;
             }
-            // Same pattern as MessageWindow.DIALOG_USAGE, e.g. "solnevo.MESSAGE_WINDOW_MODE_modal".
+            // Same pattern as MESSAGE_WINDOW_USAGE, e.g. "solnevo.MESSAGE_WINDOW_MODE_modal".
             return $"{base.ToString()}_{s}";
         }
     }

@@ -85,6 +85,17 @@ namespace solnevo
             public const int CANCELATION_FAILED = -2;
             public const int CANCELED = -1;
             public const int NONE = 0;
+            // the engine's stop errors, as pkclipsavestoporigin.cs casts them (the names ErrorMessage uses)
+            public const int VIDEO_SAVE_ERR_UNDEFINED = 0;
+            public const int VIDEO_SAVE_ERR_SOURCE_RELEASED = -1;
+            public const int VIDEO_SAVE_ERR_NO_SPACE = -2;
+            public const int VIDEO_SAVE_ERR_HEADER = -3;
+            public const int VIDEO_SAVE_ERR_VIDEO = -4;
+            public const int VIDEO_SAVE_ERR_AUDIO = -5;
+            public const int VIDEO_SAVE_ERR_BODY = -6;
+            public const int VIDEO_SAVE_ERR_FOOTER = -7;
+            public const int VIDEO_SAVE_ERR_SRC_FILE = -8;
+            public const int VIDEO_SAVE_ERR_ETC = -99;
 
             private int _value;
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -13,13 +12,11 @@ namespace sdk {
 	public class StorageListeners : Singleton<StorageListeners> {
 		
 		private LockableAccess<StorageListeners, System.Threading.ReaderWriterLockSlim, ScopedSRWLock, SRWGuardFactory> _la;
-		// Concurrent: the unlocked overloads run on native callback threads and on the threads that
-		// subscribe other handles at the same time.
-		private ConcurrentDictionary<System.Int32, HashSet<IStorageListener>> _listeners;
+		private Dictionary<System.Int32, HashSet<IStorageListener>> _listeners;
 		private System.Threading.ReaderWriterLockSlim _srwLock;
 		
 		public StorageListeners() {
-			_listeners = new ConcurrentDictionary<System.Int32, HashSet<IStorageListener>>();
+			_listeners = new Dictionary<System.Int32, HashSet<IStorageListener>>();
 			_srwLock = new ReaderWriterLockSlim(LockRecursionPolicy.NoRecursion);
 			_la = new LockableAccess<StorageListeners, System.Threading.ReaderWriterLockSlim, ScopedSRWLock, SRWGuardFactory>(this, _srwLock);
 		}
