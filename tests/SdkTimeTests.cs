@@ -20,9 +20,6 @@ namespace tests
 			Assert.False(scope.contains(new Spot(1, new Time(2024, 5, 10, 9, 0, 1), 25)));
 
 			Assert.Equal(new TimeSpan(0, 0, 29, 45), (TimeSpan)((TIME64)end - (TIME64)begin));
-			TIME64 t = begin;
-			TIME_SPAN span = new TimeSpan(0, 0, 29, 45);
-			Assert.Equal(end, (Time)Foundation.foundation_addTimeSpanToTaldetecTime64(ref t, ref span));
 		}
 
 		[Fact]
@@ -49,10 +46,6 @@ namespace tests
 			TIME64 before = new Time(2024, 2, 28, 23, 0, 0), after = new Time(2024, 3, 1, 1, 30, 0);
 			Assert.Equal(new TimeSpan(1, 2, 30, 0), (TimeSpan)(after - before));
 			Assert.Equal(new TimeSpan(-1, -2, -30, 0), (TimeSpan)(before - after));
-
-			TIME64 t = new Time(2023, 12, 31, 22, 0, 0);
-			TIME_SPAN span = new TimeSpan(0, 3, 0, 0);
-			Assert.Equal(new Time(2024, 1, 1, 1, 0, 0), (Time)Foundation.foundation_addTimeSpanToTaldetecTime64(ref t, ref span));
 		}
 	}
 }

@@ -1403,12 +1403,6 @@ EXPORT bool privacyKeeperReleaseSurfaceByRawPointer(void *raw)
 	PT_RET(bool, false);
 }
 
-EXPORT void *privacyKeeperGetTextureSurfacePointer(int t)
-{
-	PT_LOCK;
-	PT_RET(void *, t >= 0 && t < MAX_IDS && g_tex[t].used ? g_tex[t].px : NULL);
-}
-
 static uint8_t clamp8(int v) { return (uint8_t)(v < 0 ? 0 : v > 255 ? 255 : v); }
 
 EXPORT bool privacyKeeperPainterDrawImage(int p, int t, const PARAMD_PICTURE *pic, const RECT_F *dst, const RECT_F *src, int format, bool *outOfMemory)
@@ -1548,15 +1542,6 @@ EXPORT bool privacyKeeperPainterFillRect(int p, int t, const RECT_F *roi, const 
 	PT_RET(bool, true);
 }
 
-EXPORT bool privacyKeeperPainterFillRectUV(int p, int t, const RECT_F *uv, const COLOR *color)
-{
-	PT_LOCK;
-	TEX *x = tex_get(p, t);
-	if (!x || !uv || !color) PT_RET(bool, false);
-	px_fill(x, (int)floorf(uv->l * x->w), (int)floorf(uv->t * x->h), (int)ceilf(uv->r * x->w), (int)ceilf(uv->b * x->h), argb_to_px(color->value));
-	PT_RET(bool, true);
-}
-
 EXPORT bool privacyKeeperPainterClearTexture(int p, int t, const COLOR *color)
 {
 	PT_LOCK;
@@ -1623,15 +1608,6 @@ EXPORT bool privacyKeeperPainterSaveTexture(int p, int t, int ct, const uint16_t
 	for (int y = c->h - 1; ok && y >= 0; y--) ok = fwrite(&c->px[(size_t)y * c->w], 4, c->w, f) == (size_t)c->w;
 	if (fclose(f) != 0) ok = false;
 	PT_RET(bool, ok);
-}
-
-EXPORT bool privacyKeeperPainterAvailableTextureMemory(int p, uint32_t *size)
-{
-	PT_LOCK;
-	if (!painter_ok(p) || !size) PT_RET(bool, false);
-	uint64_t used = tex_bytes(), all = 256ULL * 1024 * 1024;
-	*size = (uint32_t)(used < all ? all - used : 0);
-	PT_RET(bool, true);
 }
 
 EXPORT bool privacyKeeperPainterDeviceReset(int p) { PT_LOCK; PT_RET(bool, painter_ok(p)); }
