@@ -85,6 +85,7 @@ namespace solnevo
             this.KeyDown += onKeyDown;
             ConfirmButton.Click += onConfirmButtonClicked;
             CancelButton.Click += onCancelButtonClicked;
+            CloseButton.Click += onCancelButtonClicked;
         }
         //--------------------------------------------------------------------------------
         protected bool validate(string content, ref int value)

@@ -103,6 +103,7 @@ namespace solnevo
             
             this.Loaded             += onLoaded;
             this.KeyDown            += onKeyDown;
+            this.CloseButton.Click  += (s, e) => this.makeClose();
 
             // Owned only by a visible parent. Otherwise the window is centered on the screen
             // instead of on the parent.

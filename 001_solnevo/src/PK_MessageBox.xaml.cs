@@ -36,6 +36,7 @@ namespace solnevo
             Loaded += onLoaded;
             KeyDown += onKeyDown;
             PART_ConfrimButton.Click += onConfirmButtonClick;
+            CloseButton.Click += onConfirmButtonClick;
 
             if (!string.IsNullOrEmpty(msg))
             {

@@ -117,6 +117,11 @@ namespace solnevo
             this.Loaded                             += this.onLoaded;
             this.SizeChanged                        += this.onSizeChanged;
             this.KeyDown                            += this.onKeyDown;
+
+            // The close button asks to close, which a cancelable box turns into the cancel
+            // inquiry (OnClosing); the cancel panel's button cancels at once.
+            this.CloseButton.Click                  += (s, e) => this.Close();
+            this.PART_CONTENT_CANCEL_BUTTON.Click   += this.onCancelButtonClicked;
         }
 
         private void reset()

@@ -94,6 +94,7 @@ namespace solnevo
             }
             Loaded              += onLoaded;
             KeyDown             += onKeyDown;
+            CloseButton.Click   += onConfirmButtonClicked;
 
             if (MODE.TIME_OUT == _mode)
             {

@@ -50,6 +50,7 @@ namespace solnevo {
 
 			YesBtn.Click += onYesButtonClicked;
 			NoBtn.Click += onNoButtonClicked;
+			CloseButton.Click += onNoButtonClicked;
 			// WPF throws if Owner is set to a window that has not been shown, so a hidden parent
 			// falls back to no owner and a screen-centred start.
 			Owner = _parent?.IsVisible ?? false ? _parent : null;
@@ -323,6 +324,7 @@ namespace solnevo {
 
 			YesBtn.Click += onYesButtonClicked;
 			NoBtn.Click += onNoButtonClicked;
+			CloseButton.Click += onNoButtonClicked;
 			Owner = _parent?.IsVisible ?? false ? _parent : null;
 			WindowStartupLocation = Owner != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
 		}

@@ -39,6 +39,7 @@ namespace solnevo
             KeyDown += onKeyDown;
             YesBtn.Click += onYesButtonClicked;
             NoBtn.Click += onNoButtonClicked;
+            CloseButton.Click += onNoButtonClicked;
             // Owner is set only when the parent is visible, because WPF refuses an owner window
             // that has not been shown; otherwise the dialog centers on the screen.
             Owner = _parent?.IsVisible ?? false ? _parent : null;
