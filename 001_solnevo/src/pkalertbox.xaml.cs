@@ -211,6 +211,7 @@ namespace solnevo
 
         private void onLoaded(object s, RoutedEventArgs e)
         {
+            resetMessage();
             updateContent();
             ResizeMode          = ResizeMode.NoResize;
             if(_mode == MODE.TIME_OUT)
