@@ -94,6 +94,7 @@ namespace solnevo
             }
             Loaded              += onLoaded;
             KeyDown             += onKeyDown;
+            CloseButton.Click   += onConfirmButtonClicked;
 
             if (MODE.TIME_OUT == _mode)
             {
@@ -210,6 +211,7 @@ namespace solnevo
 
         private void onLoaded(object s, RoutedEventArgs e)
         {
+            resetMessage();
             updateContent();
             ResizeMode          = ResizeMode.NoResize;
             if(_mode == MODE.TIME_OUT)
