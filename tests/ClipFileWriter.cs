@@ -34,6 +34,12 @@ namespace tests
 		public ClipFileWriter Site(string name) => Rec("SITE", w => w.Write(Utf8(name)));
 		public ClipFileWriter Password(string password) => Rec("PASS", w => w.Write(Utf8(password)));
 		public ClipFileWriter Camera(int camera, string title) => Rec("CAM ", w => { w.Write((uint)camera); w.Write(Utf8(title)); });
+		/// <summary>A fisheye camera: its frames carry mount, centre and radius (pixels) as FRAME's fishEye.</summary>
+		public ClipFileWriter FishEye(int camera, int mount, uint centerX, uint centerY, uint radiusX, uint radiusY) => Rec("FEYE", w =>
+		{
+			w.Write((uint)camera); w.Write((byte)mount); w.Write(new byte[3]);
+			w.Write(centerX); w.Write(centerY); w.Write(radiusX); w.Write(radiusY);
+		});
 
 		/// <summary>One frame; bgra defaults to Pattern(camera, tick, width, height).</summary>
 		public ClipFileWriter Frame(int camera, Time time, bool key, int width = 8, int height = 6, byte[] bgra = null, uint segment = 0, uint? tick = null)

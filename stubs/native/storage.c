@@ -9,6 +9,8 @@
  *   u32 tag (4 ASCII chars, first char in the lowest byte), u32 payload length, payload.
  *   "SITE" site name                       "PASS" password (the clip is protected when non-empty)
  *   "CAM " u32 camera (0..254), title (none or empty: "CAM" and the camera number in 3 digits)
+ *   "FEYE" u32 camera, u8 mount, u8[3] 0, u32 centre x, centre y, radius x, radius y (pixels): a fisheye
+ *          camera; each of its frames carries these in FRAME's fishEye, with has = 1 (copies keep it)
  *   "FRM " u64 time, u32 segment, u32 tick, u8 camera, u8 key (1: key frame), u16 width, u16 height,
  *          u16 0, u32 size, then size bytes of RAW PIXELS: 32-bit BGRA (bytes B,G,R,A), width*height
  *          pixels, top row first, no padding (size = width*height*4). A frame's spot is
@@ -238,6 +240,7 @@ typedef struct {
 	int nfiles; char **files; int *fds; char **fsite;
 	char *site; int has_site; char *password;
 	uint8_t cam[NCAM]; char *title[NCAM];
+	FISHEYE fe[NCAM];
 	FRM *fr; int nfr;
 	ZONE *zone; int nzone;
 	WMARK wm[2];
@@ -344,6 +347,11 @@ static bool src_load(SRC *src, const char *path, bool meta_only)
 		else if (tag == tag4("CAM ")) {
 			uint32_t cam = (uint32_t)rdn(&c, 4);
 			if (cam < NCAM - 1) { src->cam[cam] = 1; free(src->title[cam]); src->title[cam] = rest(&c); }
+		} else if (tag == tag4("FEYE")) {
+			uint32_t cam = (uint32_t)rdn(&c, 4);
+			FISHEYE e = { .has = 1, .mount = (uint8_t)rdn(&c, 4) };
+			e.cx = (uint32_t)rdn(&c, 4); e.cy = (uint32_t)rdn(&c, 4); e.rx = (uint32_t)rdn(&c, 4); e.ry = (uint32_t)rdn(&c, 4);
+			if (cam < NCAM - 1) src->fe[cam] = e;
 		} else if (tag == tag4("ZONE")) {
 			ZONE *z = PUSH(src->zone, src->nzone);
 			z->cam = (int32_t)rdn(&c, 4);
@@ -1337,6 +1345,7 @@ static void make_frame(const SRC *src, const FRM *f, uint8_t *data, int display,
 	fr->hostCamera = f->cam;
 	fr->frameType = f->key ? 0 : 1;	/* FRAME_TYPE: 0 I (key), 1 P */
 	u8to16(title_of(src, f->cam, def), fr->title, 64);
+	fr->fishEye = src->fe[f->cam];
 }
 /* a FRM payload: its 28-byte header then the pixels */
 static void frm_payload(const SRC *src, const FRM *f, BUF *b)
@@ -1989,6 +1998,8 @@ static bool write_header(FILE *f, INST *s, const SRC *src, const uint8_t *cams, 
 	for (int c = 0; c < NCAM; c++) {
 		if (!cams[c] || !src->cam[c]) continue;
 		bn(&b, (uint32_t)c, 4); bs(&b, src->title[c]); ok &= rec(f, "CAM ", &b);
+		const FISHEYE *e = &src->fe[c];
+		if (e->has) { bn(&b, (uint32_t)c, 4); bn(&b, e->mount, 4); bn(&b, e->cx, 4); bn(&b, e->cy, 4); bn(&b, e->rx, 4); bn(&b, e->ry, 4); ok &= rec(f, "FEYE", &b); }
 	}
 	for (int i = 0; i < src->nzone; i++) {
 		const ZONE *z = &src->zone[i];
