@@ -1,7 +1,7 @@
 // The player's parts that run without a WPF object (jobs 6, 9, 10, 16): the frame queues, the
 // buffer controller's resume rule, the dewarp menu's state changes, OSD anchors, screen layouts,
-// and the playback commands through the storage stand-in. The panes, the painter and ClipPlayer's
-// command paths need a ScreenPane (an Image) and are checked by reading.
+// and the playback commands through the storage stand-in. The panes, the painter and ClipPlayer
+// need a ScreenPane (an Image): the tests make their calls in their order, the rest is read.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -98,11 +98,12 @@ namespace tests
 		class Recorder : IClipPlayerListener
 		{
 			public readonly BlockingCollection<string> Events = new BlockingCollection<string>();
+			public int Previous = -1;          // ClipPlayer.PreviousCommand: the command that ended last
 			public void onPlayerCommandBegin(STORAGE_PLAYBACK_CMD cmd) => Events.Add("begin " + cmd);
-			public void onPlayerCommandEnd(STORAGE_PLAYBACK_CMD cmd) => Events.Add("end " + cmd);
+			public void onPlayerCommandEnd(STORAGE_PLAYBACK_CMD cmd) { Previous = (int)cmd; Events.Add("end " + cmd); }
 			public void onPlayerEndOfPlay() => Events.Add("end of play");
 			public void onPlayerError(PLAY_ERROR ec) => Events.Add("error " + ec);
-			public void onPlayerFrameLoaded(FrameElement frame) => Events.Add($"frame {frame.HostCamera}:{frame.Tick}");
+			public void onPlayerFrameLoaded(FrameElement frame) => Events.Add($"frame {frame.HostCamera}:{frame.Tick}" + (frame.Display ? "" : " hidden"));
 			public void onPlayerNoFrameLoaded() => Events.Add("no frame");
 			public void onPlayerRequireRollbackInfo(RollbackInfo rb) { }
 			public void onPlayerSpeedChanged(int speed) => Events.Add("speed " + speed);
@@ -118,20 +119,38 @@ namespace tests
 		[Fact]
 		public void PlaybackCommandsReachTheStandInAndFramesArriveInOrder()
 		{
-			var path = new ClipFileWriter().Site("Store").Camera(0, "Door")
-				.Frames(0, Clips.Day, 4, intervalMs: 20, keyEvery: 2).Save(Path.Combine(Clips.Dir(), "p.clp"));
+			var path = new ClipFileWriter().Site("Store").Camera(0, "Door").Camera(1, "Till")
+				.Frames(0, Clips.Day, 4, intervalMs: 20, keyEvery: 2).Frames(1, Clips.Day, 4, intervalMs: 20, keyEvery: 2)
+				.Save(Path.Combine(Clips.Dir(), "p.clp"));
 			var (clip, _, opened) = Clips.Open(path, null);
 			Assert.True(opened);
 			var rec = new Recorder();
 			clip.setPlayerListener(rec);
+			// ClipPlayer.next and prev on a paused player: pause(fnOnPaused, requiresRollback, true)
+			// rolls back to the frame drawn first unless the previous command was a step or a move
+			void step(Func<bool> command, params string[] expected)
+			{
+				var cmd = rec.Previous;
+				var requiresRollback = cmd.IsStepCommand() is false && cmd.IsMoveCommand() is false;
+				Assert.False(requiresRollback);
+				Assert.True(command());
+				Assert.Equal(expected, rec.Until(expected[^1]));
+			}
 			try
 			{
-				Assert.True(clip.first());
-				Assert.Equal(new[] { "begin FIRST", "frame 0:0", "end FIRST" }, rec.Until("end FIRST"));
-				Assert.True(clip.next());
-				Assert.Equal(new[] { "begin NEXT", "frame 0:1", "end NEXT" }, rec.Until("end NEXT"));
+				// the clip opened: ClipPlayer.setCameras selects its cameras and goes to the first frame
+				Assert.True(clip.setSelected(new ChannelSet(clip.Cameras)) && clip.first());
+				Assert.Equal(new[] { "begin FIRST", "frame 0:0", "frame 1:0", "end FIRST" }, rec.Until("end FIRST"));
+				step(() => clip.next(), "begin NEXT", "frame 0:1", "frame 1:1", "end NEXT");
+				step(() => clip.next(), "begin NEXT", "frame 0:2", "frame 1:2", "end NEXT");
+				step(() => clip.prev(), "begin PREV", "frame 0:0 hidden", "frame 0:1", "frame 1:0 hidden", "frame 1:1", "end PREV");
+				Assert.True(clip.last());
+				Assert.Equal(new[] { "begin LAST", "frame 0:2 hidden", "frame 0:3", "frame 1:2 hidden", "frame 1:3", "end LAST" }, rec.Until("end LAST"));
+				// nothing after the last frame: the end of play, within NEXT, ends ClipPlayer's waiting command
+				step(() => clip.next(), "begin NEXT", "end of play", "end NEXT");
+				step(() => clip.prev(), "begin PREV", "frame 0:2", "frame 1:2", "end PREV");
 				Assert.True(clip.play());
-				Assert.Equal(new[] { "begin PLAY", "speed 1", "frame 0:2", "frame 0:3", "end of play", "speed 0", "end PLAY" }, rec.Until("end PLAY"));
+				Assert.Equal(new[] { "begin PLAY", "speed 1", "frame 0:3", "frame 1:3", "end of play", "speed 0", "end PLAY" }, rec.Until("end PLAY"));
 			}
 			finally
 			{

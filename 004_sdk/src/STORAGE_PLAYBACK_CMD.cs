@@ -26,16 +26,17 @@ namespace sdk
     public static class STORAGE_PLAYBACK_CMD_EXTENSION
     {
         /// <summary>
-        /// A step command delivers one frame and buffers none ahead: the four *_FRM commands.
+        /// A step command delivers one frame and buffers none ahead: NEXT, PREV, FIRST and LAST, as
+        /// the storage reports the four *_FRM commands.
         /// </summary>
         public static bool IsStepCommand(this int cmd)
         {
             switch ((STORAGE_PLAYBACK_CMD)cmd)
             {
-                case STORAGE_PLAYBACK_CMD.NEXT_FRM:
-                case STORAGE_PLAYBACK_CMD.PREV_FRM:
-                case STORAGE_PLAYBACK_CMD.FIRST_FRM:
-                case STORAGE_PLAYBACK_CMD.LAST_FRM:
+                case STORAGE_PLAYBACK_CMD.NEXT:
+                case STORAGE_PLAYBACK_CMD.PREV:
+                case STORAGE_PLAYBACK_CMD.FIRST:
+                case STORAGE_PLAYBACK_CMD.LAST:
                     return true;
             }
             return false;
