@@ -1,10 +1,11 @@
 // The player's parts that run without a WPF object (jobs 6, 9, 10, 16): the frame queues, the
-// buffer controller's resume rule, the dewarp menu's state changes, OSD anchors, screen layouts,
+// buffer controller's resume rule, a fisheye frame dewarped while paused, OSD anchors, screen layouts,
 // and the playback commands through the storage stand-in. The panes, the painter and ClipPlayer
 // need a ScreenPane (an Image): the tests make their calls in their order, the rest is read.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Runtime.InteropServices;
 using sdk;
 using solnevo;
 using Xunit;
@@ -63,17 +64,65 @@ namespace tests
 		}
 
 		[Fact]
-		public void DewarpMenuItemsChangeTheDewarpState()
+		public void DewarpMenuItemsOnAPausedKeyFrameOfAFisheyeClipDrawItDewarped()
 		{
+			var path = new ClipFileWriter().Site("Store").Camera(0, "Hall").FishEye(0, sdk.G2FishEyeDefs.MOUNT.CEILING, 4, 3, 4, 3)
+				.Frames(0, Clips.Day, 1).Save(Path.Combine(Clips.Dir(), "f.clp"));
+			var (clip, _, opened) = Clips.Open(path, null);
+			Assert.True(opened);
+			var rec = new Recorder();
+			clip.setPlayerListener(rec);
+			Assert.True(clip.first());
+			rec.Until("end FIRST");
+			clip.close();
+			var f = rec.Loaded;
+
+			// ClipPlayer.onPlayerFrameLoaded: the pane's dewarp state (Has enables the Dewarp menu)
 			var d = new DewarpContext();
-			Assert.True(d.applyMenuItem("MENU_DW_VIEW_QUAD", null));
-			Assert.True(d.On);
-			Assert.Equal(sdk.G2FishEyeDefs.VIEW.QUAD, d.View);
-			Assert.True(d.applyMenuItem("MENU_DWSI_MOUNT_WALL", null));
+			var has = d.Has;
+			d.Has = f.FishEyeInfo.Has;
+			if (!has && d.Has) d.Mount = f.FishEyeInfo.Mount;
+			Assert.True(d.Has);
+			Assert.Equal(sdk.G2FishEyeDefs.MOUNT.CEILING, d.Mount);
+
+			// the Actuator pops the frame from its buffer and decodes it into the pane's buffer;
+			// the end of FIRST pauses the screen, which clears the buffer
+			var m = new FrameQueueMap(4);
+			m.setChannelStreamSet(new ChannelStreamSet(new ChannelSet { 0 }));
+			Assert.True(m.push(f));
+			Assert.Same(f, m.pop());
+			var decoded = new byte[Decoder.pictureBufLen(8, 6, 0)];
+			var h = GCHandle.Alloc(decoded, GCHandleType.Pinned);
+			try
+			{
+				IntPtr y = h.AddrOfPinnedObject();
+				PARAMWS_FRAMEINFO fi = f;
+				var p = PARAMD_DECODERS_V2.create();
+				p._byFrameType = fi._frameType; p._camId = fi._hostcamera; p._imgWidth = fi._cxImage; p._imgHeight = fi._cyImage;
+				p._lpCompData = fi._lpBuffer; p._lpCompSize = fi._szBuffer; p._lpDecompData = y; p._pts = fi._tmTick;
+				var r = PARAMD_DECODERS_RESULT.create();
+				using (var decoder = new Decoder()) Assert.True(decoder.decompress_v2(ref p, ref r));
+				m.clear((ChannelSet)null);
+
+				// a view chosen on the pane redraws its last frame dewarped (CameraPane.dewarp)
+				Assert.True(d.applyMenuItem("MENU_DW_VIEW_QUAD", f));
+				Assert.True(d.On);
+				Assert.Equal(sdk.G2FishEyeDefs.VIEW.QUAD, d.View);
+				var input = new Picture(new IntPtr[] { y, y + 8 * 6, y + 8 * 6 + 4 * 3, IntPtr.Zero }, new int[] { 8, 4, 4, 0 });
+				Assert.True(d.update(f, input, 8, 6) && d.render(true));
+				var drawn = new byte[48];
+				Marshal.Copy(d.OutPic.data(PIC_PLANE.Y), drawn, 0, 48);
+				Assert.Equal(decoded[..48], drawn);      // the fisheye stand-in's view is its input
+			}
+			finally
+			{
+				h.Free();
+			}
+			Assert.True(d.applyMenuItem("MENU_DWSI_MOUNT_WALL", f));
 			Assert.Equal(sdk.G2FishEyeDefs.MOUNT.WALL, d.Mount);
-			Assert.True(d.applyMenuItem("MENU_DW_ORIGINAL_IMAGE", null));
+			Assert.True(d.applyMenuItem("MENU_DW_ORIGINAL_IMAGE", f));
 			Assert.False(d.On);
-			Assert.False(d.applyMenuItem("MENU_AR_ORIGINAL", null));
+			Assert.False(d.applyMenuItem("MENU_AR_ORIGINAL", f));
 		}
 
 		[Fact]
@@ -99,11 +148,12 @@ namespace tests
 		{
 			public readonly BlockingCollection<string> Events = new BlockingCollection<string>();
 			public int Previous = -1;          // ClipPlayer.PreviousCommand: the command that ended last
+			public FrameElement Loaded;
 			public void onPlayerCommandBegin(STORAGE_PLAYBACK_CMD cmd) => Events.Add("begin " + cmd);
 			public void onPlayerCommandEnd(STORAGE_PLAYBACK_CMD cmd) { Previous = (int)cmd; Events.Add("end " + cmd); }
 			public void onPlayerEndOfPlay() => Events.Add("end of play");
 			public void onPlayerError(PLAY_ERROR ec) => Events.Add("error " + ec);
-			public void onPlayerFrameLoaded(FrameElement frame) => Events.Add($"frame {frame.HostCamera}:{frame.Tick}" + (frame.Display ? "" : " hidden"));
+			public void onPlayerFrameLoaded(FrameElement frame) { Loaded = frame; Events.Add($"frame {frame.HostCamera}:{frame.Tick}" + (frame.Display ? "" : " hidden")); }
 			public void onPlayerNoFrameLoaded() => Events.Add("no frame");
 			public void onPlayerRequireRollbackInfo(RollbackInfo rb) { }
 			public void onPlayerSpeedChanged(int speed) => Events.Add("speed " + speed);

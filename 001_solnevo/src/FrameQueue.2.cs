@@ -118,7 +118,6 @@ namespace solnevo
 
             if (_lastKey != null)
             {
-                _lastKey.Dispose();
                 _lastKey = null;
             }
 
