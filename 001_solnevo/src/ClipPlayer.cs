@@ -762,7 +762,7 @@ namespace solnevo
                         };
                     }
 
-                    _screen.pause(false, null, null, fnOnOperationEnd);
+                    _screen.pause(false, null, null, fnOnOperationEnd, resetLastFrame: false);
                 };
 
                 // The End marker makes the screen pause after the frames ahead of it have been
