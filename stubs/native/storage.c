@@ -936,9 +936,8 @@ EXPORT void storage_contextEndAddClipUserData(int h, uint32_t id) { ENTER(); CTX
 static bool water_mark(INST *s, int kind, OSD_WATER_MARK *wm)
 {
 	if (!s->src) FAIL(E_NOT_OPENED, false);
-	WMARK *w = &s->src->wm[kind];
-	if (!w->has) return false;	/* none: false with no error */
-	if (!to_vl(&wm->text, w->text)) FAIL(E_ARG, false);
+	WMARK *w = &s->src->wm[kind];	/* none: an empty one (no text, zero colours) */
+	if (!to_vl(&wm->text, w->has ? w->text : "")) FAIL(E_ARG, false);
 	wm->pos = w->pos; wm->color = w->color; wm->outline = w->outline;
 	return true;
 }
