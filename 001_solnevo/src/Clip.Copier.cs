@@ -170,6 +170,7 @@ namespace solnevo
             // Every known channel starts as not yet collected. The dummy-frame phase flips each
             // entry to true once that channel has supplied its frame.
             _collected = _p1.transform(k => false);
+            _dummyScopes = _p1.transform(k => new Scope());
             _lastFrames = new Dictionary<int, FrameElement>();
             if (!_manualStart)
             {
