@@ -252,6 +252,7 @@ namespace solnevo
                         if (!(ret = _clip?.PrivacyContext?.buildChannelInfoElement(ch) == true))
                         {
                             ec = -3;
+                            setPhase(PHASE.FAILED, true);
                             break;
                         }
                     }
