@@ -110,11 +110,12 @@ namespace tests
 			Assert.All(files, f => Assert.True(File.Exists(f)));
 			Assert.False(File.Exists(target));
 			clip.close();
-			var (last, _, opened) = Clips.Open(files[4], "newpw");
+			// the first section: a later one starts without a key frame, which the frame loader refuses
+			var (first, _, opened) = Clips.Open(files[0], "newpw");
 			Assert.True(opened);
-			Clips.LoadFrames(last);
-			Assert.Equal(2, last.PrivacyContext.frameCount(0));
-			last.close();
+			Clips.LoadFrames(first);
+			Assert.Equal(2, first.PrivacyContext.frameCount(0));
+			first.close();
 		}
 
 		[Fact]

@@ -75,6 +75,10 @@ namespace tests
 			foreach (var z in zones) { w.Write(z.Left); w.Write(z.Top); w.Write(z.Right); w.Write(z.Bottom); }
 		});
 
+		/// <summary>kind 0: OSD watermark, 1: service OSD watermark; position OSD_WATER_MARK.POS, colours ARGB.</summary>
+		public ClipFileWriter WaterMark(int kind, int position, uint color, uint outline, string text)
+			=> Rec("WMRK", w => { w.Write((uint)kind); w.Write(position); w.Write(color); w.Write(outline); w.Write(Utf8(text)); });
+
 		/// <summary>The expiry info: the expiring time, no time servers.</summary>
 		public ClipFileWriter Expiry(Time time) => Rec("EXPI", w => { w.Write((ulong)time); w.Write(0u); });
 

@@ -30,25 +30,55 @@ namespace tests
 		}
 
 		/// <summary>
-		/// The elements of the opened clip's metadata read as MetaDataReader.load reads them, and
-		/// each parsed by its parseObject (load, parse and reflect read Preference).
+		/// MetaDataReader.load on the opened clip (header version 3: elements up to a zero length), then its parse
+		/// and reflect, step by step (load, parse and reflect read Preference). The queue between load and parse is
+		/// private and parse's version check reads VersionInfo, internal to the program: each element goes straight
+		/// to parseObject and addResult.
 		/// </summary>
-		public static List<MetaDataReader.TaskResult> ReadBack(Clip clip)
+		public static void ReadBack(Clip clip)
 		{
 			var reader = new MetaDataReader(clip, manualStart: true);
-			var results = new List<MetaDataReader.TaskResult>();
+			var ctx = clip.PrivacyContext;
+			int index = 0;
+			reader.setPhase(MetaDataReader.PHASE.LOADING, true);
 			Assert.True(clip.beginReadPrivacyMetaElements(true).Item1);
 			for (ulong length; (length = clip.getPrivacyMetaElementLength(true)) > 0;)
 			{
 				var buf = new char[length + 1];
 				Assert.True(clip.readPrivacyMetaElement(buf));
 				var json = JsonConvert.DeserializeObject<JsonPrivacyClipInfo>(new string(buf));
-				var (result, error) = reader.parseObject(results.Count, json);
+				Assert.Equal("PrivacyMaskInfoForClip", json.Magic);
+				var (result, error) = reader.parseObject(index++, json);
 				Assert.Equal(MetaDataReader.ERROR.NONE, error);
-				results.Add(result);
+				Assert.True(reader.addResult(result, true));
 			}
+			Assert.Equal(103, clip.getLastError(true));	// no more elements
 			Assert.True(clip.endReadPrivacyMetaElements(true).Item1);
-			return results;
+			reader.FinishedLoading = true;
+			reader.batchSetChannelResultsStatus(MetaDataReader.ChannelResults.STATUS.READY, true);
+			bool clipWide = false;
+			foreach (int ch in ctx.ChannelSet)
+			{
+				var cr = reader.results(ch, true);
+				if (cr == null) continue;
+				reader.setPhase(MetaDataReader.PHASE.REFLECTING, true);
+				var ordered = cr.IndexResultMap.OrderBy(kv => kv.Key).Select(kv => kv.Value).ToList();
+				using (var cache = new ScopedDataContextChannel(ch))
+				{
+					Assert.True(ctx.clearObjectIndicesOp(ch, cache.PCh));
+					Assert.True(ctx.setReversed(ch, ordered[0].ChannelReversed, true));
+					if (!clipWide)
+					{
+						clipWide = true;
+						var r = ordered[0];
+						ctx.setSpotInclusion(r.SpotInclusion); ctx.setTickInclusion(r.TickInclusion); ctx.setMetaDataVersion(r.MetaDataVersion); ctx.setMagic(r.Magic); ctx.setSelected(r.SelectedCamera);
+					}
+					foreach (var r in ordered.Where(r => r.Object != null))
+						Assert.True(ctx.addObjectIndex(cache.PCh, r.Object, true));
+				}
+				cr.setStatus(MetaDataReader.ChannelResults.STATUS.DONE, true);
+			}
+			Assert.True(reader.ReflectionDone);
 		}
 
 		[Fact]
@@ -72,8 +102,9 @@ namespace tests
 			clip.close();
 
 			var (copy, fresh) = Loaded(target, "pw");
-			var results = ReadBack(copy);
-			Assert.True(results.Single(r => r.Camera == 1).ChannelReversed);
+			ReadBack(copy);
+			Assert.True(fresh.reversed(1, true));
+			Assert.False(fresh.reversed(0, true));
 			var door2 = fresh.objects(0, true).Single();
 			Assert.Equal(("#1-1", door.Color), (door2.Name, door2.Color));
 			Assert.Equal(new RectF(0.1f, 0.2f, 0.3f, 0.4f), fresh.mask(door2, 3, true));
