@@ -67,10 +67,36 @@ namespace tests
 			return (clip, ctx, dir);
 		}
 
+		/// <summary>
+		/// The options of ClipCopyWindow's video panel as it opens (initializeSaveVideoElements, read by
+		/// currentSaveVideoOption), then what the user changes.
+		/// </summary>
+		static SaveVideoOption Panel(Action<SaveVideoOption> change = null)
+		{
+			var d = Singleton<SaveVideoOptionDescriptor>.get();
+			int pick(List<Tuple<int, string>> items, int value) => items.Select(i => new DescriptionDataObject(i.Item1, i.Item2)).ToList().Find(o => o.Value == value).Value;
+			int range(MinMax<int> r, int value) => new RangeWidgetViewModel(new RangeDataObject(r.Min, r.Max, value)).Current;
+			int codec = pick(d.Codec, 5);
+			var spec = new SaveVideoOption
+			{
+				Codec = codec, CodecBase = pick(d.CodecBase, 1), AspectRatio = pick(d.Ratio, 2),
+				Resolution = d.Resolution.Select(i => new ResolutionDataObject(i.Item1, i.Item2)).ToList().Find(o => o.Width == 1920 && o.Height == 1080).Value,
+				Interpolation = true, Bitrate = range(d.Bitrate, 8000), KeyInterval = range(d.KeyInterval, 60), Quality = range(d.Quality, 80),
+				MaxFileSize = range(d.CodecFileSizes.at(codec), 2000), FileSplit = true, FileLimit = true,
+			};
+			change?.Invoke(spec);
+			return spec;
+		}
+
+		/// <summary>
+		/// Camera 0 from the time of its frame first to that of frame last (the user's date picks), shown
+		/// at frame first, saved as ClipCopyWindow saves it (startSaveAsVideo, startSaveVideoImpl).
+		/// </summary>
 		static VideoSaver Saver(Clip clip, PrivacyContext ctx, string path, int first, int last, SaveVideoOption spec = null)
 		{
-			var scope = new Scope(ctx.spotByIndex(0, first, true), ctx.spotByIndex(0, last, true));
-			var option = new VideoSaverOption(new ChannelSet(0), scope, path, 0, scope.Begin, spec ?? new SaveVideoOption { Codec = 1 });
+			var scope = new Scope((Spot)ctx.spotByIndex(0, first, true).Time, (Spot)ctx.spotByIndex(0, last, true).Time);
+			var option = new VideoSaverOption(new ChannelSet(0), scope, path, ctx.selected(), ctx.spotByIndex(0, first, true), spec ?? Panel(),
+				clip.PrivacyZones.toList(kv => new PrivacyZoneInfo(kv.Key, kv.Value)), clip.OSDWaterMark, clip.ServiceOSDWaterMark);
 			return new VideoSaver(clip, ctx, option) { Name = "VideoSaver" };
 		}
 
@@ -116,7 +142,7 @@ namespace tests
 			var dir = Clips.Dir();
 			var (clip, ctx) = Open(new ClipFileWriter().Site("Store").Password("pw").Camera(0, "Door").Frames(0, Clips.Day, 5, width: 320, height: 400), dir);
 			var path = Path.Combine(dir, "v.mp4");
-			var saver = Saver(clip, ctx, path, 0, 4, new SaveVideoOption { Codec = 3, MaxFileSize = 1, FileLimit = true, FileSplit = true });
+			var saver = Saver(clip, ctx, path, 0, 4, Panel(o => { o.Codec = 3; o.MaxFileSize = 1; }));
 			saver.start();
 			Wait(() => saver.Done);
 			Assert.True(saver.Result);

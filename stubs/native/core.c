@@ -55,11 +55,12 @@
  *   save goes on in "<path stem>_<k>.<ext>" (k = 1, 2, ...), without it it stops as STORAGE_LIMIT.
  *
  * OPTION TABLES (SAVE_VIDEO_OPTION_TYPE)
- *   descriptions: 0 codec: 1 MJPEG, 2 MPEG-4, 3 H.264; 1 codec base: 0 Baseline, 1 Main, 2 High;
+ *   descriptions: 0 codec: 1 MJPEG, 2 MPEG-4, 3 H.264, 4 H.265, 5 Xvid, 6 H.263, 7 Uncompressed;
+ *   1 codec base: 0 Baseline, 1 Main, 2 High;
  *   2 resolution (width << 16 | height): 0 Original, 640x480, 1280x720, 1920x1080;
  *   3 aspect ratio: 0 Original, 1 4:3, 2 16:9.
  *   ranges: 0 bitrate 256..16384 kbps, 1 key frame interval 1..300, 2 quality 1..100,
- *   3 file size per codec 1..3: 1..4096 MiB (none for other codecs).
+ *   3 file size per codec 1..7: 1..4096 MiB (none for other codecs).
  *
  * OTHERS
  *   DirectoryFreeSpace: statvfs's available bytes, at most 0xFFFFFFFF, 0 when unknown.
@@ -1138,7 +1139,7 @@ EXPORT void privacyKeeperVideoSaverCallbackFrameLoaded(const PARAM_BINARY_FRAME 
 
 /* ---- option tables ---- */
 typedef struct { int value; const char *name; } OPT;
-static const OPT CODECS[] = { { 1, "MJPEG" }, { 2, "MPEG-4" }, { 3, "H.264" } };
+static const OPT CODECS[] = { { 1, "MJPEG" }, { 2, "MPEG-4" }, { 3, "H.264" }, { 4, "H.265" }, { 5, "Xvid" }, { 6, "H.263" }, { 7, "Uncompressed" } };
 static const OPT BASES[] = { { 0, "Baseline" }, { 1, "Main" }, { 2, "High" } };
 static const OPT RESOLUTIONS[] = { { 0, "Original" }, { 640 << 16 | 480, "640x480" }, { 1280 << 16 | 720, "1280x720" }, { 1920 << 16 | 1080, "1920x1080" } };
 static const OPT RATIOS[] = { { 0, "Original" }, { 1, "4:3" }, { 2, "16:9" } };
@@ -1146,7 +1147,7 @@ static const OPT RATIOS[] = { { 0, "Original" }, { 1, "4:3" }, { 2, "16:9" } };
 static const OPT *opt_table(int type, int *n)
 {
 	switch (type) {
-	case 0: *n = 3; return CODECS;
+	case 0: *n = 7; return CODECS;
 	case 1: *n = 3; return BASES;
 	case 2: *n = 4; return RESOLUTIONS;
 	case 3: *n = 3; return RATIOS;
@@ -1205,7 +1206,7 @@ EXPORT bool privacyKeeperSaveVideoOptionRange(int type, int sub, int *min, int *
 	case 0: lo = 256; hi = 16384; break;
 	case 1: lo = 1; hi = 300; break;
 	case 2: lo = 1; hi = 100; break;
-	case 3: if (sub < 1 || sub > 3) return false; lo = 1; hi = 4096; break;
+	case 3: if (sub < 1 || sub > 7) return false; lo = 1; hi = 4096; break;
 	default: return false;
 	}
 	*min = lo;
