@@ -246,6 +246,8 @@ namespace solnevo
 
             _clip = clip;
 
+            _saveAsVideo = saveAsVideo;
+
             // The clip is dereferenced without a check for its player path, so this constructor
             // requires a non-null clip.
             _context = (context != null) ? context : Singleton<PrivacyContext>.get();
@@ -980,6 +982,13 @@ namespace solnevo
 
             ClipCopyRdo.IsChecked = !_saveAsVideo;
             SaveAsVideoRdo.IsChecked = _saveAsVideo;
+
+            // Opened in video mode, the radio's handler sees no change of mode, so the video panel
+            // is set up here as the handler sets it up when the user picks the video radio.
+            if (_saveAsVideo == true)
+            {
+                this.Dispatcher.BeginInvoke(new Action(() => flipMode()));
+            }
 
             DisplayFilePath = _useFixedPathForClipCopy;
             DisplayGridDataInclude = _saveAsVideo;
