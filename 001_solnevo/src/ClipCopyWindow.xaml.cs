@@ -2972,8 +2972,8 @@ namespace solnevo
 
         private void enableClipCopyControls(bool enable, bool canceling = false)
         {
-            // The Cancel button is left alone unless a cancel is under way. The date pickers are
-            // re-enabled only when their checkbox allows it.
+            // The Cancel button gets the opposite of the others unless a cancel is under way. The
+            // date pickers are re-enabled only when their checkbox allows it.
             ControlHelper.enable(_clipCopyControls, enable,
                 new List<Control>()
                     .add(CancelBtn, (c) => canceling == false)

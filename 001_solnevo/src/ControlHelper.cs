@@ -18,17 +18,13 @@ namespace solnevo
         }
 
         /// <summary>
-        /// Enables or disables every control of the list except those in excepted, which are left
-        /// as they are.
+        /// Enables or disables every control of the list; those in excepted get the opposite value.
         /// </summary>
         public static void enable(List<Control> controls, bool enable, List<Control> excepted = null)
         {
             foreach (Control control in controls)
             {
-                if (excepted == null || !excepted.Contains(control))
-                {
-                    control.IsEnabled = enable;
-                }
+                control.IsEnabled = (excepted != null && excepted.Contains(control)) ? !enable : enable;
             }
         }
 
