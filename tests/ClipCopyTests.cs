@@ -22,7 +22,8 @@ namespace tests
 
 		static ClipCopier Copier(Clip clip, string target, Scope scope, ulong maxFileSize = 0)
 		{
-			var option = new ClipCopyOption(Cams02, scope, target, "newpw", "player.exe", maxFileSize > 0, maxFileSize);
+			// the password typed, revised as ClipCopyWindow.startClipCopy revises it
+			var option = new ClipCopyOption(Cams02, scope, target, clip.reviseClipPassword("newpw"), "player.exe", maxFileSize > 0, maxFileSize);
 			return new ClipCopier(clip, clip.PrivacyContext, option)
 			{
 				MetaDataWriter = new MetaDataWriter(clip, clip.PrivacyContext, new MetaDataWriterOption(target, scope, null, Cams02)),
@@ -38,7 +39,7 @@ namespace tests
 
 		static Clip Source(string dir)
 		{
-			var (clip, _, opened) = Clips.Open(Clips.ThreeCameras().Save(Path.Combine(dir, "src.clp")), "pw");
+			var (clip, _, opened) = Clips.Open(Clips.ThreeCameras().Expiry(new Time(Clips.Day.AddYears(1))).Save(Path.Combine(dir, "src.clp")), "pw");
 			Assert.True(opened);
 			Clips.LoadFrames(clip);
 			return clip;
@@ -70,8 +71,10 @@ namespace tests
 			Assert.True(copier.Result);
 			clip.close();
 
+			// opened with the password typed in the window, which also reads the expiry info (ClipReader)
 			var (copy, _, opened) = Clips.Open(target, "newpw");
 			Assert.True(opened);
+			Assert.NotNull(copy.getTimeExpirationInfo("newpw"));
 			Assert.Equal(new[] { 0, 2 }, copy.Cameras.ToArray());
 			Clips.LoadFrames(copy);
 			Assert.Equal((new Time(Clips.Day.AddMilliseconds(200)), new Time(Clips.Day.AddMilliseconds(600))),

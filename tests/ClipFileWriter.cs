@@ -32,7 +32,14 @@ namespace tests
 		private static void Spot(BinaryWriter w, Spot s) { w.Write((ulong)s.Time); w.Write(s.SegmentId); w.Write(s.Tick); }
 
 		public ClipFileWriter Site(string name) => Rec("SITE", w => w.Write(Utf8(name)));
-		public ClipFileWriter Password(string password) => Rec("PASS", w => w.Write(Utf8(password)));
+		/// <summary>The password as the storage keeps it: revised as its reviseClipPassword revises what the user types.</summary>
+		public ClipFileWriter Password(string password) => Rec("PASS", w => w.Write(Utf8(Revised(password))));
+		private static string Revised(string p)
+		{
+			ulong h = 1469598103934665603UL;	// the stand-in's FNV-1a-64 start
+			foreach (byte b in Utf8(p)) h = (h ^ b) * 1099511628211UL;
+			return h.ToString("x16");
+		}
 		public ClipFileWriter Camera(int camera, string title) => Rec("CAM ", w => { w.Write((uint)camera); w.Write(Utf8(title)); });
 
 		/// <summary>One frame; bgra defaults to Pattern(camera, tick, width, height).</summary>

@@ -7,7 +7,7 @@
  * 64-bit encoding documented at the top of foundation.c)
  *   magic "TDSCLIP1" (8 bytes), then records to the end of the file, in any order:
  *   u32 tag (4 ASCII chars, first char in the lowest byte), u32 payload length, payload.
- *   "SITE" site name                       "PASS" password (the clip is protected when non-empty)
+ *   "SITE" site name                       "PASS" revised password (protected when non-empty)
  *   "CAM " u32 camera (0..254), title (none or empty: "CAM" and the camera number in 3 digits)
  *   "FRM " u64 time, u32 segment, u32 tick, u8 camera, u8 key (1: key frame), u16 width, u16 height,
  *          u16 0, u32 size, then size bytes of RAW PIXELS: 32-bit BGRA (bytes B,G,R,A), width*height
@@ -31,10 +31,10 @@
  * storage_getType: 1 for a clip file (001's ClipGeneration.VMS_FILE), 3 (STORAGE_GENERATION.V3) for
  * a recorder. A clip with a password or with metadata calls back 28 during storage_open, which
  * fails (last error 3) unless storage_checkClipPassword accepted a password in that callback.
- * Passwords: reviseClipPassword(p) = 16 lowercase hex digits of FNV-1a-64 over p's UTF-8 bytes; the
- * password check takes revise(stored), or revise(stored) followed by the 32 salt chars of MHDR when
- * the clip has metadata (what Clip.revisePassword builds); the metadata look-ups by path take
- * revise(stored); the expiry info takes the password as typed.
+ * Passwords: reviseClipPassword(p) = 16 lowercase hex digits of FNV-1a-64 over p's UTF-8 bytes; PASS
+ * holds revise(typed) (a copy: its option's password); the password check takes stored, or stored
+ * followed by the 32 salt chars of MHDR when the clip has metadata (what Clip.revisePassword builds);
+ * the metadata look-ups by path take stored; the expiry info takes revise(the password as typed).
  *
  * CALLBACKS (storage_register_callback ids; lParam points at the payload, valid during the call)
  *   0 connected, 1 disconnected, 2 opened, 3 closed (no payload)
@@ -457,10 +457,8 @@ static SRC *header_of(const char *path, int *err)
 /* the revised password opens the clip's metadata */
 static bool meta_password_ok(const SRC *s, const char *revised)
 {
-	char r[17];
 	if (!s->password || !*s->password) return true;
-	revise(s->password, r);
-	return revised && !strcmp(revised, r);
+	return revised && !strcmp(revised, s->password);
 }
 
 static SPOT frm_spot(const FRM *f) { SPOT s = { f->seg, f->time, f->tick }; return s; }
@@ -681,9 +679,8 @@ EXPORT bool storage_checkClipPassword(int h, const uint16_t *password)
 	if (!src) FAIL(E_NOT_OPENED, false);
 	bool ok = !src->password || !*src->password;
 	if (!ok) {
-		char r[17], want[64];
-		revise(src->password, r);
-		snprintf(want, sizeof want, "%s%s", r, src->meta.has ? src->meta.salt : "");
+		char want[64];
+		snprintf(want, sizeof want, "%s%s", src->password, src->meta.has ? src->meta.salt : "");
 		char *pw = u16to8(password);
 		ok = pw && !strcmp(pw, want);
 		free(pw);
@@ -987,8 +984,9 @@ EXPORT bool storage_getClipExpirationInfo(int h, const uint16_t *password, CLIP_
 	if (!src) { *error = E_NOT_OPENED; FAIL(E_NOT_OPENED, false); }
 	if (!src->has_exp) { *error = E_ARG; FAIL(E_ARG, false); }
 	if (src->password && *src->password) {
-		char *pw = u16to8(password);
-		bool ok = pw && !strcmp(pw, src->password);
+		char *pw = u16to8(password), r[17];
+		revise(pw, r);
+		bool ok = pw && !strcmp(r, src->password);
 		free(pw);
 		if (!ok) { *error = E_PASSWORD; FAIL(E_PASSWORD, false); }
 	}
