@@ -2600,7 +2600,7 @@ namespace solnevo
         /// <param name="phase"></param>
         private void onClipCopyPhaseUpdated(int phase)
         {
-            this.Dispatcher.Invoke(DispatcherPriority.Send, new Action<int>(onClipCopyPhaseUpdatedImpl), phase);
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Send, new Action<int>(onClipCopyPhaseUpdatedImpl), phase);
         }
         private void onClipCopyPhaseUpdatedImpl(int phase)
         {
@@ -2626,7 +2626,7 @@ namespace solnevo
         /// <param name="percent"></param>
         private void onClipCopyProgressUpdated(int step, int percent)
         {
-            this.Dispatcher.Invoke(DispatcherPriority.Send, new Action<int, int>(onClipCopyProgressUpdatedImpl), step, percent);
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Send, new Action<int, int>(onClipCopyProgressUpdatedImpl), step, percent);
         }
         private void onClipCopyProgressUpdatedImpl(int step, int percent)
         {
