@@ -30,6 +30,9 @@ namespace solnevo
 
 			// the pane's mask drawing and its context menu (dewarp, capture) are settings, off by default
 			var pref = Preference.get();
+			// the web service's base URL, the program's one argument
+			if (e.Args.Length > 0)
+				pref.WebServiceUrl = e.Args[0];
 			pref.Screen.DoMouseActionHandling = true;
 			pref.Screen.UseCameraPaneContextMenu = true;
 

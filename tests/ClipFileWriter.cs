@@ -76,6 +76,9 @@ namespace tests
 			return p;
 		}
 
+		/// <summary>User data by number (NUMBERED_USER_DATA).</summary>
+		public ClipFileWriter UserData(uint number, string value) => Rec("UNUM", w => { w.Write(number); w.Write(Utf8(value)); });
+
 		public ClipFileWriter Zone(int camera, params RectF[] zones) => Rec("ZONE", w =>
 		{
 			w.Write((uint)camera); w.Write((uint)zones.Length);

@@ -11,27 +11,32 @@ using Xunit;
 
 namespace tests
 {
-	// one class: the loggers share WebClientSharedSection, so these run one after the other
+	// one class: the loggers share WebClientSharedSection, so these run one after the other (and
+	// apart from the other tests that open clips, which fill it too)
+	[Collection("DataContext")]
 	public class WebLogTests : IDisposable
 	{
 		private readonly WebService _service = new WebService().start();
 		private readonly WebClientSharedSection _shared = Singleton<WebClientSharedSection>.get();
 		private readonly string _section = Path.GetTempFileName();
+		private readonly Clip _clip;
 
 		public WebLogTests()
 		{
-			// what the clip's user data and the clip copy window put in the shared section
-			_shared.RSerial = "R-0042&&3";
-			_shared.SiteAddress = "site-7";
-			_shared.Channels = new() { 0, 2 };
+			// the clip opened as ClipReader opens it puts its cameras, file name and web log user
+			// data (serial, site) in the shared section; the clip copy window the masked flag
+			var path = Clips.ThreeCameras().UserData(0, "R-0042&&3").UserData(1, "site-7").Save(Path.Combine(Clips.Dir(), "lobby.clp"));
+			bool opened;
+			(_clip, _, opened) = Clips.Open(path, "pw");
+			Assert.True(opened && _clip.updateNumberedUserData());
 			_shared.User = "operator";
-			_shared.ClipFileName = "/clips/lobby.clip";
 			_shared.Masked = true;
 			File.WriteAllBytes(_section, new byte[1500]);
 		}
 
 		public void Dispose()
 		{
+			_clip.close();
 			_service.Dispose();
 			File.Delete(_section);
 		}
@@ -57,7 +62,7 @@ namespace tests
 			Assert.Equal("site-7", (string)log["logs"]["device"]);
 			Assert.Equal(3, (int)log["logs"]["detail"]["masked_file"]["idx"]);
 			Assert.Equal("mask", (string)log["logs"]["detail"]["cont"]["proc"]);
-			Assert.Equal("lobby.clip", (string)log["logs"]["detail"]["cont"]["file"]);
+			Assert.Equal("lobby.clp", (string)log["logs"]["detail"]["cont"]["file"]);
 			Assert.Equal(Path.GetFileName(_section), (string)log["logs"]["detail"]["cont"]["mask_file"]);
 		}
 

@@ -589,6 +589,7 @@ namespace solnevo
 				string siteAddress = getClipUserData((uint)NUMBERED_USER_DATA.CLIP_WEBCLIENT_SITE_ADDRESS);
 				if (!siteAddress.isNullOrEmpty())
 					Singleton<WebClientSharedSection>.get().SiteAddress = siteAddress;
+				Singleton<WebClientSharedSection>.get().ClipFileName = _path;
 			}
 			return STORAGE_ERROR.IS_NO_ERROR(getLastError());
 		}

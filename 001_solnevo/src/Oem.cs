@@ -35,7 +35,7 @@ namespace solnevo
         }
 
         /// <summary>The brands whose exports are logged to their web service.</summary>
-        public bool UseWebLog => _type == Type.Japan || _type == Type.Korea || _type == Type.Brazil || _type == Type.Philiphines || _type == Type.World;
+        public bool UseWebLog => _type == VersionInfo.CURRENT_OEM || _type == Type.Japan || _type == Type.Korea || _type == Type.Brazil || _type == Type.Philiphines || _type == Type.World;
 
         public static implicit operator int(Oem oem) { return oem?._type ?? -1; }
 

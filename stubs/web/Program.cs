@@ -1,5 +1,5 @@
 // Runs the web service stand-in (WebService.cs) on 127.0.0.1 until Enter: `dotnet run [port]`.
-// Point Preference.WebServiceUrl (or the clip's web log user data) at the printed base URL.
+// Give the printed base URL to the program as its argument (Preference.WebServiceUrl), or put it in the clip's web log user data.
 using System;
 
 namespace WebServiceStandIn
