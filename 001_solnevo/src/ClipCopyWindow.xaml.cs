@@ -246,6 +246,8 @@ namespace solnevo
 
             _clip = clip;
 
+            _saveAsVideo = saveAsVideo;
+
             // The clip is dereferenced without a check for its player path, so this constructor
             // requires a non-null clip.
             _context = (context != null) ? context : Singleton<PrivacyContext>.get();
@@ -980,6 +982,13 @@ namespace solnevo
 
             ClipCopyRdo.IsChecked = !_saveAsVideo;
             SaveAsVideoRdo.IsChecked = _saveAsVideo;
+
+            // Opened in video mode, the radio's handler sees no change of mode, so the video panel
+            // is set up here as the handler sets it up when the user picks the video radio.
+            if (_saveAsVideo == true)
+            {
+                this.Dispatcher.BeginInvoke(new Action(() => flipMode()));
+            }
 
             DisplayFilePath = _useFixedPathForClipCopy;
             DisplayGridDataInclude = _saveAsVideo;
@@ -2591,7 +2600,7 @@ namespace solnevo
         /// <param name="phase"></param>
         private void onClipCopyPhaseUpdated(int phase)
         {
-            this.Dispatcher.Invoke(DispatcherPriority.Send, new Action<int>(onClipCopyPhaseUpdatedImpl), phase);
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Send, new Action<int>(onClipCopyPhaseUpdatedImpl), phase);
         }
         private void onClipCopyPhaseUpdatedImpl(int phase)
         {
@@ -2617,7 +2626,7 @@ namespace solnevo
         /// <param name="percent"></param>
         private void onClipCopyProgressUpdated(int step, int percent)
         {
-            this.Dispatcher.Invoke(DispatcherPriority.Send, new Action<int, int>(onClipCopyProgressUpdatedImpl), step, percent);
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Send, new Action<int, int>(onClipCopyProgressUpdatedImpl), step, percent);
         }
         private void onClipCopyProgressUpdatedImpl(int step, int percent)
         {
@@ -2963,8 +2972,8 @@ namespace solnevo
 
         private void enableClipCopyControls(bool enable, bool canceling = false)
         {
-            // The Cancel button is left alone unless a cancel is under way. The date pickers are
-            // re-enabled only when their checkbox allows it.
+            // The Cancel button gets the opposite of the others unless a cancel is under way. The
+            // date pickers are re-enabled only when their checkbox allows it.
             ControlHelper.enable(_clipCopyControls, enable,
                 new List<Control>()
                     .add(CancelBtn, (c) => canceling == false)

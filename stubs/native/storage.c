@@ -7,7 +7,7 @@
  * 64-bit encoding documented at the top of foundation.c)
  *   magic "TDSCLIP1" (8 bytes), then records to the end of the file, in any order:
  *   u32 tag (4 ASCII chars, first char in the lowest byte), u32 payload length, payload.
- *   "SITE" site name                       "PASS" password (the clip is protected when non-empty)
+ *   "SITE" site name                       "PASS" revised password (protected when non-empty)
  *   "CAM " u32 camera (0..254), title (none or empty: "CAM" and the camera number in 3 digits)
  *   "FEYE" u32 camera, u8 mount, u8[3] 0, u32 centre x, centre y, radius x, radius y (pixels): a fisheye
  *          camera; each of its frames carries these in FRAME's fishEye, with has = 1 (copies keep it)
@@ -33,10 +33,10 @@
  * storage_getType: 1 for a clip file (001's ClipGeneration.VMS_FILE), 3 (STORAGE_GENERATION.V3) for
  * a recorder. A clip with a password or with metadata calls back 28 during storage_open, which
  * fails (last error 3) unless storage_checkClipPassword accepted a password in that callback.
- * Passwords: reviseClipPassword(p) = 16 lowercase hex digits of FNV-1a-64 over p's UTF-8 bytes; the
- * password check takes revise(stored), or revise(stored) followed by the 32 salt chars of MHDR when
- * the clip has metadata (what Clip.revisePassword builds); the metadata look-ups by path take
- * revise(stored); the expiry info takes the password as typed.
+ * Passwords: reviseClipPassword(p) = 16 lowercase hex digits of FNV-1a-64 over p's UTF-8 bytes; PASS
+ * holds revise(typed) (a copy: its option's password); the password check takes stored, or stored
+ * followed by the 32 salt chars of MHDR when the clip has metadata (what Clip.revisePassword builds);
+ * the metadata look-ups by path take stored; the expiry info takes revise(the password as typed).
  *
  * CALLBACKS (storage_register_callback ids; lParam points at the payload, valid during the call)
  *   0 connected, 1 disconnected, 2 opened, 3 closed (no payload)
@@ -465,10 +465,8 @@ static SRC *header_of(const char *path, int *err)
 /* the revised password opens the clip's metadata */
 static bool meta_password_ok(const SRC *s, const char *revised)
 {
-	char r[17];
 	if (!s->password || !*s->password) return true;
-	revise(s->password, r);
-	return revised && !strcmp(revised, r);
+	return revised && !strcmp(revised, s->password);
 }
 
 static SPOT frm_spot(const FRM *f) { SPOT s = { f->seg, f->time, f->tick }; return s; }
@@ -689,9 +687,8 @@ EXPORT bool storage_checkClipPassword(int h, const uint16_t *password)
 	if (!src) FAIL(E_NOT_OPENED, false);
 	bool ok = !src->password || !*src->password;
 	if (!ok) {
-		char r[17], want[64];
-		revise(src->password, r);
-		snprintf(want, sizeof want, "%s%s", r, src->meta.has ? src->meta.salt : "");
+		char want[64];
+		snprintf(want, sizeof want, "%s%s", src->password, src->meta.has ? src->meta.salt : "");
 		char *pw = u16to8(password);
 		ok = pw && !strcmp(pw, want);
 		free(pw);
@@ -994,8 +991,9 @@ EXPORT bool storage_getClipExpirationInfo(int h, const uint16_t *password, CLIP_
 	if (!src) { *error = E_NOT_OPENED; FAIL(E_NOT_OPENED, false); }
 	if (!src->has_exp) { *error = E_ARG; FAIL(E_ARG, false); }
 	if (src->password && *src->password) {
-		char *pw = u16to8(password);
-		bool ok = pw && !strcmp(pw, src->password);
+		char *pw = u16to8(password), r[17];
+		revise(pw, r);
+		bool ok = pw && !strcmp(r, src->password);
 		free(pw);
 		if (!ok) { *error = E_PASSWORD; FAIL(E_PASSWORD, false); }
 	}
@@ -1959,23 +1957,37 @@ EXPORT bool storage_queryGPSData(int h, GPSDATA_QUERY_CONDITION *c, bool next)
 }
 
 /* ---- clip copy ---- */
-/* the frames of the cameras within the scope, cut into sections of at most split KiB (0: one) */
+/* the frames of the cameras within the scope, cut into sections of at most split KiB (0: one); a
+ * section starts at a key frame (all frames of its time): one GoP larger than split stays whole */
+static uint64_t frm_bytes(const SRC *src, int i) { return 8 + FRM_HEAD + src->fr[i].size; }
 static int plan(const SRC *src, const uint8_t *cams, const SCOPE *sc, uint32_t split, int **idx, int *nidx, SECT **sec)
 {
-	int n = 0;
+	int n = 0, tstart = 0, gop = 0;
 	uint64_t acc = 0, limit = (uint64_t)split * 1024;
 	*idx = NULL; *nidx = 0; *sec = NULL;
 	for (int i = 0; i < src->nfr; i++) {
 		const FRM *f = &src->fr[i];
 		SPOT sp = frm_spot(f);
 		if (!cams[f->cam] || !in_scope(&sp, sc)) continue;
-		uint64_t sz = 8 + FRM_HEAD + f->size;
+		uint64_t sz = frm_bytes(src, i);
 		int k = *nidx;
-		if (!n || (limit && acc + sz > limit && acc && tcmp(f, &src->fr[(*idx)[k - 1]]))) {
+		if (!k || tcmp(f, &src->fr[(*idx)[k - 1]])) tstart = k;
+		if (f->key) gop = tstart;
+		if (!n || (limit && acc + sz > limit && gop > (*sec)[n - 1].first)) {
+			/* the frames from the latest GoP start on move to the new section */
+			int from = n ? gop : k;
+			uint64_t moved = 0;
+			for (int j = from; j < k; j++) moved += frm_bytes(src, (*idx)[j]);
+			if (n) {
+				SECT *o = &(*sec)[n - 1];
+				o->last = gop - 1;
+				o->scope.e = frm_spot(&src->fr[(*idx)[gop - 1]]);
+				o->size -= moved;
+			}
 			SECT *x = PUSH(*sec, n);
-			x->first = k;
-			x->scope.b = sp;
-			acc = 0;
+			x->first = from;
+			x->scope.b = from < k ? frm_spot(&src->fr[(*idx)[from]]) : sp;
+			x->size = acc = moved;
 		}
 		*PUSH(*idx, *nidx) = i;
 		acc += sz;
