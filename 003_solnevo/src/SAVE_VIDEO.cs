@@ -111,10 +111,6 @@ namespace solnevo
             MJPEG = 1,
             MPEG4 = 2,
             H264 = 3,
-            H265 = 4,
-            XVID = 5,
-            H263 = 6,
-            UNCOMPRESSED = 7,
         }
 
         public int _codec;
@@ -161,8 +157,7 @@ namespace solnevo
         {
             switch (codec)
             {
-                case PARAM_SAVE_VIDEO.VIDEO_CODEC.H264:
-                case PARAM_SAVE_VIDEO.VIDEO_CODEC.H265: return "MP4 (*.mp4)|*.mp4";
+                case PARAM_SAVE_VIDEO.VIDEO_CODEC.H264: return "MP4 (*.mp4)|*.mp4";
                 default: return "AVI (*.avi)|*.avi";
             }
         }
