@@ -241,9 +241,10 @@ namespace solnevo
                 _frameBuffer?.push(FrameElement.Invalid);
             }
             //
-            if (_drawPendingFrame.valid())
+            FrameElement pendingFrame = _drawPendingFrame;
+            if (pendingFrame.valid())
             {
-                int hostCamera = (int)_drawPendingFrame.HostCamera;
+                int hostCamera = (int)pendingFrame.HostCamera;
                 if (chs == null || hostCamera.in_(chs))
                 {
                     Profile.printScreen(-1, "DrawPending Exists while clearing buffer");
@@ -413,7 +414,7 @@ namespace solnevo
                 }
                 else
                 {
-                    Profile.printScreen(1, "DrawPendingFrameExists : {0}", _drawPendingFrame.ToString());
+                    Profile.printScreen(1, "DrawPendingFrameExists : {0}", _drawPendingFrame);
                 }
                 //
                 if (!fnBreakOnPopFrame())
@@ -422,6 +423,7 @@ namespace solnevo
                     {
                         FrameElement df = _drawPendingFrame;
                         DecodedResult dr = _drawPendingDecodedResult;
+                        if (df == null || dr == null) { continue; }
                         //
                         bool bDrawNewFrame = true;
                         RenderInfo ri = new RenderInfo();
@@ -673,10 +675,11 @@ namespace solnevo
 
             long lDiff = 0;
             long lSleep = 0;
-            if (_lastFrameDrawn != null)
+            FrameElement lastDrawn = _lastFrameDrawn;
+            if (lastDrawn != null)
             {
-                if (lTick >= _lastFrameDrawn.Tick) { lDiff = lTick - _lastFrameDrawn.Tick; }
-                else { lDiff = (lTick) + (0xffffffff) - _lastFrameDrawn.Tick; }
+                if (lTick >= lastDrawn.Tick) { lDiff = lTick - lastDrawn.Tick; }
+                else { lDiff = (lTick) + (0xffffffff) - lastDrawn.Tick; }
                 //
                 if (lDiff > 0)
                 {
