@@ -112,9 +112,11 @@ namespace solnevo
 		/// </summary>
 		public bool update()
 		{
-			// clear() also resets the metadata flag set by preCheck, so HasMetaData reads false
-			// after every update.
-			clear();
+			// clearPrivacyContext() also resets the metadata flag set by preCheck, so HasMetaData
+			// reads false after every update.
+			clearCamerasInfo();
+			clearPrivacyZones();
+			clearPrivacyContext();
 
 			bool res = this.updateCamerasInfo() && this.updatePrivacyZones();
 
