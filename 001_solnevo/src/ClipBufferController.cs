@@ -122,8 +122,8 @@ namespace solnevo
 
             if (Active)
             {
-                // Active stays set only while frames are still being discarded, so the first frame
-                // newer than the resume spot turns Active off.
+                // Active stays set while frames are still being discarded or other cameras still
+                // wait to resume; the first frame newer than the resume spot clears that camera's spot.
                 Active = frame.Discard = discard(frame);
 
                 // During a rollback by moving, the catch-up frames are kept for decoding but
@@ -137,6 +137,8 @@ namespace solnevo
                 if (!Active)
                 {
                     setLoadResumeSpot(frame.HostCamera, null);
+
+                    Active = loadResumeSpotsSet();
 
                     RecoverDisplayStatus = true;
                 }
@@ -292,6 +294,8 @@ namespace solnevo
                             else
                             {
                                 Profile.printProtocol(-1, "frame loading pause failed for frame spot <Ch.{0:D02}>[{1}]{2}", frame.HostCamera, frame.FrameType, frame.Spot);
+
+                                clearLoadResumeSpots();
                             }
                         }
                     }
