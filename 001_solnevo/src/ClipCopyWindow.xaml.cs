@@ -2006,14 +2006,19 @@ namespace solnevo
 
             dlg.Loaded += (s, e) =>
             {
-                // The completion dialog is placed at the parent's bottom-right corner, so this
-                // dialog needs the window to have a parent.
-                var point = _parent.PointToScreen(new System.Windows.Point(_parent.ActualWidth, _parent.ActualHeight));
+                // The completion dialog is placed at the parent's bottom-right corner when the
+                // parent is visible. Otherwise it keeps its default position.
+                var target = (_parent != null && _parent.IsVisible == true) ? _parent : null;
 
                 using (dlg.guardDispatcher())
                 {
-                    dlg.Left = point.X - dlg.ActualWidth;
-                    dlg.Top = point.Y - dlg.ActualHeight;
+                    if (target != null)
+                    {
+                        var point = target.PointToScreen(new System.Windows.Point(target.ActualWidth, target.ActualHeight));
+
+                        dlg.Left = point.X - dlg.ActualWidth;
+                        dlg.Top = point.Y - dlg.ActualHeight;
+                    }
 
                     dlg.MessageToolTipContent = path;
                 }
