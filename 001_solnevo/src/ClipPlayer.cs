@@ -122,6 +122,7 @@ namespace solnevo
                             Reference.nullify(ref _fnOnFirstEnd);
                         }
                     }
+                    else Reference.nullify(ref _fnOnFirstEnd);
                 }
             }
 
@@ -748,8 +749,8 @@ namespace solnevo
 
         protected void pauseScreenOnCommandEnd(Action fnOnOperationEnd = null)
         {
-            // When the screen is already paused, fnOnOperationEnd is never called, so the listener
-            // is not told and the waiting flag stays set.
+            // When the screen is already paused, fnOnOperationEnd is called at once, or the
+            // waiting flag is cleared when there is none.
             if (!_screen.paused())
             {
                 Action fnOnScreenPaused = () =>
@@ -769,6 +770,8 @@ namespace solnevo
                 // shown, and only then is the operation finished.
                 _screen.setActionOnEndOfPlay(fnEOP : fnOnScreenPaused).push(FrameElement.End);
             }
+            else if (fnOnOperationEnd is not null) fnOnOperationEnd();
+            else _waitingCommand.set(false);
         }
     }
 
