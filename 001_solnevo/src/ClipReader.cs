@@ -184,7 +184,7 @@ namespace solnevo
                 // closed, password check) reach this instance.
                 _clip.setReaderListener(this);
                 // Any clip still open is closed first; if closing fails, or the clip still reports
-                // opened, nothing else runs and the close error stays set.
+                // opened, nothing else runs and an error stays set.
                 if (close() && false == _clip.opened())
                 {
                     setPhase(PHASE.OPENING_CLIP, true);
@@ -347,6 +347,8 @@ namespace solnevo
                         }
                     }
                 }
+                else if (ERROR.IS_NOT_ERROR(error(true))) {
+                    setError(ERROR.UNKNOWN, true); }
 
                 // postprocessing for failed opening
                 if (!ERROR.IS_NOT_ERROR(error(true)) && 
