@@ -182,8 +182,8 @@ namespace solnevo
 
 
         /// <summary>
-        /// Fills the output buffer with black: 0x10 over the Y plane and 0x00 elsewhere, byte by
-        /// byte.
+        /// Fills the output buffer with black: 0x10 over the Y plane, 0x80 over the U and V planes
+        /// and 0x00 elsewhere, byte by byte.
         /// </summary>
         public void resetPixels()
         {
@@ -205,9 +205,12 @@ namespace solnevo
                 for (ulong i = 0; i < len; i++) {
                     ulong idx = Po + i;
                     byte v = 0;
-                    // Bytes from the start of the U plane onward stay 0x00.
+                    // Bytes in the U and V planes take the neutral chroma value 0x80.
                     if (Uo > idx) {
                         v = ((int)idx >= (int)Yo && (int)idx < (int)Yo + (long)Ye * (long)Yn) ? (byte)0x10 : (byte)0x00;
+                    }
+                    else if ((idx >= Uo && idx < Uo + Ue * Un) || (idx >= Vo && idx < Vo + Ve * Vn)) {
+                        v = 0x80;
                     }
                     Marshal.WriteByte((IntPtr)(long)idx, v);
                 }
@@ -602,6 +605,8 @@ namespace solnevo
         /// </summary>
         public bool setDefault()
         {
+            _view = VIEW.VE_EPTZ;
+            _mount = G2FishEyeDefs.MOUNT_TYPE.FIXED_CETERMOUNT;
             return (1 != 0
                        && setView(VIEW.VE_EPTZ, false)
                        && setMount(G2FishEyeDefs.MOUNT_TYPE.FIXED_CETERMOUNT, false)
@@ -841,9 +846,9 @@ namespace solnevo
                     else if (_format == G2FishEyeDefs.FourCC.ARGB) {
                         _out._data [0] = _buf;
                         _out._data [1] = _out._data [2] = _out._data [3] = new nint();
-                        // ARGB is a single packed plane, so its line size holds the whole buffer
-                        // length.
-                        _out._lineSize [0] = len;
+                        // ARGB is a single packed plane, so its line size is one row of the
+                        // buffer.
+                        _out._lineSize [0] = len / dh;
                         _out._lineSize [1] = _out._lineSize [2] = _out._lineSize [3] = 0;
                     }
                     else {

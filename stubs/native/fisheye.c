@@ -5,7 +5,7 @@
  * (pan, tilt, zoom; coord 1 sets them, 2 adds to them). Rendering copies the input picture into the
  * output one, scaled to the output size (nearest pixel); it does not dewarp. Formats are the
  * FourCC values of G2FishEyeDefs: I420 (planes 0..2, chroma at half size) and ARGB (one packed
- * 4-byte plane; the output's line size is the whole buffer, so its rows are width*4 bytes).
+ * 4-byte plane; its line size is one row).
  * Statuses: 0 ok; -1 no such context or nothing to render; -2 not open; -3 bad argument.
  *
  * G2FISHEYE_PICTURE: void *data[4]; int32_t lineSize[4]; int32_t width, height; void *signature;
@@ -102,7 +102,7 @@ EXPORT int G2FishEye_render(int h, bool update)
 	PICTURE *i = &g[h].in, *o = &g[h].out;
 	if (!g[h].hasPicture || i->width <= 0 || i->height <= 0 || o->width <= 0 || o->height <= 0 || !i->data[0] || !o->data[0]) return -1;
 	if (g[h].format == FOURCC_ARGB) {
-		copy_plane(i->data[0], i->lineSize[0], i->width, i->height, o->data[0], o->width * 4, o->width, o->height, 4);
+		copy_plane(i->data[0], i->lineSize[0], i->width, i->height, o->data[0], o->lineSize[0], o->width, o->height, 4);
 		return 0;
 	}
 	for (int p = 0; p < 3; p++) {
