@@ -50,6 +50,32 @@ namespace tests
 		}
 
 		[Fact]
+		public void AFrameRefusedByAFullArrivalQueueLeavesItsCameraFree()
+		{
+			var m = new FrameQueueMap(1);                      // one frame a camera, 64 entries in all
+			m.setChannelStreamSet(new ChannelStreamSet(new ChannelSet { 0 }));
+			for (int i = 0; i < 64; i++) m.push(FrameElement.Invalid);
+			Assert.False(m.push(Frame(0, 0, LiveFrameType.KEY)));
+			while (m.count() > 0) m.pop();
+			var b = Frame(0, 1, LiveFrameType.KEY);
+			Assert.True(m.push(b));
+			Assert.Same(b, m.pop());
+			Assert.Null(m.pop());
+		}
+
+		[Fact]
+		public void DecodedFramesAreFoundByTheirTickWhenSixteenAreOutstanding()
+		{
+			// the Actuator's decode-order records: a frame in, its decoded DTS picks it out
+			var m = new ChannelFrameMap();
+			var frames = new FrameElement[17];
+			for (uint t = 0; t < 17; t++) Assert.True(m.pushFrame(frames[t] = Frame(0, t, P)));
+			Assert.Same(frames[16], m.popFrame(0, 16));
+			Assert.Null(m.popFrame(0, 0));                     // the oldest made room
+			Assert.Same(frames[1], m.popFrame(0, 1));
+		}
+
+		[Fact]
 		public void BufferControllerDiscardsReloadedFramesUpToTheResumeSpot()
 		{
 			var cbc = new ClipBufferController() { Enabled = true };

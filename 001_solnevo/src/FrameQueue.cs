@@ -358,8 +358,7 @@ namespace solnevo
         public sdk.FrameElement pop()
         {
             // The front entry is removed only when it is a marker or when it matches the head of
-            // its channel queue. Otherwise the frame is returned but stays queued, so the next
-            // call returns it again.
+            // its channel queue. Otherwise null is returned and the entry stays queued.
             sdk.FrameElement fe = (_videoQueue.Count > 0) ? _videoQueue.Peek() : null;
             if (fe != null)
             {
@@ -389,6 +388,10 @@ namespace solnevo
                             {
                                 channel_queue.pop();
                                 _videoQueue.Dequeue();
+                            }
+                            else
+                            {
+                                fe = null;
                             }
                         }
                     }
@@ -493,15 +496,12 @@ namespace solnevo
                                 }
                                 else
                                 {
-                                    if (rc = channel_queue.push(e))
+                                    // When the arrival queue is full, the frame is not added to
+                                    // its channel queue nor to the arrival queue, and push
+                                    // returns false.
+                                    if ((_videoQueue.Count < _capacity) && (rc = channel_queue.push(e)))
                                     {
-                                        // When the arrival queue is full, the frame stays in its
-                                        // channel queue but is not added to the arrival queue, and
-                                        // push returns false.
-                                        if (rc = _videoQueue.Count < _capacity)
-                                        {
-                                            _videoQueue.Enqueue(e);
-                                        }
+                                        _videoQueue.Enqueue(e);
                                     }
                                 }
                             } // if
