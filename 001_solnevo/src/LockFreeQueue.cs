@@ -25,6 +25,7 @@ namespace solnevo
         private int _pushQueueId;
         private int _primaryCount;
         private int _secondaryCount;
+        private readonly object _pushLock = new object();
 
         public LockFreeQueue_Initial()
         {
@@ -75,6 +76,14 @@ namespace solnevo
             }
         }
 
+        private void swapPushQueue(int from, int to)
+        {
+            lock (_pushLock)
+            {
+                Interlocked.CompareExchange(ref _pushQueueId, to, from);
+            }
+        }
+
         /// <summary>
         /// The consumer always drains the queue that the producer is not pushing to. When that
         /// queue is empty or just became empty, the roles swap.
@@ -97,13 +106,13 @@ namespace solnevo
                     // and counter of secondary queue descreases by 1
                     if (Interlocked.Add(ref _secondaryCount, -1) == PRIMARY)
                         // also if secondary queue is empty(count == 0), you change push queue id to SECONDARY.
-                        Interlocked.Exchange(ref _pushQueueId, SECONDARY);
+                        swapPushQueue(PRIMARY, SECONDARY);
                     popped = true;
                 }
                 else
                 {
                     // if secondary queue is empty(count == 0), you change push queue id to SECONDARY.
-                    Interlocked.Exchange(ref _pushQueueId, SECONDARY);
+                    swapPushQueue(PRIMARY, SECONDARY);
                 }
             }
             else // if the producer uses secondary queue
@@ -116,13 +125,13 @@ namespace solnevo
                     // and counter of primary queue descreases by 1
                     if (Interlocked.Add(ref _primaryCount, -1) == PRIMARY)
                         // also if primary queue is empty(count == 0), you change push queue id to PRIMARY.
-                        Interlocked.Exchange(ref _pushQueueId, PRIMARY);
+                        swapPushQueue(SECONDARY, PRIMARY);
                     popped = true;
                 }
                 else
                 {
                     // if primary queue is empty(count == 0), you change push queue id to PRIMARY.
-                    Interlocked.Exchange(ref _pushQueueId, PRIMARY);
+                    swapPushQueue(SECONDARY, PRIMARY);
                 }
             }
 
@@ -137,31 +146,34 @@ namespace solnevo
             // The capacity of 640 limits both queues together. A full queue returns false with
             // discard left false, while a blocked queue sets discard to true.
             int queueCnt = _secondaryCount + _primaryCount;
-            int id = _pushQueueId;
-            // if QueueID is available
-            if (id == PRIMARY)
+            lock (_pushLock)
             {
-                // If the size of all queues are not full
-                if (queueCnt < CAPACITY)
+                int id = _pushQueueId;
+                // if QueueID is available
+                if (id == PRIMARY)
                 {
-                    _primary.Enqueue(fe);
-                    Interlocked.Add(ref _primaryCount, 1);
-                    pushed = true;
+                    // If the size of all queues are not full
+                    if (queueCnt < CAPACITY)
+                    {
+                        _primary.Enqueue(fe);
+                        Interlocked.Add(ref _primaryCount, 1);
+                        pushed = true;
+                    }
                 }
-            }
-            else if (id == SECONDARY)
-            {
-                // If the size of all queues are not full
-                if (queueCnt < CAPACITY)
+                else if (id == SECONDARY)
                 {
-                    _secondary.Enqueue(fe);
-                    Interlocked.Add(ref _secondaryCount, 1);
-                    pushed = true;
+                    // If the size of all queues are not full
+                    if (queueCnt < CAPACITY)
+                    {
+                        _secondary.Enqueue(fe);
+                        Interlocked.Add(ref _secondaryCount, 1);
+                        pushed = true;
+                    }
                 }
-            }
-            else
-            {
-                discard = true;
+                else
+                {
+                    discard = true;
+                }
             }
             return pushed;
         }
@@ -352,8 +364,8 @@ namespace solnevo
         }
 
         /// <summary>
-        /// Moves the tail back to the node before the given one and disposes elements while the
-        /// node equals the previous tail. It always returns false.
+        /// Moves the tail back to the node before the given one and disposes the elements from
+        /// that node through the previous tail. It always returns false.
         /// </summary>
         public bool cutFrom(Node<T> node)
         {
@@ -361,12 +373,21 @@ namespace solnevo
             if (node != null)
             {
                 Node<T> lastnode = Interlocked.Exchange(ref _tail, node.Previous);               
-                while (node == lastnode)
+                bool headCut = false;
+                while (node != null)
                 {
                     T item = node.Current;
-                    node = node.Next;
+                    bool last = (node == lastnode);
+                    if (node == _head)
+                        headCut = true;
+                    node = last ? null : node.Next;
+                    Interlocked.Decrement(ref _count);
                     item.Dispose();                    
                 }
+                if (headCut)
+                    _head = _tail = null;
+                else if (_tail != null)
+                    _tail.Next = null;
             }
             return f;
         }
@@ -382,9 +403,13 @@ namespace solnevo
                 item = null; // 원소가 없다는 것을 알림.
             else
             {
-                // The tail moves back through Previous, but the new tail's Next link is not
-                // cleared and the head is left unchanged.
+                // The tail moves back through Previous, the new tail's Next link is cleared, and
+                // the head is cleared when the last element is removed.
                 Node<T> oldTail = Interlocked.Exchange(ref _tail, _tail.Previous);
+                if (oldTail == _head)
+                    _head = _tail = null;
+                else if (_tail != null)
+                    _tail.Next = null;
 
                 if (oldTail == null) // CAS 연산 과정에서 추가된 원소가 없다면
                     item = null; // 원소가 없다는 것을 알림.
