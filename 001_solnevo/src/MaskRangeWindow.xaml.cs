@@ -94,7 +94,7 @@ namespace solnevo
             var retc = false;
             // Parsing is guarded by the context's frame range; with no context no value is
             // accepted.
-            if(_range.valid())
+            if(_range?.valid() == true)
             {
                 var idx = -1;
                 var num = 0;
@@ -195,7 +195,7 @@ namespace solnevo
             this.Title = ((MODE)_mode).ToString();
             // A preset range is shown in user numbering, e.g. Begin 100 with base index 1 shows
             // 99, which validate turns back into 100.
-            if(_target.valid())
+            if(_target?.valid() == true)
             {
                 int bo = _context?.baseIndex() ?? 0;
                 int va = _target.Begin - bo;
