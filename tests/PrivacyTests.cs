@@ -114,6 +114,39 @@ namespace tests
 		}
 
 		[Fact]
+		public void MetadataWithNoElementsIsParsedToTheEnd()
+		{
+			var dir = Clips.Dir();
+			var path = Clips.ThreeCameras().Save(Path.Combine(dir, "a.clp"));
+			var target = Path.Combine(dir, "b.clp");
+			File.Copy(path, target);
+			var (clip, _) = Loaded(path, "pw");
+			Assert.True(clip.setPrivacyMetaContextTargetFilePath(target) && clip.beginWritePrivacyMetaElements(1024, 0));
+			Assert.True(clip.endWritePrivacyMetaElements().Item1);	// begun and ended with no element
+			clip.close();
+
+			// MetaDataReader.load met a zero length at once, so it only set FinishedLoading; a parser runs parse
+			var (copy, _) = Loaded(target, "pw");
+			Assert.Equal((int)FileFormat.DATA_MASK_STRING_TABLE_VERSION_3, copy.MetaHeaderVersion);
+			var reader = new MetaDataReader(copy, manualStart: true) { FinishedLoading = true };
+			var parse = System.Threading.Tasks.Task.Run(() => reader.parse());
+			Assert.True(parse.Wait(5000));
+			Assert.True(parse.Result);
+			copy.close();
+		}
+
+		[Fact]
+		public void AnOldestFormatElementWithANullMaskEntryKeepsItsOtherMasks()
+		{
+			var (clip, ctx) = Loaded(Clips.ThreeCameras().Save(Path.Combine(Clips.Dir(), "a.clp")), "pw");
+			var json = JsonConvert.DeserializeObject<JsonPrivacyClipInfo>("{\"Masks\":[{\"channel\":0,\"totalFrames\":10,\"channelMasks\":"
+				+ "[{\"name\":\"#1-1\",\"maskBoxes\":[null,{\"index\":3,\"l\":0.1,\"t\":0.2,\"r\":0.3,\"b\":0.4}]}]}]}");
+			Assert.Equal(MetaDataReader.ERROR.NONE, new MetaDataReader(clip, manualStart: true).parseClip(json));
+			Assert.Equal(new RectF(0.1f, 0.2f, 0.3f, 0.4f), ctx.mask(ctx.objects(0, true).Single(), 3, true));
+			clip.close();
+		}
+
+		[Fact]
 		public void MasksAreInterpolatedAndRemovedOverARange()
 		{
 			var (clip, ctx) = Loaded(Clips.ThreeCameras().Save(Path.Combine(Clips.Dir(), "a.clp")), "pw");

@@ -373,7 +373,7 @@ namespace solnevo
                             }
                             break;
                         }
-                        default: break;
+                        default: errorCode = ERROR.INVALID_META_DATA; break;
                 }
             }
             if (!bSuccess)
@@ -702,6 +702,8 @@ namespace solnevo
                                         break;
                                     if (Failed)
                                         break;
+                                    if (null == mask)
+                                        continue;
                                     int index = mask.index;
                                     PrivacyMask mask_ = (PrivacyMask)mask;
                                     // Only valid rectangles are written. Invalid ones are skipped,
@@ -771,7 +773,7 @@ namespace solnevo
                             {
                                 PrivacyObject _privacyObject = (PrivacyObject)obj;
                                 _privacyObject.Channel = ch_;
-                                nint pObj = _context.addObjectOp(_privacyObject, locked: false);
+                                nint pObj = _context.addObjectOp(_privacyObject, locked: true);
                                 if (IntPtr.Zero == pObj)
                                 {
                                     error = ERROR.DATA_CONTEXT_UPDATE_FAILED;
@@ -877,9 +879,9 @@ namespace solnevo
             if (false == CancelRequested && false == Failed)
             {
                 ChannelSet chAll = _context.ChannelSet;
-                // With no results at all ReflectionDone stays false, so this loop ends only
-                // through respond() or Failed.
-                while (false == ReflectionDone)
+                // With no results at all ReflectionDone stays false, so the loop only runs once
+                // at least one item was pushed.
+                while (false == ReflectionDone && 0 <= TaskIndex)
                 {
                     foreach (int ch in chAll)
                     {
@@ -896,6 +898,8 @@ namespace solnevo
                         if (false == ERROR.IS_NOT_ERROR(error))
                             break;
                     }
+                    if (false == ERROR.IS_NOT_ERROR(error))
+                        break;
                     if (worker?.respond() == true)
                         break;
                     if (Failed)
