@@ -106,6 +106,7 @@ namespace solnevo
         {
             int                     e = (int)ERROR.NONE;
             int                     f = (int)STORAGE_ERROR.NO_ERROR;
+            bool                    begun = false;
 
             var clip                = _clip;
             var context             = _context;
@@ -146,6 +147,7 @@ namespace solnevo
 
                     if (ERROR.IS_NOT_ERROR(e))
                     {
+                        begun = true;
 
                         // Only cameras that are both requested and present in the context are
                         // written; an empty set or an invalid scope fails the run as
@@ -231,6 +233,7 @@ namespace solnevo
                                 if(doneCount == taskCount)
                                 {
                                     var pr      = clip.endWritePrivacyMetaElements();
+                                    begun = false;
                                     if(false == pr.Item1)
                                     {
                                         f = pr.Item2;
@@ -251,9 +254,9 @@ namespace solnevo
             // either source.
             if (!ERROR.IS_NOT_ERROR(e)) { setError(e); }
 
-            // A cancelled run asks the clip to discard the partial write; if that also fails, the
-            // finalize error replaces CANCELED.
-            if (Error == (int)ERROR.CANCELED)
+            // A cancelled run, or a failed run whose write was begun, asks the clip to discard the
+            // partial write; if that also fails, the finalize error replaces the recorded error.
+            if (Error == (int)ERROR.CANCELED || (begun && false == ERROR.IS_NOT_ERROR(Error)))
             {
                 var pr      = clip.cancelWritingPrivacyMetaElements();
                 if (false == pr.Item1)
