@@ -980,7 +980,10 @@ namespace solnevo
                                     {
                                         if (draw && prevRange.End + 1 == rng.Begin)
                                         {
-                                            rng = prevRange.join(rng);
+                                            timeline.at(prevRange).foreach_((shp) => shp.removeFrom(canvas));
+                                            timeline.remove(prevRange);
+
+                                            rng = new IndexRange(prevRange.Begin, rng.End);
 
                                             // o o o x x o o o o o o
                                             //        objradius
@@ -999,7 +1002,7 @@ namespace solnevo
                                     //           *
                                     // o o o * * o o o o o o
 
-                                    rng = rng.join(beginRange);
+                                    rng = new IndexRange(rng.Begin, beginRange.End);
                                 }
                             }
                             else if (rng.End <= beginRange.End)
@@ -1035,21 +1038,23 @@ namespace solnevo
                             {
                                 // The range covers every key from ibegin onward, so all of them
                                 // are removed.
-                                ranges.for_(ibegin, ranges.Length, (r) =>
+                                ranges.for_(ibegin, ranges.Length - 1, (r) =>
                                 {
                                     timeline.at(r).foreach_((shp) => shp.removeFrom(canvas));
                                     timeline.remove(r);
                                 });
+                                if (!draw) rng = null;
                             }
                             else if (rng.End == endRange.End)
                             {
                                 // o o o o o x x o o o o
                                 //       o o o * * *
-                                ranges.for_(ibegin, ranges.Length, (r) =>
+                                ranges.for_(ibegin, iend, (r) =>
                                 {
                                     timeline.at(r).foreach_((shp) => shp.removeFrom(canvas));
                                     timeline.remove(r);
                                 });
+                                if (!draw) rng = null;
                             }
                             else
                             {
@@ -1058,6 +1063,22 @@ namespace solnevo
                                     timeline.at(r).foreach_((shp) => shp.removeFrom(canvas));
                                     timeline.remove(r);
                                 });
+                                if (draw && endRange.Begin <= rng.End + 1)
+                                {
+                                    timeline.at(endRange).foreach_((shp) => shp.removeFrom(canvas));
+                                    timeline.remove(endRange);
+                                    rng = new IndexRange(rng.Begin, endRange.End);
+                                }
+                                else if (!draw && endRange.Begin <= rng.End)
+                                {
+                                    timeline.at(endRange).foreach_((shp) => shp.removeFrom(canvas));
+                                    timeline.remove(endRange);
+                                    rng = new IndexRange(rng.End + 1, endRange.End);
+                                }
+                                else if (!draw)
+                                {
+                                    rng = null;
+                                }
                             }
                         }
                         // After a merge, rng holds the combined range, and after an erase it holds
@@ -1562,6 +1583,8 @@ namespace solnevo
                         // The replacement object takes over the old one's slot, widget and shapes,
                         // so no redraw is needed unless the colour changed.
                         _objects.setAt(oidx, obj);
+                        int tidx = _trackingObjects.IndexOf(prevObj);
+                        if (tidx >= 0) _trackingObjects[tidx] = obj;
                         _selectedObject = obj;
                         _context.setSelectedObject(obj, false, true);
 
