@@ -494,7 +494,7 @@ namespace solnevo
 
         /// <summary>
         /// Does nothing unless the size is valid. The handler is attached to this first D3DImage
-        /// only; later images made in resetBackgroundTexture get no handler.
+        /// and to each later image made in resetBackgroundTexture.
         /// </summary>
         public bool setContainerBackBuffer(sdk.Size size, Func<sdk.Size, bool> fn = null)
         {
@@ -694,6 +694,7 @@ namespace solnevo
                     if (_backSurf.valid() && _tid.validID())
                     {
                         _container.Source = _d3dImage = new D3DImage(); // Start Rendering
+                        _d3dImage.IsFrontBufferAvailableChanged += onD3DImageIsFrontBufferAvailableChanged;
 
                         // The callback runs only once a surface and a texture exist; its result
                         // becomes the return value, but the new texture and size are kept even if
@@ -750,12 +751,12 @@ namespace solnevo
 
         /// <summary>
         /// Detaches the back buffer from the image before releasing the surface, so the image never
-        /// shows a freed surface. It returns false when there is no image or no surface as well as
-        /// when the release fails.
+        /// shows a freed surface. It returns false when a surface is held but there is no image or
+        /// the release fails.
         /// </summary>
         protected bool finalizeSurface()
         {
-            bool ret = false;
+            bool ret = !_backSurf.valid();
             if (_d3dImage != null)
             {
                 _d3dImage.SetBackBuffer(D3DResourceType.IDirect3DSurface9, System.IntPtr.Zero);
@@ -795,11 +796,11 @@ namespace solnevo
             else
             {
                 Profile.printPainter(-1, "finalizing painter");
+                res = true;
                 if (_d3dImage != null)
                 {
-                    // This dispatcher comes from _container.Parent, not from _container as in the
-                    // other guards, so it needs the container to still be in a tree.
-                    using (_d3dImage.guard(_container.Parent.Dispatcher))
+                    // This dispatcher comes from _container, as in the other guards.
+                    using (_d3dImage.guard(_container?.Dispatcher))
                     {
                         res = finalizeSurface();
                     }
@@ -1149,6 +1150,7 @@ namespace solnevo
                                 _d3dImage.SetBackBuffer(D3DResourceType.IDirect3DSurface9, ptr);
                                 if (ptr.valid())
                                 {
+                                    if (_backSurf.valid()) { releaseSurface(_backSurf); }
                                     _backSurf = ptr;
                                     // The source is reattached here because the resize and
                                     // front-buffer paths set it to null or replace the image.
@@ -1182,6 +1184,7 @@ namespace solnevo
                                 // old image stays in place.
                                 if (releaseSurface(_backSurf)) // Potentially MS VisualStudio can be hanged here
                                 {
+                                    _backSurf = System.IntPtr.Zero;
                                     // Explicitly releases all references
                                     _container.Source = _d3dImage = null;
                                     // The collection and the wait for finalizers let the dropped
@@ -1192,6 +1195,7 @@ namespace solnevo
                                     // Recreate D3DImage
 
                                     _d3dImage = new D3DImage();
+                                    _d3dImage.IsFrontBufferAvailableChanged += onD3DImageIsFrontBufferAvailableChanged;
                                     _container.Source = _d3dImage;
                                 }
 
@@ -1226,7 +1230,8 @@ namespace solnevo
                     // The stride assumes whole bytes per pixel and no row padding, so a
                     // 100-pixel-wide 32bpp image gives 100*4 = 400 bytes, and 80 rows need 32000
                     // bytes.
-                    int uStride = rect.Width * (image.Format.BitsPerPixel / 8);
+                    BitmapSource source = image.Format.BitsPerPixel == 32 ? (BitmapSource)image : new FormatConvertedBitmap(image, PixelFormats.Bgra32, null, 0);
+                    int uStride = rect.Width * (source.Format.BitsPerPixel / 8);
                     int uPixelBufferSize = uStride * rect.Height;
                     if (uPixelBufferSize > 0)
                     {
@@ -1235,7 +1240,7 @@ namespace solnevo
                         {
                             try
                             {
-                                image.CopyPixels(rect.toInt32Rect(), pvBits, uPixelBufferSize, uStride);
+                                source.CopyPixels(rect.toInt32Rect(), pvBits, uPixelBufferSize, uStride);
                                 ret = true;
                             }
                             catch (Exception e)
