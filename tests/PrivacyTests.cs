@@ -168,6 +168,19 @@ namespace tests
 		}
 
 		[Fact]
+		public void MaskSetBySpotLandsOnTheFrameOfTheObjectsCamera()
+		{
+			// camera 1 runs on past camera 0: its frame 12 has no frame of camera 0 at that spot
+			var (clip, ctx) = Loaded(Clips.ThreeCameras().Frames(1, Clips.Day.AddSeconds(1), 5).Save(Path.Combine(Clips.Dir(), "a.clp")), "pw");
+			ctx.setSelected(0, true);
+			var till = new PrivacyObject("till", new Color(255, 0, 0, 255), 1, false);
+			Assert.True(ctx.addObject(till, true));
+			Assert.True(ctx.setMask(till, ctx.spotByIndex(1, 12, true), Mask(ctx, 1, 12, 0.1f, 0.1f, 0.5f, 0.5f), true));
+			Assert.Equal(new RectF(0.1f, 0.1f, 0.5f, 0.5f), ctx.mask(till, 12, true));
+			clip.close();
+		}
+
+		[Fact]
 		public void DuplicateObjectNameIsRefusedOnItsChannel()
 		{
 			var (clip, ctx) = Loaded(Clips.ThreeCameras().Save(Path.Combine(Clips.Dir(), "a.clp")), "pw");

@@ -224,7 +224,7 @@ namespace solnevo
     public void setOperatingObjectIndex(int oidx)
     {
       var objects = currentObjects();
-      if (INDEX.valid(oidx, objects.Count))
+      if (objects != null && INDEX.valid(oidx, objects.Count))
       {
         _operatingObjectIndex = oidx;
       }
@@ -258,7 +258,7 @@ namespace solnevo
     {
       var objects = currentObjects();
       var oidx = operatingObjectIndex();
-      if (!INDEX.valid(oidx, objects.Count)) return null;
+      if (objects == null || !INDEX.valid(oidx, objects.Count)) return null;
       return objects[oidx];
     }
 
@@ -791,7 +791,7 @@ namespace solnevo
     public bool setMask(PrivacyObject obj, Spot spot, PrivacyMask mask, bool locked = false) => _la.access(setMask, obj, spot, mask, locked);
     public bool setMask(PrivacyObject obj, Spot spot, PrivacyMask mask)
     {
-      var midx = frameIndex(spot);
+      var midx = frameIndex(obj.Channel, spot);
       return Core.dataContextSetMaskByObjectName(obj.Channel, obj.Name, midx, mask);
     }
 
