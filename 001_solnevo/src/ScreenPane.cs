@@ -1104,6 +1104,7 @@ namespace solnevo {
         public ContextMenu DewarpMenu => _dewarpMenu;
 
         public void setFnRemoveMasks(Func<PrivacyObject, sdk.IndexRange, bool> fn) {
+            _fnRemoveMasks = fn;
             _panes.forValues(pane => {
                 if(pane!=null) {
                     pane.FnRemoveMasks = fn;
@@ -1111,6 +1112,7 @@ namespace solnevo {
             });
         }
         public void setFnFnAddMasks(Func<PrivacyObject, sdk.IndexRange, PrivacyMask, bool> fn) {
+            _fnAddMasks = fn;
             _panes.forValues(pane => {
                 if(pane != null) {
                     pane.FnAddMasks = fn;
@@ -1119,6 +1121,7 @@ namespace solnevo {
         }
 
         public void setFnUpdateTimeLine(Func<PrivacyObject, bool> fn) {
+            _fnUpdateTimeLine = fn;
             _panes.forValues(pane => {
                 if (pane != null) {
                     pane.FnUpdateTimeLine = fn;
