@@ -33,10 +33,12 @@ namespace solnevo
             {
                 if (useFixedPath)
                 {
-                    // Assumes path begins with fixedFilePath plus a separator; a shorter path
-                    // makes Substring throw, and only the remainder is checked for banned
-                    // characters.
-                    string fileName = path.Substring((fixedFilePath + Path.DirectorySeparatorChar).Length);
+                    // The path must begin with fixedFilePath plus a separator; only the remainder
+                    // is checked for banned characters.
+                    string fixedPrefix = fixedFilePath + Path.DirectorySeparatorChar;
+                    string fileName = path.StartsWith(fixedPrefix, StringComparison.OrdinalIgnoreCase)
+                        ? path.Substring(fixedPrefix.Length)
+                        : null;
                     if (!fileName.isNullOrEmpty())
                     {
                         validFilePath = true;
