@@ -376,9 +376,9 @@ namespace solnevo
                     if (!Core.stopSaveVideo(finalize))
                     {
                         // FINALIZE_FAILED is recorded only when no earlier error is set, so the
-                        // first cause is kept. If ec was NONE, it stays NONE here and only the log
-                        // line records the failure.
-                        if (!VideoSaver.ERROR.IS_NOT_ERROR(ec))
+                        // first cause is kept. If ec was NONE, it becomes FINALIZE_FAILED and the
+                        // log line also records the failure.
+                        if (VideoSaver.ERROR.IS_NOT_ERROR(ec))
                         {
                             ec = VideoSaver.ERROR.FINALIZE_FAILED;
                         }
