@@ -352,7 +352,7 @@ namespace solnevo
         /// </summary>
         public void showDialog()
         {
-            if (false == this.IsVisible)
+            if (false == this.Dispatcher.Invoke(() => this.IsVisible))
             {
                 this.Dispatcher.Invoke(
                     System.Windows.Threading.DispatcherPriority.Send,
@@ -370,7 +370,7 @@ namespace solnevo
 
         public void show()
         {
-            if (false == this.IsVisible)
+            if (false == this.Dispatcher.Invoke(() => this.IsVisible))
             {
                 this.Dispatcher.Invoke(
                     System.Windows.Threading.DispatcherPriority.Send,
@@ -451,7 +451,12 @@ namespace solnevo
             this.SupportsCancelation = null != onCancelFn;
 
             // 취소가능한 Waitbox만 닫기버튼 노출되도록 한다.
-            this.CloseButton.Visibility = this.SupportsCancelation ? Visibility.Visible : Visibility.Hidden;
+            this.Dispatcher.Invoke(
+                System.Windows.Threading.DispatcherPriority.Send,
+                new Action(() =>
+                {
+                    this.CloseButton.Visibility = this.SupportsCancelation ? Visibility.Visible : Visibility.Hidden;
+                }));
         }
 
         public WaitBox setForceClose(bool value)
