@@ -262,7 +262,7 @@ namespace solnevo
                         Profile.printGeneral(3, "Length : {0:D2}, IME Composition Finished on offset {1:D2} Text : {2} ", textBox.Text.Length, offset, textBox.Text);
                         // 조합 완료
                         if (textBox.Text.Length > Singleton<Preference>.get().Object.NameLengthLimit
-                            && 0 <= offset
+                            && 0 < offset
                             && offset <= textBox.Text.Length)
                         {
                             // The character just before ResultOffset is the one the IME inserted,
