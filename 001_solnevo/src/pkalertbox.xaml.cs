@@ -18,9 +18,13 @@ namespace solnevo
 		/// </summary>
 		public static void showDialog(Window parent, string content)
         {
-			if(!string.IsNullOrEmpty(content) && (null != parent && parent.IsVisible))
+			if(!string.IsNullOrEmpty(content) && null != parent)
 			{
 				parent.Dispatcher.Invoke(DispatcherPriority.Send, (Action)(() => {
+					if(!parent.IsVisible)
+					{
+						return;
+					}
 					// SHOW.EXPLICIT keeps the constructor from opening the dialog, so ShowDialog
 					// runs here only once.
 					AlertBox    subWindow = new AlertBox(parent, content, AlertBox.MODE.NORMAL, -1, AlertBox.SHOW.EXPLICIT);
