@@ -143,17 +143,24 @@ namespace solnevo
                 // older.
                 docRange.Text = "";
 
-                using (FileStream fileReadStream = new FileStream(path, FileMode.Open, FileAccess.Read))
+                try
                 {
-                    using (StreamReader sr = new StreamReader(fileReadStream))
+                    using (FileStream fileReadStream = new FileStream(path, FileMode.Open, FileAccess.Read))
                     {
-                        string content = sr.ReadToEnd();
-
-                        if (!string.IsNullOrEmpty(content))
+                        using (StreamReader sr = new StreamReader(fileReadStream))
                         {
-                            bResult = this.convertToRtf(content);
+                            string content = sr.ReadToEnd();
+
+                            if (!string.IsNullOrEmpty(content))
+                            {
+                                bResult = this.convertToRtf(content);
+                            }
                         }
                     }
+                }
+                catch (Exception ex)
+                {
+                    Profile.printGeneral(-1, ex.ToString());
                 }
             }
 
