@@ -109,8 +109,9 @@ namespace sdk
                     // still returns true.
                     if (tTmp > PARAMD_DECODERS_RESULT.INVALID_DTS)
                     {
-                        // The replaced slot keeps the old smallest key rather than fe.Tick.
-                        _map[tTmp] = fe;
+                        // The entry with the smallest key is replaced by fe stored under fe.Tick.
+                        _map.Remove(tTmp);
+                        _map.Add((long)fe.Tick, fe);
                     }
                 }
             }
