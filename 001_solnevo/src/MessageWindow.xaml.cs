@@ -189,6 +189,7 @@ namespace solnevo
             };
             PART_MessageText.MouseEnter += (s, e) => PART_MessageText.Foreground = (Brush)FindResource("CI_FG_Hover");
             PART_MessageText.MouseLeave += (s, e) => PART_MessageText.Foreground = SystemColors.ControlTextBrush;
+            PART_MessageText.MouseLeave += (s, e) => _mouseDown = false;
         }
 
         /// <summary>

@@ -134,6 +134,7 @@ namespace solnevo
             if (_handleMouseEvent)
             {
                 PART_MessageLabel.Foreground = (Brush)FindResource("CI_FG_Normal");
+                _mouseDown = false;
             }
         }
 

@@ -30,6 +30,7 @@ namespace solnevo
         _element.MouseDown += onMouseButtonDown;
         _element.MouseEnter += onMouseEnter;
         _element.MouseLeave += onMouseLeave;
+        _element.MouseLeave += (s, e) => _mouseDown.@set(false);
         // With a null element nothing is subscribed, and later handlers never run.
         _element.IsEnabledChanged += onIsEnabledChanged;
       }
