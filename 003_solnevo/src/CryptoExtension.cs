@@ -249,8 +249,13 @@ namespace solnevo
             using (StringReader sr = new StringReader(pem))
             {
                 var pr = new PemReader(sr);
-                var keyObject = (Org.BouncyCastle.Crypto.AsymmetricKeyParameter)pr.ReadObject();
-                rsaParams = DotNetUtilities.ToRSAParameters((Org.BouncyCastle.Crypto.Parameters.RsaKeyParameters)keyObject);
+                var readObject = pr.ReadObject();
+                var keyPair = readObject as Org.BouncyCastle.Crypto.AsymmetricCipherKeyPair;
+                var keyObject = (Org.BouncyCastle.Crypto.AsymmetricKeyParameter)(keyPair != null ? keyPair.Private : readObject);
+                var crtKey = keyObject as Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters;
+                rsaParams = crtKey != null
+                    ? DotNetUtilities.ToRSAParameters(crtKey)
+                    : DotNetUtilities.ToRSAParameters((Org.BouncyCastle.Crypto.Parameters.RsaKeyParameters)keyObject);
             }
             return rsaParams;
         }
@@ -278,8 +283,8 @@ namespace solnevo
                 Org.BouncyCastle.Crypto.Parameters.RsaKeyParameters key = (Org.BouncyCastle.Crypto.Parameters.RsaKeyParameters)Org.BouncyCastle.Security.PublicKeyFactory.CreateKey(asnData.RawData);
                 if (key != null)
                 {
-                    result.Modulus = key.Modulus?.ToByteArray();
-                    result.Exponent = key.Exponent?.ToByteArray();
+                    result.Modulus = key.Modulus?.ToByteArrayUnsigned();
+                    result.Exponent = key.Exponent?.ToByteArrayUnsigned();
                 }
             }
             return result;
