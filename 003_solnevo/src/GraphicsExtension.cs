@@ -480,7 +480,7 @@ namespace solnevo
 		{
 			if(!panel.contains(element))
 				return null;
-			return new Point((Canvas.GetLeft(element) + Canvas.GetRight(element))/2, (Canvas.GetTop(element) + Canvas.GetBottom(element))/2);
+			return new Point(Canvas.GetLeft(element) + element.RenderSize.Width/2, Canvas.GetTop(element) + element.RenderSize.Height/2);
 		}
 		public static F setRightBottom<F>(this F element, Point rb)
 			where F:UIElement
