@@ -14,7 +14,7 @@ namespace solnevo
 {
     public struct HIT_TEST
     {
-        public const int CLIENT = 0x00;
+        public const int CLIENT = 0x01;
         public const int CAPTION = 0x02;
         public const int BORDER = 0x12;
         private uint _value;
