@@ -155,9 +155,8 @@ namespace solnevo
 
     protected override void pauseSync(bool locked = false)
     {
-      // This waits on the starting status rather than a pausing one, so the paused wait only
-      // begins from that state.
-      if (status(status: (int)_Status.STARTING, locked))
+      // The wait only ends once this worker is paused and every child reports paused too.
+      if (status(STATUS.PAUSE_REQUESTED, locked))
       {
         YieldK.create(() => status((int)_Status.PAUSED, locked) && workersPaused(locked: locked), waitUntilYield: true);
       }
