@@ -105,6 +105,8 @@ namespace tests
 			Assert.Equal("frame 2 I 64x48 12288 0", c.Next("frame"));
 			w.sendRequestCheck();
 			Assert.Equal("status shop Camera 3 live 1010", c.Next("status"));
+			Assert.True(w.setStreamSet(new ChannelStreamSet(new byte[] { 0x01, 0x00, 0x02 })));	// camera 2 on its second stream
+			Assert.True(w.getStreamSet().ContainsChannel(2));
 
 			w.disconnect(true);
 			Assert.Equal("watch disconnected 0", c.Next("watch"));
@@ -177,6 +179,24 @@ namespace tests
 			admin.disconnect();
 			Assert.Equal("admin disconnected 0", c.Next("admin"));
 			GC.KeepAlive(callbacks);
+		}
+
+		[Fact]
+		public void AFinalizedAdminOrAudioLeavesTheHandleTakenNextAlone()
+		{
+			// the next one made takes the freed handle; disposing the finalized one must not free it again
+			var admin = new Admin();
+			admin.finalize();
+			using var nextAdmin = new Admin();
+			admin.Dispose();
+			nextAdmin.startup(1);
+			Assert.True(nextAdmin.connect("", Host, "admin", "1234", 8016, 8016));
+
+			var audio = new Audio(IntPtr.Zero);
+			audio.finalizeImpl();
+			using var nextAudio = new Audio(IntPtr.Zero);
+			audio.Dispose();
+			Assert.True(nextAudio.connect("", Host, "admin", "1234", 8016));
 		}
 
 		[Fact]

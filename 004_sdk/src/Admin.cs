@@ -170,8 +170,9 @@ namespace sdk {
         _channel = Const.INVALID_CHANNEL;
       }
       if (HasValidHandle) {
-        // _handle is not reset here, so HasValidHandle stays true after finalize.
+        // _handle is reset here, so HasValidHandle is false after finalize.
         admin_finalize(_handle);
+        _handle = Const.INVALID_HANDLE;
       }
     }
     protected override void reset() {
