@@ -14,7 +14,7 @@ namespace sdk {
     public int Divide(int l, int r) {
       // Rounds to the nearest value rather than truncating: 7/2 gives 4, not 3. A zero divisor
       // yields infinity or NaN before the cast to int.
-      return (int)System.Math.Round((float)l / (float)r);
+      return (int)System.Math.Round((double)l / (double)r);
     }
     public bool LesserThanOrEqualTo(int l, int r) {
       return l <= r;
