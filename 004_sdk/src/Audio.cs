@@ -86,6 +86,7 @@ namespace sdk {
       lock (Lock) {
         if (HasValidHandle) {
           audio_finalize(_handle);
+          _handle = Const.INVALID_HANDLE;
         }
       }
     }
