@@ -77,7 +77,7 @@ namespace sdk
 
 		public override bool Equals(object obj)
 		{
-			return Equals((CameraStreamSpot)obj);
+			return Equals(obj as CameraStreamSpot);
 		}
 
 		public override int GetHashCode()
