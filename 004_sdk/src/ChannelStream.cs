@@ -247,11 +247,11 @@ namespace sdk
 		}
 
 		//现阶段使用功能：加入hash集合判断重复项
-		//方法：hash计算生成方法，采用4位数字组合方式即：channel.streams..(放到字典中)
+		//方法：hash计算生成方法，只使用channel(放到字典中)
 		public override int GetHashCode()
 		{
-			// Mixes in the streams, so equal objects (same channel) can still hash differently.
-			return (int)Hash.combine(0, _channel).combine_collection(this);
+			// Uses the channel only, so equal objects (same channel) hash alike.
+			return _channel.GetHashCode();
 		}
 
 		public override string ToString()
@@ -591,8 +591,8 @@ namespace sdk
 
 			if (cs != null && !cs.IsInvalid)
 			{
-				// The stored item is edited in place; its hash changes with the streams, so
-				// HashSet lookups may no longer find it.
+				// The stored item is edited in place; its hash depends on the channel only, so
+				// HashSet lookups still find it.
 				cs.resetStreams(strms);
 			}
 		}
