@@ -230,8 +230,10 @@ namespace sdk
       /// <returns>回傳 自身</returns>
       public object Clone()
       {
-         // The clone does not carry Encrypt or MetaData; both revert to true.
+         // The clone carries Encrypt and MetaData as well.
          ClipCopyOption obj = new ClipCopyOption(_cameras, _scope, _path, _password, _playerPath, BOOLExtension.toBool(ref _slice), _maxFileSize);
+         obj.Encrypt = Encrypt;
+         obj.MetaData = MetaData;
          return obj;
       }
 
