@@ -108,7 +108,7 @@ namespace sdk
       /// </summary>
       public ClipCopySizeEx(PARAMS_CLIPCOPYSIZE_EX value, bool align = false)
       {
-         set(value);
+         set(value, align);
       }
 
       /// <summary>
@@ -116,7 +116,7 @@ namespace sdk
       /// </summary>
       public ClipCopySizeEx(ClipCopySizeEx other, bool align = false)
       {
-         set(other);
+         set(other, align);
       }
 
       /// <summary>
@@ -124,7 +124,7 @@ namespace sdk
       /// </summary>
       public void set(ClipCopySizeEx other, bool align = false)
       {
-         set(other != null ? other._value : PARAMS_CLIPCOPYSIZE_EX.create());  
+         set(other != null ? other._value : PARAMS_CLIPCOPYSIZE_EX.create(), align);  
       }
 
       /// <summary>
