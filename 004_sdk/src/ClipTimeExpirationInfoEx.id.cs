@@ -81,7 +81,7 @@ namespace sdk {
 				_time.clone(), 
 				_internal.clone(), 
 				_external.clone(), 
-				_exportTime.clone()
+				_exportTime?.clone()
 			);
 		}
 		
