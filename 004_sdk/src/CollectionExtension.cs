@@ -283,12 +283,12 @@ namespace sdk
     }
     public static bool anyKey<K,V>(this IDictionary<K, V> idict, Func<K, bool> fnPred = null)
     {
-      // Keys.Any is handed fnPred as given.
-      return idict.Keys.Any(fnPred);
+      // Keys.Any is handed fnPred as given, or called without one when fnPred is null.
+      return fnPred == null ? idict.Keys.Any() : idict.Keys.Any(fnPred);
     }
     public static bool anyValue<K, V>(this IDictionary<K, V> idict, Func<V, bool> fnPred = null)
     {
-      return idict.Values.Any(fnPred);
+      return fnPred == null ? idict.Values.Any() : idict.Values.Any(fnPred);
     }
     public static IDictionary<K, V> forKeys<K, V>(this IDictionary<K, V> idict, Action<K> fn = null, Func<K, bool> fnPred = null)
     {
