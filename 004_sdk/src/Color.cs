@@ -69,7 +69,7 @@ namespace sdk
             {
                 foreach (int val in array)
                 {
-                    if (val < 0 && val > 255)
+                    if (val < 0 || val > 255)
                     {
                         throw new ArgumentOutOfRangeException(typeof(Color) + " : Argument out of [0, 255] Value");
                     }
@@ -82,7 +82,7 @@ namespace sdk
             {
                 foreach (int val in array)
                 {
-                    if (val < 0 && val > 255)
+                    if (val < 0 || val > 255)
                     {
                         throw new ArgumentOutOfRangeException(typeof(Color) + " : Argument out of [0, 255] Value");
                     }
