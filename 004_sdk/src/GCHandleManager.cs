@@ -57,7 +57,7 @@ namespace sdk
         public Int64 allocated_size(IntPtr ptr)
         {
             Int64 _out = 0;
-            if (!ptr.Equals(IntPtr.Zero))
+            if (!ptr.Equals(IntPtr.Zero) && _container != null)
             {
                 AllocationRecord rec;
 
@@ -76,7 +76,7 @@ namespace sdk
         {
             byte[] _out = null;
 
-            if (!ptr.Equals(IntPtr.Zero))
+            if (!ptr.Equals(IntPtr.Zero) && _container != null)
             {
 
                 AllocationRecord rec;
@@ -226,9 +226,9 @@ namespace sdk
         public Int64 size_of_allocation(ref IntPtr ptr)
         {
             Int64 size = -1;
-            AllocationRecord record;
+            AllocationRecord record = null;
 
-            bool r = safe_access_container_2(ptr, out record, _container.TryGetValue, true );
+            bool r = _container != null && safe_access_container_2(ptr, out record, _container.TryGetValue, true );
             if (r)
                 size = record._size;
 
@@ -241,9 +241,9 @@ namespace sdk
         public bool is_LOH(ref IntPtr ptr)
         {
             bool _out = false;
-            AllocationRecord record;
+            AllocationRecord record = null;
            
-            bool r = safe_access_container_2(ptr, out record, _container.TryGetValue, true);
+            bool r = _container != null && safe_access_container_2(ptr, out record, _container.TryGetValue, true);
             if (r)
                 _out = record._LOH;
          
@@ -257,8 +257,8 @@ namespace sdk
         public GCHandle handle_of_allocation(ref IntPtr ptr)
         {
             GCHandle handle = new GCHandle();
-            AllocationRecord record;
-            bool r = safe_access_container_2(ptr, out record, _container.TryGetValue, true );
+            AllocationRecord record = null;
+            bool r = _container != null && safe_access_container_2(ptr, out record, _container.TryGetValue, true );
 
             if (r)
             {
@@ -384,6 +384,11 @@ namespace sdk
 
         public void clear(bool wait )
         {
+            bool ownsLock = !_lock.IsWriteLockHeld;
+            if (ownsLock)
+                _lock.EnterWriteLock();
+            try
+            {
             if (_container != null)
             {
                 if (_container.Count > 0)
@@ -414,6 +419,12 @@ namespace sdk
                 // The container is set to null even when it was empty. After that,
                 // imp_force_free_allocation returns true for any valid pointer.
                 _container = null;
+            }
+            }
+            finally
+            {
+                if (ownsLock)
+                    _lock.ExitWriteLock();
             }
 
 
