@@ -180,9 +180,8 @@ namespace sdk {
                             secured = cursor;
                     }
 
-                    if (!secured.Equals(IntPtr.Zero)) {
-                        // A size of 0 still adds an entry, and a second zero-size request at the
-                        // same address would throw on the duplicate key.
+                    if (!secured.Equals(IntPtr.Zero) && 0 < size) {
+                        // A size of 0 adds no entry, since it occupies no space in the pool.
                         _pool_ptrs.Add(secured, size);
                     }
                 }
