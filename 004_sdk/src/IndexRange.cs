@@ -114,7 +114,7 @@ namespace sdk
         public bool intersects( IndexRange other )
         {
             if( other == null ) { return false; }
-            return this.contains( other._begin ) || this.contains( other._end );
+            return this.contains( other._begin ) || this.contains( other._end ) || other.contains( _begin );
         }
         public IndexRange join( IndexRange other )
         {
