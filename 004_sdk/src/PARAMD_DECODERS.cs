@@ -15,7 +15,7 @@ namespace sdk
         public System.IntPtr _lpCompData;
 
         /// unsigned int*
-        public uint _lpCompSize;
+        public System.IntPtr _lpCompSize;
 
         /// unsigned short
         public ushort _camId;
