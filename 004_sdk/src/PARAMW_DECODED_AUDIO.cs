@@ -28,6 +28,6 @@ namespace sdk
         public System.IntPtr _lpDecompData;
 
         /// PUINT->unsigned int*
-        public uint _lpDecompSize;
+        public System.IntPtr _lpDecompSize;
     }
 }
