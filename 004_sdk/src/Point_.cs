@@ -163,7 +163,7 @@ namespace sdk {
             if (arithmetic == null) {
                 throw new ArithmeticException();
             }
-            return new Point_<T>(arithmetic.Add(l.X, r.Width), arithmetic.Add(l.Y, r.Height));
+            return withValues(l, arithmetic.Add(l.X, r.Width), arithmetic.Add(l.Y, r.Height));
         }
         public static Point_<T> operator -(Point_<T> l, Size_<T> r) {
             if (l == null || r == null) {
@@ -173,7 +173,7 @@ namespace sdk {
             if (arithmetic == null) {
                 throw new ArithmeticException();
             }
-            return new Point_<T>(arithmetic.Subtract(l.X, r.Width), arithmetic.Subtract(l.Y, r.Height));
+            return withValues(l, arithmetic.Subtract(l.X, r.Width), arithmetic.Subtract(l.Y, r.Height));
         }
         public static Point_<T> operator *(Point_<T> l, Size_<T> r) {
             if (l == null || r == null) {
@@ -183,7 +183,7 @@ namespace sdk {
             if (arithmetic == null) {
                 throw new ArithmeticException();
             }
-            return new Point_<T>(arithmetic.Multiply(l.X, r.Width), arithmetic.Multiply(l.Y, r.Height));
+            return withValues(l, arithmetic.Multiply(l.X, r.Width), arithmetic.Multiply(l.Y, r.Height));
         }
         public static Point_<T> operator /(Point_<T> l, Size_<T> r) {
             if (l == null || r == null) {
@@ -193,7 +193,13 @@ namespace sdk {
             if (arithmetic == null) {
                 throw new ArithmeticException();
             }
-            return new Point_<T>(arithmetic.Divide(l.X, r.Width), arithmetic.Divide(l.Y, r.Height));
+            return withValues(l, arithmetic.Divide(l.X, r.Width), arithmetic.Divide(l.Y, r.Height));
+        }
+        // Copies l, keeping its runtime type, and sets the new coordinates.
+        private static Point_<T> withValues(Point_<T> l, T x, T y) {
+            Point_<T> result = (Point_<T>)l.MemberwiseClone();
+            result._pt = new POINT_<T>(x, y);
+            return result;
         }
         /// <summary>
         /// Scales both axes by the same value through the size overload, which also handles the
