@@ -390,6 +390,7 @@ namespace sdk
             _path = @"" + exe_path.Substring(0, exe_path.LastIndexOf(Path.DirectorySeparatorChar) + 1);
             _name = name ?? PROFILE_TXT;
             initializeCategories();
+            setMode(mode);
         }
         /// <summary>
         /// Each category registers under its own CATEGORY constant as the key. That key is what
