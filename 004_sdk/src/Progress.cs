@@ -91,9 +91,8 @@ namespace sdk
       /// </summary>
       public override bool Equals(object obj)
       {
-         // Uses reference equality, unlike the typed Equals that compares values, and unlike
-         // GetHashCode.
-         return base.Equals(obj);
+         // Compares values through the typed Equals, consistent with GetHashCode.
+         return Equals(obj as Progress);
       }
 
       /// <summary>
