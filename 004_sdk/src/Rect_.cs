@@ -101,6 +101,12 @@ public class Rect_<T> : IEquatable<Rect_<T>>
         // Stores the edges exactly as given, unlike set(), which swaps them into order.
         _rect = new RECT_<T>(l, t, r, b);
     }
+    //! 同じ型で矩形体2を作る
+    private Rect_<T> createLike(T l, T t, T r, T b) {
+        Rect_<T> rc = (Rect_<T>)MemberwiseClone();
+        rc._rect = new RECT_<T>(l, t, r, b);
+        return rc;
+    }
 
     //! 値設定
     public void set(T l, T t, T r, T b) {
@@ -174,7 +180,7 @@ public class Rect_<T> : IEquatable<Rect_<T>>
         return r._rect;
     }
     public static implicit operator Rect_<T>(RECT_<T> p) {
-        return new Rect_<T>(p);
+        return new Rect_<T>(p._l, p._t, p._r, p._b);
     }
 
     public bool IsEmpty { get { return isEmpty(); } }
@@ -261,7 +267,7 @@ public class Rect_<T> : IEquatable<Rect_<T>>
             throw new ArithmeticException();
         }
         // Left and top stay fixed, and only right and bottom move by the size.
-        return new Rect_<T>(l.Left, l.Top, pArithmetic.Add(l.Right, r.Width), pArithmetic.Add(l.Bottom, r.Height));
+        return l.createLike(l.Left, l.Top, pArithmetic.Add(l.Right, r.Width), pArithmetic.Add(l.Bottom, r.Height));
     }
 	//! −
     public static Rect_<T> operator - (Rect_<T> l, Size_<T> r) {
@@ -272,7 +278,7 @@ public class Rect_<T> : IEquatable<Rect_<T>>
         if(pArithmetic == null) {
             throw new ArithmeticException();
         }
-        return new Rect_<T>(l.Left, l.Top, pArithmetic.Subtract(l.Right, r.Width), pArithmetic.Subtract(l.Bottom, r.Height));
+        return l.createLike(l.Left, l.Top, pArithmetic.Subtract(l.Right, r.Width), pArithmetic.Subtract(l.Bottom, r.Height));
     }
 	//! *
     public static Rect_<T> operator * (Rect_<T> l, Size_<T> r) {
@@ -285,7 +291,7 @@ public class Rect_<T> : IEquatable<Rect_<T>>
         }
         // Scales every edge, including left and top, so the rectangle moves as well as grows:
         // (2,3,4,5)*2 is (4,6,8,10).
-        return new Rect_<T>(pArithmetic.Multiply(l.Left, r.Width), pArithmetic.Multiply(l.Top, r.Height),
+        return l.createLike(pArithmetic.Multiply(l.Left, r.Width), pArithmetic.Multiply(l.Top, r.Height),
                         pArithmetic.Multiply(l.Right, r.Width), pArithmetic.Multiply(l.Bottom, r.Height));
     }
 	//! /
@@ -299,7 +305,7 @@ public class Rect_<T> : IEquatable<Rect_<T>>
         }
         // Applies the Divide of the supplied arithmetic to each edge; any rounding follows that
         // implementation.
-        return new Rect_<T>(pArithmetic.Divide(l.Left, r.Width), pArithmetic.Divide(l.Top, r.Height),
+        return l.createLike(pArithmetic.Divide(l.Left, r.Width), pArithmetic.Divide(l.Top, r.Height),
                         pArithmetic.Divide(l.Right, r.Width), pArithmetic.Divide(l.Bottom, r.Height));
     }
 	//! 倍率、割増
@@ -377,7 +383,9 @@ public class Rect_<T> : IEquatable<Rect_<T>>
 	        // 左上, 右上, 右下,　左下
             isIntersect = pointInRect(r.LeftTop) || pointInRect(r.RightTop) || pointInRect(r.RightBottom) || pointInRect(r.LeftBottom) ||
                             // 左上, 右上, 右下,　左下
-                            r.pointInRect(LeftTop) || r.pointInRect(RightTop) || r.pointInRect(RightBottom) || r.pointInRect(LeftBottom);
+                            r.pointInRect(LeftTop) || r.pointInRect(RightTop) || r.pointInRect(RightBottom) || r.pointInRect(LeftBottom) ||
+                            (GetArithmetic().GreaterThan(r.Right, Left) && GetArithmetic().GreaterThan(Right, r.Left) &&
+                             GetArithmetic().GreaterThan(r.Bottom, Top) && GetArithmetic().GreaterThan(Bottom, r.Top));
 	    }
     	return isIntersect;
 	}
@@ -403,7 +411,7 @@ public class Rect_<T> : IEquatable<Rect_<T>>
 			T r = (T)MinMax.min<T>(Right, rect.Right);
 			T b = (T)MinMax.min<T>(Bottom, rect.Bottom);
 
-			rc = new Rect_<T>(l, t, r, b);
+			rc = createLike(l, t, r, b);
 		}
 		return rc;
 	}
