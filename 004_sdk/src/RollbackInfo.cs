@@ -34,7 +34,8 @@ namespace sdk
 
         public override bool Equals(object obj)
         {
-            return this.Equals((CameraSpot)(RollbackInfo)obj);
+            var cs = obj as CameraSpot;
+            return !ReferenceEquals(cs, null) && this.Equals(cs);
         }
 
         #region Cast
