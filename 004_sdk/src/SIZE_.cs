@@ -158,6 +158,13 @@ where T : struct
         return null;
     }
 
+    private static Size_<T> WithSize(Size_<T> src, T x, T y)
+    {
+        var s = (Size_<T>)src.MemberwiseClone();
+        s._sz = new SIZE_<T>(x, y);
+        return s;
+    }
+
     public static Size_<T> operator +(Size_<T> l, Size_<T> r)
     {
         if ((object)l == null || (object)r == null) {
@@ -168,7 +175,7 @@ where T : struct
         if (null == arithmetic) {
             throw new ArithmeticException();
         }
-        return new Size_<T>(
+        return WithSize(l,
             arithmetic.Add(l.Width, r.Width),
             arithmetic.Add(l.Height, r.Height)
         );
@@ -182,7 +189,7 @@ where T : struct
         if (null == arithmetic) {
             throw new ArithmeticException();
         }
-        return new Size_<T>(
+        return WithSize(l,
             arithmetic.Subtract(l.Width, r.Width),
             arithmetic.Subtract(l.Height, r.Height)
         );
@@ -196,7 +203,7 @@ where T : struct
         if (null == arithmetic) {
             throw new ArithmeticException();
         }
-        return new Size_<T>(
+        return WithSize(l,
             arithmetic.Multiply(l.Width, r.Width),
             arithmetic.Multiply(l.Height, r.Height)
         );
@@ -210,7 +217,7 @@ where T : struct
         if (null == arithmetic) {
             throw new ArithmeticException();
         }
-        return new Size_<T>(
+        return WithSize(l,
             arithmetic.Divide(l.Width, r.Width),
             arithmetic.Divide(l.Height, r.Height)
         );
