@@ -218,6 +218,7 @@ namespace tests
 				Assert.True(clip.setSelected(new ChannelSet(clip.Cameras)) && clip.first());
 				Assert.Equal(new[] { "begin FIRST", "frame 0:0", "frame 1:0", "end FIRST" }, rec.Until("end FIRST"));
 				step(() => clip.next(), "begin NEXT", "frame 0:1", "frame 1:1", "end NEXT");
+				var buffered = rec.Loaded.CameraSpot;
 				step(() => clip.next(), "begin NEXT", "frame 0:2", "frame 1:2", "end NEXT");
 				step(() => clip.prev(), "begin PREV", "frame 0:0 hidden", "frame 0:1", "frame 1:0 hidden", "frame 1:1", "end PREV");
 				Assert.True(clip.last());
@@ -227,6 +228,11 @@ namespace tests
 				step(() => clip.prev(), "begin PREV", "frame 0:2", "frame 1:2", "end PREV");
 				Assert.True(clip.play());
 				Assert.Equal(new[] { "begin PLAY", "speed 1", "frame 0:3", "frame 1:3", "end of play", "speed 0", "end PLAY" }, rec.Until("end PLAY"));
+				// ClipBufferController's FnPause hands the last buffered frame's spot: play goes on after it
+				Assert.True(clip.pause(new RollbackInfo(buffered), true));
+				Assert.Equal(new[] { "begin PAUSE", "end PAUSE" }, rec.Until("end PAUSE"));
+				Assert.True(clip.play());
+				Assert.Equal(new[] { "begin PLAY", "speed 1", "frame 0:2", "frame 1:2", "frame 0:3", "frame 1:3", "end of play", "speed 0", "end PLAY" }, rec.Until("end PLAY"));
 			}
 			finally
 			{

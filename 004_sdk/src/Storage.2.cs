@@ -383,7 +383,7 @@ namespace sdk {
             bool ret = false;
             if (HasValidHandle) {
                 TEXTIN_QUERY_CONDITION cond = (opt != null ? (TEXTIN_QUERY_CONDITION)opt : TEXTIN_QUERY_CONDITION.create());
-                ret = storage_queryTextIn(_handle, ref cond, opt.Next);
+                ret = storage_queryTextIn(_handle, ref cond, (opt != null ? opt.Next : false));
             }
             return ret;
         }
@@ -429,7 +429,7 @@ namespace sdk {
 
         public bool setCameraListV2(ChannelSet chs, RollbackInfo rbi, bool reload, bool locked = false) {
             return dj.access(
-                setCameraListExV2,
+                setCameraListV2,
                 chs,
                 rbi,
                 reload,
@@ -757,13 +757,13 @@ namespace sdk {
         public bool queryEventEx(EventQueryOption opt) {
             bool ret = false;
             if (HasValidHandle) {
-                bool nextFlag = opt.Next;
+                bool nextFlag = (opt != null ? opt.Next : false);
                 IntPtr staticInfo = IntPtr.Zero;
 
                 // The number of selected channels decides how much unmanaged memory the native
                 // condition needs; both sizes come from the option itself.
-                int selectedLength = opt.calcRequiredChannelLengthForConversion();
-                int requiredBytes = opt.calcRequiredAllocSizeForConversion(selectedLength);
+                int selectedLength = (opt != null) ? opt.calcRequiredChannelLengthForConversion() : 0;
+                int requiredBytes = (opt != null) ? opt.calcRequiredAllocSizeForConversion(selectedLength) : 0;
                 // When no bytes are required, no query is sent and the method returns false.
                 if (requiredBytes > 0) {
                     staticInfo = Marshal.AllocHGlobal(requiredBytes);
@@ -792,7 +792,7 @@ namespace sdk {
             bool ret = false;
             if (HasValidHandle) {
                 TEXTIN_QUERY_CONDITION_EX param = (opt != null) ? (TEXTIN_QUERY_CONDITION_EX)opt : TEXTIN_QUERY_CONDITION_EX.create();
-                ret = storage_queryTextInEx(_handle, ref param, opt.Next);
+                ret = storage_queryTextInEx(_handle, ref param, (opt != null ? opt.Next : false));
             }
             return ret;
         }
@@ -824,7 +824,7 @@ namespace sdk {
             // storage_stop is not checked.
             bool ret = HasValidHandle;
             if (ret) {
-                ROLLBACK_INFO param = ROLLBACK_INFO.create();
+                ROLLBACK_INFO param = (rbi != null) ? (ROLLBACK_INFO)rbi : ROLLBACK_INFO.create();
                 storage_stop(_handle, ref param);
             }
             return ret;
