@@ -74,7 +74,7 @@ namespace sdk
                 storage_register_callback(_handle, 14, _onReceivedTextIn);
                 storage_register_callback(_handle, 15, _onReceivedGPSList);
                 storage_register_callback(_handle, 16, _onReceivedGPS);
-                storage_register_callback(_handle, 65, _onFrameLoaded);
+                storage_register_callback(_handle, 17, _onFrameLoaded);
                 storage_register_callback(_handle, 18, _onNoFrameLoaded);
                 storage_register_callback(_handle, 19, _onEndOfPlay);
                 storage_register_callback(_handle, 20, _onPlaySpeedChanged);
@@ -229,9 +229,12 @@ namespace sdk
         public static void OnOpened(int handle, UIntPtr wparam, IntPtr lparam)
         {
             HashSet<IStorageListener> listeners = Singleton<StorageListeners>.get().listeners(handle);
-            foreach (IStorageListener listener in listeners)
+            if (listeners != null)
             {
-                listener.onStorageOpened();
+                foreach (IStorageListener listener in listeners)
+                {
+                    listener.onStorageOpened();
+                }
             }
         }
 
@@ -254,10 +257,13 @@ namespace sdk
         public static void OnRecordedDateLoaded(int handle, UIntPtr wparam, IntPtr lparam)
         {
             HashSet<IStorageListener> listeners = Singleton<StorageListeners>.get().listeners(handle);
-            List<Time> dates = (List<Time>)PARAM_DATELIST.from(lparam);
-            foreach (IStorageListener listener in listeners)
+            if (listeners != null)
             {
-                listener.onStorageRecordedDateLoaded(dates);
+                List<Time> dates = (List<Time>)PARAM_DATELIST.from(lparam);
+                foreach (IStorageListener listener in listeners)
+                {
+                    listener.onStorageRecordedDateLoaded(dates);
+                }
             }
         }
 
@@ -449,9 +455,12 @@ namespace sdk
         public static void OnEndOfPlay(int handle, UIntPtr wparam, IntPtr lparam)
         {
             HashSet<IStorageListener> listeners = Singleton<StorageListeners>.get().listeners(handle);
-            foreach (IStorageListener listener in listeners)
+            if (listeners != null)
             {
-                listener.onStorageEndOfPlay();
+                foreach (IStorageListener listener in listeners)
+                {
+                    listener.onStorageEndOfPlay();
+                }
             }
         }
 
@@ -766,9 +775,12 @@ namespace sdk
         public static void OnEventLogExLoaded(int handle, UIntPtr wparam, IntPtr lparam)
         {
             HashSet<IStorageListener> listeners = Singleton<StorageListeners>.get().listeners(handle);
-            foreach (IStorageListener listener in listeners)
+            if (listeners != null)
             {
-                listener.onStorageEventLogExLoaded();
+                foreach (IStorageListener listener in listeners)
+                {
+                    listener.onStorageEventLogExLoaded();
+                }
             }
         }
 
@@ -787,9 +799,12 @@ namespace sdk
         public static void OnTextInExLoaded(int handle, UIntPtr wparam, IntPtr lparam)
         {
             HashSet<IStorageListener> listeners = Singleton<StorageListeners>.get().listeners(handle);
-            foreach (IStorageListener listener in listeners)
+            if (listeners != null)
             {
-                listener.onStorageTextInExLoaded();
+                foreach (IStorageListener listener in listeners)
+                {
+                    listener.onStorageTextInExLoaded();
+                }
             }
         }
 
@@ -831,9 +846,12 @@ namespace sdk
             // 64-bit process if the value exceeds the int range. The cast to PLAY_ERROR accepts
             // numbers that have no named member.
             int error = lparam.ToInt32();/* PLAY_ERROR */
-            foreach (IStorageListener listener in listeners)
+            if (listeners != null)
             {
-                listener.onStorageReceivedPlayerError((PLAY_ERROR)error);
+                foreach (IStorageListener listener in listeners)
+                {
+                    listener.onStorageReceivedPlayerError((PLAY_ERROR)error);
+                }
             }
         }
 
@@ -844,6 +862,10 @@ namespace sdk
         public static void OnRequiredRollbackInfo(int handle, UIntPtr wparam, [In] [Out] IntPtr lparam)
         {
             HashSet<IStorageListener> listeners = Singleton<StorageListeners>.get().listeners(handle);
+            if (listeners == null)
+            {
+                return;
+            }
             foreach (IStorageListener listener in listeners)
             {
                 // Each listener gets a fresh RollbackInfo, so one listener never sees values

@@ -47,7 +47,7 @@
  *   text-in: 14 per match (PARAMS_TEXTIN) then 13 (PARAMS_TEXTINLIST); Ex query: 43 per match, 42
  *   GPS: 16 per match (PARAMS_GPSDATA) then 15 (PARAMS_GPSDATALIST). Queries give 32 matches a call;
  *     next=true goes on after the last one given.
- *   65 FRAME (player frame; _data = raw pixels), 57 PARAM_BINARY_FRAME instead when serialized frames
+ *   17 FRAME (player frame; _data = raw pixels), 57 PARAM_BINARY_FRAME instead when serialized frames
  *     are on (buffer = a "FRM " payload: 28-byte header + pixels), 18 no frame, 19 end of play,
  *   20 speed in lParam (1 while playing, 0 when stopped), 44/45 command begun/ended (wParam = command;
  *     NEXT_FRM, PREV_FRM, FIRST_FRM, LAST_FRM are reported as NEXT, PREV, FIRST, LAST),
@@ -1353,7 +1353,7 @@ static void frm_payload(const SRC *src, const FRM *f, BUF *b)
 	bput(b, d, f->size);
 	free(d);
 }
-/* one player frame: FRAME on 65, or the serialized frame on 57 */
+/* one player frame: FRAME on 17, or the serialized frame on 57 */
 static void deliver(INST *s, const SRC *src, int i, int display)
 {
 	const FRM *f = &src->fr[i];
@@ -1368,7 +1368,7 @@ static void deliver(INST *s, const SRC *src, int i, int display)
 	FRAME fr;
 	uint8_t *d = frm_data(src, f);
 	make_frame(src, f, d, display, &fr);
-	fire(s, 65, 0, &fr);
+	fire(s, 17, 0, &fr);
 	free(d);
 }
 
