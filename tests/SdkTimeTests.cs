@@ -14,6 +14,7 @@ namespace tests
 			Assert.Equal((2024, 5, 10, 8, 30, 15), (begin.Year, begin.Month, begin.Day, begin.Hour, begin.Minute, begin.Second));
 			var end = new Time(new System.DateTime(2024, 5, 10, 9, 0, 0));
 			Assert.True(begin < end);
+			Assert.Contains(new Time(2024, 5, 10, 8, 30, 15), new System.Collections.Generic.HashSet<Time> { begin });
 
 			var scope = new Scope(new Spot(1, begin, 10), new Spot(1, end, 20));
 			Assert.True(scope.contains(new Spot(1, new Time(2024, 5, 10, 8, 45, 0), 15)));

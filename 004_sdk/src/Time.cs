@@ -362,7 +362,7 @@ namespace sdk
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return ((ulong)_time).GetHashCode();
 		}
 
 
