@@ -584,9 +584,10 @@ setStreamSet (ChannelStreamSet css, ChannelStreamSet kcss)
     if (IsReady) {
 
       byte [] css_bytes = css;
+      byte [] kcss_bytes = kcss;
 
-      rc = watch_setStreamSet(_handle, _channel,
-        css_bytes, css_bytes != null ? css_bytes.Length : 0);
+      rc = watch_setKeyFrameStreamSet(_handle, _channel,
+        css_bytes, kcss_bytes, css_bytes != null ? css_bytes.Length : 0);
     }
   }
 
