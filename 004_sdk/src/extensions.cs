@@ -190,27 +190,23 @@ public static class InterlockedExtension
 
     public static uint exchange(this ref uint target, uint value)
     {
-        // The exchange runs on a local boxed copy, so target itself is not written.
-        object boxed = target;
-        return (uint)System.Threading.Interlocked.Exchange(ref boxed, (Object)value.toInt32(false));
+        // The exchange runs atomically on target itself.
+        return System.Threading.Interlocked.Exchange(ref target, value);
     }
 
     public static ulong exchange(this ref ulong target, ulong value)
     {
-        object boxed = target;
-        return (ulong)System.Threading.Interlocked.Exchange(ref boxed, (Object)value.toInt64(false));
+        return System.Threading.Interlocked.Exchange(ref target, value);
     }
 
     public static uint exchange(this ref uint target, uint value, uint comparand)
     {
-        object boxed = target;
-        return (uint)System.Threading.Interlocked.CompareExchange(ref boxed, (Object)value.toInt32(false), (Object)comparand);
+        return System.Threading.Interlocked.CompareExchange(ref target, value, comparand);
     }
 
     public static ulong exchange(this ref ulong target, ulong value, ulong comparand)
     {
-        object boxed = target;
-        return (ulong)System.Threading.Interlocked.CompareExchange(ref boxed, (Object)value.toInt64(false), (Object)comparand);
+        return System.Threading.Interlocked.CompareExchange(ref target, value, comparand);
     }
 
     public static uint read(this ref uint target)
@@ -236,7 +232,7 @@ public static class Reference
 
     public static T swap<T>(ref T lhs, T rhs) where T : class
     {
-        return Interlocked.Exchange(ref rhs, Interlocked.Exchange(ref lhs, rhs))!;
+        return Interlocked.Exchange(ref lhs, rhs)!;
     }
 }
 #endregion
