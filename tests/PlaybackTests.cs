@@ -50,6 +50,32 @@ namespace tests
 		}
 
 		[Fact]
+		public void AFrameRefusedByAFullArrivalQueueLeavesItsCameraFree()
+		{
+			var m = new FrameQueueMap(1);                      // one frame a camera, 64 entries in all
+			m.setChannelStreamSet(new ChannelStreamSet(new ChannelSet { 0 }));
+			for (int i = 0; i < 64; i++) m.push(FrameElement.Invalid);
+			Assert.False(m.push(Frame(0, 0, LiveFrameType.KEY)));
+			while (m.count() > 0) m.pop();
+			var b = Frame(0, 1, LiveFrameType.KEY);
+			Assert.True(m.push(b));
+			Assert.Same(b, m.pop());
+			Assert.Null(m.pop());
+		}
+
+		[Fact]
+		public void DecodedFramesAreFoundByTheirTickWhenSixteenAreOutstanding()
+		{
+			// the Actuator's decode-order records: a frame in, its decoded DTS picks it out
+			var m = new ChannelFrameMap();
+			var frames = new FrameElement[17];
+			for (uint t = 0; t < 17; t++) Assert.True(m.pushFrame(frames[t] = Frame(0, t, P)));
+			Assert.Same(frames[16], m.popFrame(0, 16));
+			Assert.Null(m.popFrame(0, 0));                     // the oldest made room
+			Assert.Same(frames[1], m.popFrame(0, 1));
+		}
+
+		[Fact]
 		public void BufferControllerDiscardsReloadedFramesUpToTheResumeSpot()
 		{
 			var cbc = new ClipBufferController() { Enabled = true };
@@ -192,6 +218,7 @@ namespace tests
 				Assert.True(clip.setSelected(new ChannelSet(clip.Cameras)) && clip.first());
 				Assert.Equal(new[] { "begin FIRST", "frame 0:0", "frame 1:0", "end FIRST" }, rec.Until("end FIRST"));
 				step(() => clip.next(), "begin NEXT", "frame 0:1", "frame 1:1", "end NEXT");
+				var buffered = rec.Loaded.CameraSpot;
 				step(() => clip.next(), "begin NEXT", "frame 0:2", "frame 1:2", "end NEXT");
 				step(() => clip.prev(), "begin PREV", "frame 0:0 hidden", "frame 0:1", "frame 1:0 hidden", "frame 1:1", "end PREV");
 				Assert.True(clip.last());
@@ -201,6 +228,11 @@ namespace tests
 				step(() => clip.prev(), "begin PREV", "frame 0:2", "frame 1:2", "end PREV");
 				Assert.True(clip.play());
 				Assert.Equal(new[] { "begin PLAY", "speed 1", "frame 0:3", "frame 1:3", "end of play", "speed 0", "end PLAY" }, rec.Until("end PLAY"));
+				// ClipBufferController's FnPause hands the last buffered frame's spot: play goes on after it
+				Assert.True(clip.pause(new RollbackInfo(buffered), true));
+				Assert.Equal(new[] { "begin PAUSE", "end PAUSE" }, rec.Until("end PAUSE"));
+				Assert.True(clip.play());
+				Assert.Equal(new[] { "begin PLAY", "speed 1", "frame 0:2", "frame 1:2", "frame 0:3", "frame 1:3", "end of play", "speed 0", "end PLAY" }, rec.Until("end PLAY"));
 			}
 			finally
 			{
