@@ -12,7 +12,7 @@ namespace tests
 {
 	/// <summary>
 	/// ClipCopier copies the open clip to new protected clip files through the storage
-	/// stand-in (jobs 17, 19), driven as ClipCopyWindow drives it (CopyWindow).
+	/// stand-in, driven as ClipCopyWindow drives it (CopyWindow).
 	/// </summary>
 	[Collection("DataContext")]
 	public class ClipCopyTests

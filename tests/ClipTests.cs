@@ -166,7 +166,7 @@ namespace tests
 		}
 	}
 
-	/// <summary>Open, index and close a clip through the storage stand-in, and an expired clip refused (jobs 2, 3, 5, 22).</summary>
+	/// <summary>Open, index and close a clip through the storage stand-in, and an expired clip refused.</summary>
 	[Collection("DataContext")]
 	public class ClipTests
 	{

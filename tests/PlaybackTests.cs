@@ -1,4 +1,4 @@
-// The player's parts that run without a WPF object (jobs 6, 9, 10, 16): the frame queues, the
+// The player's parts that run without a WPF object: the frame queues, the
 // buffer controller's resume rule, a fisheye frame dewarped while paused, OSD anchors, screen layouts,
 // and the playback commands through the storage stand-in. The panes, the painter and ClipPlayer
 // need a ScreenPane (an Image): the tests make their calls in their order, the rest is read.

@@ -11,7 +11,7 @@ namespace tests
 {
 	/// <summary>
 	/// Objects and masks in PrivacyContext, their range operations, and their metadata
-	/// written by MetaDataWriter and parsed back by MetaDataReader (jobs 4, 11, 13).
+	/// written by MetaDataWriter and parsed back by MetaDataReader.
 	/// </summary>
 	[Collection("DataContext")]
 	public class PrivacyTests

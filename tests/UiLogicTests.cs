@@ -1,6 +1,6 @@
 // The rules under the windows that run without WPF: the new clip's password rule
 // (ClipCopyWindow.startClipCopy), the camera tree's check and limit rules and the range widgets'
-// clamping (ClipCopyWindow's copy and save-as-video options; jobs 17, 18).
+// clamping (ClipCopyWindow's copy and save-as-video options).
 using System.Linq;
 using solnevo;
 using Xunit;

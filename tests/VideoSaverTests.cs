@@ -11,7 +11,7 @@ using Xunit;
 namespace tests
 {
 	/// <summary>
-	/// A clip saved as a video file by VideoSaver (jobs 18, 19), with the storage stand-in
+	/// A clip saved as a video file by VideoSaver, with the storage stand-in
 	/// playing the clip and the core stand-in writing its container (top of stubs/native/core.c).
 	/// </summary>
 	[Collection("DataContext")]
