@@ -163,7 +163,6 @@ namespace solnevo
                 public const int IN_PROGRESS = 1;
                 public const int DONE = 2;
             }
-            LockableAccess<SRWLockable, ReaderWriterLockSlim, ScopedSRWLock, SRWGuardFactory> _la => dj; // the SRWLockable's access under the name used here
             Dictionary<int, TaskResult> _indexResultMap;//object index to task result map
             int _camera = CAMERA.INVALID;
             int _status = STATUS.INVALID;

@@ -40,9 +40,8 @@ namespace solnevo
 		public struct Status { public const int ACTIVE = STATUS.RUNNING, PAUSED = STATUS.PAUSED, CANCEL_REQUESTED = STATUS.CANCEL_REQUESTED; }
 		protected enum _Status { STARTING = STATUS.START_REQUESTED, RUNNING = STATUS.RUNNING, CANCELING = STATUS.CANCEL_REQUESTED, PAUSED = STATUS.PAUSED, RESUMING = STATUS.RESUME_REQUESTED, CANCELED = STATUS.CANCELED }
 		protected BackgroundWorker _worker;
-		// the lock and the access through it under the names used here (SRWLockable's dh and dj)
-		protected ReaderWriterLockSlim _lock { get => dh; set { dh = value; dj = new LockableAccess<SRWLockable, ReaderWriterLockSlim, ScopedSRWLock, SRWGuardFactory>(this, value); } }
-		protected LockableAccess<SRWLockable, ReaderWriterLockSlim, ScopedSRWLock, SRWGuardFactory> _la => dj;
+		// setting the lock also rebuilds SRWLockable's _la on it
+		protected new ReaderWriterLockSlim _lock { get => base._lock; set { base._lock = value; _la = new LockableAccess<SRWLockable, ReaderWriterLockSlim, ScopedSRWLock, SRWGuardFactory>(this, value); } }
 
 		public Worker(Action doFunc = null, Action onDone = null, bool manualStart = false)
 		{

@@ -645,31 +645,31 @@ namespace sdk
         where F: GuardFactoryBase<L,G>, new() // reference type with default constructor
     {
         /// <summary>
-        /// dh is created once here and shared with dj below. The Lock property returns that same
-        /// object, so code that locks Lock directly contends with every dj.access call on this
+        /// _lock is created once here and shared with _la below. The Lock property returns that same
+        /// object, so code that locks Lock directly contends with every _la.access call on this
         /// instance.
         /// </summary>
-        protected L dh;   // Data Holder
-        protected LockableAccess<T, L, G, F> dj;   // Data Junction
+        protected L _lock;
+        protected LockableAccess<T, L, G, F> _la;
 
         public Lockable()
         {
-            // This must be assigned before dj is built, or dj would be handed a null lock.
-            dh = new L();
+            // This must be assigned before _la is built, or _la would be handed a null lock.
+            _lock = new L();
             // The constraint on T makes T this class or a subclass, so "this as T" normally gives
             // this object. It gives null only if a subclass names another Lockable type as T.
-            dj = new LockableAccess<T, L, G, F>(this as T, dh);
+            _la = new LockableAccess<T, L, G, F>(this as T, _lock);
         }
 
         /// <summary>
-        /// Exposing the raw lock lets callers take it across several dj.access calls with locked
+        /// Exposing the raw lock lets callers take it across several _la.access calls with locked
         /// false, making a sequence atomic.
         /// </summary>
         public L Lock
         {
             get
             {
-                return dh;
+                return _lock;
             }
         }
     }
