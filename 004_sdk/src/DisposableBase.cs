@@ -4,7 +4,7 @@ using System.Threading;
 namespace sdk {
 /// <summary>
 /// Dispose pattern plus the reader/writer lock of the object (Lock) and the access wrapper bound
-/// to it (dj; also reached as _la and _lockableAccess), like SRWLockable. Both are made on first
+/// to it (_la, also reached as _lockableAccess), like SRWLockable. Both are made on first
 /// use, so the many short-lived scoped guards deriving from here pay nothing for them. The lock
 /// allows recursion: locked wrappers may call members that take Lock again.
 /// </summary>
@@ -43,7 +43,6 @@ public class DisposableBase : IDisposable {
     protected LockableAccess<DisposableBase, ReaderWriterLockSlim, ScopedSRWLock, SRWGuardFactory> _lockableAccess {
         get { return LazyInitializer.EnsureInitialized(ref _access, () => new LockableAccess<DisposableBase, ReaderWriterLockSlim, ScopedSRWLock, SRWGuardFactory>(this, Lock)); }
     }
-    protected LockableAccess<DisposableBase, ReaderWriterLockSlim, ScopedSRWLock, SRWGuardFactory> dj { get { return _lockableAccess; } }
     protected LockableAccess<DisposableBase, ReaderWriterLockSlim, ScopedSRWLock, SRWGuardFactory> _la { get { return _lockableAccess; } }
 
     /// <summary>

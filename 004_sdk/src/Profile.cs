@@ -79,7 +79,7 @@ namespace sdk
             }
             public int level(bool locked)
             {
-                return dj.access<int>(level, locked);
+                return _la.access<int>(level, locked);
             }
             public int setLevel(int level)
             {
@@ -88,10 +88,10 @@ namespace sdk
             }
             public int setLevel(int level, bool locked)
             {
-                return dj.access<int, int>(true, setLevel, level, locked);
+                return _la.access<int, int>(true, setLevel, level, locked);
             }
             public int mode() { return _mode; }
-            public int mode(bool locked) { return dj.access<int>(mode, locked); }
+            public int mode(bool locked) { return _la.access<int>(mode, locked); }
             public void setMode(int mode)
             {
                 // Exchange returns the previous mode, so the writer destination is reassigned only
@@ -104,17 +104,17 @@ namespace sdk
             }
             public void setMode(int mode, bool locked = false)
             {
-                dj.access<int>(true, setMode, mode, locked);
+                _la.access<int>(true, setMode, mode, locked);
             }
             public string filePath() { return _writer.FilePath; }
             public string filePath(bool locked)
             {
-                return dj.access<string>(filePath, locked);
+                return _la.access<string>(filePath, locked);
             }
             public void setFilePath(string path) { _writer.FilePath = path; }
             public void setFilePath(string path, bool locked)
             {
-                dj.access<string>(true, setFilePath, path, locked);
+                _la.access<string>(true, setFilePath, path, locked);
             }
             public bool write(int level, string content)
             {
@@ -135,7 +135,7 @@ namespace sdk
             }
             public bool write(int level, StringBuilder sb, bool locked)
             {
-                return dj.access<int, StringBuilder, bool>(true, write, level, sb, locked);
+                return _la.access<int, StringBuilder, bool>(true, write, level, sb, locked);
             }
             public int ID
             {

@@ -24,12 +24,12 @@ namespace sdk {
             return ret; 
         }
         /// <summary>
-        /// Runs finalize() through dj.access, either under the shared lock or directly as the
+        /// Runs finalize() through _la.access, either under the shared lock or directly as the
         /// locked flag selects; the "true" passed first is the value handed back on the default
         /// path.
         /// </summary>
         public void finalize(bool locked = false) {
-            dj.access(
+            _la.access(
                 true,
                 finalize,
                 locked);
@@ -46,7 +46,7 @@ namespace sdk {
             }
         }
         public int getLastError(bool locked = false) {
-            return dj.access(
+            return _la.access(
                 default(int),
                 getLastError,
                 locked
@@ -65,7 +65,7 @@ namespace sdk {
             return ret;
         }
         public void startup(bool locked = false) {
-            dj.access(
+            _la.access(
                 startup,
                 locked
             );
@@ -75,7 +75,7 @@ namespace sdk {
                 storage_startup(_handle);
         }
         public void cleanup(bool locked = false) {
-            dj.access(
+            _la.access(
                 cleanup,
                 locked
             );
@@ -86,7 +86,7 @@ namespace sdk {
             }
         }
         public bool connect(string deviceName, bool locked = false) {
-            return dj.access<string, bool>(
+            return _la.access<string, bool>(
                 true,
                 connect,
                 deviceName,
@@ -109,7 +109,7 @@ namespace sdk {
         }
 
         public bool disconnect(bool locked = false) {
-            return dj.access<bool>(
+            return _la.access<bool>(
                 true,
                 disconnect,
                 locked);        
@@ -127,7 +127,7 @@ namespace sdk {
         }
 
         public bool isConnected(bool locked = false) {
-            return dj.access(
+            return _la.access(
                 isConnected,
                 locked);        
         }
@@ -140,7 +140,7 @@ namespace sdk {
         }
 
         public bool open(string filePath, bool locked = false) {
-            return dj.access<string, bool>(
+            return _la.access<string, bool>(
                 true,
                 open,
                 filePath,
@@ -161,7 +161,7 @@ namespace sdk {
             return ret;
         }
         public bool close(bool locked = false) {
-            return dj.access<bool>(
+            return _la.access<bool>(
                 true,
                 close,
                 locked
@@ -180,7 +180,7 @@ namespace sdk {
         }
 
         public bool isOpened(bool locked = false) {
-            return dj.access(
+            return _la.access(
                 isOpened,
                 locked
             );
@@ -195,7 +195,7 @@ namespace sdk {
 
 
         public bool checkClipPassword(string password, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 checkClipPassword,
                 password,
                 locked);        
@@ -209,7 +209,7 @@ namespace sdk {
         }
 
         public STORAGE_GENERATION getGeneration(bool locked = false) {
-            return dj.access(
+            return _la.access(
                 STORAGE_GENERATION.create(),
                 getGeneration,
                 locked
@@ -229,7 +229,7 @@ namespace sdk {
         }
 
         public bool loadRecDates(bool locked = false) {
-            return dj.access(
+            return _la.access(
                 loadRecDates,
                 locked);               
         }
@@ -244,7 +244,7 @@ namespace sdk {
         }
 
         public bool loadRecHours(Scope scope, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 loadRecHours,
                 scope,
                 locked
@@ -265,7 +265,7 @@ namespace sdk {
 
 
         public bool loadRecTimes(RECORD_TIME_RESOLUTION rts, TRACKER_DIRECTION dir, Scope scope, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 loadRecTimes,
                 rts,
                 dir,
@@ -282,7 +282,7 @@ namespace sdk {
         }
 
         public bool loadClipDataScope(bool locked = false) {
-            return dj.access(
+            return _la.access(
                 loadClipDataScope,
                 locked);
         }
@@ -295,7 +295,7 @@ namespace sdk {
         }
 
         public bool loadScopeList(Time begin, Time end, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 loadScopeList,
                 begin,
                 end,
@@ -311,7 +311,7 @@ namespace sdk {
 
 
         public bool loadScopeList(ChannelSet chs, Time begin, Time end, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 loadScopeList,
                 chs,
                 begin,
@@ -330,7 +330,7 @@ namespace sdk {
             return ret;
         }
         public bool loadSpotList(Time time, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 loadSpotList,
                 time,
                 locked);
@@ -343,7 +343,7 @@ namespace sdk {
             return ret;
         }
         public bool loadEventImage(int selectedIndex, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 loadEventImage,
                 selectedIndex,
                 locked);        
@@ -357,7 +357,7 @@ namespace sdk {
         }
 
         public bool queryEvent(EventQueryOption opt, bool locked = false){
-            return dj.access(
+            return _la.access(
                 queryEvent,
                 opt,
                 locked);        
@@ -374,7 +374,7 @@ namespace sdk {
         }
 
         public bool queryTextIn(TextInQueryOption opt, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 queryTextIn,
                 opt,
                 locked);        
@@ -389,7 +389,7 @@ namespace sdk {
         }
 
         public bool queryGPS(GPSDataQueryCondition opt, bool queryNext, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 queryGPS,
                 opt, 
                 queryNext,
@@ -406,7 +406,7 @@ namespace sdk {
 
 
         public bool setCameraList(ChannelSet chs, RollbackInfo rbi, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 setCameraList,
                 chs,
                 rbi,
@@ -428,7 +428,7 @@ namespace sdk {
         }
 
         public bool setCameraListV2(ChannelSet chs, RollbackInfo rbi, bool reload, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 setCameraListV2,
                 chs,
                 rbi,
@@ -448,7 +448,7 @@ namespace sdk {
 
 
         public bool setCameraAndaudioList(ChannelSet chs, ChannelSet audioChs, RollbackInfo rbi, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 setCameraAndaudioList,
                 chs,
                 audioChs,
@@ -478,7 +478,7 @@ namespace sdk {
         }
 
         public bool setCameraAndaudioListV2(ChannelSet chs, ChannelSet audioChs, RollbackInfo rbi, bool reload, bool forceNoAudio, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 setCameraAndaudioListV2,
                 chs,
                 audioChs,
@@ -500,7 +500,7 @@ namespace sdk {
             return ret;
         }
         public ChannelSet getCameraListV1(bool locked = false) {
-            return dj.access(
+            return _la.access(
                 getCameraListV1,
                 locked);
         }
@@ -519,7 +519,7 @@ namespace sdk {
             return ret;
         }
         public ChannelSet getCameraList(bool locked = false) {
-            return dj.access(
+            return _la.access(
                 getCameraList,
                 locked);
         }
@@ -552,7 +552,7 @@ namespace sdk {
         }
 
         public int getCameraCount(bool locked = false) {
-            return dj.access(
+            return _la.access(
                 getCameraCount,
                 locked);
         }
@@ -566,7 +566,7 @@ namespace sdk {
 
 
         public ChannelSet getChannelList(bool locked = false) {
-            return dj.access(
+            return _la.access(
                 getChannelList,
                 locked);
         }
@@ -582,7 +582,7 @@ namespace sdk {
         }
 
         public int getChannelCount(bool locked = false) {
-            return dj.access(
+            return _la.access(
                 getChannelCount,
                 locked);
         }
@@ -595,7 +595,7 @@ namespace sdk {
         }
 
         public bool supports(STORAGE_SUPPORT_TYPE st, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 supports,
                 st,
                 locked);
@@ -610,7 +610,7 @@ namespace sdk {
 
 
         public bool setCameraListEx(ChannelSet chs, RollbackInfo rbi, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 setCameraListEx,
                 chs,
                 rbi,
@@ -627,7 +627,7 @@ namespace sdk {
             return ret;
         }
         public bool setCameraListExV2(ChannelSet chs, RollbackInfo rbi, bool reload, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 setCameraListExV2,
                 chs,
                 rbi,
@@ -647,7 +647,7 @@ namespace sdk {
 
 
         public bool setCameraAndAudioListEx(ChannelSet chs, ChannelSet audioChs, RollbackInfo rbi, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 setCameraAndAudioListEx,
                 chs,
                 audioChs,
@@ -668,7 +668,7 @@ namespace sdk {
             return ret;
         }
         public bool setCameraAndAudioListExV2(ChannelSet chs, ChannelSet audioChs, RollbackInfo rbi, bool reload, bool forceNoAudio, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 setCameraAndAudioListExV2,
                 chs,
                 audioChs,
@@ -693,7 +693,7 @@ namespace sdk {
         }
 
         public ChannelSet getCameraListEx(bool locked = false) {
-            return dj.access(
+            return _la.access(
                 getCameraListEx,
                 locked);
         }
@@ -721,7 +721,7 @@ namespace sdk {
         }
 
         public ChannelSet getChannelListEx(bool locked = false) {
-            return dj.access(
+            return _la.access(
                 getChannelListEx,
                 locked);
         }
@@ -749,7 +749,7 @@ namespace sdk {
         }
 
         public bool queryEventEx(EventQueryOption opt, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 queryEventEx,
                 opt, 
                 locked);
@@ -783,7 +783,7 @@ namespace sdk {
         }
 
         public bool queryTextInEx(TextInQueryOption opt, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 queryTextInEx,
                 opt,
                 locked);
@@ -798,7 +798,7 @@ namespace sdk {
         }
 
         public bool playback(STORAGE_PLAYBACK_CMD cmd, Spot spot, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 playback,
                 cmd,
                 spot,
@@ -814,7 +814,7 @@ namespace sdk {
             return ret;
         }
         public bool pause(RollbackInfo rbi, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 pause,
                 rbi,
                 locked);
@@ -831,7 +831,7 @@ namespace sdk {
         }
 
         /// <summary>
-        /// This method has no locked overload and always runs without going through dj.access.
+        /// This method has no locked overload and always runs without going through _la.access.
         /// </summary>
         public bool notifyEndOfPlay() {
             bool ret = false;
@@ -843,7 +843,7 @@ namespace sdk {
 
 
         public Scope getPlayScope(bool locked = false) {
-            return dj.access(
+            return _la.access(
                 getPlayScope,
                 locked);
         }
@@ -862,7 +862,7 @@ namespace sdk {
             return ret;
         }
         public bool setPlayScope(Scope scope, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 setPlayScope,
                 scope,
                 locked);
@@ -879,7 +879,7 @@ namespace sdk {
         }
 
         public bool setPlayOption(PLAY_OPTION opt, bool on, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 setPlayOption,
                 opt,
                 on,
@@ -897,7 +897,7 @@ namespace sdk {
 
 
         public bool moveToSpot(Spot spot, MOVE_PRECISION precision, bool forward, bool loadAdjacentFrame, uint rangeInSeconds, bool discardDuplicatedCommand, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 moveToSpot,
                 spot,
                 precision,
@@ -922,7 +922,7 @@ namespace sdk {
         }
 
         public bool requestClipCopyScopeList(Time begin, Time end, ChannelSet chs, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 requestClipCopyScopeList,
                 begin,
                 end,
@@ -945,7 +945,7 @@ namespace sdk {
         }
 
         public bool requestCancelClipCopyV1(bool locked = false) {
-            return dj.access(
+            return _la.access(
                 requestCancelClipCopyV1,
                 locked);
         }
@@ -958,7 +958,7 @@ namespace sdk {
         }
 
         public bool requestCancelClipCopy(bool wait, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 requestCancelClipCopy,
                 wait,
                 locked);
@@ -972,7 +972,7 @@ namespace sdk {
         }
 
         public bool requestMeasureClipCopySize(Scope scope, UInt32 freeSize, string password, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 requestMeasureClipCopySize,
                 scope,
                 freeSize,
@@ -991,7 +991,7 @@ namespace sdk {
             return ret;
         }
         public bool requestClipCopySize(bool locked = false) {
-            return dj.access(
+            return _la.access(
                 requestClipCopySize,
                 locked);
         }
@@ -1003,7 +1003,7 @@ namespace sdk {
             return ret;
         }
         public bool requestClipCopy(bool start, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 requestClipCopy,
                 start,
                 locked
@@ -1018,7 +1018,7 @@ namespace sdk {
         }
 
         public bool setClipPlayerSource(CLIP_PLAYER_SOURCE source, CLIP_PLAYER_GENERATION gen, string path, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 setClipPlayerSource,
                 source,
                 gen,
@@ -1035,7 +1035,7 @@ namespace sdk {
         }
 
         public bool setExternalClipPlayerSource(CLIP_PLAYER_GENERATION gen, string path, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 setExternalClipPlayerSource,
                 gen,
                 path,
@@ -1051,7 +1051,7 @@ namespace sdk {
         }
 
         public bool loadDeviceList(bool locked = false) {
-            return dj.access(
+            return _la.access(
                 loadDeviceList,
                 locked);
         }
@@ -1064,7 +1064,7 @@ namespace sdk {
         }
 
         public bool loadRecordedDeviceInfo(int index, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 loadRecordedDeviceInfo,
                 index,
                 locked);
@@ -1078,7 +1078,7 @@ namespace sdk {
         }
 
         public bool isRecordedDevice(int index, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 isRecordedDevice,
                 index,
                 locked);
@@ -1092,7 +1092,7 @@ namespace sdk {
         }
 
         public STORAGE_MODEL_INFO getStorageModelInfo(bool locked = false) {
-            return dj.access(
+            return _la.access(
                 STORAGE_MODEL_INFO.create(),
                 getStorageModelInfo,
                 locked);
@@ -1118,7 +1118,7 @@ namespace sdk {
         }
 
         public bool enableLog(LOG_LEVEL level, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 enableLog,
                 level,
                 locked);
@@ -1134,10 +1134,10 @@ namespace sdk {
         }
 
         /// <summary>
-        /// Goes through dj.access with the locked flag, in the same way as the other wrappers.
+        /// Goes through _la.access with the locked flag, in the same way as the other wrappers.
         /// </summary>
         public UInt32 checkClipUserData(String key, bool locked = false) {
-            return dj.access(
+            return _la.access(
                 checkClipUserData,
                 key,
                 locked);

@@ -19,7 +19,7 @@ namespace sdk
         }
 
         public string getClipUserData(string key, bool locked=false)
-        { return dj.access(getClipUserData, key, locked: locked); }
+        { return _la.access(getClipUserData, key, locked: locked); }
 
         /// <summary>
         /// Unlike checkClipUserData, this gives no guard for a null or empty key. The key goes
@@ -81,7 +81,7 @@ namespace sdk
         }
 
         public bool addClipUserData(string key, string value, bool locked = false) 
-        { return dj.access(addClipUserData, key, value, locked: locked); }
+        { return _la.access(addClipUserData, key, value, locked: locked); }
         
         /// <summary>
         /// Returns whether a handle existed, not whether the native add succeeded. Its own result
@@ -95,7 +95,7 @@ namespace sdk
             return res;
         }
 
-        public bool beginAddClipUserData(bool locked = false) { return dj.access(beginAddClipUserData, locked: locked); }
+        public bool beginAddClipUserData(bool locked = false) { return _la.access(beginAddClipUserData, locked: locked); }
         
         /// <summary>
         /// Begin, add and end are separate native calls. Adds made between begin and end are
@@ -109,7 +109,7 @@ namespace sdk
             return res;
         }
 
-        public bool endAddClipUserData(bool locked = false) { return dj.access(endAddClipUserData, locked: locked); }
+        public bool endAddClipUserData(bool locked = false) { return _la.access(endAddClipUserData, locked: locked); }
         
         public bool endAddClipUserData()
         {
@@ -120,7 +120,7 @@ namespace sdk
         }
 
         public bool requestContextClipCopyScopeList(uint id, Time begin, Time end, ChannelSet chs, bool locked = false)
-        { return dj.access(requestContextClipCopyScopeList, id, begin, end, chs, locked: locked); }
+        { return _la.access(requestContextClipCopyScopeList, id, begin, end, chs, locked: locked); }
 
         public bool requestContextClipCopyScopeList(uint id, Time begin, Time end, ChannelSet chs)
         {
@@ -139,7 +139,7 @@ namespace sdk
         }
 
         public bool requestContextCancelClipCopy(uint id, bool locked = false) 
-        { return dj.access(requestContextCancelClipCopy, id, locked: locked); }
+        { return _la.access(requestContextCancelClipCopy, id, locked: locked); }
 
         /// <summary>
         /// Unlike the other context calls, this takes the SRW lock itself around the handle check.
@@ -157,7 +157,7 @@ namespace sdk
         }
 
         public bool requestContextMeasureClipCopySize(uint id, Scope scope, uint freeSize, string password, bool locked = false)
-        { return dj.access(requestContextMeasureClipCopySize, id, scope, freeSize, password, locked: locked); }
+        { return _la.access(requestContextMeasureClipCopySize, id, scope, freeSize, password, locked: locked); }
 
         public bool requestContextMeasureClipCopySize(uint id, Scope scope, uint freeSize, string password)
         {
@@ -173,7 +173,7 @@ namespace sdk
         }
 
         public bool requestContextClipCopySize(uint id, bool locked = false)
-        { return dj.access(requestContextClipCopySize, id, locked: locked); }
+        { return _la.access(requestContextClipCopySize, id, locked: locked); }
         
         public bool requestContextClipCopySize(uint id)
         {
@@ -184,11 +184,11 @@ namespace sdk
         }
 
         /// <summary>
-        /// The fallback given to dj.access is UInt32.MaxValue, the same value used for failure
+        /// The fallback given to _la.access is UInt32.MaxValue, the same value used for failure
         /// below. Callers must treat 0xFFFFFFFF as "no context available".
         /// </summary>
         public uint getAvailableContext(bool locked = false)
-        { return dj.access(UInt32.MaxValue, getAvailableContext, locked: locked); }
+        { return _la.access(UInt32.MaxValue, getAvailableContext, locked: locked); }
 
         public uint getAvailableContext() 
         {
@@ -201,7 +201,7 @@ namespace sdk
         }
 
         public bool destroyContext(uint id, bool locked = false)
-        { return dj.access(destroyContext, id, locked: locked); }
+        { return _la.access(destroyContext, id, locked: locked); }
 
         public bool destroyContext(uint id)
         {
@@ -214,7 +214,7 @@ namespace sdk
         }
 
         public uint contextCheckClipUserData(uint id, string key, bool locked = false)
-        { return dj.access(contextCheckClipUserData, id, key, locked: locked); }
+        { return _la.access(contextCheckClipUserData, id, key, locked: locked); }
 
         public uint contextCheckClipUserData(uint id, string key)
         {
@@ -227,7 +227,7 @@ namespace sdk
         }
 
         public string contextGetClipUserData(uint id, string key, bool locked = false)
-        { return dj.access(contextGetClipUserData, id, key, locked: locked); }
+        { return _la.access(contextGetClipUserData, id, key, locked: locked); }
 
         public string contextGetClipUserData(uint id, string key)
         {
@@ -257,7 +257,7 @@ namespace sdk
         }
 
         public bool contextAddClipUserData(uint id, string key, string value, bool locked = false)
-        { return dj.access(contextAddClipUserData, id, key, value, locked: locked); }
+        { return _la.access(contextAddClipUserData, id, key, value, locked: locked); }
 
         public bool contextAddClipUserData(uint id, string key, string value)
         {
@@ -268,7 +268,7 @@ namespace sdk
         }
 
         public bool contextBeginAddClipUserData(uint id, bool locked = false)
-        { return dj.access(contextBeginAddClipUserData, id, locked: locked); }
+        { return _la.access(contextBeginAddClipUserData, id, locked: locked); }
 
         public bool contextBeginAddClipUserData(uint id)
         {
@@ -279,7 +279,7 @@ namespace sdk
         }
 
         public bool contextBeginEndClipUserData(uint id, bool locked = false)
-        { return dj.access(contextBeginEndClipUserData, id, locked: locked); }
+        { return _la.access(contextBeginEndClipUserData, id, locked: locked); }
 
         /// <summary>
         /// Despite its name, this ends the grouped add for the context. It pairs with
@@ -294,7 +294,7 @@ namespace sdk
         }
 
         public uint checkClipSiteName(bool locked = false)
-        { return dj.access(checkClipSiteName, locked: locked); }
+        { return _la.access(checkClipSiteName, locked: locked); }
 
         public uint checkClipSiteName()
         {
@@ -306,7 +306,7 @@ namespace sdk
         }
 
         public string getClipSiteName(bool locked = false)
-        { return dj.access(getClipSiteName, locked: locked); }
+        { return _la.access(getClipSiteName, locked: locked); }
 
         public string getClipSiteName()
         {
@@ -334,7 +334,7 @@ namespace sdk
         }
 
         public string getCameraTitle(int camera,bool locked = false)
-        { return dj.access(getCameraTitle, camera, locked: locked); }
+        { return _la.access(getCameraTitle, camera, locked: locked); }
 
         public string getCameraTitle(int camera) 
         {
@@ -373,7 +373,7 @@ namespace sdk
         { storage_setInternalUseOfDecoder(enable); }
 
         public OSDWaterMark getOSDWaterMark(bool locked = false)
-        { return dj.access((OSDWaterMark)null, getOSDWaterMark, locked: locked); }
+        { return _la.access((OSDWaterMark)null, getOSDWaterMark, locked: locked); }
 
         public OSDWaterMark getOSDWaterMark() 
         {
@@ -395,7 +395,7 @@ namespace sdk
         }
 
         public OSDWaterMark getServiceOSDWaterMark(bool locked = false)
-        { return dj.access((OSDWaterMark)null, getServiceOSDWaterMark, locked:locked); }
+        { return _la.access((OSDWaterMark)null, getServiceOSDWaterMark, locked:locked); }
 
         public OSDWaterMark getServiceOSDWaterMark() 
         {
@@ -414,7 +414,7 @@ namespace sdk
         }
 
         public Spot getClipOriginalBeginSpot(bool locked = false)
-        { return dj.access((Spot)null, getClipOriginalBeginSpot, locked: locked); }
+        { return _la.access((Spot)null, getClipOriginalBeginSpot, locked: locked); }
 
         public Spot getClipOriginalBeginSpot()
         {
@@ -430,7 +430,7 @@ namespace sdk
         }
 
         public Spot getClipExportSpot(bool locked = false)
-        { return dj.access((Spot)null, getClipExportSpot, locked: locked); }
+        { return _la.access((Spot)null, getClipExportSpot, locked: locked); }
 
         public Spot getClipExportSpot()
         {
@@ -478,7 +478,7 @@ namespace sdk
         }
 
         public bool isMobileDeviceStorage(bool locked = false)
-        { return dj.access(false, isMobileDeviceStorage, locked: locked); }
+        { return _la.access(false, isMobileDeviceStorage, locked: locked); }
 
         public bool isMobileDeviceStorage() 
         {
@@ -492,7 +492,7 @@ namespace sdk
         }
 
         public bool hasGPSData(bool locked = false)
-        { return dj.access(false, hasGPSData, locked:locked); }
+        { return _la.access(false, hasGPSData, locked:locked); }
 
         public bool hasGPSData()
         {
@@ -506,7 +506,7 @@ namespace sdk
         }
 
         public int getTickType(bool locked = false)
-        { return dj.access(-1, getTickType, locked: locked); }
+        { return _la.access(-1, getTickType, locked: locked); }
 
         /// <summary>
         /// -1 means there is no handle. Other values come straight from the native side.
@@ -520,7 +520,7 @@ namespace sdk
         }
 
         public List<PrivacyZoneInfo> getPrivacyZoneInfo(bool locked = false)
-        { return dj.access(getPrivacyZoneInfo, locked: locked); }
+        { return _la.access(getPrivacyZoneInfo, locked: locked); }
 
         /// <summary>
         /// Unlike its neighbours, this never checks HasValidHandle. _handle is passed to the native
@@ -541,7 +541,7 @@ namespace sdk
         }
 
         public string reviseClipPassword(string password, bool locked = false)
-        { return dj.access(reviseClipPassword, password, locked: locked); }
+        { return _la.access(reviseClipPassword, password, locked: locked); }
 
         /// <summary>
         /// Gives back the string the native side produces from the password, or "" on failure or
@@ -605,12 +605,12 @@ namespace sdk
         }
 
         public string deviceName(bool locked = false)
-        { return dj.access(deviceName, locked: locked); }
+        { return _la.access(deviceName, locked: locked); }
 
         public string deviceName() { return this._deviceName; }
 
         public string filePath(bool locked = false) 
-        { return dj.access(filePath, locked:locked); }
+        { return _la.access(filePath, locked:locked); }
 
         public string filePath()
         { return this._filePath; }
@@ -810,7 +810,7 @@ namespace sdk
         }
       
         public void registerCallbacksEx(bool locked = false)
-        { dj.access(registerCallbacksEx, locked: locked); }
+        { _la.access(registerCallbacksEx, locked: locked); }
 
         /// <summary>
         /// Hooks every native event kind to its static forwarder. The delegates passed in are
@@ -841,7 +841,7 @@ namespace sdk
         }
 
         public bool cancelScopeListLoading(bool wait, bool locked = false) 
-        { return dj.access(cancelScopeListLoading, wait, locked: locked); }
+        { return _la.access(cancelScopeListLoading, wait, locked: locked); }
 
         public bool cancelScopeListLoading(bool wait)
         {
@@ -854,7 +854,7 @@ namespace sdk
         }
 
         public Tuple isScopeListLoadingStopped(bool locked = false) 
-        { return dj.access(isScopeListLoadingStopped, locked: locked); }
+        { return _la.access(isScopeListLoadingStopped, locked: locked); }
 
         /// <summary>
         /// Returns (stopped, error). The error stays 0 when there is no handle.
@@ -871,7 +871,7 @@ namespace sdk
         }
 
         public bool setPlayerLoadSerializedFrame(bool enable, bool locked = false) 
-        { return dj.access(setPlayerLoadSerializedFrame, enable, locked: locked); }
+        { return _la.access(setPlayerLoadSerializedFrame, enable, locked: locked); }
 
         public bool setPlayerLoadSerializedFrame(bool enable)
         {
@@ -884,7 +884,7 @@ namespace sdk
         }
 
         public bool pauseClipCopy(bool wait,bool locked = false) 
-        { return dj.access(pauseClipCopy, wait, locked: locked); }
+        { return _la.access(pauseClipCopy, wait, locked: locked); }
 
         public bool pauseClipCopy(bool wait) 
         { 
@@ -910,7 +910,7 @@ namespace sdk
         }
 
         public bool resumeClipCopy(bool locked = false) 
-        { return dj.access(resumeClipCopy, locked: locked); }
+        { return _la.access(resumeClipCopy, locked: locked); }
 
         public bool resumeClipCopy() 
         {
@@ -923,7 +923,7 @@ namespace sdk
         }
 
         public ClipCopyMeasuredResult getClipCopyMeasuredInfo(int section = 0, bool locked = false)
-        { return dj.access(getClipCopyMeasuredInfo, section, locked: locked); }
+        { return _la.access(getClipCopyMeasuredInfo, section, locked: locked); }
 
         /// <summary>
         /// Returns an empty result object, never null, on failure or with no handle. Check Duration
@@ -950,7 +950,7 @@ namespace sdk
         }
 
         public bool setPrivacyMetaDataContextOem(int oem, bool locked = false)
-        { return dj.access(setPrivacyMetaDataContextOem, oem, locked: locked); }
+        { return _la.access(setPrivacyMetaDataContextOem, oem, locked: locked); }
 
         public bool setPrivacyMetaDataContextOem(int oem) 
         {
@@ -963,7 +963,7 @@ namespace sdk
         }
         
         public bool encryptClipCopy(ClipCopyOption opt, bool locked = false)
-        { return dj.access(encryptClipCopy,opt, locked: locked); }
+        { return _la.access(encryptClipCopy,opt, locked: locked); }
         
         /// <summary>
         /// opt must not be null, since toParam is called on it straight away. The scoped extension
@@ -984,7 +984,7 @@ namespace sdk
         }
 
         public bool beginWritePrivacyMetaData(uint unitSize, bool locked = false)
-        { return dj.access(beginWritePrivacyMetaData,unitSize, locked: locked); }
+        { return _la.access(beginWritePrivacyMetaData,unitSize, locked: locked); }
 
         /// <summary>
         /// The write is a three-step sequence: begin with a unit size, append records, then end.
@@ -1001,7 +1001,7 @@ namespace sdk
         }
 
         public bool appendWritePrivacyMetaData(string metaData, int type,bool locked = false)
-        { return dj.access(appendWritePrivacyMetaData, metaData,type, locked: locked); }
+        { return _la.access(appendWritePrivacyMetaData, metaData,type, locked: locked); }
 
         public bool appendWritePrivacyMetaData(string metaData, int type) 
         {
@@ -1014,7 +1014,7 @@ namespace sdk
         }
 
         public Tuple endWritePrivacyMetaData(bool locked = false)
-        { return dj.access(endWritePrivacyMetaData, locked: locked); }
+        { return _la.access(endWritePrivacyMetaData, locked: locked); }
         
         /// <summary>
         /// Returns (success, error). The error tells why the native side would not commit the data.
@@ -1031,7 +1031,7 @@ namespace sdk
         }
 
         public Tuple<bool, uint, int> beginReadPrivacyMetaData(bool locked=false)
-        { return dj.access(beginReadPrivacyMetaData, locked: locked); }
+        { return _la.access(beginReadPrivacyMetaData, locked: locked); }
 
         /// <summary>
         /// Returns (success, unit size, error). The unit size is what readPrivacyMetaData callers
@@ -1050,6 +1050,6 @@ namespace sdk
         }
 
         public Tuple2 readPrivacyMetaData(int num, bool locked = false)
-        { return dj.access(readPrivacyMetaData, num, locked: locked); }
+        { return _la.access(readPrivacyMetaData, num, locked: locked); }
     }
 }

@@ -14,7 +14,7 @@ namespace sdk
     public partial class Storage : SingletonSamplerBase<Storage>
     {
         public Tuple beginReadPrivacyMetaElements(bool locked = false)
-        { return dj.access(beginReadPrivacyMetaElements, locked: locked); }
+        { return _la.access(beginReadPrivacyMetaElements, locked: locked); }
 
         /// <summary>
         /// Returns (success, error); reading starts at the first element.
@@ -26,7 +26,7 @@ namespace sdk
         }
 
         public ulong getPrivacyMetaElementLength(bool locked = false)
-        { return dj.access(getPrivacyMetaElementLength, locked: locked); }
+        { return _la.access(getPrivacyMetaElementLength, locked: locked); }
 
         /// <summary>
         /// Length in chars of the next element, without a terminator. 0 after the last element, the
@@ -53,7 +53,7 @@ namespace sdk
         }
 
         public Tuple endReadPrivacyMetaElements(bool locked = false)
-        { return dj.access(endReadPrivacyMetaElements, locked: locked); }
+        { return _la.access(endReadPrivacyMetaElements, locked: locked); }
 
         public Tuple endReadPrivacyMetaElements()
         {
@@ -62,7 +62,7 @@ namespace sdk
         }
 
         public bool endReadPrivacyMetaData(bool locked = false)
-        { return dj.access(endReadPrivacyMetaData, locked: locked); }
+        { return _la.access(endReadPrivacyMetaData, locked: locked); }
 
         public bool endReadPrivacyMetaData()
         {
@@ -198,7 +198,7 @@ namespace sdk
         }
 
         public bool loadFrames(ChannelSet cameras, Scope scope, bool includeData, bool spotsOnly, bool locked = false)
-        { return dj.access(loadFrames, cameras, scope, includeData, spotsOnly, locked: locked); }
+        { return _la.access(loadFrames, cameras, scope, includeData, spotsOnly, locked: locked); }
 
         /// <summary>
         /// Loads the frames of the cameras within the scope (an end without a valid time is open) and
@@ -236,7 +236,7 @@ namespace sdk
         }
 
         public bool stopLoadingFrames(bool wait, bool locked = false)
-        { return dj.access(stopLoadingFrames, wait, locked: locked); }
+        { return _la.access(stopLoadingFrames, wait, locked: locked); }
 
         /// <summary>
         /// Stops a running loadFrames, waiting for its end when asked; false when nothing is opened.
@@ -266,7 +266,7 @@ namespace sdk
         }
 
         public bool supportsEncryptionClipCopy(ChannelSet cameras, bool locked = false)
-        { return dj.access(supportsEncryptionClipCopy, cameras, locked: locked); }
+        { return _la.access(supportsEncryptionClipCopy, cameras, locked: locked); }
 
         /// <summary>
         /// True when a clip is opened and every given camera (at least one) is in it.

@@ -19,12 +19,12 @@ namespace sdk
         }
 
         /// <summary>
-        /// The locked flag goes to dj.access together with the two-argument overload; that overload
+        /// The locked flag goes to _la.access together with the two-argument overload; that overload
         /// does the actual registration.
         /// </summary>
         public void registerCallback(int id, LPLISTENER_FUNC func, bool locked = false)
         {
-            dj.access(registerCallback, id, func, locked);
+            _la.access(registerCallback, id, func, locked);
         }
 
         /// <summary>
@@ -40,11 +40,11 @@ namespace sdk
         }
 
         /// <summary>
-        /// The locked flag goes to dj.access together with the parameterless overload below.
+        /// The locked flag goes to _la.access together with the parameterless overload below.
         /// </summary>
         public void registerCallbacks(bool locked = false)
         {
-            dj.access(registerCallbacks, locked);
+            _la.access(registerCallbacks, locked);
         }
 
         /// <summary>
@@ -109,12 +109,12 @@ namespace sdk
         }
 
         /// <summary>
-        /// The leading true is passed to dj.access along with the unlocked initialize; the
+        /// The leading true is passed to _la.access along with the unlocked initialize; the
         /// constructor relies on the returned bool to decide whether to throw.
         /// </summary>
         public bool initialize(bool locked = false)
         {
-            return dj.access<bool>(true, initialize, locked);
+            return _la.access<bool>(true, initialize, locked);
         }
 
         #region listeners
