@@ -36,8 +36,7 @@ namespace sdk
       /// </summary>
       public int Error
       {
-         // The native error code is cast to int.
-         get { return (int)_value._ec; }
+         get { return _value._ec; }
       }
 
       /* convert */

@@ -352,7 +352,7 @@ namespace sdk
             for (int i = 0; i < maxData; i++)
             {
                 _pic._data[i] = data.Length > i ? data[i] : IntPtr.Zero;
-                _pic._linesize[i] = (uint)(linesize.Length > i ? (int)linesize[i] : 0);
+                _pic._linesize[i] = linesize.Length > i ? linesize[i] : 0;
             }
         }
         public Picture(IntPtr[] data, int[] linesize)

@@ -60,7 +60,7 @@ namespace sdk {
         public int getLastError() {
             int ret = default(int);
             if (HasValidHandle) {
-                ret = (int)storage_getLastError(_handle);
+                ret = storage_getLastError(_handle);
             }
             return ret;
         }
