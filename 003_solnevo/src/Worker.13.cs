@@ -192,12 +192,12 @@ namespace solnevo
   /// </summary>
   public class ParallelWorker<R> : ParallelWorker
   {
-    protected Func<R> av;
+    protected Func<R> _doResultFunc;
     protected R _result;
 
     public ParallelWorker(Func<R> doFunc = null,
                           Action onDone = null,
-                          bool manualStart = false) : base(null, onDone, manualStart) => av = doFunc;
+                          bool manualStart = false) : base(null, onDone, manualStart) => _doResultFunc = doFunc;
 
     public R Result { get { using (new ScopedSRWLock(_lock)) return _result; } }
 
@@ -223,7 +223,7 @@ namespace solnevo
     protected override void resetImpl() => _result = default;
 
     // Set work function by overriding this method.
-    public virtual R doWorkImpl() => Invoker.invoke(av);
+    public virtual R doWorkImpl() => Invoker.invoke(_doResultFunc);
   }
 
   public class ParallelWorker<P1, R> : ParallelWorker<R>

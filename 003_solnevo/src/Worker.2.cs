@@ -8,11 +8,11 @@ namespace solnevo
     /// </summary>
     public class Worker<R> : Worker
 	{
-		protected Func<R> ar;
+		protected Func<R> _doResultFunc;
 		protected R _result;
 		public Worker(Func<R> doFunc = null, Action onDone = null, bool manualStart = false) : base(null, onDone, manualStart)
 		{
-			ar = doFunc;
+			_doResultFunc = doFunc;
 		}
 		public R Result
 		{
@@ -49,7 +49,7 @@ namespace solnevo
 		}
 		public virtual R doWorkImpl()
 		{
-			return Invoker.invoke(ar);
+			return Invoker.invoke(_doResultFunc);
 		}
 	}
 }

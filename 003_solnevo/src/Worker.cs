@@ -12,7 +12,7 @@ namespace solnevo
 	/// </summary>
 	public class Worker : SRWLockable
 	{
-		protected Action ap;
+		protected Action _doAction;
 		protected Action _onDone;
 		protected string _name;
 		protected bool _manualStart = false;
@@ -51,7 +51,7 @@ namespace solnevo
 			// flag exist.
 			_lock = new System.Threading.ReaderWriterLockSlim(System.Threading.LockRecursionPolicy.NoRecursion);
 			_status = STATUS.READY;
-			ap = doFunc;
+			_doAction = doFunc;
 			_onDone = onDone;
 			_manualStart = manualStart;
 			// Unless manualStart is set, the worker starts from the constructor, before any
@@ -216,7 +216,7 @@ namespace solnevo
 		{
 			try
 			{
-				Invoker.invoke(ap);
+				Invoker.invoke(_doAction);
 			}
 			catch (Exception ex)
 			{
