@@ -319,12 +319,12 @@ namespace solnevo
 		public bool ResumeRequested => status(STATUS.RESUME_REQUESTED, true);
 		public bool ExceptionThrown => status(STATUS.EXCEPTION_THROWN, true);
 
-		public int setStatus(int value, bool locked = false) => _la.access(true, -1, setStatus, value, locked);
+		public int setStatus(int value, bool locked = false) => _la.access(true, STATUS.INVALID, setStatus, value, locked);
 		/// <summary>
 		/// Returns the previous status.
 		/// </summary>
 		public int setStatus(int value) => System.Threading.Interlocked.Exchange(ref _status, value);
-		public int setStatus(int value, int comparand, bool locked = false) => _la.access(true, -1, setStatus, value, comparand, locked);
+		public int setStatus(int value, int comparand, bool locked = false) => _la.access(true, STATUS.INVALID, setStatus, value, comparand, locked);
 		/// <summary>
 		/// Returns the previous status. It equals comparand only when the swap happened.
 		/// </summary>
