@@ -76,7 +76,7 @@ namespace solnevo
             { 
                 get 
                 { 
-                    return _value > 0;
+                    return _value > INVALID;
                 } 
             }
             public static implicit operator int(ERROR param)
