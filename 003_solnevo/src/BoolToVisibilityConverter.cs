@@ -17,14 +17,12 @@ namespace solnevo
 
       if (value is bool)
       {
-        var boolVal = (bool)value;
-        visibility = boolVal;
+        visibility = (bool)value;
       }
       else if (value is int)
       {
-        var intVal = (int)value;
         // Any nonzero int is visible, so -1 and 5 both give Visible.
-        visibility = intVal != 0;
+        visibility = (int)value != 0;
       }
 
       // Only the exact text "False" inverts; "false" or a bool false parameter with that text
@@ -48,13 +46,11 @@ namespace solnevo
 
       if (value is bool)
       {
-        var boolVal = (bool)value;
-        visibility = boolVal;
+        visibility = (bool)value;
       }
       else if (value is int)
       {
-        var intVal = (int)value;
-        visibility = intVal != 0;
+        visibility = (int)value != 0;
       }
       else if (value is string strVal && bool.TryParse(strVal, out bool parsed))
       {
