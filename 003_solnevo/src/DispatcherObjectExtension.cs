@@ -9,8 +9,7 @@ namespace solnevo
         /// </summary>
         public static int managedThreadId<T>(this T obj) where T : DispatcherObject
         {
-            DispatcherObject dobj = obj;
-            return dobj?.Dispatcher?.Thread?.ManagedThreadId ?? -1;
+            return obj?.Dispatcher?.Thread?.ManagedThreadId ?? -1;
         }		
         
 		/// <summary>
