@@ -12,7 +12,7 @@ namespace solnevo
 	/// </summary>
 	public class Worker : SRWLockable
 	{
-		protected Action ap;
+		protected Action _doAction;
 		protected Action _onDone;
 		protected string _name;
 		protected bool _manualStart = false;
@@ -50,7 +50,7 @@ namespace solnevo
 			// flag exist.
 			_lock = new System.Threading.ReaderWriterLockSlim(System.Threading.LockRecursionPolicy.NoRecursion);
 			_status = STATUS.READY;
-			ap = doFunc;
+			_doAction = doFunc;
 			_onDone = onDone;
 			_manualStart = manualStart;
 			// Unless manualStart is set, the worker starts from the constructor, before any
@@ -215,7 +215,7 @@ namespace solnevo
 		{
 			try
 			{
-				Invoker.invoke(ap);
+				Invoker.invoke(_doAction);
 			}
 			catch (Exception ex)
 			{
@@ -318,12 +318,12 @@ namespace solnevo
 		public bool ResumeRequested => status(STATUS.RESUME_REQUESTED, true);
 		public bool ExceptionThrown => status(STATUS.EXCEPTION_THROWN, true);
 
-		public int setStatus(int value, bool locked = false) => _la.access(true, -1, setStatus, value, locked);
+		public int setStatus(int value, bool locked = false) => _la.access(true, STATUS.INVALID, setStatus, value, locked);
 		/// <summary>
 		/// Returns the previous status.
 		/// </summary>
 		public int setStatus(int value) => System.Threading.Interlocked.Exchange(ref _status, value);
-		public int setStatus(int value, int comparand, bool locked = false) => _la.access(true, -1, setStatus, value, comparand, locked);
+		public int setStatus(int value, int comparand, bool locked = false) => _la.access(true, STATUS.INVALID, setStatus, value, comparand, locked);
 		/// <summary>
 		/// Returns the previous status. It equals comparand only when the swap happened.
 		/// </summary>
