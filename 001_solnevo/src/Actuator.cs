@@ -496,13 +496,13 @@ namespace solnevo
                                                 if (cam.Status == CAMERASTATUS.UNHEALTHY)
                                                 {
                                                     ri.Status = RENDER_INFO_STATUS.UNHEALTHY;
-                                                    ri.Action = 1;
+                                                    ri.Action = RenderInfo.ACTION.STATUS;
                                                 }
                                                 else
                                                 if (cam.Status == CAMERASTATUS.NOSIGNAL)
                                                 {
                                                     ri.Status = RENDER_INFO_STATUS.NOSIGNAL;
-                                                    ri.Action = 1;
+                                                    ri.Action = RenderInfo.ACTION.STATUS;
                                                 }
                                             }
                                             //
@@ -643,7 +643,7 @@ namespace solnevo
                     //
                     string sTitle = String.IsNullOrEmpty(df.Title) ? cam.Title : df.Title;
                     //
-                    ri.reset(cam.Index, df.HostCamera, sTitle, df.Spot, 0, 0, cam.PaneRect, cam.Dewarp.ImageRect.toRect(), rcInput, iPaneRotation, picRendering, RenderOption.Default, cam.Selected);
+                    ri.reset(cam.Index, df.HostCamera, sTitle, df.Spot, RENDER_INFO_STATUS.NORMAL, RenderInfo.ACTION.IMAGE, cam.PaneRect, cam.Dewarp.ImageRect.toRect(), rcInput, iPaneRotation, picRendering, RenderOption.Default, cam.Selected);
                 }
                 else
                 {
@@ -652,7 +652,7 @@ namespace solnevo
                     if (bScale)
                     {
                         string sTitle = String.IsNullOrEmpty(df.Title) ? cam.Title : df.Title;
-                        ri.reset(cam.Index, df.HostCamera, sTitle, df.Spot, 0, 0, cam.PaneRect, cam.ImageRect, rcRender, iPaneRotation, picRendering, RenderOption.Default, cam.Selected);
+                        ri.reset(cam.Index, df.HostCamera, sTitle, df.Spot, RENDER_INFO_STATUS.NORMAL, RenderInfo.ACTION.IMAGE, cam.PaneRect, cam.ImageRect, rcRender, iPaneRotation, picRendering, RenderOption.Default, cam.Selected);
                     }
                     else
                     {

@@ -414,12 +414,12 @@ namespace solnevo
                     if (!dewarp(out Picture job, f, _decodedResult, ref rc, true, null)) return false;
                     Rect rcInput = _dewarp.ImageRect.toRect();
                     if (!scale(out Picture pic, job, (int)rc.Width, (int)rc.Height, ref rcInput, RenderInfo.ROTATION._0, _decodedResult.ColorSpace, _decodedResult.ColorRange, null)) return false;
-                    ri.reset(_index, f.HostCamera, title, f.Spot, 0, 0, _paneRect, _dewarp.ImageRect.toRect(), rcInput, RenderInfo.ROTATION._0, pic, RenderOption.Default, Selected);
+                    ri.reset(_index, f.HostCamera, title, f.Spot, RENDER_INFO_STATUS.NORMAL, RenderInfo.ACTION.IMAGE, _paneRect, _dewarp.ImageRect.toRect(), rcInput, RenderInfo.ROTATION._0, pic, RenderOption.Default, Selected);
                 }
                 else
                 {
                     if (!scale(out Picture pic, _decodedResult, ref rc, RenderInfo.ROTATION._0, null)) return false;
-                    ri.reset(_index, f.HostCamera, title, f.Spot, 0, 0, _paneRect, _imageRect, rc, RenderInfo.ROTATION._0, pic, RenderOption.Default, Selected);
+                    ri.reset(_index, f.HostCamera, title, f.Spot, RENDER_INFO_STATUS.NORMAL, RenderInfo.ACTION.IMAGE, _paneRect, _imageRect, rc, RenderInfo.ROTATION._0, pic, RenderOption.Default, Selected);
                 }
             }
             ri.updatePrivacyMasks(f, Singleton<PrivacyContext>.get(), _screen?.DisplayMosaic ?? false);
