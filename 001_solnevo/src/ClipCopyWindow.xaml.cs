@@ -418,16 +418,16 @@ namespace solnevo
 
             if ((int)Singleton<VersionInfo>.get().Oem == 9001)
             {
-                // OEM code 9001 gets an extra 20 MiB preset, 20971520 = 20 × 1024 × 1024, at the
-                // top of the list. Presets larger than 1 GiB are dropped for it.
-                var split9001_20M = new ClipCopyOption.PRESET.SPLIT_SIZE(20971520UL);
+                // OEM code 9001 gets an extra 20 MiB preset at the top of the list. Presets larger
+                // than 1 GiB are dropped for it.
+                var split9001_20M = new ClipCopyOption.PRESET.SPLIT_SIZE(ClipCopyOption.PRESET.SPLIT_SIZE.SZ_020_MB);
                 splitFileSizeObjs.add(new DescriptionDataObject_<UInt64>((UInt64)split9001_20M,
                     $"({Singleton<StringTable>.get()[343]}) {split9001_20M}"));
             }
 
             foreach (var split in splitFileSizes)
             {
-                if ((int)Singleton<VersionInfo>.get().Oem == 9001 && (UInt64)split > 1073741824UL)
+                if ((int)Singleton<VersionInfo>.get().Oem == 9001 && (UInt64)split > ClipCopyOption.PRESET.SPLIT_SIZE.SZ_001_GB)
                 {
                     continue;
                 }
@@ -437,7 +437,7 @@ namespace solnevo
 
             // 디폴트 값 기본 3GB, 특정 OEM은 1GB
             UInt64 defaultPresetSize = 
-                ((int)Singleton<VersionInfo>.get().Oem == 9001) ? 1073741824UL : 3221225472UL;
+                ((int)Singleton<VersionInfo>.get().Oem == 9001) ? ClipCopyOption.PRESET.SPLIT_SIZE.SZ_001_GB : ClipCopyOption.PRESET.SPLIT_SIZE.SZ_003_GB;
 
             var defaultPreset = splitFileSizeObjs.Find(obj => obj.Value == defaultPresetSize);
             SplitFileSizeCbx.DataContext = new ComboBoxItemViewModel<DescriptionDataObject_<UInt64>>(splitFileSizeObjs, defaultPreset);
