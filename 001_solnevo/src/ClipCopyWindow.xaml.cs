@@ -326,7 +326,7 @@ namespace solnevo
         private void initializeChannelTreeView(ChannelSet chs)
         {
             // 출력 CheckBox List 생성
-            ChannelItemDataObject rootDataObject = new ChannelItemDataObject(-1, Singleton<StringTable>.get()[158]);
+            ChannelItemDataObject rootDataObject = new ChannelItemDataObject(-1, Singleton<StringTable>.get()[STR.ALL_CHANNELS]);
 
             // A null channel array leaves the root category with no children. The copy and save
             // checks then report that no camera is selected.
@@ -356,7 +356,7 @@ namespace solnevo
                     if (channelName.isNullOrEmpty() == true)
                     {
                         // 기본 채널 이름 사용
-                        channelName = $"{Singleton<StringTable>.get()[31]} {(channels[i] + 1):D}";
+                        channelName = $"{Singleton<StringTable>.get()[STR.CHANNEL]} {(channels[i] + 1):D}";
                     }
 
                     var subDataObject = new ChannelItemDataObject(channels[i], channelName);
@@ -388,10 +388,10 @@ namespace solnevo
             if (Singleton<VersionInfo>.get().HasPasswordRule == false)
             {
                 PwdBoxBorder.ToolTip = new ToolTip();
-                (PwdBoxBorder.ToolTip as ToolTip).Content = Singleton<StringTable>.get()[222];
+                (PwdBoxBorder.ToolTip as ToolTip).Content = Singleton<StringTable>.get()[STR.PASSWORD_SHOULD_BE_IN_LENGTH_OF_1_TO_16];
 
                 ConfirmBoxBorder.ToolTip = new ToolTip();
-                (ConfirmBoxBorder.ToolTip as ToolTip).Content = Singleton<StringTable>.get()[222];
+                (ConfirmBoxBorder.ToolTip as ToolTip).Content = Singleton<StringTable>.get()[STR.PASSWORD_SHOULD_BE_IN_LENGTH_OF_1_TO_16];
 
                 RuleBtn.Visibility = System.Windows.Visibility.Hidden;
             }
@@ -422,7 +422,7 @@ namespace solnevo
                 // than 1 GiB are dropped for it.
                 var split9001_20M = new ClipCopyOption.PRESET.SPLIT_SIZE(ClipCopyOption.PRESET.SPLIT_SIZE.SZ_020_MB);
                 splitFileSizeObjs.add(new DescriptionDataObject_<UInt64>((UInt64)split9001_20M,
-                    $"({Singleton<StringTable>.get()[343]}) {split9001_20M}"));
+                    $"({Singleton<StringTable>.get()[STR.FOR_EXPORT]}) {split9001_20M}"));
             }
 
             foreach (var split in splitFileSizes)
@@ -813,7 +813,7 @@ namespace solnevo
                 {
                     ChannelItemViewModel category = child as ChannelItemViewModel;
 
-                    if (category.Name == Singleton<StringTable>.get()[158])
+                    if (category.Name == Singleton<StringTable>.get()[STR.ALL_CHANNELS])
                     {
                         // In video mode every camera after the first 64 is disabled. Leaving video
                         // mode enables them again.
@@ -927,7 +927,7 @@ namespace solnevo
             {
                 foreach (ChannelItemViewModel viewModel in _treeViewModel.Children)
                 {
-                    if (viewModel.Name == Singleton<StringTable>.get()[158])
+                    if (viewModel.Name == Singleton<StringTable>.get()[STR.ALL_CHANNELS])
                     {
                         int count = 0;
                         // When the category checkbox is true, every child counts. Otherwise
@@ -1311,7 +1311,7 @@ namespace solnevo
 
         private void onRuleButtonClicked(object sender, RoutedEventArgs e)
         {
-            new MessageBox(this, Singleton<StringTable>.get()[328]);
+            new MessageBox(this, Singleton<StringTable>.get()[STR.ERROR_PASSWORD_RULE_1_0_TTA_DESC]);
         }
 
         /// <summary>
@@ -2120,7 +2120,7 @@ namespace solnevo
                     ChannelItemViewModel cateVM = cate as ChannelItemViewModel;
                     if (cateVM != null)
                     {
-                        var cameraRootName = Singleton<StringTable>.get()[158];
+                        var cameraRootName = Singleton<StringTable>.get()[STR.ALL_CHANNELS];
                         if (cateVM.Name.Equals(cameraRootName))
                         {
                             if (cateVM.IsChecked == true)
@@ -2193,7 +2193,7 @@ namespace solnevo
             // mask in the selected cameras.
             if (passwordRule.isNullOrEmpty() == true)
             {
-                msgId = 74;
+                msgId = STR.CLIPCOPY_PASSWORD_REQUIRED;
             }
             else if ((hasPasswordRule == true) && (result = PasswordValidator.check(passwordRule, minOfPassword)).Item1 == false)
             {
@@ -2201,23 +2201,23 @@ namespace solnevo
             }
             else if (passwordRuleConfirm.isNullOrEmpty() == true)
             {
-                msgId = 131;
+                msgId = STR.CLIPCOPY_CONFIRM_PASSWORD_REQUIRED;
             }
             else if (passwordRule.equals(passwordRuleConfirm) == false)
             {
-                msgId = 132;
+                msgId = STR.CLIPCOPY_PASSWORD_CONFIRM_MISMATCH;
             }
             else if(hasTargetCameras == false)
             {
-                msgId = 204;
+                msgId = STR.NO_CHANNEL_SELECTED;
             }
             else if (isValidScope == false)
             {
-                msgId = 159;
+                msgId = STR.GIVEN_TIME_RANGE_INVALID;
             }
             else if (hasPrivacyMasks == false)
             {
-                msgId = 160;
+                msgId = STR.THERE_IS_NO_PRIVACY_INFO;
             }
 
             if (msgId > -1)
@@ -2263,7 +2263,7 @@ namespace solnevo
 
             if (targetFilePath.isNullOrEmpty() == true)
             {
-                showAlertDialog(89).ShowDialog();
+                showAlertDialog(STR.WARN_INVALID_PATH).ShowDialog();
 
                 return;
             }
@@ -2275,7 +2275,7 @@ namespace solnevo
 
             if (System.IO.File.Exists(targetFilePath) == true)
             {
-                var inquiry = showInquiryDialog(150).ShowDialog();
+                var inquiry = showInquiryDialog(STR.CLIPCOPY_ASK_OVERWRITE_EXISTING_ONE).ShowDialog();
 
                 if (inquiry.value() == true)
                 {
@@ -2375,7 +2375,7 @@ namespace solnevo
 
                 if (cancel == true)
                 {
-                    int msgIdForNotification = 177;
+                    int msgIdForNotification = STR.CANCELED;
 
                     showNotificationDialog(msgIdForNotification).ShowDialog();
                     return;
@@ -2386,17 +2386,17 @@ namespace solnevo
 
                     if (exists == true)
                     {
-                        msgIdForAlert = 142;
-                        headerId = 141;
+                        msgIdForAlert = STR.TRY_WITH_OTHER_FILE_PATH;
+                        headerId = STR.CLIPCOPY_CANNOT_OVERWRITE_SOURCE;
                     }
                     else if (errByPermission == true)
                     {
-                        msgIdForAlert = 142;
-                        headerId = 149;
+                        msgIdForAlert = STR.TRY_WITH_OTHER_FILE_PATH;
+                        headerId = STR.CLIPCOPY_OTHER_PROCESS_USING_THE_FILE;
                     }
                     else
                     {
-                        msgIdForAlert = 89;
+                        msgIdForAlert = STR.WARN_INVALID_PATH;
                     }
 
                     // At this point msgIdForAlert is always set, so every invalid path that was
@@ -2546,7 +2546,7 @@ namespace solnevo
 
             // A forced cancel skips the confirmation. If the user declines, the copier is resumed
             // and the dispatcher is pumped until it runs again.
-            bool proceedWithoutPrompt = (force == true) ? true : showInquiryDialog(229, 227).ShowDialog().value();
+            bool proceedWithoutPrompt = (force == true) ? true : showInquiryDialog(STR.STOP_CLIP_COPY_DETAIL, STR.ASK_STOP_CLIP_COPY).ShowDialog().value();
             if (this.ClipCopyPaused == true)
             {
                 if (proceedWithoutPrompt == true)
@@ -2897,9 +2897,9 @@ namespace solnevo
                         var headerId = -1;
                         // This detailed message is shown with its own header; every other detailed
                         // message uses the default header.
-                        if (skipMsgId == 344)
+                        if (skipMsgId == STR.CANNOT_SLICE_CLIP_TO_GIVEN_SIZE_DETAIL)
                         {
-                            headerId = 314;
+                            headerId = STR.CANNOT_SLICE_CLIP_TO_GIVEN_SIZE;
                         }
 
                         showAlertDialog(skipMsgId, headerId)?.ShowDialog();
@@ -3080,15 +3080,15 @@ namespace solnevo
 
             if (hasTargetCameras == false)
             {
-                msgId = 204;
+                msgId = STR.NO_CHANNEL_SELECTED;
             }
             else if (isValidScope == false)
             {
-                msgId = 159;
+                msgId = STR.GIVEN_TIME_RANGE_INVALID;
             }
             else if (hasPrivacyMasks == false)
             {
-                msgId = 160;
+                msgId = STR.THERE_IS_NO_PRIVACY_INFO;
             }
 
             if (msgId > -1)
@@ -3159,7 +3159,7 @@ namespace solnevo
                 {
                     if (System.IO.File.Exists(targetFilePath) == true)
                     {
-                        var inquiry = showInquiryDialog(150).ShowDialog();
+                        var inquiry = showInquiryDialog(STR.CLIPCOPY_ASK_OVERWRITE_EXISTING_ONE).ShowDialog();
 
                         if (inquiry.value() == true)
                         {
@@ -3256,7 +3256,7 @@ namespace solnevo
 
                     if (cancel == true)
                     {
-                        int msgIdForNotification = 177;
+                        int msgIdForNotification = STR.CANCELED;
 
                         showNotificationDialog(msgIdForNotification).ShowDialog();
                         return;
@@ -3267,22 +3267,22 @@ namespace solnevo
 
                         if (exists == true)
                         {
-                            msgIdForAlert = 142;
-                            msgIdForHeader = 141;
+                            msgIdForAlert = STR.TRY_WITH_OTHER_FILE_PATH;
+                            msgIdForHeader = STR.CLIPCOPY_CANNOT_OVERWRITE_SOURCE;
                         }
                         else if (errByPermission == true)
                         {
-                            msgIdForAlert = 142;
-                            msgIdForHeader = 149;
+                            msgIdForAlert = STR.TRY_WITH_OTHER_FILE_PATH;
+                            msgIdForHeader = STR.CLIPCOPY_OTHER_PROCESS_USING_THE_FILE;
                         }
                         else if (enough == false)
                         {
-                            msgIdForAlert = 142;
-                            msgIdForHeader = 199;
+                            msgIdForAlert = STR.TRY_WITH_OTHER_FILE_PATH;
+                            msgIdForHeader = STR.INSUFFICIENT_FREE_SPACE;
                         }
                         else
                         {
-                            msgIdForAlert = 89;
+                            msgIdForAlert = STR.WARN_INVALID_PATH;
                         }
 
                         if (msgIdForAlert != -1 || msgIdForHeader != -1)
@@ -3396,13 +3396,13 @@ namespace solnevo
 
                 #region 강제 취소가 아니면 취소 여부 및 부분 저장 여부 확인
                 if (force == true || 
-                    true == showInquiryDialog(228).ShowDialog().value())
+                    true == showInquiryDialog(STR.ASK_STOP_SAVE_AS_VIDEO).ShowDialog().value())
                 {
                     // A forced cancel never asks about a partial save. Otherwise the second prompt
                     // appears only when the preference allows it.
                     bool partial = (force ?
                         false : Singleton<Preference>.get().ClipCopy.AskPartialSaveOnCancel) &&
-                        true == showInquiryDialog(305, 304).ShowDialog().value();
+                        true == showInquiryDialog(STR.SAVE_VIDEO_ASK_COMPLETE_BY_PARTIAL, STR.SAVE_VIDEO_INCOMPLETE).ShowDialog().value();
                     saver.Partial = partial;
                     saver.cancel(false, true);
                 }
