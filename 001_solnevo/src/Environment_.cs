@@ -235,9 +235,7 @@ namespace solnevo
 
         string userProfilePath()
         {
-            string result;
-            result = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-            return result;
+            return Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
         }
 
 

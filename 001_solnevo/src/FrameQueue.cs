@@ -232,8 +232,7 @@ namespace solnevo
             _container = new List<int>().addRange(0, MAX_CHANNELS - 1).transform(
                 (int idx) =>
                 {
-                    FrameQueue entry = new FrameQueue((long)queueCapacity);
-                    return entry;
+                    return new FrameQueue((long)queueCapacity);
                 }, new Dictionary<int, FrameQueue>());
 
             _videoQueue = new Queue<FrameElement>();
