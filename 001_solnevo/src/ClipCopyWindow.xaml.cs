@@ -383,7 +383,7 @@ namespace solnevo
         /// </summary>
         private void initializePasswordInput()
         {
-            question_png.Source = Singleton<ResourceMap>.get().Images?[(int)IMAGE_ID.QUESTION];
+            question_png.Source = Singleton<ResourceMap>.get().Images?[IMAGE_ID.QUESTION];
 
             if (Singleton<VersionInfo>.get().HasPasswordRule == false)
             {
@@ -475,14 +475,14 @@ namespace solnevo
         private void measureControlsVerticalLength()
         {
             this._featureSelectionHeight = WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.FEATURE_SELECTION].Height.Value;
-            this._mainRowHeight = WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.COMMON].Height.Value;
-            this._filePathRowHeight = MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.TARGET_FILE].Height.Value;
-            this._gridDataIncludeHeight = MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.DATA_INCLUSION].Height.Value;
-            this._gridSplitClipFileHeight = MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.SPLIT_CLIP_FILE].Height.Value;
-            this._expirationRowHeight = MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.EXPIRATION].Height.Value;
-            this._expirationWarningRowHeight = GridExpiration.RowDefinitions[(int)EXPIRATION_GRID_ROWS.WARNING].Height.Value;
-            this._saveAsVideoRowHeight = WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.SAVE_VIDEO].Height.Value;
-            this._passwordInputRowHeight = MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.PASSWORD].Height.Value;
+            this._mainRowHeight = WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.COMMON].Height.Value;
+            this._filePathRowHeight = MainGrid.RowDefinitions[MAIN_GRID_ROWS.TARGET_FILE].Height.Value;
+            this._gridDataIncludeHeight = MainGrid.RowDefinitions[MAIN_GRID_ROWS.DATA_INCLUSION].Height.Value;
+            this._gridSplitClipFileHeight = MainGrid.RowDefinitions[MAIN_GRID_ROWS.SPLIT_CLIP_FILE].Height.Value;
+            this._expirationRowHeight = MainGrid.RowDefinitions[MAIN_GRID_ROWS.EXPIRATION].Height.Value;
+            this._expirationWarningRowHeight = GridExpiration.RowDefinitions[EXPIRATION_GRID_ROWS.WARNING].Height.Value;
+            this._saveAsVideoRowHeight = WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.SAVE_VIDEO].Height.Value;
+            this._passwordInputRowHeight = MainGrid.RowDefinitions[MAIN_GRID_ROWS.PASSWORD].Height.Value;
         }
 
         /// <summary>
@@ -490,7 +490,7 @@ namespace solnevo
         /// </summary>
         private void collapseFeatureSelection()
         {
-            WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.FEATURE_SELECTION].Height = new GridLength(0, GridUnitType.Star);
+            WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.FEATURE_SELECTION].Height = new GridLength(0, GridUnitType.Star);
 
             // Collapsing only sets the row to 0*. Height and MinHeight must be reduced by the
             // stored row height, because the window's height is fixed and does not follow its
@@ -506,7 +506,7 @@ namespace solnevo
         /// </summary>
         private void collapseSaveAsVideoWidgets()
         {
-            WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.SAVE_VIDEO].Height = new GridLength(0, GridUnitType.Star);
+            WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.SAVE_VIDEO].Height = new GridLength(0, GridUnitType.Star);
 
             this.MinHeight -= this._saveAsVideoRowHeight;
             this.Height -= this._saveAsVideoRowHeight;
@@ -523,16 +523,16 @@ namespace solnevo
                 // The fold routines act only when the current state differs from the one asked
                 // for: a star-height row counts as folded. Repeated calls with the same value do
                 // nothing, so the window height is never adjusted twice.
-                if (MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.PASSWORD].Height.IsStar == unfold)
+                if (MainGrid.RowDefinitions[MAIN_GRID_ROWS.PASSWORD].Height.IsStar == unfold)
                 {
-                    MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.PASSWORD].Height =
+                    MainGrid.RowDefinitions[MAIN_GRID_ROWS.PASSWORD].Height =
                         (unfold == true) ? new GridLength(this._passwordInputRowHeight) : new GridLength(0, GridUnitType.Star);
 
                     // The new height is based on ActualHeight. Before layout that is 0, so these
                     // routines are called from onLoaded or later.
                     this.Height = this.MinHeight = this.ActualHeight + ((unfold == true) ? 1 : -1) * this._passwordInputRowHeight;
 
-                    RowDefinition mainRow = WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.COMMON];
+                    RowDefinition mainRow = WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.COMMON];
 
                     // WholeGrid's common row has a fixed height, so it must grow or shrink with
                     // its inner row. If it were changed to star sizing, only the window would
@@ -554,11 +554,11 @@ namespace solnevo
             bool canFold = (this._saveAsVideoRowHeight > 0);
             // This guards the index lookup in case the SAVE_VIDEO row constant is outside
             // WholeGrid's row count.
-            bool hasSaveAsVideo = Enumerable.Contains(Range.by_count(0, WholeGrid.RowDefinitions.Count), (int)WHOLE_GRID_ROWS.SAVE_VIDEO);
+            bool hasSaveAsVideo = Enumerable.Contains(Range.by_count(0, WholeGrid.RowDefinitions.Count), WHOLE_GRID_ROWS.SAVE_VIDEO);
 
             if (canFold && hasSaveAsVideo)
             {
-                RowDefinition saveAsVideo = WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.SAVE_VIDEO];
+                RowDefinition saveAsVideo = WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.SAVE_VIDEO];
                 if (saveAsVideo.Height.IsStar == unfold)
                 {
                     saveAsVideo.Height = (unfold == true) ? new GridLength(this._saveAsVideoRowHeight) : new GridLength(0, GridUnitType.Star);
@@ -575,14 +575,14 @@ namespace solnevo
         {
             if (this._filePathRowHeight > 0)
             {
-                if (MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.TARGET_FILE].Height.IsStar == unfold)
+                if (MainGrid.RowDefinitions[MAIN_GRID_ROWS.TARGET_FILE].Height.IsStar == unfold)
                 {
-                    MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.TARGET_FILE].Height =
+                    MainGrid.RowDefinitions[MAIN_GRID_ROWS.TARGET_FILE].Height =
                         (unfold == true) ? new GridLength(this._filePathRowHeight) : new GridLength(0, GridUnitType.Star);
 
                     this.Height = this.MinHeight = this.ActualHeight + ((unfold == true) ? 1 : -1) * this._filePathRowHeight;
 
-                    RowDefinition mainRow = WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.COMMON];
+                    RowDefinition mainRow = WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.COMMON];
 
                     if (mainRow.Height.IsStar == false)
                     {
@@ -600,7 +600,7 @@ namespace solnevo
         {
             if (this._gridDataIncludeHeight > 0)
             {
-                RowDefinition foldTarget = MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.DATA_INCLUSION];
+                RowDefinition foldTarget = MainGrid.RowDefinitions[MAIN_GRID_ROWS.DATA_INCLUSION];
 
                 if (foldTarget.Height.IsStar == unfold)
                 {
@@ -608,7 +608,7 @@ namespace solnevo
 
                     this.Height = this.MinHeight = this.ActualHeight + ((unfold == true) ? 1 : -1) * this._gridDataIncludeHeight;
 
-                    RowDefinition mainRow = WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.COMMON];
+                    RowDefinition mainRow = WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.COMMON];
 
                     if (mainRow.Height.IsStar == false)
                     {
@@ -626,7 +626,7 @@ namespace solnevo
         {
             if (this._gridSplitClipFileHeight > 0)
             {
-                RowDefinition foldTarget = MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.SPLIT_CLIP_FILE];
+                RowDefinition foldTarget = MainGrid.RowDefinitions[MAIN_GRID_ROWS.SPLIT_CLIP_FILE];
 
                 if (foldTarget.Height.IsStar == unfold)
                 {
@@ -634,7 +634,7 @@ namespace solnevo
 
                     this.Height = this.MinHeight = this.ActualHeight + ((unfold == true) ? 1 : -1) * this._gridSplitClipFileHeight;
 
-                    RowDefinition mainRow = WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.COMMON];
+                    RowDefinition mainRow = WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.COMMON];
 
                     if (mainRow.Height.IsStar == false)
                     {
@@ -652,7 +652,7 @@ namespace solnevo
         {
             if (this._expirationRowHeight > 0)
             {
-                RowDefinition foldTarget = MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.EXPIRATION];
+                RowDefinition foldTarget = MainGrid.RowDefinitions[MAIN_GRID_ROWS.EXPIRATION];
 
                 bool folded = foldTarget.Height.IsStar;
 
@@ -677,7 +677,7 @@ namespace solnevo
                     this.Height = this.MinHeight = this.ActualHeight + ((hasTimeExpirationInfo ==true) ? -1 : 1) * this._expirationWarningRowHeight;
 
                     // WholeGrid > 공통 옵션 > 클립 만료 옵션 (높이 변경)
-                    RowDefinition mainRow = WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.COMMON];
+                    RowDefinition mainRow = WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.COMMON];
 
                     if (mainRow.Height.IsStar == false)
                     {
@@ -692,7 +692,7 @@ namespace solnevo
                     this.Height = this.MinHeight = this.ActualHeight + ((unfold == true) ? 1 : -1) * unfoldHeight;
 
                     // WholeGrid > 공통 옵션 > 클립 만료 옵션 (높이 변경)
-                    RowDefinition mainRow = WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.COMMON];
+                    RowDefinition mainRow = WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.COMMON];
 
                     if (mainRow.Height.IsStar == false)
                     {
@@ -1003,7 +1003,7 @@ namespace solnevo
                 {
                     expiringTime = (Time)DateTime.Now;
                 }
-                var currentFormat = (Singleton<StringTable>.get().LanguageID == (int)(LANGUAGE_SET.KOREAN)) ?
+                var currentFormat = (Singleton<StringTable>.get().LanguageID == LANGUAGE_SET.KOREAN) ?
                     Time.KR_DATE_FORMAT : Time.DATE_FORMAT;
 
                 this.ExpirationtDateTextBox.Text = ((DateTime)expiringTime).ToString(currentFormat);
@@ -1900,7 +1900,7 @@ namespace solnevo
         {
             get
             {
-                return !MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.PASSWORD].Height.IsStar;
+                return !MainGrid.RowDefinitions[MAIN_GRID_ROWS.PASSWORD].Height.IsStar;
             }
             set
             {
@@ -1924,7 +1924,7 @@ namespace solnevo
         {
             get
             {
-                return !MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.TARGET_FILE].Height.IsStar;
+                return !MainGrid.RowDefinitions[MAIN_GRID_ROWS.TARGET_FILE].Height.IsStar;
             }
             set
             {
@@ -1936,7 +1936,7 @@ namespace solnevo
         {
             get
             {
-                return !MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.DATA_INCLUSION].Height.IsStar;
+                return !MainGrid.RowDefinitions[MAIN_GRID_ROWS.DATA_INCLUSION].Height.IsStar;
             }
             set
             {
@@ -1948,7 +1948,7 @@ namespace solnevo
         {
             get
             {
-                return !MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.SPLIT_CLIP_FILE].Height.IsStar;
+                return !MainGrid.RowDefinitions[MAIN_GRID_ROWS.SPLIT_CLIP_FILE].Height.IsStar;
             }
             set
             {
@@ -1960,7 +1960,7 @@ namespace solnevo
         {
             get
             {
-                return !MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.EXPIRATION].Height.IsStar;
+                return !MainGrid.RowDefinitions[MAIN_GRID_ROWS.EXPIRATION].Height.IsStar;
             }
             set
             {
@@ -1978,28 +1978,28 @@ namespace solnevo
 
         private MessageWindow showAlertDialog(int strId, int hdrStrId = -1, int titleId = -1)
         {
-            return new MessageWindow(this, strId, hdrStrId, titleId, (int)MessageWindow.DIALOG_USAGE.ALERT);
+            return new MessageWindow(this, strId, hdrStrId, titleId, MessageWindow.DIALOG_USAGE.ALERT);
         }
 
         private MessageWindow showInquiryDialog(int strId, int hdrStrId = -1, int titleId = -1)
         {
-            return new MessageWindow(this, strId, hdrStrId, titleId, (int)MessageWindow.DIALOG_USAGE.INQUIRY);
+            return new MessageWindow(this, strId, hdrStrId, titleId, MessageWindow.DIALOG_USAGE.INQUIRY);
         }
 
         private MessageWindow showNotificationDialog(int strId, int hdrStrId = -1, int titleId = -1)
         {
-            return new MessageWindow(this, strId, hdrStrId, titleId, (int)MessageWindow.DIALOG_USAGE.NOTIFICATION);
+            return new MessageWindow(this, strId, hdrStrId, titleId, MessageWindow.DIALOG_USAGE.NOTIFICATION);
         }
 
         private MessageWindow showHeaderOnlyNotificationDialog(string hdr = "", int titleId = -1)
         {
-            return new MessageWindow(this, hdr, (string)null, Singleton<StringTable>.get()[titleId], (int)MessageWindow.DIALOG_USAGE.NOTIFICATION);
+            return new MessageWindow(this, hdr, (string)null, Singleton<StringTable>.get()[titleId], MessageWindow.DIALOG_USAGE.NOTIFICATION);
         }
 
         private MessageWindow showCompletionDialog(string path, int hdrStrId = -1, int titleId = -1)
         {
             MessageWindow dlg = new MessageWindow(this, makeDispPath(path, 22),
-                (int)MessageWindow.DIALOG_USAGE.NOTIFICATION, Singleton<StringTable>.get()[hdrStrId])
+                MessageWindow.DIALOG_USAGE.NOTIFICATION, Singleton<StringTable>.get()[hdrStrId])
             {
                 OnClickHandler = new System.Windows.Input.MouseButtonEventHandler((s, e) => openExplorer(path))
             };
@@ -2036,7 +2036,7 @@ namespace solnevo
                 Time expiringTime = _clip.TimeExpirationInfo.ExpiringTime;
                 if (expiringTime.Valid == true)
                 {
-                    var currentFormat = (Singleton<StringTable>.get().LanguageID == (int)(LANGUAGE_SET.KOREAN)) ?
+                    var currentFormat = (Singleton<StringTable>.get().LanguageID == LANGUAGE_SET.KOREAN) ?
                         Time.KR_DATE_FORMAT : Time.DATE_FORMAT;
 
                     message = string.Format(Singleton<StringTable>.get()[347], ((DateTime)expiringTime).ToString(currentFormat));
@@ -2609,12 +2609,12 @@ namespace solnevo
         }
         private void onClipCopyPhaseUpdatedImpl(int phase)
         {
-            if (phase == (int)ClipCopier.PHASE.START)
+            if (phase == ClipCopier.PHASE.START)
             {
                 onClipCopyStarted();
             }
 
-            if (phase == (int)ClipCopier.PHASE.CANCELING)
+            if (phase == ClipCopier.PHASE.CANCELING)
             {
                 onClipCopyCanceling();
             }
@@ -3003,7 +3003,7 @@ namespace solnevo
         {
             get
             {
-                return _clipCopier != null ? _clipCopier.Phase == (Int32)ClipCopier.PHASE.CANCELING : false;
+                return _clipCopier != null ? _clipCopier.Phase == ClipCopier.PHASE.CANCELING : false;
             }
         }
 
@@ -3505,7 +3505,7 @@ namespace solnevo
         }
         private void onVideoSaverPhaseUpdatedImpl(int phase)
         {
-            if (phase == (int)VideoSaver.PHASE.START)
+            if (phase == VideoSaver.PHASE.START)
             {
                 onVideoSaverStarted();
             }
@@ -3517,7 +3517,7 @@ namespace solnevo
             {
                 int msgId = PhaseMessage.toStringCode((VideoSaver.PHASE)phase);
                 ProgStepDesc.Content = Singleton<StringTable>.get()[msgId];
-                if (phase != (Int32)VideoSaver.PHASE.CLEANUP)
+                if (phase != VideoSaver.PHASE.CLEANUP)
                 {
                     Progress.Value = 0;
                 }
@@ -3574,7 +3574,7 @@ namespace solnevo
                 {
                     // Stopping at the storage limit still counts as success, but the user is told
                     // why the file ended early.
-                    if (_saver.Reason == (int)SAVE_VIDEO_STOP_REASON.STORAGE_LIMIT)
+                    if (_saver.Reason == SAVE_VIDEO_STOP_REASON.STORAGE_LIMIT)
                     {
                         showAlertDialog(SAVE_VIDEO_STOP_REASON_EXTENSION.toStringCode((SAVE_VIDEO_STOP_REASON)_saver.Reason)).ShowDialog();
                     }
