@@ -914,7 +914,7 @@ namespace solnevo
                 Reference.nullify(ref _actionOnPaused)?.invoke();
                 YieldK y = YieldK.create(() => !this.Paused || this.ExitReserved, true);
                 Profile.printScreen(-1, "Actuator.pause - Paused : {0}", this.Paused);
-                step = (uint)y.Step;
+                step = y.Step;
                 Reference.nullify(ref _actionOnResume)?.invoke();
             }
             //
