@@ -408,7 +408,7 @@ namespace solnevo
         {
             var pr = phase(true);
             // respond() is asked only when the phase is not yet terminal.
-            return pr == PHASE.FINISHED || pr == PHASE.CANCELED || pr == PHASE.FAILED || (bool)respond();
+            return pr == PHASE.FINISHED || pr == PHASE.CANCELED || pr == PHASE.FAILED || respond();
         }
         #region [IClipFrameLoaderListener.Implement]
         public void OnClipFrameLoaderBegun()
