@@ -7,7 +7,6 @@ using System.Windows;
 using System.Runtime.InteropServices;
 using sdk;
 using Rect = System.Windows.Rect;
-using TimeSpan = System.TimeSpan;
 
 namespace solnevo
 {
@@ -812,9 +811,6 @@ namespace solnevo
             {
                 elapse.restart();
             }
-            //
-            Stopwatch sw = _sw;
-            TimeSpan ts = sw.Elapsed;
             //
             PARAMD_DECODERS_RESULT parD = PARAMD_DECODERS_RESULT.create();
             if (fe.Valid)
