@@ -473,8 +473,6 @@ namespace solnevo
                         //
                         if (bDrawNewFrame && cam != null)
                         {
-                            // Called without a null check, so FnOnBeforeSync must be set before
-                            // frames arrive.
                             _fnOnBeforeSync.invoke(df.CameraStreamSpot, elapse);
                             //
                             Func<bool> fnBreakFromSync = () => this.shouldBreakFromSync();
