@@ -456,9 +456,8 @@ namespace solnevo
         public void setError(int ec, bool locked = false) {
             this._la.access<int>(true, setError, ec, locked); }
         public void setError(int ec) {
-            // The third argument 0 suggests a compare-exchange against NONE, which would keep the
-            // first error; the code of InterlockedExtension decides this.
-            InterlockedExtension.exchange(ref _ec, ec, 0); }
+            // A compare-exchange against NONE, so only the first error is kept.
+            InterlockedExtension.exchange(ref _ec, ec, ERROR.NONE); }
         public int mode(bool locked = false) {
             return this._la.access<int>(MODE.INVALID, mode, locked); }
         public int mode() { return InterlockedExtension.read(ref _mode); }
