@@ -7,7 +7,6 @@ using System.Windows;
 using System.Runtime.InteropServices;
 using sdk;
 using Rect = System.Windows.Rect;
-using TimeSpan = System.TimeSpan;
 
 namespace solnevo
 {
@@ -474,8 +473,6 @@ namespace solnevo
                         //
                         if (bDrawNewFrame && cam != null)
                         {
-                            // Called without a null check, so FnOnBeforeSync must be set before
-                            // frames arrive.
                             _fnOnBeforeSync.invoke(df.CameraStreamSpot, elapse);
                             //
                             Func<bool> fnBreakFromSync = () => this.shouldBreakFromSync();
@@ -496,13 +493,13 @@ namespace solnevo
                                                 if (cam.Status == CAMERASTATUS.UNHEALTHY)
                                                 {
                                                     ri.Status = RENDER_INFO_STATUS.UNHEALTHY;
-                                                    ri.Action = 1;
+                                                    ri.Action = RenderInfo.ACTION.STATUS;
                                                 }
                                                 else
                                                 if (cam.Status == CAMERASTATUS.NOSIGNAL)
                                                 {
                                                     ri.Status = RENDER_INFO_STATUS.NOSIGNAL;
-                                                    ri.Action = 1;
+                                                    ri.Action = RenderInfo.ACTION.STATUS;
                                                 }
                                             }
                                             //
@@ -643,7 +640,7 @@ namespace solnevo
                     //
                     string sTitle = String.IsNullOrEmpty(df.Title) ? cam.Title : df.Title;
                     //
-                    ri.reset(cam.Index, df.HostCamera, sTitle, df.Spot, 0, 0, cam.PaneRect, cam.Dewarp.ImageRect.toRect(), rcInput, iPaneRotation, picRendering, RenderOption.Default, cam.Selected);
+                    ri.reset(cam.Index, df.HostCamera, sTitle, df.Spot, RENDER_INFO_STATUS.NORMAL, RenderInfo.ACTION.IMAGE, cam.PaneRect, cam.Dewarp.ImageRect.toRect(), rcInput, iPaneRotation, picRendering, RenderOption.Default, cam.Selected);
                 }
                 else
                 {
@@ -652,7 +649,7 @@ namespace solnevo
                     if (bScale)
                     {
                         string sTitle = String.IsNullOrEmpty(df.Title) ? cam.Title : df.Title;
-                        ri.reset(cam.Index, df.HostCamera, sTitle, df.Spot, 0, 0, cam.PaneRect, cam.ImageRect, rcRender, iPaneRotation, picRendering, RenderOption.Default, cam.Selected);
+                        ri.reset(cam.Index, df.HostCamera, sTitle, df.Spot, RENDER_INFO_STATUS.NORMAL, RenderInfo.ACTION.IMAGE, cam.PaneRect, cam.ImageRect, rcRender, iPaneRotation, picRendering, RenderOption.Default, cam.Selected);
                     }
                     else
                     {
@@ -813,9 +810,6 @@ namespace solnevo
                 elapse.restart();
             }
             //
-            Stopwatch sw = _sw;
-            TimeSpan ts = sw.Elapsed;
-            //
             PARAMD_DECODERS_RESULT parD = PARAMD_DECODERS_RESULT.create();
             if (fe.Valid)
             {
@@ -914,7 +908,7 @@ namespace solnevo
                 Reference.nullify(ref _actionOnPaused)?.invoke();
                 YieldK y = YieldK.create(() => !this.Paused || this.ExitReserved, true);
                 Profile.printScreen(-1, "Actuator.pause - Paused : {0}", this.Paused);
-                step = (uint)y.Step;
+                step = y.Step;
                 Reference.nullify(ref _actionOnResume)?.invoke();
             }
             //

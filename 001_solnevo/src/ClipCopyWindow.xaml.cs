@@ -326,7 +326,7 @@ namespace solnevo
         private void initializeChannelTreeView(ChannelSet chs)
         {
             // 출력 CheckBox List 생성
-            ChannelItemDataObject rootDataObject = new ChannelItemDataObject(-1, Singleton<StringTable>.get()[158]);
+            ChannelItemDataObject rootDataObject = new ChannelItemDataObject(-1, Singleton<StringTable>.get()[STR.ALL_CHANNELS]);
 
             // A null channel array leaves the root category with no children. The copy and save
             // checks then report that no camera is selected.
@@ -356,7 +356,7 @@ namespace solnevo
                     if (channelName.isNullOrEmpty() == true)
                     {
                         // 기본 채널 이름 사용
-                        channelName = $"{Singleton<StringTable>.get()[31]} {(channels[i] + 1):D}";
+                        channelName = $"{Singleton<StringTable>.get()[STR.CHANNEL]} {(channels[i] + 1):D}";
                     }
 
                     var subDataObject = new ChannelItemDataObject(channels[i], channelName);
@@ -383,15 +383,15 @@ namespace solnevo
         /// </summary>
         private void initializePasswordInput()
         {
-            question_png.Source = Singleton<ResourceMap>.get().Images?[(int)IMAGE_ID.QUESTION];
+            question_png.Source = Singleton<ResourceMap>.get().Images?[IMAGE_ID.QUESTION];
 
             if (Singleton<VersionInfo>.get().HasPasswordRule == false)
             {
                 PwdBoxBorder.ToolTip = new ToolTip();
-                (PwdBoxBorder.ToolTip as ToolTip).Content = Singleton<StringTable>.get()[222];
+                (PwdBoxBorder.ToolTip as ToolTip).Content = Singleton<StringTable>.get()[STR.PASSWORD_SHOULD_BE_IN_LENGTH_OF_1_TO_16];
 
                 ConfirmBoxBorder.ToolTip = new ToolTip();
-                (ConfirmBoxBorder.ToolTip as ToolTip).Content = Singleton<StringTable>.get()[222];
+                (ConfirmBoxBorder.ToolTip as ToolTip).Content = Singleton<StringTable>.get()[STR.PASSWORD_SHOULD_BE_IN_LENGTH_OF_1_TO_16];
 
                 RuleBtn.Visibility = System.Windows.Visibility.Hidden;
             }
@@ -418,16 +418,16 @@ namespace solnevo
 
             if ((int)Singleton<VersionInfo>.get().Oem == 9001)
             {
-                // OEM code 9001 gets an extra 20 MiB preset, 20971520 = 20 × 1024 × 1024, at the
-                // top of the list. Presets larger than 1 GiB are dropped for it.
-                var split9001_20M = new ClipCopyOption.PRESET.SPLIT_SIZE(20971520UL);
+                // OEM code 9001 gets an extra 20 MiB preset at the top of the list. Presets larger
+                // than 1 GiB are dropped for it.
+                var split9001_20M = new ClipCopyOption.PRESET.SPLIT_SIZE(ClipCopyOption.PRESET.SPLIT_SIZE.SZ_020_MB);
                 splitFileSizeObjs.add(new DescriptionDataObject_<UInt64>((UInt64)split9001_20M,
-                    $"({Singleton<StringTable>.get()[343]}) {split9001_20M}"));
+                    $"({Singleton<StringTable>.get()[STR.FOR_EXPORT]}) {split9001_20M}"));
             }
 
             foreach (var split in splitFileSizes)
             {
-                if ((int)Singleton<VersionInfo>.get().Oem == 9001 && (UInt64)split > 1073741824UL)
+                if ((int)Singleton<VersionInfo>.get().Oem == 9001 && (UInt64)split > ClipCopyOption.PRESET.SPLIT_SIZE.SZ_001_GB)
                 {
                     continue;
                 }
@@ -437,7 +437,7 @@ namespace solnevo
 
             // 디폴트 값 기본 3GB, 특정 OEM은 1GB
             UInt64 defaultPresetSize = 
-                ((int)Singleton<VersionInfo>.get().Oem == 9001) ? 1073741824UL : 3221225472UL;
+                ((int)Singleton<VersionInfo>.get().Oem == 9001) ? ClipCopyOption.PRESET.SPLIT_SIZE.SZ_001_GB : ClipCopyOption.PRESET.SPLIT_SIZE.SZ_003_GB;
 
             var defaultPreset = splitFileSizeObjs.Find(obj => obj.Value == defaultPresetSize);
             SplitFileSizeCbx.DataContext = new ComboBoxItemViewModel<DescriptionDataObject_<UInt64>>(splitFileSizeObjs, defaultPreset);
@@ -475,14 +475,14 @@ namespace solnevo
         private void measureControlsVerticalLength()
         {
             this._featureSelectionHeight = WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.FEATURE_SELECTION].Height.Value;
-            this._mainRowHeight = WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.COMMON].Height.Value;
-            this._filePathRowHeight = MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.TARGET_FILE].Height.Value;
-            this._gridDataIncludeHeight = MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.DATA_INCLUSION].Height.Value;
-            this._gridSplitClipFileHeight = MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.SPLIT_CLIP_FILE].Height.Value;
-            this._expirationRowHeight = MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.EXPIRATION].Height.Value;
-            this._expirationWarningRowHeight = GridExpiration.RowDefinitions[(int)EXPIRATION_GRID_ROWS.WARNING].Height.Value;
-            this._saveAsVideoRowHeight = WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.SAVE_VIDEO].Height.Value;
-            this._passwordInputRowHeight = MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.PASSWORD].Height.Value;
+            this._mainRowHeight = WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.COMMON].Height.Value;
+            this._filePathRowHeight = MainGrid.RowDefinitions[MAIN_GRID_ROWS.TARGET_FILE].Height.Value;
+            this._gridDataIncludeHeight = MainGrid.RowDefinitions[MAIN_GRID_ROWS.DATA_INCLUSION].Height.Value;
+            this._gridSplitClipFileHeight = MainGrid.RowDefinitions[MAIN_GRID_ROWS.SPLIT_CLIP_FILE].Height.Value;
+            this._expirationRowHeight = MainGrid.RowDefinitions[MAIN_GRID_ROWS.EXPIRATION].Height.Value;
+            this._expirationWarningRowHeight = GridExpiration.RowDefinitions[EXPIRATION_GRID_ROWS.WARNING].Height.Value;
+            this._saveAsVideoRowHeight = WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.SAVE_VIDEO].Height.Value;
+            this._passwordInputRowHeight = MainGrid.RowDefinitions[MAIN_GRID_ROWS.PASSWORD].Height.Value;
         }
 
         /// <summary>
@@ -490,7 +490,7 @@ namespace solnevo
         /// </summary>
         private void collapseFeatureSelection()
         {
-            WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.FEATURE_SELECTION].Height = new GridLength(0, GridUnitType.Star);
+            WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.FEATURE_SELECTION].Height = new GridLength(0, GridUnitType.Star);
 
             // Collapsing only sets the row to 0*. Height and MinHeight must be reduced by the
             // stored row height, because the window's height is fixed and does not follow its
@@ -506,7 +506,7 @@ namespace solnevo
         /// </summary>
         private void collapseSaveAsVideoWidgets()
         {
-            WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.SAVE_VIDEO].Height = new GridLength(0, GridUnitType.Star);
+            WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.SAVE_VIDEO].Height = new GridLength(0, GridUnitType.Star);
 
             this.MinHeight -= this._saveAsVideoRowHeight;
             this.Height -= this._saveAsVideoRowHeight;
@@ -523,16 +523,16 @@ namespace solnevo
                 // The fold routines act only when the current state differs from the one asked
                 // for: a star-height row counts as folded. Repeated calls with the same value do
                 // nothing, so the window height is never adjusted twice.
-                if (MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.PASSWORD].Height.IsStar == unfold)
+                if (MainGrid.RowDefinitions[MAIN_GRID_ROWS.PASSWORD].Height.IsStar == unfold)
                 {
-                    MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.PASSWORD].Height =
+                    MainGrid.RowDefinitions[MAIN_GRID_ROWS.PASSWORD].Height =
                         (unfold == true) ? new GridLength(this._passwordInputRowHeight) : new GridLength(0, GridUnitType.Star);
 
                     // The new height is based on ActualHeight. Before layout that is 0, so these
                     // routines are called from onLoaded or later.
                     this.Height = this.MinHeight = this.ActualHeight + ((unfold == true) ? 1 : -1) * this._passwordInputRowHeight;
 
-                    RowDefinition mainRow = WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.COMMON];
+                    RowDefinition mainRow = WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.COMMON];
 
                     // WholeGrid's common row has a fixed height, so it must grow or shrink with
                     // its inner row. If it were changed to star sizing, only the window would
@@ -554,11 +554,11 @@ namespace solnevo
             bool canFold = (this._saveAsVideoRowHeight > 0);
             // This guards the index lookup in case the SAVE_VIDEO row constant is outside
             // WholeGrid's row count.
-            bool hasSaveAsVideo = Enumerable.Contains(Range.by_count(0, WholeGrid.RowDefinitions.Count), (int)WHOLE_GRID_ROWS.SAVE_VIDEO);
+            bool hasSaveAsVideo = Enumerable.Contains(Range.by_count(0, WholeGrid.RowDefinitions.Count), WHOLE_GRID_ROWS.SAVE_VIDEO);
 
             if (canFold && hasSaveAsVideo)
             {
-                RowDefinition saveAsVideo = WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.SAVE_VIDEO];
+                RowDefinition saveAsVideo = WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.SAVE_VIDEO];
                 if (saveAsVideo.Height.IsStar == unfold)
                 {
                     saveAsVideo.Height = (unfold == true) ? new GridLength(this._saveAsVideoRowHeight) : new GridLength(0, GridUnitType.Star);
@@ -575,14 +575,14 @@ namespace solnevo
         {
             if (this._filePathRowHeight > 0)
             {
-                if (MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.TARGET_FILE].Height.IsStar == unfold)
+                if (MainGrid.RowDefinitions[MAIN_GRID_ROWS.TARGET_FILE].Height.IsStar == unfold)
                 {
-                    MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.TARGET_FILE].Height =
+                    MainGrid.RowDefinitions[MAIN_GRID_ROWS.TARGET_FILE].Height =
                         (unfold == true) ? new GridLength(this._filePathRowHeight) : new GridLength(0, GridUnitType.Star);
 
                     this.Height = this.MinHeight = this.ActualHeight + ((unfold == true) ? 1 : -1) * this._filePathRowHeight;
 
-                    RowDefinition mainRow = WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.COMMON];
+                    RowDefinition mainRow = WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.COMMON];
 
                     if (mainRow.Height.IsStar == false)
                     {
@@ -600,7 +600,7 @@ namespace solnevo
         {
             if (this._gridDataIncludeHeight > 0)
             {
-                RowDefinition foldTarget = MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.DATA_INCLUSION];
+                RowDefinition foldTarget = MainGrid.RowDefinitions[MAIN_GRID_ROWS.DATA_INCLUSION];
 
                 if (foldTarget.Height.IsStar == unfold)
                 {
@@ -608,7 +608,7 @@ namespace solnevo
 
                     this.Height = this.MinHeight = this.ActualHeight + ((unfold == true) ? 1 : -1) * this._gridDataIncludeHeight;
 
-                    RowDefinition mainRow = WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.COMMON];
+                    RowDefinition mainRow = WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.COMMON];
 
                     if (mainRow.Height.IsStar == false)
                     {
@@ -626,7 +626,7 @@ namespace solnevo
         {
             if (this._gridSplitClipFileHeight > 0)
             {
-                RowDefinition foldTarget = MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.SPLIT_CLIP_FILE];
+                RowDefinition foldTarget = MainGrid.RowDefinitions[MAIN_GRID_ROWS.SPLIT_CLIP_FILE];
 
                 if (foldTarget.Height.IsStar == unfold)
                 {
@@ -634,7 +634,7 @@ namespace solnevo
 
                     this.Height = this.MinHeight = this.ActualHeight + ((unfold == true) ? 1 : -1) * this._gridSplitClipFileHeight;
 
-                    RowDefinition mainRow = WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.COMMON];
+                    RowDefinition mainRow = WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.COMMON];
 
                     if (mainRow.Height.IsStar == false)
                     {
@@ -652,7 +652,7 @@ namespace solnevo
         {
             if (this._expirationRowHeight > 0)
             {
-                RowDefinition foldTarget = MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.EXPIRATION];
+                RowDefinition foldTarget = MainGrid.RowDefinitions[MAIN_GRID_ROWS.EXPIRATION];
 
                 bool folded = foldTarget.Height.IsStar;
 
@@ -677,7 +677,7 @@ namespace solnevo
                     this.Height = this.MinHeight = this.ActualHeight + ((hasTimeExpirationInfo ==true) ? -1 : 1) * this._expirationWarningRowHeight;
 
                     // WholeGrid > 공통 옵션 > 클립 만료 옵션 (높이 변경)
-                    RowDefinition mainRow = WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.COMMON];
+                    RowDefinition mainRow = WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.COMMON];
 
                     if (mainRow.Height.IsStar == false)
                     {
@@ -692,7 +692,7 @@ namespace solnevo
                     this.Height = this.MinHeight = this.ActualHeight + ((unfold == true) ? 1 : -1) * unfoldHeight;
 
                     // WholeGrid > 공통 옵션 > 클립 만료 옵션 (높이 변경)
-                    RowDefinition mainRow = WholeGrid.RowDefinitions[(int)WHOLE_GRID_ROWS.COMMON];
+                    RowDefinition mainRow = WholeGrid.RowDefinitions[WHOLE_GRID_ROWS.COMMON];
 
                     if (mainRow.Height.IsStar == false)
                     {
@@ -813,7 +813,7 @@ namespace solnevo
                 {
                     ChannelItemViewModel category = child as ChannelItemViewModel;
 
-                    if (category.Name == Singleton<StringTable>.get()[158])
+                    if (category.Name == Singleton<StringTable>.get()[STR.ALL_CHANNELS])
                     {
                         // In video mode every camera after the first 64 is disabled. Leaving video
                         // mode enables them again.
@@ -927,7 +927,7 @@ namespace solnevo
             {
                 foreach (ChannelItemViewModel viewModel in _treeViewModel.Children)
                 {
-                    if (viewModel.Name == Singleton<StringTable>.get()[158])
+                    if (viewModel.Name == Singleton<StringTable>.get()[STR.ALL_CHANNELS])
                     {
                         int count = 0;
                         // When the category checkbox is true, every child counts. Otherwise
@@ -1003,7 +1003,7 @@ namespace solnevo
                 {
                     expiringTime = (Time)DateTime.Now;
                 }
-                var currentFormat = (Singleton<StringTable>.get().LanguageID == (int)(LANGUAGE_SET.KOREAN)) ?
+                var currentFormat = (Singleton<StringTable>.get().LanguageID == LANGUAGE_SET.KOREAN) ?
                     Time.KR_DATE_FORMAT : Time.DATE_FORMAT;
 
                 this.ExpirationtDateTextBox.Text = ((DateTime)expiringTime).ToString(currentFormat);
@@ -1311,7 +1311,7 @@ namespace solnevo
 
         private void onRuleButtonClicked(object sender, RoutedEventArgs e)
         {
-            new MessageBox(this, Singleton<StringTable>.get()[328]);
+            new MessageBox(this, Singleton<StringTable>.get()[STR.ERROR_PASSWORD_RULE_1_0_TTA_DESC]);
         }
 
         /// <summary>
@@ -1900,7 +1900,7 @@ namespace solnevo
         {
             get
             {
-                return !MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.PASSWORD].Height.IsStar;
+                return !MainGrid.RowDefinitions[MAIN_GRID_ROWS.PASSWORD].Height.IsStar;
             }
             set
             {
@@ -1924,7 +1924,7 @@ namespace solnevo
         {
             get
             {
-                return !MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.TARGET_FILE].Height.IsStar;
+                return !MainGrid.RowDefinitions[MAIN_GRID_ROWS.TARGET_FILE].Height.IsStar;
             }
             set
             {
@@ -1936,7 +1936,7 @@ namespace solnevo
         {
             get
             {
-                return !MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.DATA_INCLUSION].Height.IsStar;
+                return !MainGrid.RowDefinitions[MAIN_GRID_ROWS.DATA_INCLUSION].Height.IsStar;
             }
             set
             {
@@ -1948,7 +1948,7 @@ namespace solnevo
         {
             get
             {
-                return !MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.SPLIT_CLIP_FILE].Height.IsStar;
+                return !MainGrid.RowDefinitions[MAIN_GRID_ROWS.SPLIT_CLIP_FILE].Height.IsStar;
             }
             set
             {
@@ -1960,7 +1960,7 @@ namespace solnevo
         {
             get
             {
-                return !MainGrid.RowDefinitions[(int)MAIN_GRID_ROWS.EXPIRATION].Height.IsStar;
+                return !MainGrid.RowDefinitions[MAIN_GRID_ROWS.EXPIRATION].Height.IsStar;
             }
             set
             {
@@ -1978,28 +1978,28 @@ namespace solnevo
 
         private MessageWindow showAlertDialog(int strId, int hdrStrId = -1, int titleId = -1)
         {
-            return new MessageWindow(this, strId, hdrStrId, titleId, (int)MessageWindow.DIALOG_USAGE.ALERT);
+            return new MessageWindow(this, strId, hdrStrId, titleId, MessageWindow.DIALOG_USAGE.ALERT);
         }
 
         private MessageWindow showInquiryDialog(int strId, int hdrStrId = -1, int titleId = -1)
         {
-            return new MessageWindow(this, strId, hdrStrId, titleId, (int)MessageWindow.DIALOG_USAGE.INQUIRY);
+            return new MessageWindow(this, strId, hdrStrId, titleId, MessageWindow.DIALOG_USAGE.INQUIRY);
         }
 
         private MessageWindow showNotificationDialog(int strId, int hdrStrId = -1, int titleId = -1)
         {
-            return new MessageWindow(this, strId, hdrStrId, titleId, (int)MessageWindow.DIALOG_USAGE.NOTIFICATION);
+            return new MessageWindow(this, strId, hdrStrId, titleId, MessageWindow.DIALOG_USAGE.NOTIFICATION);
         }
 
         private MessageWindow showHeaderOnlyNotificationDialog(string hdr = "", int titleId = -1)
         {
-            return new MessageWindow(this, hdr, (string)null, Singleton<StringTable>.get()[titleId], (int)MessageWindow.DIALOG_USAGE.NOTIFICATION);
+            return new MessageWindow(this, hdr, (string)null, Singleton<StringTable>.get()[titleId], MessageWindow.DIALOG_USAGE.NOTIFICATION);
         }
 
         private MessageWindow showCompletionDialog(string path, int hdrStrId = -1, int titleId = -1)
         {
             MessageWindow dlg = new MessageWindow(this, makeDispPath(path, 22),
-                (int)MessageWindow.DIALOG_USAGE.NOTIFICATION, Singleton<StringTable>.get()[hdrStrId])
+                MessageWindow.DIALOG_USAGE.NOTIFICATION, Singleton<StringTable>.get()[hdrStrId])
             {
                 OnClickHandler = new System.Windows.Input.MouseButtonEventHandler((s, e) => openExplorer(path))
             };
@@ -2036,7 +2036,7 @@ namespace solnevo
                 Time expiringTime = _clip.TimeExpirationInfo.ExpiringTime;
                 if (expiringTime.Valid == true)
                 {
-                    var currentFormat = (Singleton<StringTable>.get().LanguageID == (int)(LANGUAGE_SET.KOREAN)) ?
+                    var currentFormat = (Singleton<StringTable>.get().LanguageID == LANGUAGE_SET.KOREAN) ?
                         Time.KR_DATE_FORMAT : Time.DATE_FORMAT;
 
                     message = string.Format(Singleton<StringTable>.get()[347], ((DateTime)expiringTime).ToString(currentFormat));
@@ -2120,7 +2120,7 @@ namespace solnevo
                     ChannelItemViewModel cateVM = cate as ChannelItemViewModel;
                     if (cateVM != null)
                     {
-                        var cameraRootName = Singleton<StringTable>.get()[158];
+                        var cameraRootName = Singleton<StringTable>.get()[STR.ALL_CHANNELS];
                         if (cateVM.Name.Equals(cameraRootName))
                         {
                             if (cateVM.IsChecked == true)
@@ -2193,7 +2193,7 @@ namespace solnevo
             // mask in the selected cameras.
             if (passwordRule.isNullOrEmpty() == true)
             {
-                msgId = 74;
+                msgId = STR.CLIPCOPY_PASSWORD_REQUIRED;
             }
             else if ((hasPasswordRule == true) && (result = PasswordValidator.check(passwordRule, minOfPassword)).Item1 == false)
             {
@@ -2201,23 +2201,23 @@ namespace solnevo
             }
             else if (passwordRuleConfirm.isNullOrEmpty() == true)
             {
-                msgId = 131;
+                msgId = STR.CLIPCOPY_CONFIRM_PASSWORD_REQUIRED;
             }
             else if (passwordRule.equals(passwordRuleConfirm) == false)
             {
-                msgId = 132;
+                msgId = STR.CLIPCOPY_PASSWORD_CONFIRM_MISMATCH;
             }
             else if(hasTargetCameras == false)
             {
-                msgId = 204;
+                msgId = STR.NO_CHANNEL_SELECTED;
             }
             else if (isValidScope == false)
             {
-                msgId = 159;
+                msgId = STR.GIVEN_TIME_RANGE_INVALID;
             }
             else if (hasPrivacyMasks == false)
             {
-                msgId = 160;
+                msgId = STR.THERE_IS_NO_PRIVACY_INFO;
             }
 
             if (msgId > -1)
@@ -2263,7 +2263,7 @@ namespace solnevo
 
             if (targetFilePath.isNullOrEmpty() == true)
             {
-                showAlertDialog(89).ShowDialog();
+                showAlertDialog(STR.WARN_INVALID_PATH).ShowDialog();
 
                 return;
             }
@@ -2275,7 +2275,7 @@ namespace solnevo
 
             if (System.IO.File.Exists(targetFilePath) == true)
             {
-                var inquiry = showInquiryDialog(150).ShowDialog();
+                var inquiry = showInquiryDialog(STR.CLIPCOPY_ASK_OVERWRITE_EXISTING_ONE).ShowDialog();
 
                 if (inquiry.value() == true)
                 {
@@ -2375,7 +2375,7 @@ namespace solnevo
 
                 if (cancel == true)
                 {
-                    int msgIdForNotification = 177;
+                    int msgIdForNotification = STR.CANCELED;
 
                     showNotificationDialog(msgIdForNotification).ShowDialog();
                     return;
@@ -2386,17 +2386,17 @@ namespace solnevo
 
                     if (exists == true)
                     {
-                        msgIdForAlert = 142;
-                        headerId = 141;
+                        msgIdForAlert = STR.TRY_WITH_OTHER_FILE_PATH;
+                        headerId = STR.CLIPCOPY_CANNOT_OVERWRITE_SOURCE;
                     }
                     else if (errByPermission == true)
                     {
-                        msgIdForAlert = 142;
-                        headerId = 149;
+                        msgIdForAlert = STR.TRY_WITH_OTHER_FILE_PATH;
+                        headerId = STR.CLIPCOPY_OTHER_PROCESS_USING_THE_FILE;
                     }
                     else
                     {
-                        msgIdForAlert = 89;
+                        msgIdForAlert = STR.WARN_INVALID_PATH;
                     }
 
                     // At this point msgIdForAlert is always set, so every invalid path that was
@@ -2546,7 +2546,7 @@ namespace solnevo
 
             // A forced cancel skips the confirmation. If the user declines, the copier is resumed
             // and the dispatcher is pumped until it runs again.
-            bool proceedWithoutPrompt = (force == true) ? true : showInquiryDialog(229, 227).ShowDialog().value();
+            bool proceedWithoutPrompt = (force == true) ? true : showInquiryDialog(STR.STOP_CLIP_COPY_DETAIL, STR.ASK_STOP_CLIP_COPY).ShowDialog().value();
             if (this.ClipCopyPaused == true)
             {
                 if (proceedWithoutPrompt == true)
@@ -2609,12 +2609,12 @@ namespace solnevo
         }
         private void onClipCopyPhaseUpdatedImpl(int phase)
         {
-            if (phase == (int)ClipCopier.PHASE.START)
+            if (phase == ClipCopier.PHASE.START)
             {
                 onClipCopyStarted();
             }
 
-            if (phase == (int)ClipCopier.PHASE.CANCELING)
+            if (phase == ClipCopier.PHASE.CANCELING)
             {
                 onClipCopyCanceling();
             }
@@ -2897,9 +2897,9 @@ namespace solnevo
                         var headerId = -1;
                         // This detailed message is shown with its own header; every other detailed
                         // message uses the default header.
-                        if (skipMsgId == 344)
+                        if (skipMsgId == STR.CANNOT_SLICE_CLIP_TO_GIVEN_SIZE_DETAIL)
                         {
-                            headerId = 314;
+                            headerId = STR.CANNOT_SLICE_CLIP_TO_GIVEN_SIZE;
                         }
 
                         showAlertDialog(skipMsgId, headerId)?.ShowDialog();
@@ -3003,7 +3003,7 @@ namespace solnevo
         {
             get
             {
-                return _clipCopier != null ? _clipCopier.Phase == (Int32)ClipCopier.PHASE.CANCELING : false;
+                return _clipCopier != null ? _clipCopier.Phase == ClipCopier.PHASE.CANCELING : false;
             }
         }
 
@@ -3080,15 +3080,15 @@ namespace solnevo
 
             if (hasTargetCameras == false)
             {
-                msgId = 204;
+                msgId = STR.NO_CHANNEL_SELECTED;
             }
             else if (isValidScope == false)
             {
-                msgId = 159;
+                msgId = STR.GIVEN_TIME_RANGE_INVALID;
             }
             else if (hasPrivacyMasks == false)
             {
-                msgId = 160;
+                msgId = STR.THERE_IS_NO_PRIVACY_INFO;
             }
 
             if (msgId > -1)
@@ -3159,7 +3159,7 @@ namespace solnevo
                 {
                     if (System.IO.File.Exists(targetFilePath) == true)
                     {
-                        var inquiry = showInquiryDialog(150).ShowDialog();
+                        var inquiry = showInquiryDialog(STR.CLIPCOPY_ASK_OVERWRITE_EXISTING_ONE).ShowDialog();
 
                         if (inquiry.value() == true)
                         {
@@ -3256,7 +3256,7 @@ namespace solnevo
 
                     if (cancel == true)
                     {
-                        int msgIdForNotification = 177;
+                        int msgIdForNotification = STR.CANCELED;
 
                         showNotificationDialog(msgIdForNotification).ShowDialog();
                         return;
@@ -3267,22 +3267,22 @@ namespace solnevo
 
                         if (exists == true)
                         {
-                            msgIdForAlert = 142;
-                            msgIdForHeader = 141;
+                            msgIdForAlert = STR.TRY_WITH_OTHER_FILE_PATH;
+                            msgIdForHeader = STR.CLIPCOPY_CANNOT_OVERWRITE_SOURCE;
                         }
                         else if (errByPermission == true)
                         {
-                            msgIdForAlert = 142;
-                            msgIdForHeader = 149;
+                            msgIdForAlert = STR.TRY_WITH_OTHER_FILE_PATH;
+                            msgIdForHeader = STR.CLIPCOPY_OTHER_PROCESS_USING_THE_FILE;
                         }
                         else if (enough == false)
                         {
-                            msgIdForAlert = 142;
-                            msgIdForHeader = 199;
+                            msgIdForAlert = STR.TRY_WITH_OTHER_FILE_PATH;
+                            msgIdForHeader = STR.INSUFFICIENT_FREE_SPACE;
                         }
                         else
                         {
-                            msgIdForAlert = 89;
+                            msgIdForAlert = STR.WARN_INVALID_PATH;
                         }
 
                         if (msgIdForAlert != -1 || msgIdForHeader != -1)
@@ -3396,13 +3396,13 @@ namespace solnevo
 
                 #region 강제 취소가 아니면 취소 여부 및 부분 저장 여부 확인
                 if (force == true || 
-                    true == showInquiryDialog(228).ShowDialog().value())
+                    true == showInquiryDialog(STR.ASK_STOP_SAVE_AS_VIDEO).ShowDialog().value())
                 {
                     // A forced cancel never asks about a partial save. Otherwise the second prompt
                     // appears only when the preference allows it.
                     bool partial = (force ?
                         false : Singleton<Preference>.get().ClipCopy.AskPartialSaveOnCancel) &&
-                        true == showInquiryDialog(305, 304).ShowDialog().value();
+                        true == showInquiryDialog(STR.SAVE_VIDEO_ASK_COMPLETE_BY_PARTIAL, STR.SAVE_VIDEO_INCOMPLETE).ShowDialog().value();
                     saver.Partial = partial;
                     saver.cancel(false, true);
                 }
@@ -3505,7 +3505,7 @@ namespace solnevo
         }
         private void onVideoSaverPhaseUpdatedImpl(int phase)
         {
-            if (phase == (int)VideoSaver.PHASE.START)
+            if (phase == VideoSaver.PHASE.START)
             {
                 onVideoSaverStarted();
             }
@@ -3517,7 +3517,7 @@ namespace solnevo
             {
                 int msgId = PhaseMessage.toStringCode((VideoSaver.PHASE)phase);
                 ProgStepDesc.Content = Singleton<StringTable>.get()[msgId];
-                if (phase != (Int32)VideoSaver.PHASE.CLEANUP)
+                if (phase != VideoSaver.PHASE.CLEANUP)
                 {
                     Progress.Value = 0;
                 }
@@ -3574,7 +3574,7 @@ namespace solnevo
                 {
                     // Stopping at the storage limit still counts as success, but the user is told
                     // why the file ended early.
-                    if (_saver.Reason == (int)SAVE_VIDEO_STOP_REASON.STORAGE_LIMIT)
+                    if (_saver.Reason == SAVE_VIDEO_STOP_REASON.STORAGE_LIMIT)
                     {
                         showAlertDialog(SAVE_VIDEO_STOP_REASON_EXTENSION.toStringCode((SAVE_VIDEO_STOP_REASON)_saver.Reason)).ShowDialog();
                     }
