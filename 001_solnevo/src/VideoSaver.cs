@@ -215,7 +215,7 @@ namespace solnevo
         /// </summary>
         protected override void doPause()
         {
-            if (status(STARTED))
+            if (status(STATUS.PAUSE_REQUESTED))
             {
                 YieldK.create
                 (
@@ -227,12 +227,12 @@ namespace solnevo
         }
 
         /// <summary>
-        /// A pause is only requested while start is requested and the engine is not already paused.
+        /// A pause is only requested while the worker is running and the engine is not already paused.
         /// The base state changes only if the native pause call succeeds.
         /// </summary>
         public override void pause()
         {
-            if (status(START_REQUESTED))
+            if (status(STATUS.RUNNING))
             {
                 if (!Core.saveVideoPaused())
                 {
@@ -246,14 +246,14 @@ namespace solnevo
 
         protected override void pauseSync(bool locked = false)
         {
-            if (status(STARTED))
+            if (status(STATUS.PAUSE_REQUESTED))
             {
                 YieldK.create
                 (
                     () => Core.saveVideoPaused() || shouldBreakPause(locked)
                 );
 
-                setStatus(PAUSED, STARTED, locked);
+                setStatus(PAUSED, STATUS.PAUSE_REQUESTED, locked);
             }
         }
 
@@ -276,7 +276,7 @@ namespace solnevo
         }
 
         /// <summary>
-        /// Blocks until the engine leaves the paused state, then returns to START_REQUESTED.
+        /// Blocks until the engine leaves the paused state, then returns to RUNNING.
         /// </summary>
         protected override void resumeSync(bool locked = false)
         {
@@ -287,7 +287,7 @@ namespace solnevo
                     () => Core.saveVideoPaused() == false
                 );
 
-                setStatus(START_REQUESTED, RESUME_REQUESTED, locked);
+                setStatus(STATUS.RUNNING, RESUME_REQUESTED, locked);
             }
         }
 
@@ -1261,9 +1261,6 @@ namespace solnevo
         private Action<Scope> _fnOnScopeUpdated;
 
         private Func<List<Scope>, Scope> _fnSelectScope;
-
-        // The worker states under the names this class uses: running, and a pause asked of the engine.
-        protected const int START_REQUESTED = STATUS.RUNNING, STARTED = STATUS.PAUSE_REQUESTED;
 
         /// <summary>
         /// Each native function and callback delegate is held in a field so it is not garbage
