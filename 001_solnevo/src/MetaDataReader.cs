@@ -795,13 +795,13 @@ namespace solnevo
                                         // frame index and to the channel's reversed flag.
                                         int index = jsonMask?.index ?? i;
                                         bool m_reversed = jsonMask?.reversed ?? reversed;
-                                        Spot moojSpot = _context.spotByIndex(ch_, i);
+                                        Spot contextSpot = _context.spotByIndex(ch_, i);
                                         // A null entry still gets a mask with an empty rectangle
                                         // at the context's spot, which the Valid check below then
                                         // skips.
-                                        mask = jsonMask != null ? (PrivacyMask)jsonMask : new PrivacyMask(new RectF(), moojSpot, m_reversed);
+                                        mask = jsonMask != null ? (PrivacyMask)jsonMask : new PrivacyMask(new RectF(), contextSpot, m_reversed);
                                         //Assert that spot has to match even if the value in json differs.
-                                        if (mask != null && mask.Spot.valid() && mask.Spot != moojSpot)
+                                        if (mask != null && mask.Spot.valid() && mask.Spot != contextSpot)
                                             index = _context.frameIndex(ch_, mask.Spot);
                                         // Masks with an invalid rectangle or a frame index outside
                                         // 0..frameCount-1 are skipped silently.

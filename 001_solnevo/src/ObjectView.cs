@@ -956,8 +956,8 @@ namespace solnevo
                                             timeline.add(newBeginRange, createShapes(oidx, newBeginRange, brush: null, canvas));
                                             if (rng.End < prevRange.End)
                                             {
-                                                IndexRange addtRange = new IndexRange(rng.End + 1, prevRange.End);
-                                                timeline.add(addtRange, createShapes(oidx, addtRange, brush: null, canvas));
+                                                IndexRange newEndRange = new IndexRange(rng.End + 1, prevRange.End);
+                                                timeline.add(newEndRange, createShapes(oidx, newEndRange, brush: null, canvas));
                                             }
                                             rng = null;
                                         }
@@ -1166,10 +1166,10 @@ namespace solnevo
                         rend.Stroke = brush;
                         rend.Width = TIMELINE.CAP_WIDTH;
                         rend.Height = TIMELINE.CAP_HEIGHT;
-                        double endMargin = yTop - TIMELINE.CAP_HEIGHT;
-                        double ymargin = endX - TIMELINE.CAP_WIDTH / 2;
+                        double endYmargin = yTop - TIMELINE.CAP_HEIGHT;
+                        double endXmargin = endX - TIMELINE.CAP_WIDTH / 2;
 
-                        rend.setLeftTop(ymargin, endMargin);
+                        rend.setLeftTop(endXmargin, endYmargin);
                     }
                 }
             }

@@ -91,8 +91,8 @@ namespace solnevo
       // returns null.
       if (INDEX.valid(idx, channels.Count))
       {
-        var chs = channels.ElementAt(idx);
-        _container.TryGetValue(chs, out ret);
+        var ch = channels.ElementAt(idx);
+        _container.TryGetValue(ch, out ret);
       }
       return ret;
     }
@@ -103,8 +103,8 @@ namespace solnevo
       var channels = ChannelSet;
       if (INDEX.valid(idx, channels.Count))
       {
-        var chs = channels.ElementAt(idx);
-        _container[chs] = objs;
+        var ch = channels.ElementAt(idx);
+        _container[ch] = objs;
       }
     }
 

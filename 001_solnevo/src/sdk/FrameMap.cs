@@ -97,20 +97,20 @@ namespace sdk
                 else
                 {
                     // 가장 작은 프레임을 찾는다 
-                    Int64 tTmp = PARAMD_DECODERS_RESULT.INVALID_DTS;
+                    Int64 minTick = PARAMD_DECODERS_RESULT.INVALID_DTS;
                     foreach (Int64 key in _map.Keys)
                     {
                         // INVALID_DTS means no key has been seen yet, so the first key always
                         // seeds the minimum.
-                        if ((tTmp > key) || (tTmp == PARAMD_DECODERS_RESULT.INVALID_DTS))
-                            tTmp = key;
+                        if ((minTick > key) || (minTick == PARAMD_DECODERS_RESULT.INVALID_DTS))
+                            minTick = key;
                     }
                     // If no key above INVALID_DTS was found, the frame is dropped but the method
                     // still returns true.
-                    if (tTmp > PARAMD_DECODERS_RESULT.INVALID_DTS)
+                    if (minTick > PARAMD_DECODERS_RESULT.INVALID_DTS)
                     {
                         // The entry with the smallest key is replaced by fe stored under fe.Tick.
-                        _map.Remove(tTmp);
+                        _map.Remove(minTick);
                         _map.Add((long)fe.Tick, fe);
                     }
                 }
