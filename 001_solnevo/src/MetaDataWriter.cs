@@ -126,7 +126,7 @@ namespace solnevo
                     break;
                 }
 
-                Profile.printProtocol((int)EVENT_LEVEL.GENERAL, "meta data writing path - {0}", path);
+                Profile.printProtocol(EVENT_LEVEL.GENERAL, "meta data writing path - {0}", path);
 
                 // The target path must be set before beginWritePrivacyMetaElements; a failure is
                 // mapped through the clip copier error table rather than the writer one.

@@ -84,7 +84,7 @@ namespace solnevo
                 }
                 catch (Exception e)
                 {
-                    Profile.printGeneral((int)PKLib.EVENT_LEVEL.ERROR, e.Message);
+                    Profile.printGeneral(PKLib.EVENT_LEVEL.ERROR, e.Message);
                 }
                 return input;
             }

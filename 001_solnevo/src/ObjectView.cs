@@ -227,7 +227,7 @@ namespace solnevo
                         // switched. If this object is the only mask among the tracked ones at the
                         // current frame, the mode switches to ANALYZE first, and a failed switch
                         // blocks the uncheck. With no current spot the uncheck is refused.
-                        if (FnGetPlayMode.invoke() == (int)PlayMode.PLAY)
+                        if (FnGetPlayMode.invoke() == PlayMode.PLAY)
                         {
                             checkable = false;
                             Spot spot = _lastSpot;
@@ -236,7 +236,7 @@ namespace solnevo
                                 int fidx = ctx.frameIndex(spot);
 
                                 bool bSetAnalysisMode = obj.hasOnlyMaskAmongOthers(fidx, ctx, _trackingObjects);
-                                checkable = bSetAnalysisMode ? FnSetPlayMode.invoke((int)PlayMode.ANALYZE, bSetAnalysisMode) : true;
+                                checkable = bSetAnalysisMode ? FnSetPlayMode.invoke(PlayMode.ANALYZE, bSetAnalysisMode) : true;
                             }
                         }
                     }

@@ -499,7 +499,7 @@ namespace solnevo
         public bool setContainerBackBuffer(sdk.Size size, Func<sdk.Size, bool> fn = null)
         {
             bool ret = false;
-            if (((sdk.Size)size).valid())
+            if (size.valid())
             {
                 _container.Source = (_d3dImage = new D3DImage());
 
@@ -925,7 +925,7 @@ namespace solnevo
                         ret = privacyKeeperPainterCalcText(_id, tkey, fid, text, ref pti, ref rcTarget, singleLine);
                         // The measured bounds are written back into the caller's Rect only when
                         // the native call succeeds.
-                        if (ret) { ((sdk.Rect)rect).set(rcTarget._l, rcTarget._t, rcTarget._r, rcTarget._b); }
+                        if (ret) { rect.set(rcTarget._l, rcTarget._t, rcTarget._r, rcTarget._b); }
                     }
                 }
             }

@@ -475,25 +475,25 @@ namespace solnevo
     public int frameType(int ch, int fidx, bool locked = false) => _la.access(255, frameType, ch, fidx, locked);
     public int frameType(int ch, int fidx)
     {
-      return (int)Core.dataContextFrameTypeByIndex(ch, fidx);
+      return Core.dataContextFrameTypeByIndex(ch, fidx);
     }
 
     public int frameType(int fidx, bool locked = false) => _la.access(255, frameType, fidx, locked);
     public int frameType(int fidx)
     {
-      return (int)Core.dataContextFrameTypeByIndex(selected(), fidx);
+      return Core.dataContextFrameTypeByIndex(selected(), fidx);
     }
 
     public int frameType(int ch, Spot spot, bool locked = false) => _la.access(255, frameType, ch, spot, locked);
     public int frameType(int ch, Spot spot)
     {
-      return (int)Core.dataContextFrameTypeBySpot(ch, spot);
+      return Core.dataContextFrameTypeBySpot(ch, spot);
     }
 
     public int frameType(Spot spot, bool locked = false) => _la.access(255, frameType, spot, locked);
     public int frameType(Spot spot)
     {
-      return (int)Core.dataContextFrameTypeBySpot(selected(), spot);
+      return Core.dataContextFrameTypeBySpot(selected(), spot);
     }
 
     public uint tickAmount(int ch, bool locked = false) => _la.access(tickAmount, ch, locked);

@@ -110,7 +110,7 @@ namespace solnevo
                 Tuple<int, int> tmReturn = Core.saveVideoOptionRange(nType, 0);
                 if (tmReturn == null) break;
                 // Only the first range per type is kept.
-                if (!_ranges.contains((int)nType))
+                if (!_ranges.contains(nType))
                     _ranges[nType] = new MinMax<int>(tmReturn.Item1, tmReturn.Item2);
             }
         }

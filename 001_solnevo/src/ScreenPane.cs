@@ -456,7 +456,7 @@ namespace solnevo {
                                 int c = i % col;
                                 // This is the row-major position: with col=4, i=6 gives c=2 and
                                 // r=1.
-                                int r = (int)((i - c) / col);
+                                int r = (i - c) / col;
                                 x = (float)c * cell_w;
                                 y = (float)r * cell_h;
                                 Rect rc = new Rect(x, y, cell_w, cell_h);
@@ -1711,42 +1711,42 @@ namespace solnevo {
                     if (!(ret = _resFontMap.ContainsKey((RES_FONT)idx) && _resFontMap[(RES_FONT)idx].Valid)) {
                         PainterD3D9.FONT fnt = new PainterD3D9.FONT();
                         switch (idx) {
-                            case (int)RES_FONT.CHANNEL:
+                            case RES_FONT.CHANNEL:
                                 fnt = new PainterD3D9.FONT(
                                                     Singleton<Preference>.get().Screen.OSDTitleFontName,
                                                     Singleton<Preference>.get().Screen.OSDTitleFontSize,
                                                     4,
                                                     5);
                                 break;
-                            case (int)RES_FONT.TIMESTAMP:
+                            case RES_FONT.TIMESTAMP:
                                 fnt = new PainterD3D9.FONT(
                                                     Singleton<Preference>.get().Screen.OSDTimeFontName,
                                                     Singleton<Preference>.get().Screen.OSDTimeFontSize,
                                                     4,
                                                     5);
                                 break;
-                            case (int)RES_FONT.STATUS:
+                            case RES_FONT.STATUS:
                                 fnt = new PainterD3D9.FONT(
                                                     Singleton<Preference>.get().Screen.OSDStatusFontName,
                                                     Singleton<Preference>.get().Screen.OSDStatusFontSize,
                                                     4,
                                                     5);
                                 break;
-                            case (int)RES_FONT.PROFILE:
+                            case RES_FONT.PROFILE:
                                 fnt = new PainterD3D9.FONT(
                                                     Singleton<Preference>.get().Screen.OSDProfileFontName,
                                                     Singleton<Preference>.get().Screen.OSDProfileFontSize,
                                                     4,
                                                     5);
                                 break;
-                            case (int)RES_FONT.FRAME_NUMBER:
+                            case RES_FONT.FRAME_NUMBER:
                                 fnt = new PainterD3D9.FONT(
                                                     Singleton<Preference>.get().Screen.OSDFrameNumberFontName,
                                                     Singleton<Preference>.get().Screen.OSDFrameNumberFontSize,
                                                     4,
                                                     5);
                                 break;
-                            case (int)RES_FONT.WATERMARK:
+                            case RES_FONT.WATERMARK:
                                 fnt = new PainterD3D9.FONT(
                                                     Singleton<Preference>.get().Screen.OSDWatermarkFontName,
                                                     Singleton<Preference>.get().Screen.OSDWatermarkFontSize,
@@ -1844,7 +1844,7 @@ namespace solnevo {
         protected void calcPerformanceProfiles() {
             if (_panes != null && _panes.Count > 0) {
                 for (int i = 0; i < _panes.Count; i++) {
-                    _panes[i].calcPerformanceProfiles((double)_perfTimer.Interval, true);
+                    _panes[i].calcPerformanceProfiles(_perfTimer.Interval, true);
                 }
             }
         }

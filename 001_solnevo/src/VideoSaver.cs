@@ -328,7 +328,7 @@ namespace solnevo
 
             // The player listener is detached for the length of the export so playback frames go
             // to the native saver, and the previous listener is restored afterwards.
-            var clip = _clip as Clip;
+            var clip = _clip;
             var restore = clip?.playerListener() as ClipPlayer;
 
             clip?.setPlayerListener(null);

@@ -331,7 +331,7 @@ namespace solnevo
 				{
 					if (selectedChannel.in_(sets))
 					{
-						this._mode = (selected == null) ? (int)OBJECT_OPERATION.INSERT : (int)OBJECT_OPERATION.UPDATE;
+						this._mode = (selected == null) ? OBJECT_OPERATION.INSERT : OBJECT_OPERATION.UPDATE;
 
 						if (selected == null)
 						{
@@ -544,7 +544,7 @@ namespace solnevo
 				List<PrivacyObject> objects = this._context.CurrentObjects;
 
 				// 명칭
-				result = !objects.Any(obj => obj.Name == name) || (this._mode == (int)OBJECT_OPERATION.UPDATE && name == this._prevObject.Name);
+				result = !objects.Any(obj => obj.Name == name) || (this._mode == OBJECT_OPERATION.UPDATE && name == this._prevObject.Name);
 				if (!result) msgcd = 93;
 				else
 				{
@@ -558,7 +558,7 @@ namespace solnevo
 						this._object.Name = this.NameTextBox.Text;
                         Color color = _object.Color;
                         // 색상
-						result = !objects.Any(obj => obj.Color == color) || (this._mode == (int)OBJECT_OPERATION.UPDATE && color == this._prevObject.Color);
+						result = !objects.Any(obj => obj.Color == color) || (this._mode == OBJECT_OPERATION.UPDATE && color == this._prevObject.Color);
 						if (!result) msgcd = 92;
 					}
 				}
