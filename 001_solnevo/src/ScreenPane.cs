@@ -327,7 +327,6 @@ namespace solnevo {
                                     else {
                                         pane.HostCamera = -1;
                                         pane.Title = "";
-                                        PainterD3D9 painter = pane?.Painter;
                                     }
                                     // An empty LastCalcSize stops setPanesByLayout from
                                     // recomputing ImageRect until a new frame sets it again.
@@ -1614,7 +1613,6 @@ namespace solnevo {
 
             PainterD3D9 painter = _painter;
             if (painter != null) {
-                var surface = painter.BackBufferSurface;
                 using (painter.TextureLock.guard(true, null)) {
                     ret = painter.resetBackgroundTexture(size, false, null);
                 }

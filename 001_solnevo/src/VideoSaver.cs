@@ -336,7 +336,6 @@ namespace solnevo
 
             var rollbacked = 0;
 
-            var context = _context;
             var option = opt;
 
             var ec = VideoSaver.ERROR.NONE;
@@ -920,9 +919,7 @@ namespace solnevo
         /// </summary>
         protected void setProgress(int step, int percent)
         {
-            var phase = (int)step;
-
-            setPhase(phase);
+            setPhase(step);
 
             var progress = _progress;
             if (progress != null)
