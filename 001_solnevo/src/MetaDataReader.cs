@@ -381,7 +381,7 @@ namespace solnevo
                 setStorageError(storageError, locked: true);
                 // Storage error 37 is reported to callers as FILE_NOT_EXIST instead of the
                 // stage-specific code.
-                if (37 == storageError)
+                if (STORAGE_ERROR.FILE_NOT_EXIST == storageError)
                     errorCode = ERROR.FILE_NOT_EXIST;
                 setError(errorCode, locked: true);
             }

@@ -526,7 +526,7 @@ namespace solnevo
             /// <summary>
             /// Only WRITE and MEASURE count as valid, the two values below COUNT.
             /// </summary>
-            public static bool valid(int v) { return INDEX.valid(v, 2); }
+            public static bool valid(int v) { return INDEX.valid(v, COUNT); }
 
             public bool Valid => valid(_value);
         }

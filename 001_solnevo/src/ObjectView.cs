@@ -1246,7 +1246,7 @@ namespace solnevo
                 {
                     Point? lt = shp.getLeftTop();
                     if (lt != null)
-                        shp.move(lt.Value.X, lt.Value.Y - 24);
+                        shp.move(lt.Value.X, lt.Value.Y - VIEW_ELEMENT.SIZE.HEIGHT);
                 }));
 
             return res;
@@ -1448,7 +1448,7 @@ namespace solnevo
             // The thumb is always dropped and rebuilt later by updateCurrentThumb, so it ends up
             // drawn above any shapes added in between.
             Reference.nullify(ref _thumb).removeFrom(_timelineCanvas);
-            int elemTopMargin = 24;
+            int elemTopMargin = VIEW_ELEMENT.SIZE.HEIGHT;
 
             int nCount = _objects?.Count ?? 0;
             // The change has not been applied yet, so the count is adjusted ahead of it.

@@ -1695,7 +1695,7 @@ namespace solnevo {
         protected bool initializeFontResource() {
             bool ret = false;
             // Font slots 0..5 are expected to be the six RES_FONT values handled in the switch.
-            int[] indices = sdk.Range.by_count(6);
+            int[] indices = sdk.Range.by_count(RES_FONT.COUNT);
             // Font Resource (OSD Font) Allocation
 
             // Font Resource Load
@@ -1769,7 +1769,7 @@ namespace solnevo {
         protected bool finalizeFontResource() {
             bool ret = _resFontMap == null;
             if (!ret) {
-                int[] indices = sdk.Range.by_count(6);
+                int[] indices = sdk.Range.by_count(RES_FONT.COUNT);
                 if (_resFontMap != null) {
                     foreach (int idx in indices) {
                         if (_resFontMap.ContainsKey((RES_FONT)idx)) {

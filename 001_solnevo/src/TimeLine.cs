@@ -115,7 +115,7 @@ namespace solnevo
 			// About 120 ticks per second; with 15 steps the resize takes roughly 125 ms. The timer
 			// starts disabled and runs only during an animation.
 			_animateTimer = new System.Timers.Timer(8.333333333333334) { Enabled = false };
-			_animatedSize = new AnimatedSize(0.0, 1.0, 15);
+			_animatedSize = new AnimatedSize(0.0, 1.0, AnimatedSize.DEFAULT.FRAME_COUNT);
 
 			initalize();
 		}
@@ -159,7 +159,7 @@ namespace solnevo
 				_animateTimer.Stop();
 			}
 
-			_animatedSize.reset(0.0, 1.0, 15);
+			_animatedSize.reset(0.0, 1.0, AnimatedSize.DEFAULT.FRAME_COUNT);
 			#endregion
 
 			update();
@@ -310,8 +310,8 @@ namespace solnevo
 				{
 					Stroke = Singleton<ResourceMap>.get().FnLookUpResource("TimebarNavigatorBrush") as Brush,
 					Fill = Singleton<ResourceMap>.get().FnLookUpResource("TimebarNavigatorBrush") as Brush,
-					RadiusX = 2.0,
-					RadiusY = 2.0,
+					RadiusX = BAR.ROUNDING.X,
+					RadiusY = BAR.ROUNDING.Y,
 				};
 			}
 

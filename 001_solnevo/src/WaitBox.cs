@@ -229,7 +229,7 @@ namespace solnevo
                 {
                     // Created lazily and reused until it closes. The Closed handler then drops the
                     // reference so the next request builds a new one.
-                    this._inquiry = new MessageWindow(this, sdk.Singleton<StringTable>.get()[252], sdk.Singleton<StringTable>.get()[253], null, 2, 1, false, false, null, -1);
+                    this._inquiry = new MessageWindow(this, sdk.Singleton<StringTable>.get()[252], sdk.Singleton<StringTable>.get()[253], null, MessageWindow.DIALOG_USAGE.INQUIRY, MESSAGE_WINDOW_MODE.MODAL, false, false, null, -1);
                     this._inquiry.Closed += (s, e) =>
                     {
                         this._inquiry = null;

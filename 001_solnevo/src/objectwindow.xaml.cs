@@ -112,7 +112,7 @@ namespace solnevo
 				// ActualHeight is read before the height is forced to 0, so the expand animation
 				// knows the full height to grow back to, in 15 steps.
 				double height = this.ColorSelectCanvas.ActualHeight;
-				this._animatedSize = new AnimatedSize(0.0, height, 15);
+				this._animatedSize = new AnimatedSize(0.0, height, AnimatedSize.DEFAULT.FRAME_COUNT);
                 this.ColorSelectCanvas.Height = 0;
 
                 this.ColorSelectCanvas.FnPopUpMessageWindow = invokePopUpMessageWindow;

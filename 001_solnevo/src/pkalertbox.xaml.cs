@@ -106,7 +106,7 @@ namespace solnevo
                 // confirmation window is shown instead.
                 _inquiry                = MessageWindow.CreateInquiryWindow(this, 231, 9);
                 _inquiry.Name           = "PART_TIMER_BOX_INQUIRY_WINDOW";
-                _inquiry.Mode           = 2;
+                _inquiry.Mode           = MESSAGE_WINDOW_MODE.MODALLESS;
                 _inquiry.IsVisibleChanged   += onInquiryVisibilityChanged;
                 _inquiry.Closing        += onInquiryBoxClosing;
                 IgnoreUserClose         = true;
@@ -129,7 +129,7 @@ namespace solnevo
         {
             _parent                     = null;
             _message                    = null;
-            _mode                       = 0;
+            _mode                       = MODE.NORMAL;
             _timeOut                    = TIME_OUT.INVALID;
             _timeRemain                 = TIME_OUT.INVALID;
 
@@ -150,7 +150,7 @@ namespace solnevo
                 }
                 _timer                  = null;
             }
-            // reset has just set _mode to 0, so this branch always runs and clears the close
+            // reset has just set _mode to NORMAL, so this branch always runs and clears the close
             // guard.
             if (MODE.NORMAL == _mode)
             {
