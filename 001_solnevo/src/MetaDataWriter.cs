@@ -126,7 +126,7 @@ namespace solnevo
                     break;
                 }
 
-                Profile.printProtocol((int)EVENT_LEVEL.GENERAL, "meta data writing path - {0}", path);
+                Profile.printProtocol(EVENT_LEVEL.GENERAL, "meta data writing path - {0}", path);
 
                 // The target path must be set before beginWritePrivacyMetaElements; a failure is
                 // mapped through the clip copier error table rather than the writer one.
@@ -526,7 +526,7 @@ namespace solnevo
             /// <summary>
             /// Only WRITE and MEASURE count as valid, the two values below COUNT.
             /// </summary>
-            public static bool valid(int v) { return INDEX.valid(v, 2); }
+            public static bool valid(int v) { return INDEX.valid(v, COUNT); }
 
             public bool Valid => valid(_value);
         }

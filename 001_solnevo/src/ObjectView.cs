@@ -227,7 +227,7 @@ namespace solnevo
                         // switched. If this object is the only mask among the tracked ones at the
                         // current frame, the mode switches to ANALYZE first, and a failed switch
                         // blocks the uncheck. With no current spot the uncheck is refused.
-                        if (FnGetPlayMode.invoke() == (int)PlayMode.PLAY)
+                        if (FnGetPlayMode.invoke() == PlayMode.PLAY)
                         {
                             checkable = false;
                             Spot spot = _lastSpot;
@@ -236,7 +236,7 @@ namespace solnevo
                                 int fidx = ctx.frameIndex(spot);
 
                                 bool bSetAnalysisMode = obj.hasOnlyMaskAmongOthers(fidx, ctx, _trackingObjects);
-                                checkable = bSetAnalysisMode ? FnSetPlayMode.invoke((int)PlayMode.ANALYZE, bSetAnalysisMode) : true;
+                                checkable = bSetAnalysisMode ? FnSetPlayMode.invoke(PlayMode.ANALYZE, bSetAnalysisMode) : true;
                             }
                         }
                     }
@@ -956,8 +956,8 @@ namespace solnevo
                                             timeline.add(newBeginRange, createShapes(oidx, newBeginRange, brush: null, canvas));
                                             if (rng.End < prevRange.End)
                                             {
-                                                IndexRange addtRange = new IndexRange(rng.End + 1, prevRange.End);
-                                                timeline.add(addtRange, createShapes(oidx, addtRange, brush: null, canvas));
+                                                IndexRange newEndRange = new IndexRange(rng.End + 1, prevRange.End);
+                                                timeline.add(newEndRange, createShapes(oidx, newEndRange, brush: null, canvas));
                                             }
                                             rng = null;
                                         }
@@ -1166,10 +1166,10 @@ namespace solnevo
                         rend.Stroke = brush;
                         rend.Width = TIMELINE.CAP_WIDTH;
                         rend.Height = TIMELINE.CAP_HEIGHT;
-                        double endMargin = yTop - TIMELINE.CAP_HEIGHT;
-                        double ymargin = endX - TIMELINE.CAP_WIDTH / 2;
+                        double endYmargin = yTop - TIMELINE.CAP_HEIGHT;
+                        double endXmargin = endX - TIMELINE.CAP_WIDTH / 2;
 
-                        rend.setLeftTop(ymargin, endMargin);
+                        rend.setLeftTop(endXmargin, endYmargin);
                     }
                 }
             }
@@ -1246,7 +1246,7 @@ namespace solnevo
                 {
                     Point? lt = shp.getLeftTop();
                     if (lt != null)
-                        shp.move(lt.Value.X, lt.Value.Y - 24);
+                        shp.move(lt.Value.X, lt.Value.Y - VIEW_ELEMENT.SIZE.HEIGHT);
                 }));
 
             return res;
@@ -1448,7 +1448,7 @@ namespace solnevo
             // The thumb is always dropped and rebuilt later by updateCurrentThumb, so it ends up
             // drawn above any shapes added in between.
             Reference.nullify(ref _thumb).removeFrom(_timelineCanvas);
-            int elemTopMargin = 24;
+            int elemTopMargin = VIEW_ELEMENT.SIZE.HEIGHT;
 
             int nCount = _objects?.Count ?? 0;
             // The change has not been applied yet, so the count is adjusted ahead of it.

@@ -327,7 +327,6 @@ namespace solnevo {
                                     else {
                                         pane.HostCamera = -1;
                                         pane.Title = "";
-                                        PainterD3D9 painter = pane?.Painter;
                                     }
                                     // An empty LastCalcSize stops setPanesByLayout from
                                     // recomputing ImageRect until a new frame sets it again.
@@ -456,7 +455,7 @@ namespace solnevo {
                                 int c = i % col;
                                 // This is the row-major position: with col=4, i=6 gives c=2 and
                                 // r=1.
-                                int r = (int)((i - c) / col);
+                                int r = (i - c) / col;
                                 x = (float)c * cell_w;
                                 y = (float)r * cell_h;
                                 Rect rc = new Rect(x, y, cell_w, cell_h);
@@ -1614,7 +1613,6 @@ namespace solnevo {
 
             PainterD3D9 painter = _painter;
             if (painter != null) {
-                var surface = painter.BackBufferSurface;
                 using (painter.TextureLock.guard(true, null)) {
                     ret = painter.resetBackgroundTexture(size, false, null);
                 }
@@ -1697,7 +1695,7 @@ namespace solnevo {
         protected bool initializeFontResource() {
             bool ret = false;
             // Font slots 0..5 are expected to be the six RES_FONT values handled in the switch.
-            int[] indices = sdk.Range.by_count(6);
+            int[] indices = sdk.Range.by_count(RES_FONT.COUNT);
             // Font Resource (OSD Font) Allocation
 
             // Font Resource Load
@@ -1711,42 +1709,42 @@ namespace solnevo {
                     if (!(ret = _resFontMap.ContainsKey((RES_FONT)idx) && _resFontMap[(RES_FONT)idx].Valid)) {
                         PainterD3D9.FONT fnt = new PainterD3D9.FONT();
                         switch (idx) {
-                            case (int)RES_FONT.CHANNEL:
+                            case RES_FONT.CHANNEL:
                                 fnt = new PainterD3D9.FONT(
                                                     Singleton<Preference>.get().Screen.OSDTitleFontName,
                                                     Singleton<Preference>.get().Screen.OSDTitleFontSize,
                                                     4,
                                                     5);
                                 break;
-                            case (int)RES_FONT.TIMESTAMP:
+                            case RES_FONT.TIMESTAMP:
                                 fnt = new PainterD3D9.FONT(
                                                     Singleton<Preference>.get().Screen.OSDTimeFontName,
                                                     Singleton<Preference>.get().Screen.OSDTimeFontSize,
                                                     4,
                                                     5);
                                 break;
-                            case (int)RES_FONT.STATUS:
+                            case RES_FONT.STATUS:
                                 fnt = new PainterD3D9.FONT(
                                                     Singleton<Preference>.get().Screen.OSDStatusFontName,
                                                     Singleton<Preference>.get().Screen.OSDStatusFontSize,
                                                     4,
                                                     5);
                                 break;
-                            case (int)RES_FONT.PROFILE:
+                            case RES_FONT.PROFILE:
                                 fnt = new PainterD3D9.FONT(
                                                     Singleton<Preference>.get().Screen.OSDProfileFontName,
                                                     Singleton<Preference>.get().Screen.OSDProfileFontSize,
                                                     4,
                                                     5);
                                 break;
-                            case (int)RES_FONT.FRAME_NUMBER:
+                            case RES_FONT.FRAME_NUMBER:
                                 fnt = new PainterD3D9.FONT(
                                                     Singleton<Preference>.get().Screen.OSDFrameNumberFontName,
                                                     Singleton<Preference>.get().Screen.OSDFrameNumberFontSize,
                                                     4,
                                                     5);
                                 break;
-                            case (int)RES_FONT.WATERMARK:
+                            case RES_FONT.WATERMARK:
                                 fnt = new PainterD3D9.FONT(
                                                     Singleton<Preference>.get().Screen.OSDWatermarkFontName,
                                                     Singleton<Preference>.get().Screen.OSDWatermarkFontSize,
@@ -1771,7 +1769,7 @@ namespace solnevo {
         protected bool finalizeFontResource() {
             bool ret = _resFontMap == null;
             if (!ret) {
-                int[] indices = sdk.Range.by_count(6);
+                int[] indices = sdk.Range.by_count(RES_FONT.COUNT);
                 if (_resFontMap != null) {
                     foreach (int idx in indices) {
                         if (_resFontMap.ContainsKey((RES_FONT)idx)) {
@@ -1844,7 +1842,7 @@ namespace solnevo {
         protected void calcPerformanceProfiles() {
             if (_panes != null && _panes.Count > 0) {
                 for (int i = 0; i < _panes.Count; i++) {
-                    _panes[i].calcPerformanceProfiles((double)_perfTimer.Interval, true);
+                    _panes[i].calcPerformanceProfiles(_perfTimer.Interval, true);
                 }
             }
         }
