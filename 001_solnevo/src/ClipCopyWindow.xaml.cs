@@ -1372,7 +1372,7 @@ namespace solnevo
             #region  동영상 저장 시 선택 채널 수 제한
             if (_saveAsVideo == true)
             {
-                if (Singleton<Environment_>.get().ProcessPlatform == (int)PROCESS_PLATFORM.FUNCTIONS_CONNECTOR)
+                if (Singleton<Environment_>.get().ProcessPlatform == PROCESS_PLATFORM.X86)
                 {
                     var root = _rootViewModel;
 
