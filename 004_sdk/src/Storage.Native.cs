@@ -24,7 +24,7 @@ namespace sdk
         protected static extern int storage_getLastError(int hStorage);
         [DllImport("taldetecStorageWin64.dll")]
         protected static extern int storage_enableLog(int hStorage, int level);
-        // Storage.cs registers by plain id, Storage.3.cs by (uint)CB_TYPE; both reach the one export.
+        // Storage.cs registers by plain id, Storage.ClipData.cs by (uint)CB_TYPE; both reach the one export.
         [DllImport("taldetecStorageWin64.dll")]
         protected static extern void storage_register_callback(int hStorage, int ntype, LPLISTENER_FUNC lpFunc);
         [DllImport("taldetecStorageWin64.dll")]
@@ -371,7 +371,7 @@ namespace sdk
         [return: MarshalAs(UnmanagedType.U1)]
         protected static extern bool storage_readPrivacyMetaData(int hStorage, int num, [In, Out]char[] buf, ref uint bufLen);
 
-        // privacy meta data elements, header look-ups by path, meta context (Storage.4.cs)
+        // privacy meta data elements, header look-ups by path, meta context (Storage.MetaElements.cs)
         [DllImport("taldetecStorageWin64.dll")]
         [return: MarshalAs(UnmanagedType.U1)]
         protected static extern bool storage_beginWritePrivacyMetaElements(int hStorage, uint unitSize, ulong maxFileSize);

@@ -84,7 +84,7 @@ namespace sdk
     }
 
     /// <summary>
-    /// Ids of the callbacks Storage.3 registers (storage_register_callback with a uint id).
+    /// Ids of the callbacks Storage.ClipData registers (storage_register_callback with a uint id).
     /// Storage.cs registers ids 0-47 by number; these take 48-63, so no id is shared.
     /// </summary>
     public enum CB_TYPE : uint
