@@ -1,6 +1,6 @@
 /*
  * Stand-in for taldetecAdminWin64.dll (the taldetec admin library): the functions of
- * 004_sdk/src/Admin.cs that the Admin class calls. No network: connecting to the host named in the
+ * sdk/src/Admin.cs that the Admin class calls. No network: connecting to the host named in the
  * call (siteAddress, or siteName when the address is empty; an empty host is refused) opens a
  * simulated recorder with 4 cameras and 2 alarm outputs, the recorder of the watch stand-in
  * (watch.c). The alarm outputs are the recorder's: their states are read from the file

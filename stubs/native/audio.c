@@ -1,6 +1,6 @@
 /*
  * Stand-in for taldetecAudioWin64.dll (the taldetec audio library, for recorders whose audio does
- * not go through watch): the functions of 004_sdk/src/Audio.cs that Audio and AudioWrapper call.
+ * not go through watch): the functions of sdk/src/Audio.cs that Audio and AudioWrapper call.
  * No network and no sound: connecting to the host named in the call (siteAddress, or siteName when
  * the address is empty; an empty host is refused) opens a simulated recorder with 4 cameras,
  * 4 audio inputs (audio channels 0..3, 0 selected at first) and 1 audio output, and the commands

@@ -1,6 +1,6 @@
 /*
  * Stand-in for taldetecCommonWin64.dll (the taldetec common library): the three functions that
- * 004_sdk/src/Common.cs declares.
+ * sdk/src/Common.cs declares.
  *
  * SPOT    struct { uint32_t _segmentId; uint64_t _time; uint32_t _tick; } as C# lays out sdk.SPOT
  *         (offsets 0, 8, 16; 24 bytes). _time is the ordered TIME64 value (see foundation.c).

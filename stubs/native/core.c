@@ -1,6 +1,6 @@
 /*
  * Stand-in for PKCore.dll (the privacy keeper core library): every function that
- * 003_solnevo/src/Core.cs and 001_solnevo/src/PainterD3D9.cs declare. bool is one byte; strings
+ * solnevo.helpers/src/Core.cs and App/src/PainterD3D9.cs declare. bool is one byte; strings
  * are UTF-16 (uint16_t); SPOT, SCOPE, RECT_F, PARAM_BINARY_FRAME, SCOPE_LIST, PARAM_CHANNEL_SET,
  * ROLLBACK_INFO, PARAMD_PICTURE and FONT follow the C# structs; TIME64 is the ordered encoding of
  * foundation.c; spots are ordered as common_compareSpots orders them.

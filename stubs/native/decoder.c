@@ -1,12 +1,12 @@
 /*
- * Stand-in for PKDecoder.dll (the video decoder library): the functions 001_solnevo/src/Decoder.cs
+ * Stand-in for PKDecoder.dll (the video decoder library): the functions App/src/Decoder.cs
  * declares. The "compressed" frame is the storage stand-in's raw frame data (see storage.c): 32-bit
  * BGRA pixels (bytes B, G, R, A), width*height, top row first. decompress_v2 turns it into the
  * caller's I420 picture (BT.601, limited range): the Y plane (width bytes a row), then U and V
  * ((width+1)/2 bytes a row, (height+1)/2 rows each), tightly packed at _lpDecompData; each chroma
  * sample is the average of its 2x2 pixels. The result's DTS is the frame's PTS, one thread.
  *
- * PARAMD_DECODERS_V2 and PARAMD_DECODERS_RESULT follow 004_sdk/src/PARAMD_DECODERS_V2.cs and
+ * PARAMD_DECODERS_V2 and PARAMD_DECODERS_RESULT follow sdk/src/PARAMD_DECODERS_V2.cs and
  * PARAMD_DECODERS_RESULT.cs.
  */
 #include <stdbool.h>

@@ -1,5 +1,5 @@
 /*
- * Stand-in for G2FishEye.dll (the fisheye dewarping library): the functions 001_solnevo/src/
+ * Stand-in for G2FishEye.dll (the fisheye dewarping library): the functions App/src/
  * G2FishEye.cs declares. A context keeps what it is told: open or closed, mount, view mode,
  * filter, the input and output pictures with their format, and up to four panes' positions
  * (pan, tilt, zoom; coord 1 sets them, 2 adds to them). Rendering copies the input picture into the

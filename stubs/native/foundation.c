@@ -1,6 +1,6 @@
 /*
  * Stand-in for taldetecFoundationWin64.dll (the taldetec foundation library): the functions of
- * 004_sdk/src/Foundation.cs that the C# code calls, computed for real. Calendar: proleptic Gregorian, plain
+ * sdk/src/Foundation.cs that the C# code calls, computed for real. Calendar: proleptic Gregorian, plain
  * calendar arithmetic with no time zone and no daylight saving (a "local" time is taken as is).
  *
  * Encodings

@@ -1,6 +1,6 @@
 /*
  * Stand-in for PKIdleCsSampler.dll (the idle video-analytics sampler): the functions of
- * 002_solnevo/src/Idle.cs. Nothing is learned or tracked: the one "object" of a frame is the box
+ * solnevo.detector/src/Idle.cs. Nothing is learned or tracked: the one "object" of a frame is the box
  * of its non-black pixels.
  *
  * idle_initialize gives handles 1, 2, ... (0 past the 16th); each handle is a sampler of its own

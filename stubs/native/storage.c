@@ -1,6 +1,6 @@
 /*
  * Stand-in for taldetecStorageWin64.dll (the taldetec storage library): every storage_* function that
- * 004_sdk/src/Storage.Native.cs declares. It reads and writes its own plain clip file format (below);
+ * sdk/src/Storage.Native.cs declares. It reads and writes its own plain clip file format (below);
  * every answer is computed from those files. A "recorder" (storage_connect) is a folder of such files.
  *
  * CLIP FILE FORMAT (all integers little-endian; text UTF-8 without terminator; TIME64 = the ordered
@@ -30,7 +30,7 @@
  *   "MELM" element text (metadata of header version 1 and up, one record per element, in order)
  *   "MREC" i32 type, text (metadata of header version 0, one record per item, in order)
  * A copy (storage_requestClipCopy) or a metadata write rewrites these records; nothing else is kept.
- * storage_getType: 1 for a clip file (001's ClipGeneration.VMS_FILE), 3 (STORAGE_GENERATION.V3) for
+ * storage_getType: 1 for a clip file (App's ClipGeneration.VMS_FILE), 3 (STORAGE_GENERATION.V3) for
  * a recorder. A clip with a password or with metadata calls back 28 during storage_open, which
  * fails (last error 3) unless storage_checkClipPassword accepted a password in that callback.
  * Passwords: reviseClipPassword(p) = 16 lowercase hex digits of FNV-1a-64 over p's UTF-8 bytes; PASS
@@ -749,7 +749,7 @@ EXPORT bool storage_getType(int h, int *generation)
 {
 	ENTER(false);
 	if (!s->src) FAIL(E_NOT_OPENED, false);
-	*generation = s->opened ? 1 : 3;	/* 1 for a clip file (001's ClipGeneration.VMS_FILE), V3 for a recorder */
+	*generation = s->opened ? 1 : 3;	/* 1 for a clip file (App's ClipGeneration.VMS_FILE), V3 for a recorder */
 	return true;
 }
 EXPORT bool storage_isSupport(int h, int type) { ENTER(false); (void)type; if (!s->src) FAIL(E_NOT_OPENED, false); return true; }

@@ -1,6 +1,6 @@
 /*
  * Stand-in for taldetecWatchWin64.dll (the taldetec live-watch library): the functions of
- * 004_sdk/src/Watch.cs that the Watch class calls. No network: connecting to the host named in the
+ * sdk/src/Watch.cs that the Watch class calls. No network: connecting to the host named in the
  * call (siteAddress, or siteName when the address is empty; an empty host is refused) opens a
  * simulated recorder, and every answer comes from that connection's state.
  *

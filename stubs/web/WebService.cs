@@ -1,4 +1,4 @@
-// Stands in for the two audit-log web services the program's web clients post to (003_solnevo):
+// Stands in for the two audit-log web services the program's web clients post to (solnevo.helpers):
 //   BType   (BTypeWebClient):   POST version, GET getAuthKey, POST log/send
 //   MIVENIX (MIVENIXWebClient): POST getappver, POST getpubkey, POST history
 // It serves them on 127.0.0.1 at the base URL the clients read from the setting (Preference.WebServiceUrl

@@ -7,7 +7,7 @@ namespace sdk
 {
     /// <summary>
     /// Privacy metadata elements and their header look-ups by path, the frame loader and the
-    /// encrypted-copy check: the members 001's Clip, ClipFrameLoader, MetaDataReader, MetaDataWriter
+    /// encrypted-copy check: the members App's Clip, ClipFrameLoader, MetaDataReader, MetaDataWriter
     /// and PRIVACY_CAPS call. Elements go through the same write session and read position as the
     /// older numbered meta data calls of Storage.ClipData.
     /// </summary>

@@ -5,7 +5,7 @@ namespace sdk
     /// named values: it converts to and from int both ways, so it works in a switch over int and
     /// over STORAGE_ERROR alike, and `using static sdk.STORAGE_ERROR` brings the names in.
     /// Native stand-ins use these values; NONE, NO_ERROR and STORAGE_NO_ERROR are all 0.
-    /// NOT_INITIALIZED (11), FILE_NOT_EXIST (37) and CANCELED (200) are the numbers 001 reads as
+    /// NOT_INITIALIZED (11), FILE_NOT_EXIST (37) and CANCELED (200) are the numbers App reads as
     /// such (ClipFrameLoader: 11 not opened, 200 canceled; MetaDataReader: 37 no file).
     /// </summary>
     public struct STORAGE_ERROR
