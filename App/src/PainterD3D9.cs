@@ -193,7 +193,7 @@ namespace solnevo
                 public bool Valid => valid(_value);
 
                 public bool Equals(WEIGHT q) { return _value == q._value; }
-                public override bool Equals(object obj) { return Equals((WEIGHT)obj); }
+                public override bool Equals(object obj) { return obj is WEIGHT && Equals((WEIGHT)obj); }
                 public override int GetHashCode() { return _value; }
                 public override string ToString()
                 {
@@ -242,7 +242,7 @@ namespace solnevo
                 public bool Valid => valid(_value);
 
                 public bool Equals(QUALITY q) { return _value == q._value; }
-                public override bool Equals(object obj) { return Equals((QUALITY)obj); }
+                public override bool Equals(object obj) { return obj is QUALITY && Equals((QUALITY)obj); }
                 public override int GetHashCode() { return _value; }
                 public override string ToString()
                 {
@@ -386,7 +386,7 @@ namespace solnevo
             }
             public override bool Equals(object obj)
             {
-                return Equals((FONT)obj);
+                return obj is FONT && Equals((FONT)obj);
             }
 
             public object Clone()

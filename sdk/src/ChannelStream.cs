@@ -197,7 +197,7 @@ namespace sdk
 
 		public override bool Equals(object obj)
 		{
-			return Equals((ChannelStream) obj);
+			return obj is ChannelStream && Equals((ChannelStream) obj);
 		}
 
 		/// <summary>
@@ -618,7 +618,7 @@ namespace sdk
 
 		public override bool Equals(object obj)
 		{
-			return Equals((ChannelStreamSet) obj);
+			return obj is ChannelStreamSet && Equals((ChannelStreamSet) obj);
 		}
 
 		public bool Equals(ChannelStreamSet other)

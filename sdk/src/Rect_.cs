@@ -66,8 +66,7 @@ public struct RECT_<T> : IEquatable<RECT_<T>>
         return (this == other) ? true : false;
     }
     public override bool Equals(Object obj) {
-        // The unboxing cast throws InvalidCastException for an object of any other type.
-        return Equals((RECT_<T>)obj);
+        return obj is RECT_<T> && Equals((RECT_<T>)obj);
     }
     public override String ToString() {
         // base.ToString() supplies the type name as a prefix.
@@ -160,9 +159,7 @@ public class Rect_<T> : IEquatable<Rect_<T>>
         return (((object)other != null) && ((object)this == (object)other || _rect.Equals(other._rect))) ;
     }
     public override bool Equals(object obj) {
-        // A null argument reaches Equals(Rect_) and gives false; an object of any other type makes
-        // the cast throw.
-        return Equals((Rect_<T>)obj) ;
+        return obj is Rect_<T> && Equals((Rect_<T>)obj) ;
     }
     public override int GetHashCode() {
         return _rect.GetHashCode() ;

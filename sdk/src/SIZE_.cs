@@ -52,7 +52,7 @@ where T : struct
     }
     public override bool Equals(object obj)
     {
-        return this.Equals((SIZE_<T>)obj);
+        return obj is SIZE_<T> && this.Equals((SIZE_<T>)obj);
     }
     public override string ToString()
     {
@@ -122,7 +122,7 @@ where T : struct
     }
     public override bool Equals(object obj)
     {
-        return this.Equals((Size_<T>)obj);
+        return obj is Size_<T> && this.Equals((Size_<T>)obj);
     }
     public override string ToString()
     {

@@ -120,7 +120,7 @@ public class Spot
     }
     public override bool Equals(object obj)
     {
-        return this.Equals((Spot)obj);
+        return obj is Spot && this.Equals((Spot)obj);
     }
 
     public object Clone()

@@ -297,7 +297,7 @@ namespace sdk
 
 		public override bool Equals(Object obj)
 		{
-			return this.Equals((Time)obj);
+			return obj is Time && this.Equals((Time)obj);
 		}
 
 

@@ -90,7 +90,7 @@ namespace sdk
 
 		public override bool Equals(object obj)
 		{
-			return this.Equals((TimeSpan)obj);
+			return obj is TimeSpan && this.Equals((TimeSpan)obj);
 		}
 
 		public bool Equals(TimeSpan ts)
