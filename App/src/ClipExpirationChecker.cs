@@ -131,13 +131,11 @@ namespace solnevo
                     // handler clears the field.
                     _timerBox = new AlertBox(_owner, 336, (Int32)EXPIRE_MSG_COL.INFORM_OVER_TIMELIMIT, timeout, AlertBox.SHOW.EXPLICIT);
                     _timerBox.IsVisibleChanged += this.onTimerBoxVisibilityChanged;
+                    _timerBox.Closed += this.onTimerBoxClosed;
                 }
 
                 if (_timerBox != null && !_timerBox.IsVisible)
                 {
-                    // Closed is subscribed on every show, so showing the same box several times
-                    // adds duplicate handlers.
-                    _timerBox.Closed += this.onTimerBoxClosed;
                     _timerBox.TimeOut = timeout;
 
                     _timerBox.show();
@@ -223,7 +221,9 @@ namespace solnevo
             {
                 if( _timerBox == null)
                 {
-                    _timerBox = new AlertBox(_owner, 336, (Int32)EXPIRE_MSG_COL.INFORM_OVER_TIMELIMIT, timeout);
+                    _timerBox = new AlertBox(_owner, 336, (Int32)EXPIRE_MSG_COL.INFORM_OVER_TIMELIMIT, timeout, AlertBox.SHOW.EXPLICIT);
+                    _timerBox.IsVisibleChanged += this.onTimerBoxVisibilityChanged;
+                    _timerBox.Closed += this.onTimerBoxClosed;
                 }
                 _timerBox.TimeOut = timeout;
             }
