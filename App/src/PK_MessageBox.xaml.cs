@@ -143,7 +143,7 @@ namespace solnevo
             Close();
         }
 
-        private MouseButtonEventHandler MessageLabelOnClickHandler
+        public MouseButtonEventHandler MessageLabelOnClickHandler
         {
             set { _clickHandler = value; }
         }
