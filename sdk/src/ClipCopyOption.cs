@@ -325,9 +325,10 @@ namespace sdk
       /// </summary>
       public CLIP_COPY_OPTION toParam()
       {
-         // Throws on a null scope, even though validScope accepts one; the slice, size and player
+         // A null scope, which validScope accepts, sends invalid times; the slice, size and player
          // path fields are not sent.
-         return new CLIP_COPY_OPTION((STRING_VL)_password, (STRING_VL)_path, (CAMERA_LIST)_cameras, (Int64)_scope.Begin.Time, (Int64)_scope.End.Time);
+         Scope scope = new Scope(_scope);
+         return new CLIP_COPY_OPTION((STRING_VL)_password, (STRING_VL)_path, (CAMERA_LIST)_cameras, (Int64)scope.Begin.Time, (Int64)scope.End.Time);
       }
 
       /* convert */
