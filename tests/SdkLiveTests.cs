@@ -138,7 +138,9 @@ namespace tests
 			using var a = new AudioWrapper(IntPtr.Zero, w);
 			Assert.True(a.Unified);
 			a.registerWatchAudioCallbacks();
-			Assert.True(a.connect(Host, "admin", "1234", 8016, 1));
+			Assert.True(a.connect(Host, "admin", "1234", 8016, 3));
+			Assert.True(a.enableSpeaker());
+			Assert.Equal("frame 2 WIS_AUDIO 0x0 320 0", c.Next("frame"));
 			Assert.True(a.changeIndex(2));
 			Assert.Equal("frame 1 WIS_AUDIO 0x0 320 0", c.Next("frame"));
 			Assert.Throws<InvalidOperationException>(() => a.sendAudioData(new byte[320]));

@@ -187,7 +187,7 @@ namespace sdk {
       bool ret = false;
       lock (Lock) {
         if (ret = _unified) {
-          // NOP
+          _audioIndexToListen = audioNumberToListen - 1;
         } else {
           // The site name is fixed; the user's audio number is 1-based and is stored as a 0-based
           // index.
