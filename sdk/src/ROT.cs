@@ -20,10 +20,8 @@ namespace sdk {
             return (value << r) | (value >> (64 - r));
         }
 
-        public static UInt64 R64(UInt32 value, byte r) {
-            // The 32-bit input is widened to 64 bits first, so its upper half starts at zero
-            // before the rotation.
-            return ((UInt64)value >> r) | ((UInt64)value << (64 - r));
+        public static UInt64 R64(UInt64 value, byte r) {
+            return (value >> r) | (value << (64 - r));
         }
     }
 }
