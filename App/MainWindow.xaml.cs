@@ -181,7 +181,7 @@ namespace solnevo
 					var masks = new MetaDataReader(_clip, null, ph => _wait?.setContent(((MetaDataReader.PHASE)ph).toString()), true);
 					step(masks, () =>
 					{
-						if (masks.Failed) showClosed(masks.Error.toString());
+						if (masks.Failed || masks.ExceptionThrown) showClosed(masks.Error.toString());
 						else onClipLoaded();
 					});
 				});

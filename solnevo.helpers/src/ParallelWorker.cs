@@ -202,8 +202,8 @@ namespace solnevo
     public R Result { get { using (new ScopedSRWLock(_lock)) return _result; } }
 
     /// <summary>
-    /// Replaces the base work entirely; an exception is logged and leaves the previous result in
-    /// place.
+    /// Replaces the base work entirely; an exception is logged and rethrown, as Worker's is, and
+    /// leaves the previous result in place.
     /// </summary>
     public override void doWork()
     {
@@ -217,7 +217,7 @@ namespace solnevo
           _result = r;
         }
       }
-      catch (Exception e) { Profile.printGeneral(0, e.ToString()); }
+      catch (Exception e) { Profile.printGeneral(0, e.ToString()); throw e; }
     }
 
     protected override void resetImpl() => _result = default;
