@@ -224,8 +224,8 @@ namespace sdk
 	    /// </summary>
 	    public int[] AsBaseOne
 	    {
-		    // Throws on an empty set because the int[] cast returns null there.
-		    get { return ((int[])this).Select((a) => a + 1).ToArray(); }
+		    // The int[] cast returns null for an empty set, which reads as empty.
+		    get { return ((int[])this ?? new int[0]).Select((a) => a + 1).ToArray(); }
 		    set { reset(value != null ? value.Select((a) => a - 1).ToArray() : null); }
 	    }
 

@@ -395,7 +395,7 @@ namespace sdk
 
 		public static implicit operator int[](ChannelStream cs)
 		{
-			// Null when no streams, so ToString and AsBaseOne rely on Count > 0 first.
+			// Null when no streams, so ToString checks Count > 0 first and AsBaseOne reads null as empty.
 			var strms = cs.Count > 0 ? new int[cs.Count] : null;
 			if (strms != null)
 			{
@@ -421,7 +421,7 @@ namespace sdk
 
 		public int[] AsBaseOne
 		{
-			get { return ((int[])this).Select((a) => a + 1).ToArray(); }
+			get { return ((int[])this ?? new int[0]).Select((a) => a + 1).ToArray(); }
 			set { resetStreams(value != null ? value.Select((a) => a - 1).ToArray() : null); }
 		}
 
