@@ -15,8 +15,7 @@ namespace sdk
         public int _resolution;
 
         /// REC_TYPES*
-        [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)]
-        public REC_TYPES[] _recType;
+        public System.IntPtr _recType;      // REC_TYPES[_cameraCount]
 
         /// int
         public int _cameraCount;
