@@ -312,6 +312,8 @@ namespace solnevo
 
                     if (oldTail != null)
                         oldTail.Next = _tail;
+                    else // pop took the last node back meanwhile
+                        _head = _tail;
                 }
                 if (mark)
                     Interlocked.Exchange(ref _marked, _tail);
@@ -331,9 +333,16 @@ namespace solnevo
                 item = null; // 원소가 없다는 것을 알림.
             else
             {
-                // Advancing the head to null empties the queue from the front, but the tail still
-                // points at the popped node.
-                Node<T> oldHead = Interlocked.Exchange(ref _head, _head.Next);
+                // The last node leaves only when the tail is taken back from it too; otherwise a
+                // push is between swapping the tail and linking it, and the link is awaited.
+                Node<T> oldHead = _head;
+                if (oldHead.Next == null && Interlocked.CompareExchange(ref _tail, null, oldHead) == oldHead)
+                    Interlocked.CompareExchange(ref _head, null, oldHead);
+                else
+                {
+                    SpinWait.SpinUntil(() => oldHead.Next != null);
+                    _head = oldHead.Next;
+                }
 
                 if (oldHead == null) // CAS 연산 과정에서 추가된 원소가 없다면
                     item = null; // 원소가 없다는 것을 알림.
