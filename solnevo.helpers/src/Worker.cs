@@ -106,7 +106,8 @@ namespace solnevo
 		}
 		public virtual void restart(bool sync = false, bool force = false, bool locked = false)
 		{
-			reset(sync, force, locked);
+			// The reset always waits: the BackgroundWorker starts again only once its run has ended.
+			reset(true, force, locked);
 			startAndSync(sync, locked);
 		}
 		public virtual void cancelAndSync(bool sync = false, bool force = false, bool locked = false)
